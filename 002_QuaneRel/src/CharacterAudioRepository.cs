@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Asset type for character clip collections.
+/// </summary>
+[System.Serializable]
+public class CharacterAudioRepository : AudioRepository
+{
+
+}

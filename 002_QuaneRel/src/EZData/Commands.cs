@@ -1,0 +1,4 @@
+namespace EZData
+{
+    public delegate void Command();
+}

@@ -1,0 +1,5 @@
+using QuaneRel.Db.Model.Entities.User;
+
+public interface IAnyProfileContextHolder {
+    void OpenAnyUserProfileData(PublishedInfo userPublishedInfo);
+}

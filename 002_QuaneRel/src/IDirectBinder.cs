@@ -1,0 +1,6 @@
+using EZData;
+
+public interface IDirectBinder
+{
+    void SetContext(Context ctx);
+}

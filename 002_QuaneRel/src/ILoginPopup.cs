@@ -1,0 +1,7 @@
+using UnityClient;
+
+public interface ILoginPopup : IVisible
+{
+    void Login();
+    void Later();
+}

@@ -1,0 +1,6 @@
+public interface IUpgradable
+{
+	int DeltaAttack { get; }
+	int DeltaArmor { get; }
+	int DeltaSpeed { get; }
+}

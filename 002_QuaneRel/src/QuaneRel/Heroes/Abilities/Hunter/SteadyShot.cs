@@ -1,0 +1,18 @@
+using UnityClient.AbilitySystem.Abilities;
+using UnityEngine;
+using SimpleLogger;
+using UnityClient.GameMatch.ShootSystem;
+using UnityClient.Patterns;
+using QuaneRel.Heroes.Controllers;
+
+namespace QuaneRel.Heroes.Abilities.Hunter
+{
+    /// <summary>
+    /// Shooting ability with no overrides; it only passes the shoot handler to the base.
+    /// </summary>
+    public class SteadyShot : TargetShootingAbility
+    {
+        public SteadyShot(BasicAbilityModel model, UnityParticle particle, HeroShootHandler heroShootHandler)
+            : base(model, particle, heroShootHandler) { }
+    }
+}

@@ -1,0 +1,18 @@
+using UnityClient.AbilitySystem.Abilities;
+using UnityEngine;
+using SimpleLogger;
+using UnityClient.GameMatch.ShootSystem;
+using UnityClient.Patterns;
+using QuaneRel.Heroes.Controllers;
+
+namespace QuaneRel.Heroes.Abilities.Mage
+{
+    /// <summary>
+    /// Area ability with no overrides; behaviour comes entirely from Aoe.
+    /// </summary>
+    public class LightStrikeArray : Aoe
+    {
+        public LightStrikeArray(BasicAbilityModel model, UnityParticle particle)
+            : base(model, particle) { }
+    }
+}

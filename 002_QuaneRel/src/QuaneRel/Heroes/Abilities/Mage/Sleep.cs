@@ -1,0 +1,19 @@
+using UnityClient.AbilitySystem.Abilities;
+using UnityEngine;
+using SimpleLogger;
+using UnityClient.GameMatch.ShootSystem;
+using UnityClient.Patterns;
+using QuaneRel.Heroes.Controllers;
+
+namespace QuaneRel.Heroes.Abilities.Mage
+{
+    /// <summary>
+    /// Targetable ability with no overrides; behaviour comes entirely from the base.
+    /// </summary>
+    public class Sleep : TargetableAbility
+    {
+        public Sleep(BasicAbilityModel model, UnityParticle particle)
+            : base(model, particle) { }
+        
+    }
+}

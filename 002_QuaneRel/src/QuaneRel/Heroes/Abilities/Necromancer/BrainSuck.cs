@@ -1,0 +1,18 @@
+using UnityClient.AbilitySystem.Abilities;
+using UnityEngine;
+using SimpleLogger;
+using UnityClient.GameMatch.ShootSystem;
+using UnityClient.Patterns;
+using QuaneRel.Heroes.Controllers;
+
+namespace QuaneRel.Heroes.Abilities.Necromancer
+{
+    /// <summary>
+    /// Targetable ability with no overrides; behaviour comes entirely from the base.
+    /// </summary>
+    public class BrainSuck : TargetableAbility
+    {
+        public BrainSuck(BasicAbilityModel model, UnityParticle particle)
+            : base(model, particle) { }
+    }
+}

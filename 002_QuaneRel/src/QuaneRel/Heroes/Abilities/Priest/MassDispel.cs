@@ -1,0 +1,18 @@
+using UnityClient.AbilitySystem.Abilities;
+using UnityEngine;
+using SimpleLogger;
+using UnityClient.GameMatch.ShootSystem;
+using UnityClient.Patterns;
+using QuaneRel.Heroes.Controllers;
+
+namespace QuaneRel.Heroes.Abilities.Priest
+{
+    /// <summary>
+    /// Buff with no overrides; all particle handling comes from the base class.
+    /// </summary>
+    public class MassDispel : Buff
+    {
+        public MassDispel(BasicAbilityModel model, UnityParticle particle)
+            : base(model, particle) { }
+    }
+}

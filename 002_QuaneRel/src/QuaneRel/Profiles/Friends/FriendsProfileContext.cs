@@ -1,0 +1,24 @@
+using System;
+using EZData;
+using QuaneRel.Dispatchers;
+using QuaneRel.Socials;
+using Ninject;
+using UnityClient;
+
+namespace QuaneRel.Profiles.Friends
+{
+	public class FriendsProfileContext : IDisposable
+	{
+		/// <summary>
+		/// The injected services are not stored; this type holds no state.
+		/// </summary>
+		public FriendsProfileContext(INetworkManager networkManager, GCManager gcManager)
+		{
+
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}

@@ -1,0 +1,5 @@
+public enum SwipeSide 
+{ 
+	Left,
+	Right
+}

@@ -1,0 +1,19 @@
+using UnityClient.Heroes.Models;
+using UnityEngine;
+
+public class TestPlayerInfo : MonoBehaviour
+{
+    private Hero _hero;
+    private float t;
+
+    void Update()
+    {
+        // The post-increment compares before adding, so this fires once every 102 frames.
+        if (t++ > 100) {
+            var newHP = Random.Range(0, 1000);
+            _hero.Hp.Value = newHP;
+
+            t = 0;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Linq;
+using QuaneRel;
+
+namespace UI.Match.Statistics.Builders
+{
+	public class DeathmatchTableBuilder : TableBuilder
+	{
+		public override int GetTotalTeamScore(byte team)
+		{
+			// Same guard as the other modes. The team score is the sum of its members' UserXP.
+			if (team > 2 || SortedFirstTeam == null || SortedSecondTeam == null || !SortedFirstTeam.Any() || !SortedSecondTeam.Any())
+			{
+				return 0;
+			}
+			return ((team != 1) ? SortedSecondTeam : SortedFirstTeam).Sum((StatsEntry stats) => stats.UserXP);
+		}
+	}
+}

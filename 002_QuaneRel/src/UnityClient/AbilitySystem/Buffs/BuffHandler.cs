@@ -1,0 +1,69 @@
+using QuaneRel.Client;
+using System.Collections.Generic;
+using UnityClient.Heroes.Models;
+using UnityClient.Unsorted;
+
+namespace UnityClient.AbilitySystem.Buffs
+{
+    /// <summary>
+    /// Tracks the buffs currently shown on one hero, keyed by the server buff instance.
+    /// </summary>
+    public class BuffHandler : IDestoyable
+    {
+        private readonly BuffFactory _factory;
+        private readonly Dictionary<ActorBuff, BasicBuff> _activeBuffs = new Dictionary<ActorBuff, BasicBuff>();
+        private Hero _owner;
+
+        public event System.Action<BasicBuff> OnBuffActivated;
+        public event System.Action<BasicBuff> OnBuffDeactivated;
+
+        public BuffHandler(BuffFactory factory)
+        {
+            _factory = factory;
+        }
+
+        public void SetOwner(Hero owner)
+        {
+            _owner = owner;
+        }
+
+        public void ActivateBuff(ActorBuff buff)
+        {
+            SimpleLogger.Logger.Log(buff.SharedSettings.Name);
+            // The factory never returns null, so this check never triggers.
+            var m = _factory.Create(buff, _owner);
+            if (m == null)
+            {
+                return;
+            }
+            m.Activate();
+            // Dictionary.Add throws when the same ActorBuff is activated twice without
+            // deactivation; the buff is already activated by then.
+            _activeBuffs.Add(buff, m);
+            if (OnBuffActivated != null)
+            {
+                OnBuffActivated(m);
+            }
+        }
+
+        public void DeactivateBuff(ActorBuff buff)
+        {
+            SimpleLogger.Logger.Log(buff.SharedSettings.Name);
+            // Deactivating an unknown buff does nothing, so duplicate deactivation messages are
+            // ignored.
+            if (_activeBuffs.ContainsKey(buff))
+            {
+                var m = _activeBuffs[buff];
+                m.Deactivate();
+                _activeBuffs.Remove(buff);
+                if (OnBuffDeactivated != null)
+                {
+                    OnBuffDeactivated(m);
+                }
+            }
+        }
+        public void Destroy()
+        {
+        }
+    }
+}

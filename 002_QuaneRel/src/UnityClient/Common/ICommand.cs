@@ -1,0 +1,10 @@
+namespace UnityClient.Common
+{
+    /// <summary>
+    /// Command run by Do.
+    /// </summary>
+    public interface ICommand
+    {
+        void Do();
+    }
+}

@@ -1,0 +1,10 @@
+namespace UnityClient.Common
+{
+    /// <summary>
+    /// Object updated each frame.
+    /// </summary>
+    public interface IUpdatable
+    {
+        void Update();
+    }
+}

@@ -1,0 +1,11 @@
+namespace UnityClient.Heroes.Weapons
+{
+	/// <summary>
+	/// Stored as a byte.
+	/// </summary>
+	public enum AttackType : byte
+	{
+		Melee,
+		Range
+	}
+}

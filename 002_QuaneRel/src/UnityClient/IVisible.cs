@@ -1,0 +1,10 @@
+namespace UnityClient
+{
+	/// <summary>
+	/// Anything whose visibility can be read and switched.
+	/// </summary>
+	public interface IVisible
+	{
+		bool Visible { get; set; }
+	}
+}

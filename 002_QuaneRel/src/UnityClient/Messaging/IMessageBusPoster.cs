@@ -1,0 +1,10 @@
+namespace UnityClient.Messaging
+{
+    /// <summary>
+    /// Posts a message of type T to its subscribers.
+    /// </summary>
+    public interface IMessageBusPoster
+    {
+        void Post<T>(object sender, T message);
+    }
+}

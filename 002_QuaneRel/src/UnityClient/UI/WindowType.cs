@@ -1,0 +1,30 @@
+namespace UnityClient.UI
+{
+    /// <summary>
+    /// Window kinds used to find and show windows.
+    /// </summary>
+    public enum WindowType
+    {
+        StatPanel,
+        Store,
+        TopScreen,
+        Main,
+        Heroes,
+        Armory,
+        Social,
+        Settings,
+        League,
+        CreateEmblem,
+        BattleInvites,
+        MatchingScreen,
+        Friends,
+        Chest,
+        Talents,
+        Tiers,
+        Search,
+        /// <summary>
+        /// BlackList is last.
+        /// </summary>
+        BlackList
+    }
+}

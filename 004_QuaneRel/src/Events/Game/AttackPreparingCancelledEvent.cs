@@ -1,0 +1,8 @@
+using QuaneRel.Lite.Events;
+
+namespace QuaneRel.Events.Game
+{
+	public class AttackPreparingCancelledEvent : LiteEventBase
+	{
+	}
+}

@@ -1,0 +1,19 @@
+using QuaneRel.Db.Model.Entities;
+using QuaneRel.InGame;
+using Photon.SocketServer.Rpc;
+
+namespace QuaneRel.Operations.Master
+{
+    /// <summary>
+    /// Passes the token exactly as the client supplied it.
+    /// </summary>
+    public class GetFbLikeRewardRequest : Operation
+    {
+        public GetFbLikeRewardRequest()
+        {
+        }
+
+        [DataMember(Code = 0)]
+        public string UserFbToken { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using QuaneRel.Db.Model.Entities;
+using QuaneRel.InGame;
+using Photon.SocketServer.Rpc;
+
+namespace QuaneRel.Operations.Master
+{
+    /// <summary>
+    /// User is null if nothing is returned.
+    /// </summary>
+    public class GetUserResponse
+    {
+        [DataMember(Code = 0)]
+        public User.PublishedInfo User { get; set; }
+    }
+}

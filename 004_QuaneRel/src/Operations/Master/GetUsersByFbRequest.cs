@@ -1,0 +1,20 @@
+using QuaneRel.Db.Model.Entities;
+using QuaneRel.InGame;
+using Photon.SocketServer.Rpc;
+
+namespace QuaneRel.Operations.Master
+{
+    /// <summary>
+    /// Facebook ids are 64-bit, hence the long array.
+    /// </summary>
+    public class GetUsersByFbRequest : Operation
+    {
+        public GetUsersByFbRequest()
+        {
+        }
+
+        [DataMember(Code = 0)]
+        public long[] FacebooksIds { get; set; }
+
+    }
+}

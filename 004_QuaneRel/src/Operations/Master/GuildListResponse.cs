@@ -1,0 +1,14 @@
+using QuaneRel.Db.Model.Entities;
+using Photon.SocketServer.Rpc;
+
+namespace QuaneRel.Operations.Master
+{
+    /// <summary>
+    /// Guilds is null unless the sender sets it.
+    /// </summary>
+    public class GuildListResponse
+    {
+        [DataMember(Code = 0)]
+        public Guild.PublishedInfo[] Guilds { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using Photon.SocketServer.Rpc;
+
+namespace QuaneRel.Operations.Master
+{
+    /// <summary>
+    /// Name rules are checked elsewhere.
+    /// </summary>
+    public class GuildSetNameRequest : Operation
+    {
+        public GuildSetNameRequest()
+        {
+        }
+
+        [DataMember(Code = 0)]
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace QuaneRel
+{
+  /// <summary>
+  /// Flags: values combine bitwise, and All covers both scopes.
+  /// </summary>
+  [Flags]
+  public enum AModelId
+  {
+    None = 0,
+    S2S = 1 << 0,
+    WithClient = 1 << 1,
+    All = S2S | WithClient,
+  }
+}
