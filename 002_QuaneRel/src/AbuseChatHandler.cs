@@ -118,7 +118,7 @@ public class AbuseChatHandler : IDestoyable
         AbusePopup.OnClose += OnReportOver;
         // The report type follows the tab visible now, not where the message arrived.
         AbusePopup.ShowForChat(DirtyMessage.User.Id, DirtyMessage.ChatMessage, 
-            !_chatContext.GlobalChatVisible ? ChatMessageType.Orden : ChatMessageType.Global);
+            !_chatContext.GlobalChatVisible ? ChatMessageType.GuildOrFriends : ChatMessageType.Global);
     }
 
     private void OnReportOver(bool sent)

@@ -5,7 +5,6 @@ using DG.Tweening;
 using EZData;
 using JetBrains.Annotations;
 using QuaneRel;
-using QuaneRel.Db.Model.EntitiesExtensions.Static;
 using UnityClient;
 using UnityEngine;
 using Ninject;

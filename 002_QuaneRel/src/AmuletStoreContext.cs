@@ -1,11 +1,11 @@
 using EZData;
 using QuaneRel.Client;
 using QuaneRel.InGame;
-using QuaneRel.Tutorials;
 using QuaneRel.UI.Menu.Heroes;
 using System;
 using Ninject;
 using UnityClient.Common;
+using Assets.Scripts.Contexts.MenuContext.Popup;
 using UnityClient.Heroes;
 using UnityClient.Purchases.Entities;
 using UnityClient.Store;

@@ -1,4 +1,3 @@
-using UnityClient.Unity;
 
 public class AnimationPopupJumper : PopupJumper
 {

@@ -1,6 +1,5 @@
 using System;
 using EZData;
-using QuaneRel.Dispatchers;
 using QuaneRel.Profiles.Orden;
 using QuaneRel.Profiles.Users;
 using Ninject;

@@ -130,13 +130,13 @@ public class ApplicationPauseHandler : IInitializable, IDisposable
     {
         _finishMatchHandler.Finish();
 
-        // Subscribes before disconnecting or leaving, so the DISCONNECTED transition caused below
+        // Subscribes before disconnecting or leaving, so the Disconnected transition caused below
         // is not missed.
         Observable.FromEvent<EventHandler<ValueChangedEventArgs<ClientState>>, ValueChangedEventArgs<ClientState>>(
                 h => (sender, e) => h(e), h => _networkManager.Client.OnStateChangedHandler += h,
                 h => _networkManager.Client.OnStateChangedHandler -= h)
             .Select(e => e.Value)
-            .Where(state => state == ClientState.DISCONNECTED)
+            .Where(state => state == ClientState.Disconnected)
             .Subscribe(_ => ReloadScene())
             .AddTo(_disposable);
 
@@ -144,7 +144,7 @@ public class ApplicationPauseHandler : IInitializable, IDisposable
         {
             // While the match is already finishing, the client is not told to disconnect; the
             // scene is reloaded directly instead.
-            if (_networkManager.Client.State != ClientState.MATCH_FINISHING)
+            if (_networkManager.Client.State != ClientState.DisconnectingFromGameserver)
             {
                 _networkManager.Client.Disconnect();
             }
@@ -163,7 +163,7 @@ public class ApplicationPauseHandler : IInitializable, IDisposable
 
     private void ReloadScene()
     {
-        // Clears the state subscription first so a later DISCONNECTED event cannot reload the menu
+        // Clears the state subscription first so a later Disconnected event cannot reload the menu
         // again.
         _disposable.Clear();
         // Network updates are switched off before the menu loads.

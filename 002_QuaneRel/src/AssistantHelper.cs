@@ -1,7 +1,5 @@
 using EZData;
-using Extensions;
 using UnityEngine;
-using RSG;
 using Ninject;
 using QuaneRel.Lobby;
 using QuaneRel.Chests;

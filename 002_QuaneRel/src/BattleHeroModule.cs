@@ -1,15 +1,12 @@
 using ExitGames.Client.Photon;
 using QuaneRel.Abilities;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Db.Model.StaticObjs;
-using QuaneRel.Dependences;
 using QuaneRel.Heroes.Cameras;
 using QuaneRel.Heroes.Dummies;
 using QuaneRel.Heroes.Models;
 using QuaneRel.Heroes.Shoot;
 using QuaneRel.Heroes.Views;
 using QuaneRel.Pools;
-using QuaneRel.Shared.DTOs;
 using Ninject.Modules;
 using Ninject.Syntax;
 using SimpleLogger;
@@ -18,7 +15,6 @@ using UnityClient.AbilitySystem;
 using UnityClient.Common;
 using UnityClient.Heroes;
 using UnityClient.PoolManager;
-using UnityClient.Weapons;
 using UnityEngine;
 
 /// <summary>

@@ -4,11 +4,8 @@ using Facebook.Unity;
 using QuaneRel.Client;
 using QuaneRel.Client.Friends;
 using QuaneRel.Client.LobbyMatchmaking;
-using QuaneRel.Client.LobbyMatchmaking.Core;
 using QuaneRel.Lobby;
-using QuaneRel.MasterServer.Core.Enumerators;
 using QuaneRel.MasterServer.LobbyMatchmaking.Core.Slots;
-using QuaneRel.UI.Core;
 using QuaneRel.UI.Menu.Tables;
 using Ninject;
 using SimpleLogger;
@@ -457,7 +454,7 @@ public class BattleInviteScreen : Context, IDisposable
             .Where(s => s.PlacedUser.Id > 0)
             .Select(s => s.PlacedUser.Id).ToList();
 
-        AnalyticsManager.SocialEvent.TeamResponse(Events.InvitationResponse.Accepted);
+        AnalyticsManager.SocialEvent.TeamResponse(Analytics.Events.InvitationResponse.Accepted);
         UpdateCounterLabel();
     }
 
@@ -477,7 +474,7 @@ public class BattleInviteScreen : Context, IDisposable
         // The count drops for every removed invite, whether it was cancelled, rejected or used by
         // a join.
         _invitesCount--;
-        AnalyticsManager.SocialEvent.TeamResponse(Events.InvitationResponse.Rejected);
+        AnalyticsManager.SocialEvent.TeamResponse(Analytics.Events.InvitationResponse.Rejected);
         UpdateCounterLabel();
     }
 
@@ -496,7 +493,7 @@ public class BattleInviteScreen : Context, IDisposable
             .Where(s => s.PlacedUser.Id > 0)
             .Select(s => s.PlacedUser.Id).ToList();
 
-        AnalyticsManager.SocialEvent.TeamResponse(Events.InvitationResponse.Retracted);
+        AnalyticsManager.SocialEvent.TeamResponse(Analytics.Events.InvitationResponse.Retracted);
         UpdateCounterLabel();
 
         // A user who left while an invite to them still exists has that invite removed. The cell

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CodeStage.AdvancedFPSCounter.Labels;
 
 /// <summary>
 /// Manages buff icons

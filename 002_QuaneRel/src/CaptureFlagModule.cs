@@ -1,4 +1,3 @@
-using QuaneRel.Dependences;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Contexts;
 using EZData;
-using QuaneRel.Db.Model.Entities.CrossConfiguration.CharacterConfigs;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.UI.Menu.Heroes;
 using QuaneRel.UI.Menu.Heroes.Advancement;

@@ -1,5 +1,5 @@
 using EZData;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.UI.Menu.Tables;
 using System;
 using UnityEngine;

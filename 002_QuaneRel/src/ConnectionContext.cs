@@ -1,10 +1,7 @@
 using EZData;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Socials;
-using QuaneRel.Socials.Data;
 using Ninject;
-using TinyJSON;
-using UI.Connect;
 
 /// <summary>
 /// Binding context for the connection screen: exposes the ban, dialog, Facebook login and age

@@ -84,7 +84,7 @@ public class ConnectionStatusContext
     {
         // Ping is half the round trip, so an RTT of 130 gives 65. When the client is disconnected
         // or only has a peer created, 999 is used, which shows as red.
-        Ping = Mathf.RoundToInt(_networkManager.Client.State != ClientState.Disconnected && _networkManager.Client.State != ClientState.PeerCreated ? (_networkManager.Client.RoundTripTime * 0.5f) : 999) ;
+        Ping = Mathf.RoundToInt(_networkManager.Client.State != ClientState.Disconnected && _networkManager.Client.State != ClientState.Uninitialized ? (_networkManager.Client.RoundTripTime * 0.5f) : 999) ;
         
         // Bands: 0–60 green, 61–100 yellow, above 100 or negative red.
         if (Ping <= 60)

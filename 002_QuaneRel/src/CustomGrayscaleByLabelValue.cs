@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Patterns.Command;
 using UnityEngine;
 using UnityEngine.UI;
 using Logger = SimpleLogger.Logger;

@@ -301,7 +301,7 @@ public class CycleCountyLanguagePopup : Context, IQueablePopup, IDisposable , IV
 
     public void ClosePopup()
     {
-        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent(Assets.Scripts.Contexts.MenuContext.UIParameter.Edit_profile_individual_choose_emblem, "dismiss");
+        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent(UIParameter.Edit_profile_individual_choose_emblem, "dismiss");
         PopupQueue.RemoveFromQueue(this);
         _scrlollRect.enabled = false;
     }

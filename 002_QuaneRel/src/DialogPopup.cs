@@ -4,6 +4,7 @@ using EZData;
 using Ninject;
 using UniRx;
 using UnityEngine;
+using UnityClient;
 
 // DialogPopup
 public class DialogPopup : Context, IQueablePopup, IDisposable, IVisible

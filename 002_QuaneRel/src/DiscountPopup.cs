@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using EZData;
-using Messages;
 using Ninject;
 using UnityClient;
 using UnityClient.Marketing;

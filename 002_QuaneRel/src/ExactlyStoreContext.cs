@@ -2,12 +2,10 @@ using System;
 using EZData;
 using Ninject;
 using UnityClient.Flush;
-using UnityClient.Serialization;
 using UnityClient.Store;
 using UnityClient.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using Event = UnityClient.Serialization.Event;
 
 /// <summary>
 /// One store tab (gold, gems, VIP, talents or chests): holds its product cards, pages of three, and

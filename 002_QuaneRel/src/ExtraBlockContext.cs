@@ -8,7 +8,7 @@ using Ninject;
 
 using UniRx;
 
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Shared;
 using QuaneRel.Client;
 
@@ -346,10 +346,10 @@ public class ExtraBlockContext : Context, IDisposable
 
         // Any previous polling is disposed first so only one wait is active.
         _checkConnectDisposable.Dispose();
-        // Polls every 20 frames until the client is back in the Working state, then stops and
+        // Polls every 20 frames until the client is back in the Authenticated state, then stops and
         // tries to collect the reward.
         _checkConnectDisposable = Observable.IntervalFrame(20, FrameCountType.Update)
-            .Where(ok => _networkManager.Client.State == ClientState.Working)
+            .Where(ok => _networkManager.Client.State == ClientState.Authenticated)
             .Subscribe(_ =>
                 {
                     SimpleLogger.Logger.Log<ExtraBlockContext>("Server connection checked");

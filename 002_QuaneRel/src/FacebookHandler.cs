@@ -233,12 +233,12 @@ public class FacebookHandler : IDisposable
         if (success)
         {
              _checkConnectDisposable.Dispose();
-            // Polls every 20 frames until the client is back in Play state, since linking needs a
+            // Polls every 20 frames until the client is back in Authenticated state, since linking needs a
             // live connection after the plugin returns. The old poll is disposed first so two
             // never run at once.
             _checkConnectDisposable = UniRx.Observable.IntervalFrame(20, UniRx.FrameCountType.Update).Subscribe(_ =>
              {
-                 if (_networkManager.Client != null && _networkManager.Client.State == ClientState.Play)
+                 if (_networkManager.Client != null && _networkManager.Client.State == ClientState.Authenticated)
                  {
                      this.Log("Connection OK");
                      _checkConnectDisposable.Dispose();
@@ -263,7 +263,7 @@ public class FacebookHandler : IDisposable
         // dropped rather than dereferenced.
         _checkConnectDisposable = UniRx.Observable.IntervalFrame(20, UniRx.FrameCountType.Update).Where(ok => _networkManager.Client != null).Subscribe(_ =>
         {
-            if (_networkManager.Client.State == ClientState.Play)
+            if (_networkManager.Client.State == ClientState.Authenticated)
             {
                 this.Log("Connection OK");
                 _checkConnectDisposable.Dispose();

@@ -105,7 +105,7 @@ public class FacebookPhotosRepository
 		}
 		else
 		{
-			Observable.FromCoroutine((UniRx.IObserver<Texture2D> observer, CancellationToken cancellationToken) => LoadWWWTexture(fbPictureUrl, observer, cancellationToken)).Subscribe(delegate(Texture2D res_tex)
+			Observable.FromCoroutine((System.IObserver<Texture2D> observer, CancellationToken cancellationToken) => LoadWWWTexture(fbPictureUrl, observer, cancellationToken)).Subscribe(delegate(Texture2D res_tex)
 			{
 				if (res_tex != null && res_tex.width > 8 && res_tex.height > 8)
 				{
@@ -126,7 +126,7 @@ public class FacebookPhotosRepository
 		}
 	}
 
-	private IEnumerator LoadWWWTexture(string url, UniRx.IObserver<Texture2D> observer, CancellationToken cancellationToken)
+	private IEnumerator LoadWWWTexture(string url, System.IObserver<Texture2D> observer, CancellationToken cancellationToken)
 	{
 		WWW www = new WWW(url);
 		while (!www.isDone && !cancellationToken.IsCancellationRequested)

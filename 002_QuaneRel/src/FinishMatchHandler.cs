@@ -1,4 +1,3 @@
-using ModestTree;
 using UI.Match.Hud.WarningIndicators;
 using UnityClient.GameMatch;
 using UnityClient.Management;

@@ -4,7 +4,6 @@ using ProtoBuf;
 using Ninject;
 
 using UnityClient.Flush;
-using UnityClient.Serialization;
 
 /// <summary>
 /// Visibility flag exposed as an EZData variable context. Fit has no effect.

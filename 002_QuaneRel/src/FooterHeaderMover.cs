@@ -1,6 +1,5 @@
 using System;
 using QuaneRel;
-using QuaneRel.Game.Timer;
 using QuaneRel.Shared;
 using QuaneRel.Socials;
 using QuaneRel.Utils;
@@ -8,13 +7,9 @@ using Ninject;
 using Ninject.Parameters;
 using Ninject.Syntax;
 using SimpleLogger;
-using SmartLocalization;
-using SmartLocalization.Editor;
 using UnityEngine;
 using UnityClient;
 using UnityClient.Common;
-using UnityClient.Consts;
-using UnityClient.Socials;
 using Screen = UnityEngine.Screen;
 
 /// <summary>

@@ -9,7 +9,7 @@ using Assets.Scripts.Contexts.MenuContext.Popup;
 /// Offer popup positioned and shown through a PopupJumper that shares this popup's position and
 /// visibility properties.
 /// </summary>
-public class FreezePowerPopup : Context, IInitializable, System.IDisposable, IVisible, IQueablePopup {
+public class FreezePowerPopup : EZData.Context, IInitializable, System.IDisposable, IVisible, IQueablePopup {
     private readonly PopupJumper _popupJumper;
 
     readonly Property<bool> _visibleProperty = new Property<bool>();

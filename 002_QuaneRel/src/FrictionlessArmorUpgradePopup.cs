@@ -10,7 +10,6 @@ using SimpleLogger;
 using UniRx;
 using UnityClient;
 using UnityClient.Common;
-using UnityClient.Props;
 using UnityClient.Purchases;
 using UnityClient.Store;
 using UnityClient.Store.Armors;

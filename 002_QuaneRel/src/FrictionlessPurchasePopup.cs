@@ -2,8 +2,6 @@ using System;
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using EZData;
 using QuaneRel.InGame;
-using QuaneRel.Protocol.Inputs;
-using QuaneRel.Protocol.Outputs;
 using Ninject;
 using UnityClient;
 using UnityClient.Common;
@@ -13,8 +11,6 @@ using UniRx;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Logger = SimpleLogger.Logger;
-using UnityClient.ScriptableObjects;
-using QuaneRel.Client.Networking.Services;
 
 public class FrictionlessPurchasePopup : Context, IVisible, IDisposable, IQueablePopup
 {

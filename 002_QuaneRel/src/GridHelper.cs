@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using EZData;
-using QuaneRel.Controls;
 
 public class GridHelper : MonoBehaviour {
 	ScrollRect Scroll;

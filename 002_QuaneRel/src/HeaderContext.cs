@@ -8,19 +8,16 @@ using SimpleLogger;
 using Tutorial;
 using Tutorial.Menu;
 using UI;
-using UI.Menu.Footer;
 using UI.Menu.Header;
 using UniRx;
 using UnityEngine;
 using UnityClient;
 using UnityClient.Common;
-using UnityClient.Effects;
 using UnityClient.Entities;
 using UnityClient.Entities.UserInfo;
 using UnityClient.Flush;
 using UnityClient.UI;
 using UnityEngine.UI;
-using VIP.Popup;
 using Transform = UnityEngine.Transform;
 
 /// <summary>

@@ -624,9 +624,9 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
 
     private void StateChanged(object sender, ValueChangedEventArgs<ClientState> e)
     {
-        // Only a change to Connected triggers a notification refresh; other state changes are
+        // Only a change to Authenticated triggers a notification refresh; other state changes are
         // ignored.
-        if (e.Value != ClientState.Connected)
+        if (e.Value != ClientState.Authenticated)
             return;
         Logger.Log("notifyeng!", false);
         this.NotifyHandler.Notify((INotifiable)this);

@@ -1,12 +1,10 @@
 using System;
 using EZData;
-using QuaneRel.ClientServer;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.InGame;
 using QuaneRel.Socials;
 using QuaneRel.UI.Menu.Heroes;
-using QuaneRel.UI.Menu.Inventory;
 using QuaneRel.Utils;
 using Ninject;
 using UnityClient;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityClient.Network;
 using IoC;
 using KnigtSaga.IAP;
 using UnityClient.Store.IAP;

@@ -56,7 +56,7 @@ public class KSCChatInput : MonoBehaviour, IDisposable
 		// Empty messages are never sent to the server.
 		if(!message.Equals(string.Empty))
 		{
-			_client.Chat.SendChatMessage(message, (publicChatType ? QuaneRel.ChatMessageType.AllChat : QuaneRel.ChatMessageType.TeamChat));
+			_client.Chat.SendChatMessage(message, (publicChatType ? QuaneRel.ChatMessageType.Global : QuaneRel.ChatMessageType.Lobby));
 		}
 	}
 	
@@ -64,7 +64,7 @@ public class KSCChatInput : MonoBehaviour, IDisposable
 	{
 		if(textList != null)
 		{
-			if(type == QuaneRel.ChatMessageType.AllChat)
+			if(type == QuaneRel.ChatMessageType.Global)
 				textList.Add(RED + nickname + WHITE + " :" + message);
 			else
 				textList.Add(GREEN + nickname + WHITE + " :" + message);

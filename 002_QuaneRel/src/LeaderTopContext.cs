@@ -81,7 +81,7 @@ public class LeaderTopContext : Context, IConfigurable, IDisposable
     {
         // Position pushes are ignored while the client is not active. The values are read again on
         // the next top load.
-        if (_networkManager.Client.State != ClientState.Active)
+        if (_networkManager.Client.State != ClientState.Authenticated)
             return;
         SetLegPosition01(res);
     }

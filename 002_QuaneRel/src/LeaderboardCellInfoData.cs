@@ -148,13 +148,13 @@ public class LeaderboardCellInfoData : Context, ICycleItemData
         // fetch in the context.
         switch (guild.Status)
         {
-            case Guild.JoinStatus.Open:
+            case Guild.JoinStatus.Anyone:
                 JoinCondition = "Anyone can join";
                 break;
-            case Guild.JoinStatus.Invitation:
+            case Guild.JoinStatus.WithInvite:
                 JoinCondition = "Invite needed";
                 break;
-            case Guild.JoinStatus.Request:
+            case Guild.JoinStatus.WithApproval:
                 JoinCondition = "Request to join";
                 break;
         }
@@ -173,13 +173,13 @@ public class LeaderboardCellInfoData : Context, ICycleItemData
         MembersCount = !ReferenceEquals(guild.Members, null) ? guild.Members.Length + "/50 members" : string.Empty;
         switch (guild.Status)
         {
-            case Guild.JoinStatus.Open:
+            case Guild.JoinStatus.Anyone:
                 JoinCondition = "Anyone can join";
                 break;
-            case Guild.JoinStatus.Invitation:
+            case Guild.JoinStatus.WithInvite:
                 JoinCondition = "Invite needed";
                 break;
-            case Guild.JoinStatus.Request:
+            case Guild.JoinStatus.WithApproval:
                 JoinCondition = "Request to join";
                 break;
         }

@@ -24,6 +24,7 @@ public class LoadingContext : EZData.Context
     private readonly EZData.Property<string> _privateTipsProperty = new EZData.Property<string>();
     private readonly EZData.Property<bool> _privatePlaytagonVisibleProperty = new EZData.Property<bool>();
     private readonly EZData.Property<bool> _privateBundleSliderVisibleProperty = new EZData.Property<bool>();
+    private readonly EZData.Property<bool> _privateGardatixVisibleProperty = new EZData.Property<bool>(true);
 
     /// <summary>
     /// The support button starts hidden; the connection-lost handling sets it visible after a
@@ -149,6 +150,17 @@ public class LoadingContext : EZData.Context
     {
         get { return BundleSliderVisibleProperty.GetValue(); }
         set { BundleSliderVisibleProperty.SetValue(value, false); }
+    }
+
+    public EZData.Property<bool> GardatixVisibleProperty
+    {
+        get { return _privateGardatixVisibleProperty; }
+    }
+
+    public bool GardatixVisible
+    {
+        get { return GardatixVisibleProperty.GetValue(); }
+        set { GardatixVisibleProperty.SetValue(value, false); }
     }
 
     /// <summary>

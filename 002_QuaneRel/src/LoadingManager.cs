@@ -4,13 +4,10 @@ using QuaneRel.Client;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Shared;
 using QuaneRel.Utils;
-using QuaneRel.WebServices.Client;
 using Match;
-using UnityClient.Api;
 using UnityClient.GameMatch;
 using UnityClient.Unsorted;
 using UnityEngine;
-using EventHandler = Match.EventHandler;
 
 /// <summary>
 /// Drives the loading screen: shows the splash, eases a 0-100 progress value toward a goal and
@@ -101,10 +98,12 @@ public class LoadingManager : MonoBehaviour, IDestoyable
 
     #region UI
 
-    private GameObject _splashUI;
-    private GameObject _loadingUI;
+    [SerializeField] private GameObject _splashUI;
+    [SerializeField] private GameObject _loadingUI;
 
-    private Animator _slideAnimator;
+    [SerializeField] private Animator _slideAnimator;
+    public UnityEngine.UI.Slider ProgressBar;
+    public UnityEngine.UI.Slider PlaytagonProgressBar;
 
     #endregion
 
@@ -419,21 +418,21 @@ public class LoadingManager : MonoBehaviour, IDestoyable
     {
         switch (state.Value)
         {
-            case QuaneRel.Client.ClientState.Battling:
+            case QuaneRel.Client.ClientState.Joining:
                 {
                     SetInfo(Language.Get("LOADING_INFO_LOADING", "localization"));
                     break;
                 }
-            case QuaneRel.Client.ClientState.Connecting:
+            case QuaneRel.Client.ClientState.ConnectingToMasterserver:
                 {
                     WaitDisconnect = false;
                     break;
                 }
-            case QuaneRel.Client.ClientState.ConnectingToPeer:
+            case QuaneRel.Client.ClientState.ConnectingToGameserver:
                 {
                     break;
                 }
-            case QuaneRel.Client.ClientState.ConnectedToMasterserver:
+            case QuaneRel.Client.ClientState.ConnectedToMaster:
                 {
                     break;
                 }
@@ -444,17 +443,13 @@ public class LoadingManager : MonoBehaviour, IDestoyable
                     SetBattleReady(true);
                     break;
                 }
-            case QuaneRel.Client.ClientState.PeerConnected:
-                {
-                    break;
-                }
             case QuaneRel.Client.ClientState.Disconnecting:
                 {
                     SetInfo(Language.Get("QUITING", "localization"));
                     break;
                 }
             // Reaching the game server sets the progress goal to 30 percent.
-            case QuaneRel.Client.ClientState.ConnectedToGameServer:
+            case QuaneRel.Client.ClientState.ConnectedToGameserver:
                 {
                     SetInfo(Language.Get("LOADING_INFO_CONNECTED_TO_MASTER", "localization"));
                     SetProgress(0.3f);
@@ -464,6 +459,28 @@ public class LoadingManager : MonoBehaviour, IDestoyable
     }
 
 
+
+    void Awake()
+    {
+        singleton = this;
+        DontDestroyOnLoad(gameObject);
+        _context = new Ninject.StandardKernel(new UnityNinjectSettings(), new LoadingModule()).Get<LoadingContext>();
+        _context.ProgressBar = ProgressBar;
+        _context.PlaytagonProgressBar = PlaytagonProgressBar;
+        _rootContext = GetComponent<NguiDataContext>();
+        _rootContext.SetContext(_context);
+    }
+
+    void Update()
+    {
+        SubscribeToActiveClient();
+        TryHideGardatixSplash();
+        if (_visible)
+            UpdateSplash();
+        else if (_splashUI.activeInHierarchy)
+            UpdateSplashFinal();
+        UpdateLoading();
+    }
 
     void OnDestroy()
     {

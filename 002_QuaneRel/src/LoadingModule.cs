@@ -1,5 +1,6 @@
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using QuaneRel.Socials;
+using UnityClient.UI.Popups;
 using Ninject.Modules;
 
 public class LoadingModule : NinjectModule

@@ -101,7 +101,7 @@ public class LocalNotificationManager
     {
         // Scheduling happens only when the setting is exactly 1; any other value returns without
         // logging.
-        if (((QuaneRel.Client.Serialization.SettingsDataSerializer)UnityClient.SettingsDataSerializer.Instance).SettingsData.NotificationsEnabled != 1)
+        if (((UnityClient.SettingsDataSerializer)UnityClient.SettingsDataSerializer.Instance).SettingsData.NotificationsEnabled != 1)
             return;
 
         SimpleLogger.Logger.Log("RegisterNotification " + type + ", timeFromNow = " + timeFromNow);

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
-using SimpleGelf.GraylogLogger;
-using SimpleLogger.Logger;
-using UnityClient.Ads;
-using UnityClient.Gui.Chat;
-using UnityClient.GUI.Chat.CommandController;
-using UnityClient.InApp;
+using SimpleLogger;
 using UnityClient.Store.IAP.Classes;
 using UnityClient.UnityLogger;
 using UnityEngine;

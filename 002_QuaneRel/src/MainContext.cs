@@ -1,8 +1,6 @@
 using EZData;
-using EZData.Reflection;
 using QuaneRel.Client.Serialization;
 using UnityClient.Connection.Reconnect;
-using EZData.Inflater.Controls;
 using Ninject;
 using UnityClient;
 

@@ -4,24 +4,19 @@ using Ninject;
 using System.Collections.Generic;
 using QuaneRel;
 using QuaneRel.Client;
-using QuaneRel.Client.Serialization.Requests;
 using QuaneRel.Matching;
 using UnityClient;
 using UnityClient.Connection;
 using UnityClient.GameMatch;
-using Context.Common;
 using Utils;
 using Random = UnityEngine.Random;
 using Logger = SimpleLogger.Logger;
-using Assets.Scripts.Context;
 using QuaneRel.Chests;
 using Databases;
 using UnityClient.AbilitySystem.Buffs;
-using QuaneRel.Client.Serialization.Events;
 using QuaneRel.Heroes.Mediators;
 using Match.TextCallbacks;
 using UI.Match.Hud;
-using QuaneRel.UI.Menu.Stats;
 using QuaneRel.UI.Menu.Heroes;
 using QuaneRel.Utils.Testing;
 using UnityClient.Heroes;
@@ -31,7 +26,6 @@ using QuaneRel.Utils;
 using Analytics;
 using UnityClient.Management;
 using UnityEngine.SceneManagement;
-using QuaneRel.Contexts.Lobby;
 using Contexts.MenuContext.Lobby;
 using UniRx;
 using ExitGames.Client.Photon.LoadBalancing;
@@ -45,7 +39,6 @@ using QuaneRel.Talents;
 using QuaneRel.UserInfo;
 using QuaneRel.Lobby;
 using Notifications;
-using UnityClient.ITutorial;
 using UnityClient.TutorialSystem;
 using UnityClient.TutorialSystem.Tutorial;
 
@@ -299,6 +292,7 @@ public class MainEntryPoint : MonoBehaviour
         // Must run before the kernel is built; the language is set next so UI created from the
         // kernel starts in the saved language.
         Initilizator.Instance.Initialize();
+        Initilizator.Instance.InitializeLoading();
 
         Language.Init();
         Language.SwitchLanguage((LanguageCode)LANGUAGES[PlayerPrefs.GetInt(LANGUAGES_SAVE_KEY,0)]);
@@ -312,6 +306,7 @@ public class MainEntryPoint : MonoBehaviour
             new CallbackModule(),
             new UnityModule(),
             new Uniject.Impl.LateBoundModule());
+        MenuViewModel.Instance.Kernel = _kernel;
 
         // InitUI fills _mainContext, which the following line needs.
         InitUI();

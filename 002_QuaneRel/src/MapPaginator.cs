@@ -2,12 +2,9 @@ using UnityEngine;
 using QuaneRel.Db;
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Db.Model.Entities.Attributes;
 using EZData;
 using QuaneRel.Utils;
 using UnityClient;
-using Localization;
-using QuaneRel.Db.Model.Entities.Vault;
 
 /// <summary>
 /// One page dot on the map paginator; only one dot in the paginator's item list is meant to show

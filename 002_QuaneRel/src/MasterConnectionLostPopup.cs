@@ -2,16 +2,13 @@ using System;
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using EZData;
 using QuaneRel.Client;
-using QuaneRel.InGame.Social.NetworkCommands;
 using QuaneRel.Shared;
-using QuaneRel.Shared.Commands;
 using SimpleLogger;
 using UniRx;
 using UnityClient;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Client = QuaneRel.Client.Client;
 using QuaneRel.Socials;
 using DisconnectCause = QuaneRel.Client.DisconnectCause;
 using Logger = SimpleLogger.Logger;
@@ -195,7 +192,7 @@ public class MasterConnectionLostPopup : Context
                     true);
                 _dialogPopup.Init(() =>
                 {
-                    Application.OpenURL(QuabefenManager.Instance.GetAppIosUrl());
+                    Application.OpenURL(FuseboxxManager.Instance.GetAppIosUrl());
                     return false;
                 },  DialogPopup.ButtonColor.BLUE);
                 _dialogPopup.Show("ERROR",
@@ -349,7 +346,7 @@ public class MasterConnectionLostPopup : Context
     public void Reconnect()
     {
         
-        QuabefenManager.Instance.EventHadnler.RegisterUIEvent(UIParameter.Dialog_connectionlost, "reconnect");
+        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent(UIParameter.Dialog_connectionlost, "reconnect");
 
         // The audio manager is detached to the scene root and reset before loading Intro, so its
         // transform no longer follows its former parent.

@@ -12,7 +12,6 @@ using UI.Match.Hud;
 using UnityClient;
 using UnityClient.GameMatch;
 using UnityClient.Management;
-using UnityClient.Utils;
 
 /// <summary>
 /// Owns the match screens and wires them to game-service events: round start and end, death and

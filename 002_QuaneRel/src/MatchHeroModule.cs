@@ -1,6 +1,4 @@
 using QuaneRel.Abilities;
-using QuaneRel.Abilities.Views;
-using QuaneRel.Contexts.Common;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Heroes.Views;
 using Ninject.Modules;

@@ -1,4 +1,5 @@
 using QuaneRel.Client;
+using Match.TextCallbacks;
 
 /// <summary>
 /// Holds the dependency kernel built for the current match.
@@ -44,9 +45,9 @@ public class MatchKernelManager
             case QuaneRel.InGame.GameMode.PvPRed:
                 UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
                 break;
-            // MirGame is the only mode that swaps DeathmatchModule for OrdenCaptureFlagModule.
+            // GuildTeamFlag is the only mode that swaps DeathmatchModule for OrdenCaptureFlagModule.
             // Every other mode, including unlisted ones, gets the deathmatch module set.
-            case QuaneRel.InGame.GameMode.MirGame:
+            case QuaneRel.InGame.GameMode.GuildTeamFlag:
                 UnityInjector.RecreateKernel(new OrdenCaptureFlagModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
                 break;
             case QuaneRel.InGame.GameMode.Deathmatch:

@@ -1,9 +1,6 @@
 using System;
 using UniRx;
 using EZData;
-using FuseBoxLite;
-using QuaneRel.Db.Model.Projects.QuaneRel;
-using QuaneRel.Db.Model.Projects.QuaneRel.SeedWorks;
 using QuaneRel.InGame;
 using QuaneRel.UI.Menu.Heroes;
 using Ninject;
@@ -12,7 +9,6 @@ using Tutorial.EventSystem;
 using UI.Menu.Score;
 using UnityClient;
 using UnityClient.Flush;
-using QuaneRel.UI.Menu.Match.MapSelection;
 using UnityClient.GameMatch;
 using UnityClient.UI;
 using UnityEngine;
@@ -57,15 +53,15 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         // The stored int goes through byte before GameMode, so only its low 8 bits count.
         _gameMode = (GameMode) (byte) PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Deathmatch);
 
-        // Death and PersonalDeath share the "deathmatch" tab. Any mode not listed, including both
+        // DeathmatchFacebook and PersonalDeath share the "deathmatch" tab. Any mode not listed, including both
         // flag modes, falls back to "flag".
-        CurrentTab = _gameMode == GameMode.Death ||_gameMode == GameMode.PersonalDeath
+        CurrentTab = _gameMode == GameMode.DeathmatchFacebook ||_gameMode == GameMode.PersonalDeath
             ? "deathmatch" 
             : _gameMode == GameMode.Deathmatch
             ? "teamdeathmatch"
-            : _gameMode == GameMode.Domination
+            : _gameMode == GameMode.TeamControlArea
             ? "points"
-            : _gameMode == GameMode.NexusConquest
+            : _gameMode == GameMode.CastleDefense
             ? "nexus"
             : "flag";
 
@@ -140,25 +136,25 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
 
             switch (_gameMode)
             {
-                // Death is stored back as PersonalDeath, because DeathmatchSelect always writes
+                // DeathmatchFacebook is stored back as PersonalDeath, because DeathmatchSelect always writes
                 // PersonalDeath.
-                case GameMode.Death:
+                case GameMode.DeathmatchFacebook:
                 case GameMode.PersonalDeath:
                     DeathmatchSelect();
                     break;
                 case GameMode.Deathmatch:
                     TeamDeathmatchSelect();
                     break;
-                case GameMode.Domination:
+                case GameMode.TeamControlArea:
                     ControlPointsSelect();
                     break;
-                case GameMode.NexusConquest:
+                case GameMode.CastleDefense:
                     DestroyNexusSelect();
                     break;
-                // Both flag modes are stored back as CaptureTheFlag. Unknown values fall back to
+                // Both flag modes are stored back as TeamFlag. Unknown values fall back to
                 // deathmatch.
-                case GameMode.CaptureTheFlag:
-                case GameMode.JumpMatchCaptureTheFlag:
+                case GameMode.TeamFlag:
+                case GameMode.GuildTeamFlag:
                     CaptureFlagSelect();
                     break;
                 default:
@@ -207,7 +203,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     public void ControlPointsSelect()
     {
         CurrentTab = "points";
-        _gameMode = GameMode.Domination;
+        _gameMode = GameMode.TeamControlArea;
         PlayerPrefs.SetInt("MatchGameMode", (int) _gameMode);
         GameModeChanged();
     }
@@ -215,7 +211,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     public void DestroyNexusSelect()
     {
         CurrentTab = "nexus";
-        _gameMode = GameMode.NexusConquest;
+        _gameMode = GameMode.CastleDefense;
         PlayerPrefs.SetInt("MatchGameMode", (int) _gameMode);
         GameModeChanged();
     }
@@ -223,7 +219,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     public void CaptureFlagSelect()
     {
         CurrentTab = "flag";
-        _gameMode = GameMode.CaptureTheFlag;
+        _gameMode = GameMode.TeamFlag;
         PlayerPrefs.SetInt("MatchGameMode", (int) _gameMode);
         GameModeChanged();
     }
@@ -324,45 +320,45 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     public EZData.Property<bool> VisibleProperty { get { return _privateVisibleProperty; } }
     public bool Visible {
         get { return VisibleProperty.GetValue (); }
-        // With rebroadcast false, setting a property from code does not push the value back to its
-        // source.
-        set { VisibleProperty.SetValue (value, rebroadcast:false); }
+        // With force false, setting a property from code to the value it already holds raises no
+        // change.
+        set { VisibleProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<string> _privateCurrentTabProperty = new EZData.Property<string>();
     public EZData.Property<string> CurrentTabProperty { get { return _privateCurrentTabProperty; } }
     public string CurrentTab {
         get { return CurrentTabProperty.GetValue (); }
-        set { CurrentTabProperty.SetValue (value, rebroadcast:false); }
+        set { CurrentTabProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<string> _privateTitleProperty = new EZData.Property<string>();
     public EZData.Property<string> TitleProperty { get { return _privateTitleProperty; } }
     public string Title {
         get { return TitleProperty.GetValue (); }
-        set { TitleProperty.SetValue (value, rebroadcast:false); }
+        set { TitleProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<int> _privatePotionPriceProperty = new EZData.Property<int>();
     public EZData.Property<int> PotionPriceProperty { get { return _privatePotionPriceProperty; } }
     public int PotionPrice {
         get { return PotionPriceProperty.GetValue (); }
-        set { PotionPriceProperty.SetValue (value, rebroadcast:false); }
+        set { PotionPriceProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<string> _privateDescriptionProperty = new EZData.Property<string>();
     public EZData.Property<string> DescriptionProperty { get { return _privateDescriptionProperty; } }
     public string Description {
         get { return DescriptionProperty.GetValue (); }
-        set { DescriptionProperty.SetValue (value, rebroadcast:false); }
+        set { DescriptionProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<string> _privateRequireLabelProperty = new EZData.Property<string>();
     public EZData.Property<string> RequireLabelProperty { get { return _privateRequireLabelProperty; } }
     public string RequireLabel {
         get { return RequireLabelProperty.GetValue (); }
-        set { RequireLabelProperty.SetValue (value, rebroadcast:false); }
+        set { RequireLabelProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<bool> _privateFnKenabledProperty = new EZData.Property<bool>();
     public EZData.Property<bool> FnKenabledProperty { get { return _privateFnKenabledProperty; } }
     public bool FnKenabled {
         get { return FnKenabledProperty.GetValue (); }
-        set { FnKenabledProperty.SetValue (value, rebroadcast:false); }
+        set { FnKenabledProperty.SetValue (value, force:false); }
     }
     private readonly EZData.Property<bool> _privateFnKProperty = new EZData.Property<bool>();
     public EZData.Property<bool> FnKProperty { get { return _privateFnKProperty; } }
@@ -370,7 +366,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         get { return FnKProperty.GetValue (); }
         // The setter has a side effect: every assignment, including a self-assignment, writes
         // IsFacebookBattle on MapManager.Current.
-        set { FnKProperty.SetValue (value, rebroadcast:false);
+        set { FnKProperty.SetValue (value, force:false);
             MapManager.Instance.Current.IsFacebookBattle = value;
         }
     }

@@ -1,12 +1,9 @@
 using QuaneRel.Abilities;
 using QuaneRel.Pools;
-using UnityClient.EntityComponents;
 using QuaneRel.Utils;
-using UncheckedDmgHandlerNamespace;
 using UnityClient;
 using UnityClient.AbilitySystem;
 using UnityClient.GameMatch;
-using DieHandlerNamespace;
 using UnityEngine;
 
 /// <summary>

@@ -4,9 +4,7 @@ using Assets.Scripts.Contexts.MenuContext.Popup;
 using EZData;
 using QuaneRel;
 using QuaneRel.InGame;
-using QuaneRel.InGame.Social.NetworkCommands;
 using QuaneRel.Shared;
-using QuaneRel.Shared.Commands;
 using Ninject;
 using SimpleLogger;
 using UniRx;
@@ -161,10 +159,4 @@ public class MenuLoginPopupContext : Context, ILoginPopup, IQueablePopup, IDispo
     {
         NicknameProperty.OnChange -= nicknameProperty_OnChange;
     }
-}
-
-public interface ILoginPopup
-{
-    void Login();
-    void Later();
 }

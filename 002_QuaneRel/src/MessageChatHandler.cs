@@ -116,7 +116,7 @@ public class MessageChatHandler : IDestoyable
             // Profanity filtering runs on the client before sending and may rewrite msg.
             ProfanityScript.Instance.Check(ref msg);
             _networkManager.Client.Chat.SendChatMessage(msg,
-                !_chatContext.GlobalChatVisible ? ChatMessageType.Orden : ChatMessageType.Global);
+                !_chatContext.GlobalChatVisible ? ChatMessageType.GuildOrFriends : ChatMessageType.Global);
             _sentMessages++;
             SimpleLogger.Logger.Log<MessageChatHandler>("Msg sent " + _sentMessages);
             AudioManager.Instance.PlayUISound(MenuSound.UI.ChatMessage, SoundPriority.High);
@@ -135,7 +135,7 @@ public class MessageChatHandler : IDestoyable
             _chatContext.GlobalMessages.Add(message);
         }
 
-        if (info.Type == ChatMessageType.Orden)
+        if (info.Type == ChatMessageType.GuildOrFriends)
         {
             _chatContext.OrdenMessages.Add(message);
         }

@@ -6,10 +6,8 @@ using QuaneRel;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Db.Model.Entities.Guild;
-using QuaneRel.Db.Model.Entities.Orden;
-using QuaneRel.Db.Model.Entities.User;
-using QuaneRel.Model.Facades;
+using static QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Profiles.Orden;
 using QuaneRel.UI.Menu.Tables;
 using UnityClient;
@@ -78,8 +76,8 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         }
         
         // Only a Lord or a General sees pending join requests.
-        if (this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Lord ||
-            this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.General)
+        if (this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Admin ||
+            this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Legend)
         {
             var ordenInfo = this._networkManager.Client.MasterService.GuildService.Guild;
 
@@ -164,8 +162,8 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
                     // Ranks are clamped between None and Member, and the admin is always Lord.
                     // Zero or below is treated as Member. OnMemberEntered and OnMemberPromoted use
                     // the same rule, so the values stay comparable.
-                    var level = member.Id != adminId ? Mathf.Clamp((int)member.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Member) : (int)GuildPromotion.Level.Lord;
-                    _promotions.Add(member.Id, level <= 0 ? (int)GuildPromotion.Level.Member : level);
+                    var level = member.Id != adminId ? Mathf.Clamp((int)member.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Lowest) : (int)GuildPromotion.Level.Admin;
+                    _promotions.Add(member.Id, level <= 0 ? (int)GuildPromotion.Level.Lowest : level);
                 }
 
                 this._networkManager.Client.MasterService.ClientStorageService.RetrieveAll(new[] { "LAST_LOGIN_CLAN_RANK" }).OnReceived += (data) =>
@@ -176,7 +174,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
                         {
                             // With no stored rank, the player is assumed to have been a Member.
                             // The comparison below then announces any higher rank they now hold.
-                            _promotions[this._networkManager.Client.User.DbEntity.Id] = (int)GuildPromotion.Level.Member;
+                            _promotions[this._networkManager.Client.User.DbEntity.Id] = (int)GuildPromotion.Level.Lowest;
                         }
                         else
                         {
@@ -197,7 +195,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
 
         // When not in a guild, the stored rank is reset to Member. The next session then starts
         // from that baseline.
-        SaveOwnPromotion((int)GuildPromotion.Level.Member);
+        SaveOwnPromotion((int)GuildPromotion.Level.Lowest);
     }
 
     private void SaveOwnPromotion(int promotion)
@@ -223,7 +221,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         // Invite notes are shown only to the admin or to members ranked Officer or higher, which
         // means a value no greater than Officer.
         if (ordenInfo.AdminId != this._networkManager.Client.User.DbEntity.Id &&
-            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Officer)
+            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Promoter)
         {
             return;
         }
@@ -237,7 +235,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         var ordenInfo = this._networkManager.Client.MasterService.GuildService.Guild;
 
         if (ordenInfo.AdminId != this._networkManager.Client.User.DbEntity.Id &&
-            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Officer)
+            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Promoter)
         {
             return;
         }
@@ -250,7 +248,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
     {
         if (this._networkManager.Client.MasterService.GuildService.Guild.AdminId !=
             this._networkManager.Client.User.DbEntity.Id &&
-            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Officer)
+            (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Promoter)
         {
             return;
         }
@@ -264,7 +262,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         // request is cancelled.
         if (this._networkManager.Client.MasterService.GuildService.Guild.AdminId !=
             this._networkManager.Client.User.DbEntity.Id &&
-            this._networkManager.Client.User.DbEntity.GuildPromotionLevel != GuildPromotion.Level.General)
+            this._networkManager.Client.User.DbEntity.GuildPromotionLevel != GuildPromotion.Level.Legend)
         {
             return;
         }
@@ -283,7 +281,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
 
         if (this._networkManager.Client.MasterService.GuildService.Guild.AdminId !=
             this._networkManager.Client.User.DbEntity.Id &&
-            this._networkManager.Client.User.DbEntity.GuildPromotionLevel != GuildPromotion.Level.General)
+            this._networkManager.Client.User.DbEntity.GuildPromotionLevel != GuildPromotion.Level.Legend)
         {
             return;
         }
@@ -305,7 +303,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         // makes the accepted user get a "joined" note and a rank entry. The rank is forced to
         // Member as the starting point for later promotion checks.
         user.GuildId = 0;
-        user.GuildPromotionLevel = GuildPromotion.Level.Member;
+        user.GuildPromotionLevel = GuildPromotion.Level.Lowest;
         OnMemberEntered(user);
     }
 
@@ -343,7 +341,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
     private void OnGuildLeft(GuildInfo guild)
     {
         // Any leave resets the stored rank. A later guild entry then starts from Member.
-        SaveOwnPromotion((int)GuildPromotion.Level.Member);
+        SaveOwnPromotion((int)GuildPromotion.Level.Lowest);
 
         // Only the admin leaving counts as disbanding the clan. An ordinary leave shows no note
         // here.
@@ -375,13 +373,13 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
         _chatContext.OrdenNotes.Add(new OrdenNoteContext(user, $"{Language.Get("ORDEN_JOINED", "localization").Trim()} {DialogPopup.WHITE}{name}{DialogPopup.ENDCLR}", true, _chatContext));
 
         // A new member is tracked so that a later promotion can be compared against a known rank.
-        var level = Mathf.Clamp((int)user.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Member);
+        var level = Mathf.Clamp((int)user.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Lowest);
         if (!_promotions.ContainsKey(user.Id))
         {
             _promotions.Add(user.Id, 0);
         }
         
-        _promotions[user.Id] = level <= 0 ? (int)GuildPromotion.Level.Member : level;
+        _promotions[user.Id] = level <= 0 ? (int)GuildPromotion.Level.Lowest : level;
     }
 
     private void OnMemberLeft(object sender, GuildService.MemberLeavedArgs res)
@@ -424,7 +422,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
                 // because there is no earlier rank to compare.
                 if (_promotions.TryGetValue(member.Id, out int value))
                 {
-                    var level = member.Id != guild.AdminId ? Mathf.Clamp((int)member.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Member) : (int)GuildPromotion.Level.Lord;
+                    var level = member.Id != guild.AdminId ? Mathf.Clamp((int)member.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Lowest) : (int)GuildPromotion.Level.Admin;
                     var diff = level - value;
 
                     if (diff != 0)

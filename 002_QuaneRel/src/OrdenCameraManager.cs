@@ -4,13 +4,9 @@ using Ninject;
 using UnityEngine;
 
 
-using QuaneRel.Client.Sine;
 using QuaneRel.Db;
 using QuaneRel.Db.Model;
-using QuaneRel.Db.Model.Entities.Attributes;
-using QuaneRel.Db.Model.Entities.Characters.Items;
 using EZData;
-using QuaneRel.Db.Model.Entities.Characters;
 
 /// <summary>
 /// Holds the hero preview cameras; Instance points at the last awakened manager and is cleared on

@@ -1,6 +1,4 @@
-using QuaneRel.Contexts.UserProfile.CharacterSearch;
 using QuaneRel.InputSystem;
-using QuaneRel.Input;
 using QuaneRel.Utils;
 using Ninject.Modules;
 using UnityClient;
@@ -8,10 +6,7 @@ using UnityClient.GameMatch;
 using UnityClient.GameMatch.Finisher;
 using UnityClient.GameMatch.Launcher;
 using UnityClient.GameMatch.Loot;
-using UnityClient.GameMatch.Tower;
 using UnityClient.GameMatch.TrackingSystem;
-using UnityClient.Map;
-using UnityClient.ObjectPooling;
 
 /// <summary>
 /// Ninject module for a capture-the-flag match: network, loot, launch and finish of the match,

@@ -1,12 +1,10 @@
 using EZData;
-using QuaneRel.Db.Model.Entities.Guild;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Operations;
 using QuaneRel.Operations.Master;
 using SimpleLogger;
 using UnityClient;
-using UnityClient.Api;
-using UnityClient.Utils;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;
 using Context = EZData.Context;
@@ -101,7 +99,7 @@ public class OrdenInfoContext : Context
     public string Number
     {
         get => NumberProperty.GetValue();
-        set => NumberProperty.SetValue(value, rebroadcast: false);
+        set => NumberProperty.SetValue(value, force: false);
     }
 
     private readonly Property<string> _privateNameProperty = new Property<string>();
@@ -111,7 +109,7 @@ public class OrdenInfoContext : Context
     public string Name
     {
         get => NameProperty.GetValue();
-        set => NameProperty.SetValue(value, rebroadcast: false);
+        set => NameProperty.SetValue(value, force: false);
     }
 
     private readonly Property<string> _privateIconProperty = new Property<string>();
@@ -121,7 +119,7 @@ public class OrdenInfoContext : Context
     public string Icon
     {
         get => IconProperty.GetValue();
-        set => IconProperty.SetValue(value, rebroadcast: false);
+        set => IconProperty.SetValue(value, force: false);
     }
 
     private readonly Property<Texture2D> _privateOrdenIconProperty = new Property<Texture2D>();
@@ -131,7 +129,7 @@ public class OrdenInfoContext : Context
     public Texture2D OrdenIcon
     {
         get => OrdenIconProperty.GetValue();
-        set => OrdenIconProperty.SetValue(value, rebroadcast: false);
+        set => OrdenIconProperty.SetValue(value, force: false);
     }
 
     private readonly Property<int> _privateXpProperty = new Property<int>();
@@ -141,7 +139,7 @@ public class OrdenInfoContext : Context
     public int Xp
     {
         get => XpProperty.GetValue();
-        set => XpProperty.SetValue(value, rebroadcast: false);
+        set => XpProperty.SetValue(value, force: false);
     }
 
     private readonly Property<string> _privateJoinStatusProperty = new Property<string>();
@@ -151,7 +149,7 @@ public class OrdenInfoContext : Context
     public string JoinStatus
     {
         get => JoinStatusProperty.GetValue();
-        set => JoinStatusProperty.SetValue(value, rebroadcast: false);
+        set => JoinStatusProperty.SetValue(value, force: false);
     }
 
     #endregion

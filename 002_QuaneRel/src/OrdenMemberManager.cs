@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UniRx;
 using QuaneRel.Operations.Master;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using Ninject;
 
 public class OrdenMemberManager : IDisposable
@@ -672,16 +672,16 @@ public class OrdenMemberManager : IDisposable
             {
                 // Only Admin and Second may drop pending join requests when the guild is full.
                 bool canRemoveRequests = _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Admin
-                                      || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Second;
+                                      || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Legend;
 
 
                 // Roles allowed to drop pending invites; includes every role in canRemoveRequests,
                 // so Admin and Second can drop both invites and join requests, while Accountant,
                 // Organizer and JrOrganizer can drop invites only.
                 bool canRemoveAll = canRemoveRequests
-                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Accountant
-                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Organizer
-                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.JrOrganizer;
+                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Veteran
+                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Promoter
+                                    || _networkManager.Client.User.DbEntity.GuildPromotionLevel == QuaneRel.Db.Model.Entities.GuildPromotion.Level.Inviter;
 
                 if (showMessage)
                 {

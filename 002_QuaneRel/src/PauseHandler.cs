@@ -130,7 +130,7 @@ public class PauseHandler : IDisposable
 	}
 
 	/// <summary>
-	/// The state handler is added before leaving the game, so the PeerCreated change that follows
+	/// The state handler is added before leaving the game, so the ConnectingToMasterserver change that follows
 	/// is not missed.
 	/// </summary>
 	public void Quit()
@@ -143,11 +143,11 @@ public class PauseHandler : IDisposable
 	}
 
 	/// <summary>
-	/// Runs once: on PeerCreated it removes itself and loads the main scene.
+	/// Runs once: on ConnectingToMasterserver it removes itself and loads the main scene.
 	/// </summary>
 	private void Client_OnStateChangedHandler(object sender, ValueChangedEventArgs<ClientState> e)
 	{
-		if (e.Value == ClientState.PeerCreated)
+		if (e.Value == ClientState.ConnectingToMasterserver)
 		{
 			_networkManager.Client.OnStateChangedHandler -= Client_OnStateChangedHandler;
 			_finishMatchHandler.LoadMainScene();

@@ -1,6 +1,5 @@
 using System;
 using EZData;
-using Localization;
 using Ninject;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
-using QuaneRel.Client.Sine;
 using QuaneRel.Db;
 using UnityEngine;
 using System.Collections.Generic;
-using UnityClient.Api;
-using UnityEngine.Particles;
 using UnityClient.Heroes.Models;
 
     

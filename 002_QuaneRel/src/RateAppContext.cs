@@ -15,7 +15,7 @@ using QuaneRel.Client;
 /// Rate-app prompt that shows at configured levels, after the first purchase of the session, or
 /// after an app version change, with state kept in PlayerPrefs.
 /// </summary>
-public class RateAppContext : Context, IInitializable, IDisposable, IQueablePopup, IVisible
+public class RateAppContext : EZData.Context, IInitializable, IDisposable, IQueablePopup, IVisible
 {
 	private readonly INetworkManager _networkManager;
 	private readonly IInAppPurchaser _purchaser;

@@ -6,14 +6,12 @@ using QuaneRel.Client.Purchases.Adapters;
 using QuaneRel.Client.Purchases.Products;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.UI.Menu.Heroes;
-using QuaneRel.UI.Menu.Popups;
 using Ninject;
 using Ninject.Modules;
 using UnityClient;
 using UnityClient.Common;
 using UnityClient.Flush;
 using UnityClient.Purchases;
-using UnityClient.Networking;
 using UnityEngine;
 using UnityClient.Heroes;
 

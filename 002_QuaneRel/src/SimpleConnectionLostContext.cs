@@ -78,7 +78,7 @@ public class SimpleConnectionLostContext : Context, IDisposable, IQueablePopup, 
         }
 
         // Reconnecting forces the close flag, so the queued popup is really removed.
-        if (e.Value == QuaneRel.Client.ClientState.Connected)
+        if (e.Value == QuaneRel.Client.ClientState.Authenticated)
         {
             _canClose = true;
             ClosePopup();

@@ -1,4 +1,4 @@
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using UnityEngine;
 
 /// <summary>

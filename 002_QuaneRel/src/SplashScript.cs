@@ -1,17 +1,12 @@
 using System;
 using ExitGames.Client.Photon;
-using GameAnalyticsSDK;
 using QuaneRel.Client;
 using QuaneRel.Client.Serialization;
 using Ninject;
-using NinjectDependencies;
-using TinyJSON;
 using UnityClient;
-using UnityClient.Module.Profile.Model;
 using UnityClient.Unsorted;
 using UnityEngine;
 using DG.Tweening;
-using QuaneRel.Client.Serialization.PropertyKeys;
 using QuaneRel.Db.Model.Entities;
 
 /// <summary>
@@ -155,16 +150,16 @@ public class SplashScript : MonoBehaviour, IDestoyable
                 LoadingProgress(0.6f);
                 break;
 
-            case ClientState.JoinedLobby:
+            case ClientState.Authenticated:
                 Info("Others should launch!");
                 LoadingProgress(0.6f, 0.9f, 10);
                 break;
 
-            case ClientState.Leaving:
+            case ClientState.DisconnectingFromGameserver:
                 Info("Leaving match...");
                 break;
 
-            case ClientState.Quitting:
+            case ClientState.Disconnecting:
                 Info("Quitting...");
                 break;
 

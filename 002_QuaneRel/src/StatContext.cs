@@ -2,7 +2,7 @@ using System;
 using EZData;
 using QuaneRel.Context.Menu.Orden;
 using QuaneRel.Contexts.UserProfile.Search;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Profiles.Career;
 using QuaneRel.Profiles.Orden;
 using QuaneRel.Profiles.Users;

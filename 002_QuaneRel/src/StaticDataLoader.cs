@@ -1,6 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using Common.Serialization;
+using static Common.Serialization;
 
 public static class StaticDataLoader
 {

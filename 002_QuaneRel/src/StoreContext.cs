@@ -77,11 +77,11 @@ public class StoreContext : Context, IInitializable, IFlushable, System.IDisposa
 
             if (CurrentTab == "gold")
             {
-                QuabefenManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gold);
+                FuseboxxManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gold);
             }
             else if (CurrentTab == "gems")
             {
-                QuabefenManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gems);
+                FuseboxxManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gems);
             }
 		}
 
@@ -317,8 +317,8 @@ public class StoreContext : Context, IInitializable, IFlushable, System.IDisposa
 	public void ShowCrys()
     {
         AudioManager.Instance.PlayUISound(MenuSound.UI.Click, SoundPriority.Low, false, false);
-        QuabefenManager.Instance.EventHadnler.RegisterUIEvent("tab_gems");
-        QuabefenManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gems);
+        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("tab_gems");
+        FuseboxxManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gems);
 		GemsContext.Visible = true;
 		GoldContext.Visible = false;
         VIPContext.Visible = false;
@@ -330,8 +330,8 @@ public class StoreContext : Context, IInitializable, IFlushable, System.IDisposa
 	public void ShowGold()
 	{
         AudioManager.Instance.PlayUISound(MenuSound.UI.Click, SoundPriority.Low, false, false);
-        QuabefenManager.Instance.EventHadnler.RegisterUIEvent("tab_gold");
-        QuabefenManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gold);
+        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("tab_gold");
+        FuseboxxManager.Instance.EventHadnler.SetCurrentParameter(UIParameter.Currency_tab_gold);
         ShowGoldPanel();
 	}
 
@@ -538,7 +538,7 @@ public class StoreContext : Context, IInitializable, IFlushable, System.IDisposa
 
     public void VipBenefits()
     {
-        QuabefenManager.Instance.EventHadnler.RegisterUIEvent("vip_benefits");
+        FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("vip_benefits");
     }
 	
 	/// <summary>

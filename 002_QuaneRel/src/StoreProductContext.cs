@@ -1,12 +1,8 @@
 using EZData;
 using QuaneRel.Client.Purchases.Products;
-using QuaneRel.UI.Animations;
-using QuaneRel.UI.Console;
-using QuaneRel.UI.Setting;
 using UnityClient.Heroes;
 using UnityClient.Store;
 using UnityEngine;
-using UnityExperimental.Serialization.Converters;
 
 /// <summary>
 /// Bound data for one store pack card. It tracks its own on-screen position and marks itself

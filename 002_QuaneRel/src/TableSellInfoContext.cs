@@ -151,13 +151,13 @@ public class TableSellInfoContext : CycleItemContext
 
                         switch (guildResult.Result.Status)
                         {
-                            case Guild.JoinStatus.Open:
+                            case Guild.JoinStatus.Anyone:
                                 JoinCondition = "Anyone can join";
                                 break;
-                            case Guild.JoinStatus.Invitation:
+                            case Guild.JoinStatus.WithInvite:
                                 JoinCondition = "Invite needed";
                                 break;
-                            case Guild.JoinStatus.Request:
+                            case Guild.JoinStatus.WithApproval:
                                 JoinCondition = "Request to join";
                                 break;
                             default:

@@ -9,7 +9,6 @@ using QuaneRel.Shared;
 using Ninject;
 using UniRx;
 using UnityClient;
-using UnityClient.Events;
 using UnityClient.GameMatch;
 using UnityClient.Heroes.Models;
 using UnityEngine;
@@ -92,7 +91,7 @@ public class TeamDeathMatchCallbackContext : Context, IDisposable
     
     private void OnGameStarted()
     {
-	    if (_networkManager.Client.GameService.CurrentGame.GameType != GameMode.TDM)
+	    if (_networkManager.Client.GameService.CurrentGame.GameType != GameMode.Team)
 		{// if game mode is not TDM, skip this
 		    return;
 	    }

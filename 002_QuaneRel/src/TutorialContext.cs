@@ -1,9 +1,6 @@
-using Extensions;
 using EZData;
 using UnityEngine;
-using RSG;
 using QuaneRel.Chests;
-using QuaneRel.Battlemode.UI;
 using UnityClient.Messaging;
 using UnityClient.UI;
 

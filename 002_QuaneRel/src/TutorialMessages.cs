@@ -1,6 +1,4 @@
 using UnityClient.Messaging;
-using UnityClient.UI.Chest;
-using UnityClient.Talents.Display;
 using QuaneRel.Db.Model.Entities.Static;
 using UnityClient.UI;
 

@@ -1,8 +1,5 @@
 using System;
-using DataModel;
-using DataModel.Profile.Tutorial;
 using QuaneRel.Utils;
-using Protobuf;
 using UnityEngine;
 using SimpleLogger;
 using UnityClient;

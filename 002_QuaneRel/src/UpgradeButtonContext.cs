@@ -1,6 +1,5 @@
 using EZData;
 using QuaneRel.Client;
-using QuaneRel.Client.Enums;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;

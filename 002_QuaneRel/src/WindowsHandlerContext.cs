@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using EZData;
-using QuaneRel.Client.UI.Menu;
 using QuaneRel.Common;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer;
 using QuaneRel.Contexts.TopScreen;
-using QuaneRel.Core;
 using QuaneRel.FuseboxxAds;
 using QuaneRel.UI.Menu.Heroes;
 using QuaneRel.UI.Menu.Leagues;

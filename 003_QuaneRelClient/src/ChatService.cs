@@ -32,18 +32,18 @@ namespace QuaneRel.Client
         {
             switch (type)
             {
-                case ChatMessageType.Team:
+                case ChatMessageType.Global:
                 case ChatMessageType.Lobby:
-                case ChatMessageType.Clan:
+                case ChatMessageType.GuildOrFriends:
                     // Clan messages go through the lobby service; team and lobby use the custom
                     // chat operation.
-                    if (type == ChatMessageType.Clan)
+                    if (type == ChatMessageType.GuildOrFriends)
                     {
                         _client.MasterService.LobbyService.SendChatMessage(message);
                     }
                     else
                     {
-                        _client.OpCustom(SharedOperationCodes.CustomChatMessage, new ChatMessageRequest(message, type), true, true);
+                        _client.OpCustom(SharedOperationCodes.ChatMessage, new ChatMessageRequest(message, type), true, true);
                     }
                     break;
                 default:
@@ -55,7 +55,7 @@ namespace QuaneRel.Client
         public void SendChatMessage(string message, int receiverUserId)
         {
             // Personal messages carry the receiver id on the request.
-            _client.OpCustom(SharedOperationCodes.CustomChatMessage, new ChatMessageRequest(message, ChatMessageType.Personal) { ReceiverId = receiverUserId }, true, true);
+            _client.OpCustom(SharedOperationCodes.ChatMessage, new ChatMessageRequest(message, ChatMessageType.Private) { ReceiverId = receiverUserId }, true, true);
         }
 
 

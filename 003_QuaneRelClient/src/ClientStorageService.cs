@@ -41,7 +41,7 @@ namespace QuaneRel.Client
             if (keys == null)
                 throw new ArgumentNullException("keys");
             return
-                _client.RequestAsync(OperationCode.RemoveClientStorage, new ClientStorageRequest(keys))
+                _client.RequestAsync(OperationCode.DeleteClientStorage, new ClientStorageRequest(keys))
                     .ChainAsOkOrError();
         }
 

@@ -148,7 +148,7 @@ namespace QuaneRel.Client
         /// Groups a character's counters by game mode. Null or empty input gives an empty
         /// dictionary, not null.
         /// </summary>
-        public static Dictionary<GameMode, CumulativeStats> FormatCumulativeStats(this ISet<CharacterStatisticsCumulative> stats, IDictionary<int, string> statisticsCounterTypes)
+        public static Dictionary<GameMode, CumulativeStats> FormatCumulativeStats(this Iesi.Collections.Generic.ISet<CharacterStatisticsCumulative> stats, IDictionary<int, string> statisticsCounterTypes)
         {
             var formattedStats = new Dictionary<GameMode, CumulativeStats>();
             if (stats == null || stats.Count == 0)
@@ -158,7 +158,7 @@ namespace QuaneRel.Client
             // Every entry is assumed to belong to one character; the id comes from an arbitrary
             // first element and CharacterId must not be null.
             var characterID = stats.First().CharacterId.Value;
-            GameMode gameMode = GameMode.SoloTournament;
+            GameMode gameMode = GameMode.Deathmatch;
             // One CumulativeStats per distinct mode, so the ContainsKey branch always takes the
             // add path here.
             foreach (var gm in stats.Select(s => s.GameMode).Distinct())

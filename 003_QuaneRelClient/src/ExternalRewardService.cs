@@ -29,7 +29,7 @@ namespace QuaneRel.Client
             {
                 // Only the master server handles video rewards; a missing user yields false rather
                 // than throwing.
-                return _client.Server == QuaneRelClient.ServerType.Master &&
+                return _client.Server == QuaneRelClient.ServerConnection.MasterServer &&
                        (_client.User?.DbEntity.CheckCanCountRewardedVideo(_client.ServerUtcNow) ?? false);
             }
         }
@@ -41,10 +41,10 @@ namespace QuaneRel.Client
             if (!CanCountRewardedVideo)
                 throw new InvalidOperationException("Not available now");
 
-            return _client.RequestAsync(OperationCode.VideoRewardRefillPotions, null, false)
+            return _client.RequestAsync(OperationCode.VideoRewardRefill, null, false)
                 .Chain(r =>
                 {
-                    var res = r.ReturnCode == ReturnCode.Ok;
+                    var res = r.ReturnCode == ErrorCode.Ok;
                     if (res)
                     {
                         // Marks the video as used so CanCountRewardedVideo can be rechecked
@@ -72,7 +72,7 @@ namespace QuaneRel.Client
                 .RequestAsync(OperationCode.VideoRewardAbilityBoost, new VideoRewardAbilityBoostRequest(ability.AbilityId.Value), false)
                 .Chain(r =>
                 {
-                    var res = r.ReturnCode == ReturnCode.Ok;
+                    var res = r.ReturnCode == ErrorCode.Ok;
                     if (res)
                     {
                         _client.User.DbEntity.SetRewardedVideoViewed(_client.ServerUtcNow);

@@ -12,7 +12,6 @@ using QuaneRel.Events.Game;
 using QuaneRel.InGame;
 using QuaneRel.Operations;
 using QuaneRel.Operations.Game;
-using Photon.MmoDemo.Common;
 using OperationCode = QuaneRel.Operations.Game.OperationCode;
 using EventCode = ExitGames.Client.Photon.LoadBalancing.EventCode;
 using ParameterCode = ExitGames.Client.Photon.LoadBalancing.ParameterCode;
@@ -66,7 +65,7 @@ namespace QuaneRel.Client
             _client.State = ClientState.DisconnectingFromGameserver;
             // The lobby is left on the next connect only when the leave request was actually
             // queued and the caller asked for it.
-            if (_client.OpCustom(OperationCode.LeaveRequest, true) && leaveLobby)
+            if (_client.OpCustom(OperationCode.CustomLeaveGame, true) && leaveLobby)
             {
                 _client.LeaveLobbyOnNextConnect = true;
             }
@@ -79,7 +78,7 @@ namespace QuaneRel.Client
             if (CurrentGame == null || !CurrentGame.IsStarted || CurrentGame.GameType != GameMode.Tutorial)
                 throw new InvalidOperationException();
 
-            _client.OpCustom(OperationCode.AllowBotAttack, true);
+            _client.OpCustom(OperationCode.TutorialAllowBotAttack, true);
         }
 
         public void AllowTutorialBotMovement()
@@ -89,7 +88,7 @@ namespace QuaneRel.Client
             if (CurrentGame == null || !CurrentGame.IsStarted || CurrentGame.GameType != GameMode.Tutorial)
                 throw new InvalidOperationException();
 
-            _client.OpCustom(OperationCode.AllowBotMovement, true);
+            _client.OpCustom(OperationCode.TutorialAllowBotMovement, true);
         }
 
         public void ConfirmGameStart(byte loadingPercent)
@@ -100,7 +99,7 @@ namespace QuaneRel.Client
             // NullReferenceException.
             if (!CurrentGame.IsMatchingDone)
                 throw new InvalidOperationException("Matching was not done yet!");
-            _client.OpCustom(OperationCode.StartReadyRequest, new StartReadyRequest() { LoadingPercent = loadingPercent }, true);
+            _client.OpCustom(OperationCode.StartReady, new StartReadyRequest() { LoadingPercent = loadingPercent }, true);
         }
 
         internal void Initialize()
@@ -263,7 +262,7 @@ namespace QuaneRel.Client
         {
             switch (photonEvent.Code)
             {
-                case (byte)InGame.EventCode.StartMatch:
+                case (byte)Events.Game.EventCode.GameStarted:
                 {
                     CurrentGame.OnStarted();
                     var handler = OnGameStarted;
@@ -271,7 +270,7 @@ namespace QuaneRel.Client
                         handler();
                     break;
                 }
-                case (byte)InGame.EventCode.RoundEnded:
+                case (byte)Events.Game.EventCode.RoundResultsEvent:
                 {
                     var handler = OnRoundResultsReceived;
                     var results = DataContract.Event<RoundResultsEvent>(photonEvent).Results;

@@ -156,6 +156,7 @@ namespace QuaneRel.Client
 			_client.RegisterEventHandler(TournamentService, QuaneRelClient.RegisterHandlerType.Master);
 			_client.RegisterEventHandler(GuildService, QuaneRelClient.RegisterHandlerType.Master);
 			_client.RegisterEventHandler(ChallengeService, QuaneRelClient.RegisterHandlerType.Master);
+			_client.RegisterEventHandler(SmartChallengeService, QuaneRelClient.RegisterHandlerType.Master);
 			_client.RegisterEventHandler(LobbyService, QuaneRelClient.RegisterHandlerType.Master);
 			_client.RegisterEventHandler(MatchmakingService, QuaneRelClient.RegisterHandlerType.Master);
 			_client.RegisterEventHandler(VotingService, QuaneRelClient.RegisterHandlerType.Master);
@@ -298,7 +299,7 @@ namespace QuaneRel.Client
 		/// received. LastReceivedDiscount keeps it for when the client returns.
 		/// </summary>
 		public DiscountEvent CurrentDiscount => _client.State == ClientState.Authenticated
-			&& _client.Server == ServerType.Master
+			&& _client.Server == QuaneRelClient.ServerConnection.MasterServer
 				? LastReceivedDiscount
 				: null;
 		internal DiscountEvent LastReceivedDiscount;
@@ -338,7 +339,7 @@ namespace QuaneRel.Client
 		public IOperationResult<bool> DeleteAuthToken(int id)
 		{
 			// The token is removed locally only after the server confirms the removal.
-			return _client.RequestAsync(OperationCode.DeleteToken, new DeleteAuthTokenRequest(id), false)
+			return _client.RequestAsync(OperationCode.DeleteAuthToken, new DeleteAuthTokenRequest(id), false)
 				.Chain(rr =>
 				{
 					if (rr.ReturnCode == ErrorCode.Ok)
@@ -359,11 +360,11 @@ namespace QuaneRel.Client
 
 			// OpCustom returns false when the request could not be sent. The result is then set to
 			// null at once and no handler is queued.
-			if (_client.OpCustom(OperationCode.CollectDailyBonus, true))
+			if (_client.OpCustom(OperationCode.GetDailyBonus, true))
 			{
 				// The handler is queued under the operation code and fills the result when the
 				// matching response arrives, so the caller must wait for HasResult.
-				_client.ResponsesHandlingQueue[OperationCode.CollectDailyBonus] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.GetDailyBonus] += rr =>
 				{
 					if (rr.ReturnCode == ErrorCode.Ok)
 					{
@@ -403,9 +404,9 @@ namespace QuaneRel.Client
 
 			OperationResult<bool> r = new OperationResult<bool>();
 
-			if (_client.OpCustom(OperationCode.CollectPotBonus, true))
+			if (_client.OpCustom(OperationCode.ClaimPotBonus, true))
 			{
-				_client.ResponsesHandlingQueue[OperationCode.CollectPotBonus] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.ClaimPotBonus] += rr =>
 				{
 					if (rr.ReturnCode == ErrorCode.Ok)
 					{
@@ -471,7 +472,7 @@ namespace QuaneRel.Client
 			// The local discount is cleared even when the server is not told. In the Joining state
 			// no CancelDiscount request is sent.
 			LastReceivedDiscount = null;
-			if (_client.Server == ServerType.Master && _client.State == ClientState.Authenticated)
+			if (_client.Server == QuaneRelClient.ServerConnection.MasterServer && _client.State == ClientState.Authenticated)
 				_client.OpCustom(OperationCode.CancelDiscount, true);
 		}
 
@@ -488,12 +489,12 @@ namespace QuaneRel.Client
 
 			OperationResult<bool> r = new OperationResult<bool>();
 
-			if (_client.OpCustom(OperationCode.JoinRandomRoom, new JoinRandomGameRequest(modes, mapName, nearestGameServers, debugFast), true))
+			if (_client.OpCustom(OperationCode.JoinRandomGame, new JoinRandomGameRequest(modes, mapName, nearestGameServers, debugFast), true))
 			{
 				// The state switches to Joining as soon as the request goes out, before any
 				// response, so other operations see matchmaking as already started.
 				SetInMatching();
-				_client.ResponsesHandlingQueue[OperationCode.JoinRandomRoom] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.JoinRandomGame] += rr =>
 				{
 					if (rr.ReturnCode != ErrorCode.Ok)
 					{
@@ -530,7 +531,7 @@ namespace QuaneRel.Client
 			IsInMatching = false;
 			// The state is left alone if the client has already moved on, for example to a game
 			// server, so a late failure cannot undo a join.
-			if (_client.State == ClientState.Joining && _client.Server == ServerType.Master)
+			if (_client.State == ClientState.Joining && _client.Server == QuaneRelClient.ServerConnection.MasterServer)
 				_client.State = ClientState.Authenticated;
 		}
 
@@ -561,11 +562,10 @@ namespace QuaneRel.Client
 
 			OperationResult<bool> r = new OperationResult<bool>();
 
-			if (_client.OpCustom(OperationCode.CancelJoinRandomRoom, true))
+			if (_client.OpCustom(OperationCode.CancelMatching, true))
 			{
-				// The cancel result is read from a response under the JoinRandomRoom code, not
-				// from one under CancelJoinRandomRoom.
-				_client.ResponsesHandlingQueue[OperationCode.JoinRandomRoom] += rr =>
+				// The cancel result is read from the response to the cancel request.
+				_client.ResponsesHandlingQueue[OperationCode.CancelMatching] += rr =>
 				{
 					if (rr.ReturnCode == ErrorCode.Ok)
 					{
@@ -699,7 +699,7 @@ namespace QuaneRel.Client
 				throw new InvalidOperationException($"Cannot find such an IAP object's name {itemId}");
 			}
 
-			var itemAdapter = new IAPProductAdapter(new IAPProduct(iap.Id, iap.Id, receiptData), iap.IapType)
+			var itemAdapter = new IAPProductAdapter(new IAPProduct(iap.Id, iap.Id, receiptData), iap.IapType, 0, 0, 0, iap.OfferAdditionalPotionSlots)
 			{
 				IapRequestMode = IapRequestModeEnum.Verify
 			};
@@ -729,7 +729,7 @@ namespace QuaneRel.Client
 
 			// A consume carries an empty receipt. The transaction id identifies the purchase
 			// instead.
-			var itemAdapter = new IAPProductAdapter(new IAPProduct(iap.Id, iap.Id, String.Empty), iap.IapType)
+			var itemAdapter = new IAPProductAdapter(new IAPProduct(iap.Id, iap.Id, String.Empty), iap.IapType, 0, 0, 0, iap.OfferAdditionalPotionSlots)
 			{
 				IapRequestMode = IapRequestModeEnum.Consume,
 				TransactionId = transactionId
@@ -745,7 +745,7 @@ namespace QuaneRel.Client
 
 		public IOperationResult<bool> FuseRefillPotions(int n)
 		{
-			return Client.RequestAsync(OperationCode.FusePotionRefill, new FuseRefillPotionsRequest(n), false).Chain(r =>
+			return Client.RequestAsync(OperationCode.FuseRefillPotions, new FuseRefillPotionsRequest(n), false).Chain(r =>
 			{
 				if (r.ReturnCode == ErrorCode.Ok)
 				{
@@ -789,9 +789,9 @@ namespace QuaneRel.Client
 				}
 			});
 
-			if (_client.OpCustom(OperationCode.ChangeNickname, new ChangeNicknameRequest { Nickname = nickName, Country = country }, true))
+			if (_client.OpCustom(OperationCode.ReserveChangeNickname, new ChangeNicknameRequest { Nickname = nickName, Country = country }, true))
 			{
-				_client.ResponsesHandlingQueue[OperationCode.ChangeNickname] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.ReserveChangeNickname] += rr =>
 				{
 					r.Result = rr.ReturnCode;
 				};
@@ -837,9 +837,9 @@ namespace QuaneRel.Client
 				throw reasons.ToInvalidOperationException();
 			}
 
-			if (_client.OpCustom(OperationCode.AbilitySelectOrDouble, request, true))
+			if (_client.OpCustom(OperationCode.SelectAbilities, request, true))
 			{
-				_client.ResponsesHandlingQueue[OperationCode.AbilitySelectOrDouble] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.SelectAbilities] += rr =>
 				{
 					operationResult.Result = rr.ReturnCode == ErrorCode.Ok;
 				};
@@ -857,7 +857,7 @@ namespace QuaneRel.Client
 			if (abilityA == null) { throw new ArgumentNullException(nameof(abilityA)); }
 			if (abilityB == null) { throw new ArgumentNullException(nameof(abilityB)); }
 
-			return _client.RequestAsync(OperationCode.AbilitiesSlotSwap, new SlotSwapAbilitiesRequest(
+			return _client.RequestAsync(OperationCode.SlotSwapAbilities, new SlotSwapAbilitiesRequest(
 				abilityA.AbilityId.Value, abilityB.AbilityId.Value), false).Chain(r =>
 			{
 				if (r.ReturnCode != ErrorCode.Ok) { return false; }
@@ -923,9 +923,9 @@ namespace QuaneRel.Client
 				}
 			});
 
-			if (_client.OpCustom(OperationCode.FacebookInvite, new ProcessFacebookInviteRequest { InvitedUserId = otherId }, true))
+			if (_client.OpCustom(OperationCode.ProcessFacebookInvite, new ProcessFacebookInviteRequest { InvitedUserId = otherId }, true))
 			{
-				_client.ResponsesHandlingQueue[OperationCode.FacebookInvite] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.ProcessFacebookInvite] += rr =>
 				{
 					operationResult.Result = rr.ReturnCode == ErrorCode.Ok;
 				};
@@ -958,9 +958,9 @@ namespace QuaneRel.Client
 				}
 			});
 
-			if (_client.OpCustom(OperationCode.FacebookLikePageReceiveReward, new GetFbLikeRewardRequest { UserFbToken = userFbToken }, true))
+			if (_client.OpCustom(OperationCode.GetFbLikeReward, new GetFbLikeRewardRequest { UserFbToken = userFbToken }, true))
 			{
-				_client.ResponsesHandlingQueue[OperationCode.FacebookLikePageReceiveReward] += rr =>
+				_client.ResponsesHandlingQueue[OperationCode.GetFbLikeReward] += rr =>
 				{
 					operationResult.Result = rr.ReturnCode == ErrorCode.Ok;
 				};
@@ -988,7 +988,7 @@ namespace QuaneRel.Client
 		/// </summary>
 		void ThrowIfNotConnectedToMaster()
 		{
-			if (_client.Server != ServerType.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 			{
 				throw new InvalidOperationException("Not connected to master server, currently on game server");
 			}
@@ -1005,7 +1005,7 @@ namespace QuaneRel.Client
 
 		public IOperationResult<Dictionary<long, UserZ.PublishedInfo[]>> GetUsersByFacebook(long[] fbIds)
 		{
-			var read = _client.RequestAsync(OperationCode.GetUsers,
+			var read = _client.RequestAsync(OperationCode.GetUsersByFb,
 				new GetUsersByFbRequest { FacebooksIds = fbIds }, false);
 
 			return read.Chain(rr =>
@@ -1025,12 +1025,12 @@ namespace QuaneRel.Client
 
 		public IOperationResult<UserZ.PublishedInfo[]> GetUsersByXP(int count, bool myCountry)
 		{
-			return GetUsers(OperationCode.GetUsersXP, count, myCountry);
+			return GetUsers(OperationCode.GetUsersByXP, count, myCountry);
 		}
 
 		public IOperationResult<UserZ.PublishedInfo[]> GetUsersByRating(int count, bool myCountry)
 		{
-			return GetUsers(OperationCode.GetUsersRating, count, myCountry);
+			return GetUsers(OperationCode.GetUsersByRating, count, myCountry);
 		}
 
 		public IOperationResult<UserZ.PublishedInfo[]> GetUsers(OperationCode op, int count, bool myCountry)
@@ -1174,14 +1174,14 @@ namespace QuaneRel.Client
 		{
 			ThrowIfNotConnectedToMaster();
 
-			_client.OpCustom(OperationCode.RateUsInform, new RateUsRequest { ResultCasted = result }, true);
+			_client.OpCustom(OperationCode.RateUs, new RateUsRequest { ResultCasted = result }, true);
 		}
 
 		public IOperationResult<bool> ChangePushSettings(bool isEnabled, string token)
 		{
 			ThrowIfNotConnectedToMaster();
 
-			if (!_client.OpCustom(OperationCode.PushEnableOrDisable, new SetPushTokenRequest { Enabled = isEnabled, Token = token }, true))
+			if (!_client.OpCustom(OperationCode.SetPushToken, new SetPushTokenRequest { Enabled = isEnabled, Token = token }, true))
 				return new OperationResult<bool>(false);
 
 			OperationResult<bool> r = new OperationResult<bool>(rr =>
@@ -1192,7 +1192,7 @@ namespace QuaneRel.Client
 				}
 			});
 
-			_client.ResponsesHandlingQueue[OperationCode.PushEnableOrDisable] += rr =>
+			_client.ResponsesHandlingQueue[OperationCode.SetPushToken] += rr =>
 			{
 				r.Result = rr.ReturnCode == ErrorCode.Ok;
 			};
@@ -1203,13 +1203,13 @@ namespace QuaneRel.Client
 		[Obsolete("Use SetPublishingOnlineStatusMode", true)]
 		public IOperationResult<bool> SetAllowPublishingOnlineStatus(bool allow)
 		{
-			return SetPublishingOnlineStatusMode(allow ? PublishingOnlineStatusMode.AlwaysPublish : PublishingOnlineStatusMode.NeverPublish);
+			return SetPublishingOnlineStatusMode(allow ? PublishingOnlineStatusMode.Anyone : PublishingOnlineStatusMode.None);
 		}
 
 		public IOperationResult<bool> SetPublishingOnlineStatusMode(PublishingOnlineStatusMode value)
 		{
 			return _client.RequestAsync(
-				OperationCode.PublishingOnlineStatusModeChange,
+				OperationCode.SetPublishingOnlineStatusMode,
 				new GenericEnumRequest<PublishingOnlineStatusMode>(value),
 				false)
 				.Chain(rr =>
@@ -1227,24 +1227,24 @@ namespace QuaneRel.Client
 
 		public IOperationResult<bool> SendModeratorFlagOnUserProfile(int userId, string note)
 		{
-			return _client.RequestAsync(OperationCode.MsgToModeratorProfileUser, new SendModeratorFlagRequest(userId, note), false).ChainAsOkOrError();
+			return _client.RequestAsync(OperationCode.SendModeratorFlagOnUserProfile, new SendModeratorFlagRequest(userId, note), false).ChainAsOkOrError();
 		}
 
 		public IOperationResult<bool> SendModeratorFlagOnGuildProfile(int guildId, string note)
 		{
-			return _client.RequestAsync(OperationCode.MsgToModeratorProfileGuild, new SendModeratorFlagRequest(guildId, note), false).ChainAsOkOrError();
+			return _client.RequestAsync(OperationCode.SendModeratorFlagOnGuildProfile, new SendModeratorFlagRequest(guildId, note), false).ChainAsOkOrError();
 		}
 
 		public IOperationResult<bool> SendModeratorFlagOnChat(int userId, string chatHistory, ChatMessageType type)
 		{
-			return _client.RequestAsync(OperationCode.MsgToModeratorChatMessage, new SendModeratorFlagRequest(userId, chatHistory) { ChatMessageType = type }, false).ChainAsOkOrError();
+			return _client.RequestAsync(OperationCode.SendModeratorFlagOnUserChat, new SendModeratorFlagRequest(userId, chatHistory) { ChatMessageType = type }, false).ChainAsOkOrError();
 		}
 
 		public IOperationResult<bool> SetUserFlagged(int userId, bool flagged, UserFlagType type)
 		{
 			ThrowIfNotConnectedToMaster();
 
-			if (!_client.OpCustom(OperationCode.UserFlagUpdate, new SetUserFlaggedRequest { Type = type, SetFlagged = flagged, UserId = userId }, true))
+			if (!_client.OpCustom(OperationCode.SetUserAutoFlaggedForChat, new SetUserFlaggedRequest { Type = type, SetFlagged = flagged, UserId = userId }, true))
 				return new OperationResult<bool>(false);
 
 			OperationResult<bool> r = new OperationResult<bool>(rr =>
@@ -1268,7 +1268,7 @@ namespace QuaneRel.Client
 				}
 			});
 
-			_client.ResponsesHandlingQueue[OperationCode.UserFlagUpdate] += rr => { r.Result = rr.ReturnCode == ErrorCode.Ok; };
+			_client.ResponsesHandlingQueue[OperationCode.SetUserAutoFlaggedForChat] += rr => { r.Result = rr.ReturnCode == ErrorCode.Ok; };
 
 			return r;
 		}
@@ -1278,7 +1278,7 @@ namespace QuaneRel.Client
 		{
 			ThrowIfNotConnectedToMaster();
 
-			if (!_client.OpCustom(OperationCode.UserSignatureChange, new SetUserSignatureRequest { Signature = signature }, true))
+			if (!_client.OpCustom(OperationCode.SetUserSignature, new SetUserSignatureRequest { Signature = signature }, true))
 				return new OperationResult<bool>(false);
 
 			OperationResult<bool> r = new OperationResult<bool>(rr =>
@@ -1294,7 +1294,7 @@ namespace QuaneRel.Client
 				}
 			});
 
-			_client.ResponsesHandlingQueue[OperationCode.UserSignatureChange] += rr => { r.Result = rr.ReturnCode == ErrorCode.Ok; };
+			_client.ResponsesHandlingQueue[OperationCode.SetUserSignature] += rr => { r.Result = rr.ReturnCode == ErrorCode.Ok; };
 
 			return r;
 		}
@@ -1418,7 +1418,7 @@ namespace QuaneRel.Client
 
 		public IOperationResult<bool> SetIncomingSupportMessageViewed(int id, bool viewed)
 		{
-			return _client.RequestAsync(OperationCode.MsgToModeratorSetViewed, new SetIncomingSupportMessageViewed(id, viewed), false).Chain(xx =>
+			return _client.RequestAsync(OperationCode.SetIncomingSupportMessageViewed, new SetIncomingSupportMessageViewed(id, viewed), false).Chain(xx =>
 			{
 				if (xx.ReturnCode == ErrorCode.Ok)
 				{
@@ -1470,7 +1470,7 @@ namespace QuaneRel.Client
 
 		IOperationResult<SetAuthenticationFactorResponse> SetGooglePlayServiceInternal(string idToken = null, bool allowUnlinkingExisting = false)
 		{
-			return _client.RequestAsync(OperationCode.SetAndVerifyGooglePlayService, new SetGooglePlayServiceRequest(idToken, allowUnlinkingExisting)).Chain(r =>
+			return _client.RequestAsync(OperationCode.SetGooglePlayService, new SetGooglePlayServiceRequest(idToken, allowUnlinkingExisting)).Chain(r =>
 			{
 				// On an Ok transport code the real outcome is in the typed response. Otherwise the
 				// return code itself is cast to the outcome enum.
@@ -1533,7 +1533,7 @@ namespace QuaneRel.Client
 
 		IOperationResult<bool> SetTutorialStepOrFinish(TutorialType type, int step, bool isTutorialFinished)
 		{
-			return _client.RequestAsync(OperationCode.SetTutorialStep, new TutorialSetStepRequest(type, step, isTutorialFinished), false).Chain(r =>
+			return _client.RequestAsync(OperationCode.TutorialSetStepOrFinish, new TutorialSetStepRequest(type, step, isTutorialFinished), false).Chain(r =>
 			{
 				if (r.ReturnCode == ErrorCode.Ok)
 				{
@@ -1559,7 +1559,7 @@ namespace QuaneRel.Client
 
 		public IOperationResult<bool> GetChestTutorialSupply()
 		{
-			return _client.RequestAsync(OperationCode.TutorialChestGetSupply, null, false).Chain(r =>
+			return _client.RequestAsync(OperationCode.TutorialFirstChestSupply, null, false).Chain(r =>
 			{
 				if (r.ReturnCode == ErrorCode.Ok)
 				{
@@ -1573,7 +1573,7 @@ namespace QuaneRel.Client
 		public IOperationResult<bool> SendBraredexAnaliticsData(string platformVersion, string deviceName, string deviceAdvertisingId, string userAgent,
 			string referrer, string locale)
 		{
-			return _client.RequestAsync(OperationCode.BraredexAnal,
+			return _client.RequestAsync(OperationCode.SendBraredexAnalitics,
 				new SendBraredexAnaliticsRequest(platformVersion, deviceName, deviceAdvertisingId, userAgent, referrer, locale), false)
 				.Chain(r =>
 				{
@@ -1615,7 +1615,7 @@ namespace QuaneRel.Client
 		{
 			switch (photonEvent.Code)
 			{
-				case (byte)EventCode.UpgradeDelivered:
+				case (byte)Events.SharedEventCodes.UpgradeDelivered:
 					{
 						var e = DataContract.Event<UpgradeDeliveredEvent>(photonEvent);
 						// First throws if the item or its class character is not in the local user
@@ -1689,7 +1689,7 @@ namespace QuaneRel.Client
 						_client.RaiseOnUserDataUpdated();
 					}
 					break;
-				case (byte)EventCode.DailyBonusEvent:
+				case (byte)EventCode.DailyBonusNotify:
 					{
 						var e = DataContract.Event<DailyBonusEvent>(photonEvent);
 						if (e.NewCycleJustStarted)
@@ -1707,7 +1707,7 @@ namespace QuaneRel.Client
 						}
 					}
 					break;
-				case (byte)EventCode.DiscountEvent:
+				case (byte)EventCode.Discount:
 					{
 						var e = DataContract.Event<DiscountEvent>(photonEvent);
 						// The discount is stored before handlers run, so CurrentDiscount already
@@ -1716,7 +1716,7 @@ namespace QuaneRel.Client
 						OnDiscountAvailable?.Invoke(dde);
 					}
 					break;
-				case (byte)EventCode.MatchResult:
+				case (byte)EventCode.MatchResults:
 					{
 						var e = DataContract.Event<MatchResultsEvent>(photonEvent);
 						MatchResults results = e.Results;
@@ -1755,10 +1755,10 @@ namespace QuaneRel.Client
 				case (byte)EventCode.RateUs:
 					OnRateUs?.Invoke();
 					break;
-				case (byte)EventCode.BannedFromGame:
+				case (byte)EventCode.DisconnectAsUserUnavailable:
 					Client.DisconnectWithCause(DisconnectCause.UserTemporarilyUnavailable);
 					break;
-				case (byte) EventCode.AbilitiesCardGained:
+				case (byte) EventCode.AbilityCardAdded:
 				{
 					var e = DataContract.Event<AbilityCardAddedEvent>(photonEvent);
 					OnAbilityCardAdded?.Invoke(e.AbilityIds);

@@ -43,7 +43,7 @@ namespace QuaneRel.Client
 		{
 			if (e.Value == ClientState.Authenticated)
 			{
-				if (_client.Server == QuaneRelClient.ServerType.Master)
+				if (_client.Server == QuaneRelClient.ServerConnection.MasterServer)
 				{
 					// A fresh master login drops stale players without raising PlayerRemoved, only
 					// ClearedDuringInitialization.
@@ -59,7 +59,7 @@ namespace QuaneRel.Client
             Console.WriteLine($"MatchmakingService.TryHandleEvent: {ec}");
             switch (ec)
 			{
-				case EventCode.MatchingPlayersInitializationBegin:
+				case EventCode.MatchingRoomSwitched:
 					var ev = photonEvent.Event<MatchingRoomPlayersEvent>();
 					// Iterates a copy so removal during enumeration does not invalidate the loop.
 					foreach (var p in _players.ToArray())
@@ -71,7 +71,7 @@ namespace QuaneRel.Client
 					_players.Clear();
 					AddMergePlayers(ev);
 					break;
-				case EventCode.MatchingPlayersInitializationContinue:
+				case EventCode.MatchingRoomPlayersMerge:
 					{
 						var rpl = photonEvent.Event<MatchingRoomPlayersEvent>();
 						var olds = _players.ToArray();
@@ -94,13 +94,13 @@ namespace QuaneRel.Client
 						break;
 					}
 
-				case EventCode.MatchingPlayersInitializationEnd:
+				case EventCode.MatchingRoomPlayerAdded:
 					AddMergePlayers(photonEvent.Event<MatchingRoomPlayersEvent>());
 					break;
 
 				// Removes by user id alone, ignoring slot; at most one match per incoming entry is
 				// removed.
-				case EventCode.DidLeaveMatchingRoom:
+				case EventCode.MatchingRoomPlayerRemoved:
 
 					foreach (var p in photonEvent.Event<MatchingRoomPlayersEvent>().Players)
 					{

@@ -27,6 +27,7 @@ using static QuaneRel.Client.Serialization.DataContract;
 using Game = QuaneRel.Operations.Game;
 using Master = QuaneRel.Operations.Master;
 using User = QuaneRel.Db.Model.Entities.User;
+using DataMemberAttribute = QuaneRel.Client.Serialization.DataMemberAttribute;
 
 namespace QuaneRel.Client
 {
@@ -155,7 +156,7 @@ namespace QuaneRel.Client
 
         private bool IsConnectedOrConnecting
         {
-            get { return State != ClientState.Disconnected && State != ClientState.PeerCreated; }
+            get { return State != ClientState.Disconnected && State != ClientState.Uninitialized; }
         }
 
         public IOperationResult<RestoreAuthKeyResponse> ConnectWithRegister(string country, string client, string cheaterStartCheatCode = null)
@@ -870,7 +871,7 @@ namespace QuaneRel.Client
                                 DebugReturn(DebugLevel.INFO, "Most likely the game became empty during the switch to GameServer.");
                         }
                         break;
-                    case (byte) Game.OperationCode.LeaveOperation:
+                    case (byte) Game.OperationCode.Leave:
                         GameService.HandleMatchFinished();
                         break; 
                 }
@@ -1001,7 +1002,7 @@ namespace QuaneRel.Client
             // If the send fails, the returned result is already complete with a null response and
             // no callback is queued.
             if ((operation != null ? OpCustom(operationCode, operation, true, encrypt) : OpCustom(operationCode, true, encrypt)) == false)
-                return new OperationResult<OperationResponse>(null);
+                return new OperationResult<OperationResponse>((OperationResponse)null);
 
             var ret = new OperationResult<OperationResponse>();
             // The callback is keyed only by operation code; several requests with the same code
@@ -1158,7 +1159,7 @@ namespace QuaneRel.Client
                 throw new InvalidOperationException("Use ConnectWithAuthentication or ConnectWithRegister first");
 
             // Returns false, without throwing, while already connected or connecting.
-            if (State != ClientState.Disconnected && State != ClientState.PeerCreated)
+            if (State != ClientState.Disconnected && State != ClientState.Uninitialized)
                 return false;
 
             if (ShouldWaitBeforeMasterReconnect)

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
-using QuaneRel.Client.Extensions;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Db.Model.Entities;
@@ -43,16 +42,16 @@ namespace QuaneRel.Client
             var evCode = photonEvent.Code;
             switch (evCode)
             {
-                    case EventCodes.FlagEvent:
+                    case (byte)Events.Game.EventCode.Flag:
                     OnFlagEvent?.Invoke(photonEvent.Event<FlagEvent>());
                     break;
-                    case EventCodes.LootableObjectSpawned:
+                    case (byte)Events.Game.EventCode.LootableObjectSpawned:
                     OnLootableObjectSpawned?.Invoke(photonEvent.Event<LootableObjectSpawnedEvent>());
                     break;
-                    case EventCodes.LootableObjectRemoved:
+                    case (byte)Events.Game.EventCode.LootableObjectRemoved:
                     OnLootableObjectRemoved?.Invoke(photonEvent.Event<LootableObjectRemovedEvent>());
                     break;
-                case EventCodes.CastleDefenseRoundEnded:
+                case (byte)Events.Game.EventCode.CastleDefenseRoundEnd:
                     var ev = photonEvent.Event<CastleDefenseRoundEndEvent>();
                     // The array from the round results replaces the cached one outright, so
                     // GetOppositeNexusesDestroyed reflects only the most recent round end.
@@ -60,7 +59,7 @@ namespace QuaneRel.Client
                     OnCastleDefenseRoundEnded.Raise(this, ev);
                     break;
                 
-                case EventCodes.TeamPTKRoundEvent:
+                case (byte)Events.Game.EventCode.TeamPTKRoundState:
                     LastPtkRoundEvent = photonEvent.Event<TeamPTKEvent>();
                     // Only a round start resets the clock, so during team rounds the match clock
                     // measures time since the current round began, not since the match began.
@@ -76,7 +75,7 @@ namespace QuaneRel.Client
                     OnTeamPTKRoundStateChanged?.Raise(this, LastPtkRoundEvent);
                     break;
                 
-                case EventCodes.PlayerSwapped:
+                case (byte)Events.Game.EventCode.PlayerSwapped:
                     var swappEvent = photonEvent.Event<PlayerSwapped>();
                     HandlePlayerSwapped(swappEvent.WasActorId, swappEvent.NewActorId);
                     break;
@@ -212,7 +211,7 @@ namespace QuaneRel.Client
                 // overwrites the earlier entry.
                 TeamBases = new TeamBase[Enum.GetValues(typeof(DuelTeam)).Length];
                 foreach (TeamBase base_ in (TeamBase[])propertiesToCache[GameRoomPropertyKeys.TeamBases])
-                    TeamBases[(int)base_.team] = new TeamBase(base_);
+                    TeamBases[(int)base_.Team] = new TeamBase(base_.Team, base_.Position, base_.Radius);
                 Debug.Log($"Properties received, team bases: {TeamBases.Count}");
             }
 

@@ -8,18 +8,12 @@ using QuaneRel.Client.Serialization;
 using QuaneRel.Common;
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.AbilitySettings;
-using QuaneRel.Db.Model.CharacterSettings;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Db.Model.Entities.static_;
 using QuaneRel.Db.Model.EffectSettings.CustomEvents;
-using QuaneRel.Operations.Photon;
 using QuaneRel.Shared;
 using QuaneRel.Events.Game;
-using QuaneRel.Events.Game.Shared;
 using QuaneRel.InGame;
 using QuaneRel.Operations.Game;
-using QuaneRel.Operations.WebService;
-using SharedMath;
 
 namespace QuaneRel.Client
 {
@@ -340,7 +334,7 @@ namespace QuaneRel.Client
             base.CacheProperties(properties);
 
             // Info is read first so the XP events below can update its user and character XP.
-            if(ReadPropertyValue(properties, ActorParameter.Info, ref _info))
+            if(ReadPropertyValue(properties, ActorParameter.PublicCharacterInfo, ref _info))
             {
                 var u = Client.ConfigureUserInfo(_info.User, false);
                 _info.User = u;
@@ -362,13 +356,13 @@ namespace QuaneRel.Client
             if(ReadPropertyValue(properties, ActorParameter.HitPoints, ref _hitPoints))
                 OnHitPointsChanged?.Invoke(this, new HitPointChangedArgs(HitPoints, false));
 
-            ReadPropertyValue(properties, ActorParameter.ShieldHitPoints, ref _shieldHitPoints, OnShieldHitPointsChanged);
+            ReadPropertyValue(properties, ActorParameter.Shield, ref _shieldHitPoints, OnShieldHitPointsChanged);
             ReadPropertyValue(properties, ActorParameter.IsInvisible,     ref _isInvisible,      OnIsInvisibleChanged);
             // Max HP is read after current HP, so a server-sent maximum overrides the raise made
             // in OnHpChanged.
-            ReadPropertyValue(properties, ActorParameter.HitPointsMax,    ref _maxHP,            OnHitPointsMaxChanged);
-            ReadPropertyValue(properties, ActorParameter.HitPointsRegen,  ref _hpRegen,          OnHitPointsRegenChanged);
-            ReadPropertyValue(properties, ActorParameter.ChargeTimeMax,   ref _maxChargeTime,    OnMaxChargeTimeChanged);
+            ReadPropertyValue(properties, ActorParameter.MaxHP,    ref _maxHP,            OnHitPointsMaxChanged);
+            ReadPropertyValue(properties, ActorParameter.HPRegen,  ref _hpRegen,          OnHitPointsRegenChanged);
+            ReadPropertyValue(properties, ActorParameter.ChargeAttackMaximumTime,   ref _maxChargeTime,    OnMaxChargeTimeChanged);
             ReadPropertyValue(properties, ActorParameter.LoadingPercent,  ref _loadingPercent,   OnLoadingPercentChanged);
             ReadPropertyValue(properties, ActorParameter.EarnedUserXP,    ref _earnedUserXP,       OnEarnedUserXPChanged);
             ReadPropertyValue(properties, ActorParameter.EarnedCharacterXP, ref _earnedCharacterXP, OnEarnedCharacterXPChanged);
@@ -434,7 +428,7 @@ namespace QuaneRel.Client
                     QuaneRelRoomActor relatedActor = (QuaneRelRoomActor)Room.PlayersDictionary.GetValueOrDefault(receivedEvent.RelatedActorNr);
                     OnRewardReceived?.Invoke(this, new RewardReceivedEventArgs(receivedEvent, relatedActor));
                     break;
-                case Events.Game.EventCode.CustomSagaEvent:
+                case Events.Game.EventCode.Custom:
                     CustomSagaEvent evCustomEvent = DataContract.Event<CustomSagaEvent>(photonEvent);
                     CustomEventBase cEvent = evCustomEvent.Data.Value;
                     OnCustomEvent.Raise(this, cEvent);
@@ -460,7 +454,7 @@ namespace QuaneRel.Client
                     _preparingAttackStartedAt.Start();
                     OnAttackPreparingStarted.Raise(this);
                     break;
-                case Events.Game.EventCode.AttackPreparngCancelled:
+                case Events.Game.EventCode.AttackPreparingCancelled:
                     DataContract.Event<AttackPreparingCancelledEvent>(photonEvent);
                     IsPreparingAttack = false;
                     OnAttackPreparingInterrupted.Raise(this);
@@ -519,7 +513,7 @@ namespace QuaneRel.Client
                     if (!IsDestroyed)
                         OnJumped?.Invoke(this);
                     break;
-                case Events.Game.EventCode.JumpEnd:
+                case Events.Game.EventCode.JumpStopped:
                     if (!IsDestroyed)
                         OnJumpStopped?.Invoke(this);
                     break;
@@ -559,7 +553,7 @@ namespace QuaneRel.Client
                         }
                     }
                     break;
-                case Events.Game.EventCode.DamagePushed:
+                case Events.Game.EventCode.Push:
                     if (!IsDestroyed)
                         OnPushed?.Invoke(DataContract.Event<PushEvent>(photonEvent));
                     break;
@@ -578,7 +572,7 @@ namespace QuaneRel.Client
                         case ActorSpawnStateChangedEvent.SpawnStateType.Despawned:
                             ActorDespawned();
                             break;
-                        case ActorSpawnStateChangedEvent.SpawnStateType.Destroyed:
+                        case ActorSpawnStateChangedEvent.SpawnStateType.Killed:
                             ActorDestroyed();
                             break;
                         case ActorSpawnStateChangedEvent.SpawnStateType.Spawned:

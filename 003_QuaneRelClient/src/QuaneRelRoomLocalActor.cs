@@ -12,6 +12,7 @@ namespace QuaneRel.Client {
     using Operations.Game;
     using QuaneRel.Shared;
     using Serialization;
+    using DataContract = QuaneRel.Client.Serialization.DataContract;
     using SlimMath;
 
     /// <summary>
@@ -65,7 +66,7 @@ namespace QuaneRel.Client {
 
             // Configure runs on the character before the user entity, and the client user is
             // replaced before XP is copied, so later lookups see the new user.
-            if (this.ReadPropertyValue(properties, ActorParameter.EntityFull, ref _characterData)) {
+            if (this.ReadPropertyValue(properties, ActorParameter.PrivateCharacterData, ref _characterData)) {
                 _characterData.Character.Configure(this.Client.StaticData, _characterData.User);
                 _characterData.User.DbEntity.Configure(this.Client.StaticData);
                 this.Client.User = _characterData.User;
@@ -88,31 +89,31 @@ namespace QuaneRel.Client {
             this.Client.OpCustom(OperationCode.Move, new MoveRequest {
                 Position = transform.Position,
                 Velocity = velocity,
-                YAngle = AnglePacker.Pack(transform.Rotation.Unity3dEulerAngles.y)
-            }, true, broadcastToMe: false);
+                YAngle = AnglePacker.Pack(transform.Rotation.Unity3dEulerAngles.Y)
+            }, true);
         }
 
         public void Jump() {
-            this.Client.OpCustom(OperationCode.Jump, new JumpRequest(), true, broadcastToMe: false);
+            this.Client.OpCustom(OperationCode.Jump, new JumpRequest(), true);
         }
 
         /// <summary>
         /// Each victim is sent only by its ID; an empty call sends an empty list.
         /// </summary>
         public void MeleeAttack(params QuaneRelRoomActor[] victims) {
-            this.Client.OpCustom(OperationCode.MeleeAttack, new MeleeAttackRequest(victims.Select(v => v.ID).ToArray()), true, broadcastToMe: false);
+            this.Client.OpCustom(OperationCode.MeleeAttack, new MeleeAttackRequest(victims.Select(v => v.ID).ToArray()), true);
         }
 
         public void TryStartAttackPreparation() {
-            this.Client.OpCustom(OperationCode.PrepareAttack, new PrepareAttackRequest(), true, broadcastToMe: false);
+            this.Client.OpCustom(OperationCode.PrepareAttack, new PrepareAttackRequest(), true);
         }
 
         public void AbilityUse(UserAbility ability, QuaneRelRoomActor target = null) {
             // A target ID of 0 means no target.
-            this.Client.OpCustom(OperationCode.UseAbility, new AbilityUseRequest {
+            this.Client.OpCustom(OperationCode.AbilityUse, new AbilityUseRequest {
                 TargetActorNr = target?.ID ?? 0,
                 AbilityId = ability.AbilityId.Value
-            }, true, broadcastToMe: false);
+            }, true);
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace QuaneRel.Client {
             this.Client.OpCustom(OperationCode.Shoot, new ShootRequest {
                 SenderActorNr = this.Client.GameService.CurrentGame.LocalPlayer.ID,
                 TargetActorNr = targetActorNr
-            }, true, broadcastToMe: false);
+            }, true);
         }
 
         /// <summary>
@@ -132,7 +133,7 @@ namespace QuaneRel.Client {
         public IOperationResult<bool> InstantRevive() => this.Client.RequestAsync(OperationCode.InstantRevive).Chain(r => {
             if (r.ReturnCode == 0) {
                 var opRes = DataContract.Response<InstantReviveResponse>(r.Parameters);
-                this.Client.MasterService.CurrenciesService.ChangeCurrencies(goldDifference: opRes.GoldDifference);
+                this.Client.MasterService.CurrenciesService.ChangeCurrencies(0, goldDiff: opRes.GoldDifference);
             }
             return r.ReturnCode == 0;
         });
@@ -155,7 +156,7 @@ namespace QuaneRel.Client {
             this.IsUsingBlock = isUsing;
             this.Client.OpCustom(OperationCode.ChangeIsBlockUsing, new ChangeIsBlockUsingRequest {
                 IsUsingBlock = isUsing
-            }, true, broadcastToMe: false);
+            }, true);
             InvokeOnIsUsingBlockChanged();
         }
 
@@ -164,20 +165,20 @@ namespace QuaneRel.Client {
         public event Action OnInactivityPenalty;
 
         protected internal override bool TryHandleEvent(EventData photonEvent) {
-            switch ((GameEvent)photonEvent.Code) {
-                case GameEvent.LootPickedUpEvent:
+            switch ((Events.Game.EventCode)photonEvent.Code) {
+                case Events.Game.EventCode.LootPickedUp:
                     var evt = DataContract.Event<LootPickedUpEvent>(photonEvent);
                     // The handler is read once so it cannot change between the currency update and
                     // the call.
                     var evtHandler = OnLootPickedUp;
                     var entity = this.Client.User.DbEntity;
-                    this.Client.MasterService.CurrenciesService.ChangeCurrencies(coinsDifference: evt.CoinsAdded, goldDifference: evt.GoldAdded);
+                    this.Client.MasterService.CurrenciesService.ChangeCurrencies(coinsDiff: evt.CoinsAdded, goldDiff: evt.GoldAdded);
                     // For example, a TournamentXP of 100 and XPAdded of 25 give 125.
                     entity.TournamentXP = entity.TournamentXP + evt.XPAdded;
                     if (evtHandler != null) evtHandler(evt);
                     break;
 
-                case GameEvent.FocusedChanged:
+                case Events.Game.EventCode.FocusedChanged:
                     var evt2 = DataContract.Event<FocusedChangedEvent>(photonEvent);
                     var evtHandler2 = evt2.Focused ? OnStartFocusOnYouAsTarget : OnStopFocusOnYouAsTarget;
                     Player player;
@@ -191,7 +192,7 @@ namespace QuaneRel.Client {
                     }
                     break;
 
-                case GameEvent.InactivityPenalty:
+                case Events.Game.EventCode.InactivityPenalty:
                     OnInactivityPenalty?.Invoke();
                     break;
 

@@ -49,12 +49,21 @@ namespace QuaneRel.Client
 		{
 			if (client == null) throw new ArgumentNullException("client");
 			_client = client;
+			_client.OnStateChangedHandler += _client_OnStateChangedHandler;
 		}
 
 
 		public IOperationResult<bool> CollectChallenge(UserSmartChallenge challenge)
         {
-            return new OperationResult<bool>(false);
+            return _client.RequestAsync(OperationCode.SmartChallengeCollect, new SmartChallengeCollectRequest { UserChallengeId = challenge.Id })
+                .Chain(r =>
+                {
+                    // The reward is credited locally only when the server collected it.
+                    var collected = r != null && r.ReturnCode == 0;
+                    if (collected)
+                        HandleChallengeCollected(challenge);
+                    return collected;
+                });
         }
 
 		private void HandleChallengeCollected(UserSmartChallenge challenge)
@@ -62,10 +71,10 @@ namespace QuaneRel.Client
 			challenge.Status = UserSmartChallengeStatus.Collected;
 			switch (challenge.RewardCategory)
 			{
-				case SmartChallengeRewardCategory.Coin:
+				case SmartChallengeRewardCategory.Coins:
 					Client.MasterService.CurrenciesService.ChangeCurrencies(challenge.Reward, 0);
 					break;
-				case SmartChallengeRewardCategory.BrightDust:
+				case SmartChallengeRewardCategory.Gold:
 					Client.MasterService.CurrenciesService.ChangeCurrencies(0, challenge.Reward);
 					break;
 			}
@@ -133,7 +142,7 @@ namespace QuaneRel.Client
 		{
 			if (e.Value == ClientState.Authenticated)
 			{
-				if (_client.Server == QuaneRelClient.ServerType.Master)
+				if (_client.Server == QuaneRelClient.ServerConnection.MasterServer)
 				{
 					// Replays a restart or counter update missed before login once, then marks it
 					// viewed.

@@ -165,7 +165,7 @@ namespace Analytics
         /// The subscriptions made here are not added to _disposable, so Dispose does not detach
         /// them.
         /// </summary>
-        private static void AddSenders(IEnumerable<IObservable<AnalyticsMessage>> senders, AnalyticsDispatcher dispatchers)
+        private static void AddSenders(IEnumerable<System.IObservable<AnalyticsMessage>> senders, AnalyticsDispatcher dispatchers)
         {
             foreach (var sender in senders)
             {

@@ -40,7 +40,7 @@ namespace Analytics
             _messageStream.OnNext(value);
         }
 
-        public System.IDisposable Subscribe(IObserver<AnalyticsMessage> observer)
+        public System.IDisposable Subscribe(System.IObserver<AnalyticsMessage> observer)
         {
             return _messageStream.Subscribe(observer);
         }

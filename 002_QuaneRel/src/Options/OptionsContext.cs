@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Gu;
 using QuaneRel.Client;
 using QuaneRel.Shared;
 using UniRx;
@@ -8,7 +7,6 @@ using UnityClient;
 using UnityClient.UI;
 using UnityEngine;
 using SA.Common.Models; // this is necessary for resolving Result object from Kits.
-using UnityClient.Unity.Containers;
 using Ninject;
 
 

@@ -1,8 +1,5 @@
-using QuaneRel.Db.Model.Entities.AudioPresets;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Db.Model.Entities.Versioned;
 using Ninject;
-using UnityClient.PrefabSettings;
 using UnityEngine;
 
 namespace UnityClient

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using UniRx;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Db.Model.Entities.Versioned;
-using UnityClient.Entities.UserInfo.Hero.NexusTalents;
-using UnityClient.Entities.UserInfo.Hero;
 using QuaneRel.Common;
-using UnityClient.Entities.Heroes;
-using UnityClient.Entities.Extensions;
 
 namespace UnityClient
 {

@@ -1,11 +1,8 @@
 using QuaneRel.Properties;
 using QuaneRel.Shared;
 using QuaneRel.Client;
-using QuaneRel.Client.NonSerializable;
-using QuaneRel.Client.OtherPlayerServices;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Utils;
-using MapSaga.Monobehaviours;
 using SimpleLogger;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;

@@ -78,7 +78,7 @@ namespace QuaneRel.Client.Challenges
         public IOperationResult<bool> CollectChallenge(UserChallengeData challenge)
         {
             if (challenge == null) throw new ArgumentNullException("challenge");
-            if (_client.Server != ClientServer.MasterServer) throw new InvalidOperationException("Not connected to master server");
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer) throw new InvalidOperationException("Not connected to master server");
             if (!_client.OpCustom(OperationCode.CompleteChallenge, new CompleteChallengeRequest
                 {
                     UserChallengeId = challenge.UserChallenge.Id

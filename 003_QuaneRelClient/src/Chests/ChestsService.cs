@@ -189,7 +189,7 @@ namespace QuaneRel.Client.Chests
             // would throw.
             if (Chests.FirstOrDefault(c=>c.Id == chestId) == null)
             {
-                return new OperationResult<ChestOpenResult>(new ChestOpenResult(ChestOpenResponseType.NoSuchChest, chestId));
+                return new OperationResult<ChestOpenResult>(new ChestOpenResult(ChestOpenResponseType.InternalClientError, chestId));
             }
 
             return ChestOpen(chestId, startUnlock: true);
@@ -203,7 +203,7 @@ namespace QuaneRel.Client.Chests
         public IOperationResult<ChestOpenResult> ChestOpen(int chestId, bool instantOpen = false, bool startUnlock = false)
         {
             if (chestId < 1) throw new ArgumentException("Define the chest unique Id, chestId " + chestId);
-            if (_client.Server != ClientServer.MasterServer) throw new InvalidOperationException("Should be connected to master server");
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer) throw new InvalidOperationException("Should be connected to master server");
             var chest = Chests.FirstOrDefault(c => c.Id == chestId);
             if (chest == null) throw new InvalidOperationException("There is no such a chest with id " + chestId);
             // An instant open is only accepted for a chest that is already unlocked.
@@ -218,12 +218,12 @@ namespace QuaneRel.Client.Chests
                         if (r.ReturnCode != 0)
                         {
                             Console.WriteLine("ChestOpen: server error: " + r.ReturnCode + ", response: " + r);
-                            return new ChestOpenResult(ChestOpenResponseType.ServerError, chestId);
+                            return new ChestOpenResult(ChestOpenResponseType.InternalServerError, chestId);
                         }
                         var response = DataContract.Response<ChestOpenResponse>(r.Parameters);
                         if (response == null)
                         {
-                            return new ChestOpenResult(ChestOpenResponseType.NoSuchChest, chestId);
+                            return new ChestOpenResult(ChestOpenResponseType.InternalClientError, chestId);
                         }
                         var result = new ChestOpenResult
                         {
@@ -239,7 +239,7 @@ namespace QuaneRel.Client.Chests
                                     var uc = Chests.FirstOrDefault(c => c.Id == chestId);
                                     if (uc == null)
                                     {
-                                        response.Response = ChestOpenResponseType.NoSuchChest;
+                                        response.Response = ChestOpenResponseType.InternalClientError;
                                         return result;
                                     }
                                     // An unlock request only starts the timer; the chest stays in
@@ -334,10 +334,10 @@ namespace QuaneRel.Client.Chests
             ChestType chestType;
             switch (slotType)
             {
-                case ChestSlotType.DailyTimeBounded:
+                case ChestSlotType.Daily:
                     chestType = _client.Balance.Chest.GetDailyChestType;
                     break;
-                case ChestSlotType.BattleVictoryChance:
+                case ChestSlotType.Bonus:
                     chestType = _client.Balance.Chest.GetRandomBattleChestType(_client.User.DbEntity.Rating);
                     break;
                 default: throw new ArgumentOutOfRangeException("Do not know what to do with the slotType " + slotType);
@@ -359,10 +359,10 @@ namespace QuaneRel.Client.Chests
             ChestType chestType;
             switch (slotType)
             {
-                case ChestSlotType.DailyTimeBounded:
+                case ChestSlotType.Daily:
                     chestType = _client.Balance.Chest.GetDailyChestType;
                     break;
-                case ChestSlotType.BattleVictoryChance:
+                case ChestSlotType.Bonus:
                     chestType = _client.Balance.Chest.GetRandomBattleChestType(_client.User.DbEntity.Rating);
                     break;
                 default: throw new ArgumentOutOfRangeException("Do not know what to do with the slotType " + slotType);

@@ -1,4 +1,4 @@
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using System;
 
 namespace QuaneRel.Client.Friends

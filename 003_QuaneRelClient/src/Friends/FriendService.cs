@@ -6,7 +6,7 @@ using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Common;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Events.Master;
 using QuaneRel.Operations.Master;
 using QuaneRel.Shared;
@@ -46,7 +46,7 @@ namespace QuaneRel.Client.Friends
 	
 		private void MasterService_OnProcessingMasterAuthenticateResponse (QuaneRelClient sender, AuthenticateResponse args)
 		{
-			StaticData staticData = _client.StaticData;
+			Db.Model.Services.StaticDataService staticData = _client.StaticData;
 			System.Func<PublishedInfo, PublishedInfo> configureUser = x => _client.ConfigureUserInfo(x, true);
 
 		    // Each public collection is a read-only wrapper over the private list it is assigned
@@ -122,7 +122,7 @@ namespace QuaneRel.Client.Friends
 			EventCode ec = (EventCode)photonEvent.Code;
 			switch (ec)
 			{
-				case EventCode.UserFriendEvent:
+				case EventCode.FriendEvent:
 				{
 					UserFriendEventEvent ev = DataContract.Event <UserFriendEventEvent>(photonEvent);
 					PublishedInfo info = _client.ConfigureUserInfo(ev.TargetUserInfo.GetValueOrDefault(), false);
@@ -164,7 +164,7 @@ namespace QuaneRel.Client.Friends
 					}
 				}
 				break;
-				case UserFriendEventType.FriendInvitationCancelled:
+				case UserFriendEventType.UserCancelledInvitingMe:
 				{
 					PublishedInfo removed = _incomingInvites.GetAndRemoveFirstOrDefault(x => x.Id == ev.LinkedUserId);
 					if (removed.IsValid)
@@ -182,7 +182,7 @@ namespace QuaneRel.Client.Friends
 					}
 				}
 				break;
-				case UserFriendEventType.UnfriendedMe:
+				case UserFriendEventType.UserRemovedMe:
 				{
 					FriendInfoValue removed = _friends.GetAndRemoveFirstOrDefault(x => x.User.Id == ev.LinkedUserId);
 					// The stored friend entry is removed even when no friend was held in the list.
@@ -194,8 +194,8 @@ namespace QuaneRel.Client.Friends
 					}
 				}
 				break;
-				case UserFriendEventType.UserStartedPlaying:
-				case UserFriendEventType.UserStoppedPlaying:
+				case UserFriendEventType.UserAddedBySystem:
+				case UserFriendEventType.UserAddedBySystemOffline:
                     // A playing-status event adds the user through AddFriend before the online
                     // status is updated.
                     AddFriend(info);
@@ -214,10 +214,10 @@ namespace QuaneRel.Client.Friends
 		public IOperationResult<bool> Unfriend (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.UnfriendUser, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsRemoveFriend, new GenericRequest<int>(userId))
 				.Chain(x =>
 				{
-					if (x.ReturnCode == PhotonErrorCodes.Ok)
+					if (x.ReturnCode == ErrorCode.Ok)
 					{
 						RemoveFriend(userId);
 						return true;
@@ -230,24 +230,24 @@ namespace QuaneRel.Client.Friends
 		public IOperationResult<bool> SendInvite (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.SendFriendInvite, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsSendInvite, new GenericRequest<int>(userId))
 				.Chain(r => HandleGenericAddResponse(userId, r, _outgoingInvites));
 		}
 	
 		public IOperationResult<bool> CancelInvite (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.CancelFriendInvite, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsCancelInvite, new GenericRequest<int>(userId))
                 .Chain(r => HandleGenericRemoveResponse(userId, r, _outgoingInvites));
 		}
 	
 		public IOperationResult<bool> AcceptInvite (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.AcceptFriendInvite, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsAcceptInvite, new GenericRequest<int>(userId))
 				.Chain(x =>
 				{
-					if (x.ReturnCode == PhotonErrorCodes.Ok)
+					if (x.ReturnCode == ErrorCode.Ok)
 					{
 						PublishedInfo response = _client.ConfigureUserInfo(DataContract.Response<GenericResponse<PublishedInfo>> (x.Parameters).Data, false);
 						AddFriend(response);
@@ -261,14 +261,14 @@ namespace QuaneRel.Client.Friends
 		public IOperationResult<bool> DeclineInvite (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.DeclineFriendInvite, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsDeclineInvite, new GenericRequest<int>(userId))
                 .Chain(r => HandleGenericRemoveResponse(userId, r, _incomingInvites));
 		}
 
 	    public IOperationResult<bool> BanInviter (int userId)
 		{
 			return _client
-				.RequestAsync(OperationCode.AddToBanList, new GenericRequest<int>(userId))
+				.RequestAsync(OperationCode.FriendsBanInviter, new GenericRequest<int>(userId))
 				.Chain(r => {
 					// The friend is removed only on an Ok reply, and the ban is then added by the
 					// generic handler, which checks the code again.
@@ -279,7 +279,7 @@ namespace QuaneRel.Client.Friends
 	    public IOperationResult<bool> UnbanInviter(int userId)
 	    {
 	        return _client
-                .RequestAsync(OperationCode.RemoveFromBanList, new GenericRequest<int>(userId))
+                .RequestAsync(OperationCode.FriendsUnbanInviter, new GenericRequest<int>(userId))
 					.Chain(r => HandleGenericRemoveResponse(userId, r, _outgoingBans));
 	    }
 
@@ -292,7 +292,7 @@ namespace QuaneRel.Client.Friends
 			int userId = u.Id;
 			_incomingInvites.RemoveWhere(y => y.Id == userId);
 			_outgoingInvites.RemoveWhere(y => y.Id == userId);
-			_client.User.DbEntity.Friends.Add(new UserFriendEntry(_client.User.Id, userId, _client.ServerUtcNow, UserFriendEntryType.Active));
+			_client.User.DbEntity.Friends.Add(new UserFriendEntry(_client.User.Id, userId, _client.ServerUtcNow, UserFriendEntryType.Friend));
 
 			FriendInfoValue fi = MakeFriendInfo(u);
 			_friends.Add(fi);

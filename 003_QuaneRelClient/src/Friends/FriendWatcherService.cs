@@ -2,7 +2,7 @@ using ExitGames.Client.Photon;
 using QuaneRel.Client.Friends;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Events.Master;
 using QuaneRel.Shared;
 

@@ -1,12 +1,10 @@
-using QuaneRel.Data.Model.ValueTypes;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Events.Master;
 using QuaneRel.Operations.Master;
 using ExitGames.Client.Photon;
-using ParameterCode = QuaneRel.Params.ParameterCode;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -110,8 +108,8 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<bool> SetBadge(GuildBadgePresetInfo preset)
         {
-            if (_client.Server != GameServerType.MasterServer) throw new InvalidOperationException("Not connected to master server");
-            if (!_client.OpCustom(OpCode.GuildSetGuildBadgeByPreset, new GuildSetBadgeByPresetRequest() { PresetId = preset.Id }, true))
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer) throw new InvalidOperationException("Not connected to master server");
+            if (!_client.OpCustom(OpCode.GuildSetBadgeByPreset, new GuildSetBadgeByPresetRequest() { PresetId = preset.Id }, true))
             {
                 return new OperationResult<bool>(false);
             }
@@ -151,7 +149,7 @@ namespace QuaneRel.Client.Guild
             });
             // Response handlers are keyed by opcode. Two requests of the same kind in flight both
             // add a handler to that opcode's entry.
-            _client.ResponsesHandlingQueue[OpCode.GuildSetGuildBadgeByPreset] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildSetBadgeByPreset] += rr =>
             {
                 result.Result = rr.ReturnCode == 0;
             };
@@ -160,8 +158,8 @@ namespace QuaneRel.Client.Guild
         public IOperationResult<bool> SetBadge(string data)
         {
             if (data == null) throw new ArgumentNullException("data");
-            if (_client.Server != GameServerType.MasterServer) throw new InvalidOperationException("Not connected to master server");
-            if (!_client.OpCustom(OpCode.GuildSetGuildBadgeCustom, new GuildSetBadgeCustomRequest() { Data = data }, true))
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer) throw new InvalidOperationException("Not connected to master server");
+            if (!_client.OpCustom(OpCode.GuildSetBadgeCustom, new GuildSetBadgeCustomRequest() { Data = data }, true))
             {
                 return new OperationResult<bool>(false);
             }
@@ -177,7 +175,7 @@ namespace QuaneRel.Client.Guild
                     Guild = info;
                 }
             });
-            _client.ResponsesHandlingQueue[OpCode.GuildSetGuildBadgeCustom] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildSetBadgeCustom] += rr =>
             {
                 result.Result = rr.ReturnCode == 0;
             };
@@ -186,7 +184,7 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<GuildInviteOrAcceptJoinResponse> InviteOrAcceptJoin(string nickName)
         {
-            if (!_client.OpCustom(OpCode.GuildInviteOrAcceptJoinRequest,
+            if (!_client.OpCustom(OpCode.GuildInviteOrAcceptJoin,
                 new GuildInviteOrAcceptJoinRequest() { NickName = nickName},true))
             {
                 // When the request cannot be sent, a default response is returned at once instead
@@ -194,7 +192,7 @@ namespace QuaneRel.Client.Guild
                 return new OperationResult<GuildInviteOrAcceptJoinResponse>(new GuildInviteOrAcceptJoinResponse());
             }
             var result = new OperationResult<GuildInviteOrAcceptJoinResponse>(ProcessInviteOrAcceptJoinResponse);
-            _client.ResponsesHandlingQueue[OpCode.GuildInviteOrAcceptJoinRequest] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildInviteOrAcceptJoin] += rr =>
             {
                 result.Result = rr.ReturnCode == 0
                     ? DataContract.Response<GuildInviteOrAcceptJoinResponse>(rr.Parameters)
@@ -206,13 +204,13 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<GuildInviteOrAcceptJoinResponse> InviteOrAcceptJoin(int userId)
         {
-            if (!_client.OpCustom(OpCode.GuildInviteOrAcceptJoinRequest,
+            if (!_client.OpCustom(OpCode.GuildInviteOrAcceptJoin,
                 new GuildInviteOrAcceptJoinRequest() { Id = userId }, true))
             {
                 return new OperationResult<GuildInviteOrAcceptJoinResponse>(new GuildInviteOrAcceptJoinResponse());
             }
             var result = new OperationResult<GuildInviteOrAcceptJoinResponse>(ProcessInviteOrAcceptJoinResponse);
-            _client.ResponsesHandlingQueue[OpCode.GuildInviteOrAcceptJoinRequest] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildInviteOrAcceptJoin] += rr =>
             {
                 result.Result = rr.ReturnCode == 0
                     ? DataContract.Response<GuildInviteOrAcceptJoinResponse>(rr.Parameters)
@@ -224,10 +222,10 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<bool> SetUserPromotionLevel(int userId, GuildPromotion.Level level)
         {
-            // Only levels above None and up to Leader are accepted, inclusive.
-            if (level <= GuildPromotion.Level.None ||level>GuildPromotion.Level.Leader ) throw new ArgumentOutOfRangeException("level");
+            // Only levels above None and up to Lowest are accepted, inclusive.
+            if (level <= GuildPromotion.Level.None ||level>GuildPromotion.Level.Lowest ) throw new ArgumentOutOfRangeException("level");
 	        return _client.RequestAsync(
-		        OpCode.GuildSetUserPromotionLevelRequest,
+		        OpCode.GuildSetUserPromotionLevel,
 		        new GuildSetUserPromotionLevelRequest() {UserId = userId, Level = level},
 		        false
 		        ).ChainAsOkOrError();
@@ -264,7 +262,7 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<GuildCreateOrAlterResponse> CreateOrAlter(string flag, string country, string image, JoinStatus status, string name = "")
         {
-            if (!_client.OpCustom(OpCode.GuildCreateOrAlterRequest,
+            if (!_client.OpCustom(OpCode.GuildCreateOrAlter,
                 new GuildCreateOrAlterRequest
                 {
                     Flag = flag,
@@ -297,7 +295,7 @@ namespace QuaneRel.Client.Guild
                     } 
                 }
             });
-            _client.ResponsesHandlingQueue[OpCode.GuildCreateOrAlterRequest]+= rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildCreateOrAlter]+= rr =>
             {
 
                 result.Result = rr.ReturnCode == 0
@@ -309,7 +307,7 @@ namespace QuaneRel.Client.Guild
         }
         public IOperationResult<bool> RejectUser(int userId)
         {
-            if (!_client.OpCustom(OpCode.GuildRejectUserRequest,
+            if (!_client.OpCustom(OpCode.GuildRejectUser,
                 new GuildRejectUserRequest() { Id = userId}, true))
             {
                 return new OperationResult<bool>(false);
@@ -322,7 +320,7 @@ namespace QuaneRel.Client.Guild
                     _invites.RemoveWhere(invite => invite.Id == userId);
                }
             });
-            _client.ResponsesHandlingQueue[OpCode.GuildRejectUserRequest] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildRejectUser] += rr =>
             {
                 result.Result = rr.ReturnCode == 0;
             };
@@ -334,7 +332,7 @@ namespace QuaneRel.Client.Guild
             // Handing ownership to oneself fails at once without sending a request. After a
             // successful handover this client is no longer admin, so its invite, request and badge
             // lists are cleared.
-            if( userId == _client.User.DbEntity.Id || !_client.OpCustom(OpCode.GuildSetOwnerRequest,
+            if( userId == _client.User.DbEntity.Id || !_client.OpCustom(OpCode.GuildSetOwner,
                 new GuildSetOwnerRequest() { UserId = userId }, true))
             {
                 return new OperationResult<bool>(false);
@@ -346,7 +344,7 @@ namespace QuaneRel.Client.Guild
                     Reset();
                 }
             });
-            _client.ResponsesHandlingQueue[OpCode.GuildSetOwnerRequest] += rr =>
+            _client.ResponsesHandlingQueue[OpCode.GuildSetOwner] += rr =>
             {
                 result.Result = rr.ReturnCode == 0;
             };
@@ -376,8 +374,8 @@ namespace QuaneRel.Client.Guild
         public IOperationResult<GuildSetNameResponse> ChangeGuildName(string gname)
         {
             // A null or empty name is not sent and is reported as NameAlreadyTaken.
-            if (string.IsNullOrEmpty(gname)) return new OperationResult<GuildSetNameResponse>(new GuildSetNameResponse(GuildSetNameResponse.ResponseType.NameAlreadyTaken)) ;
-            return _client.RequestAsync(OpCode.GuildSetNameRequest, new GuildSetNameRequest() { Name = gname }, false).Chain(r =>
+            if (string.IsNullOrEmpty(gname)) return new OperationResult<GuildSetNameResponse>(new GuildSetNameResponse(GuildSetNameResponse.ResponseType.NameAlreadyExists)) ;
+            return _client.RequestAsync(OpCode.GuildSetName, new GuildSetNameRequest() { Name = gname }, false).Chain(r =>
             {
                 if (r.ReturnCode == 0)
                 {

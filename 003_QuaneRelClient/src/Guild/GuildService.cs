@@ -196,16 +196,16 @@ namespace QuaneRel.Client.Guild
 		{
 			// Calling any server operation while not on the master server is a programming error
 			// and throws, rather than returning a failed result.
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
 
-			if (!_client.OpCustom(OperationCode.BattleCheckIn, true, false))
+			if (!_client.OpCustom(OperationCode.GuildBattleCheckIn, true, false))
 				return new OperationResult<bool>(false);
 
 			var result = new OperationResult<bool>();
 			// One handler is queued per call. A send that fails returns false at once and queues
 			// nothing.
-			_client.ResponsesHandlingQueue[OperationCode.BattleCheckIn] += (rr) =>
+			_client.ResponsesHandlingQueue[OperationCode.GuildBattleCheckIn] += (rr) =>
 			{
 				result.Result = rr.ReturnCode == 0;
 			};
@@ -238,9 +238,9 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<bool> RetrieveFirstJoinReward()
         {
-            return _client.RequestAsync(OperationCode.GuildPlayerCollectFirstJoinReward).Chain(x =>
+            return _client.RequestAsync(OperationCode.GuildRetrieveFirstJoinReward).Chain(x =>
             {
-                _client.MasterService.CurrenciesService.ChangeCurrencies(gold: _client.StaticData.GuildFirstJoinRewardGold);
+                _client.MasterService.CurrenciesService.ChangeCurrencies(0, goldDiff: _client.StaticData.GuildFirstJoinRewardGold);
                 _client.User.DbEntity.GuildFirstJoinRewardReceived = true;
                 return x?.ReturnCode == 0;
             });
@@ -248,10 +248,10 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<DbEntity.Guild.PublishedInfo> RetrieveGuildInfo(string guildName)
         {
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
             
-		    var sendResult = _client.OpCustom(OperationCode.GuildGetInfo, new GuildGetInfoByNameRequest()
+		    var sendResult = _client.OpCustom(OperationCode.GuildGetInfoByName, new GuildGetInfoByNameRequest()
 		    {
                 Name = guildName
 		    }, true, false);
@@ -259,7 +259,7 @@ namespace QuaneRel.Client.Guild
 				return new OperationResult<DbEntity.Guild.PublishedInfo>(new DbEntity.Guild.PublishedInfo());  // Если оффлайн вернуть пустую гильдию
 
             var result = new OperationResult<DbEntity.Guild.PublishedInfo>();
-            _client.ResponsesHandlingQueue[OperationCode.GuildGetInfo] += (rr) =>
+            _client.ResponsesHandlingQueue[OperationCode.GuildGetInfoByName] += (rr) =>
             {
                 if (rr.ReturnCode == 0)
                 {
@@ -276,7 +276,7 @@ namespace QuaneRel.Client.Guild
         
         public IOperationResult<DbEntity.Guild.PublishedInfo[]> FindMatchingGuilds(string guildName)
         {
-            if (_client.Server != ServerKey.Master)
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
                 throw new InvalidOperationException("Not connected to master server");
 
             var sendResult = _client.OpCustom(OperationCode.FindMatchingGuilds, new FindMatchingGuildsRequest()
@@ -297,10 +297,10 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<DbEntity.Guild.PublishedInfo> RetrieveGuildInfo(int guildId)
 		{
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
             
-		    var sendResult = _client.OpCustom(OperationCode.GuildGetInfo, new GuildGetInfoByNameRequest()
+		    var sendResult = _client.OpCustom(OperationCode.GuildGetInfoByName, new GuildGetInfoByNameRequest()
 		    {
                 Id = guildId
 		    }, true, false);
@@ -308,7 +308,7 @@ namespace QuaneRel.Client.Guild
 				return new OperationResult<DbEntity.Guild.PublishedInfo>(new DbEntity.Guild.PublishedInfo());  // Если оффлайн вернуть пустую гильдию
 
             var result = new OperationResult<DbEntity.Guild.PublishedInfo>();
-			_client.ResponsesHandlingQueue[OperationCode.GuildGetInfo] += (rr) =>
+			_client.ResponsesHandlingQueue[OperationCode.GuildGetInfoByName] += (rr) =>
 			{
 				if (rr.ReturnCode == 0)
 				{
@@ -325,12 +325,12 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<DbEntity.Guild.PublishedInfo[]> GetGuildsTop()
 		{
-		    return _client.RequestAsync(OperationCode.GuildGetTop).Chain(ReadGuildListResponse);
+		    return _client.RequestAsync(OperationCode.GetGuildsByXP).Chain(ReadGuildListResponse);
 		}
 
         public IOperationResult<DbEntity.Guild.PublishedInfo[]> GetGuildJoinRecommendations()
         {
-            return _client.RequestAsync(OperationCode.GuildGetJoinRecommendations).Chain(ReadGuildListResponse);
+            return _client.RequestAsync(OperationCode.GetGuildJoinRecommendations).Chain(ReadGuildListResponse);
         }
 
         private DbEntity.Guild.PublishedInfo[] ReadGuildListResponse(OperationResponse rr)
@@ -352,7 +352,7 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<GuildJoinResponse> Join(string guildName)
         {
-            if (_client.Server != ServerKey.Master)
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
                 throw new InvalidOperationException("Not connected to master server");
 
             var sendResult = _client.OpCustom(OperationCode.GuildJoin, new GuildJoinRequest()
@@ -362,7 +362,7 @@ namespace QuaneRel.Client.Guild
             if (!sendResult)
                 return new OperationResult<GuildJoinResponse>(new GuildJoinResponse()
                 {
-                    Response = GuildJoinResponse.ResponseType.NO_CONNECTION
+                    Response = GuildJoinResponse.ResponseType.Error
                 });
 
             // This callback receives the parsed response, or null when the server returned a
@@ -373,7 +373,7 @@ namespace QuaneRel.Client.Guild
                 {
                     switch (rr.Response)
                     {
-                        case GuildJoinResponse.ResponseType.SUCCESS:
+                        case GuildJoinResponse.ResponseType.Joined:
                             {
                                 var joinedGuild = rr.Guild;
                                 joinedGuild.Configure(_client.StaticData);
@@ -389,7 +389,7 @@ namespace QuaneRel.Client.Guild
                                 if (onEnteredGuild != null) onEnteredGuild(rr.Guild);
                             }
                             break;
-                        case GuildJoinResponse.ResponseType.JOIN_REQUEST_WAITING:
+                        case GuildJoinResponse.ResponseType.Requested:
                             // A pending request means the user is not in a guild, so any current
                             // guild is cleared and the target is stored as the requested one.
                             Guild = default(DbEntity.Guild.PublishedInfo);
@@ -410,7 +410,7 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<bool> RejectInvite(DbEntity.Guild.PublishedInfo guild)
 		{
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
 
 			var sendResult = _client.OpCustom(OperationCode.GuildRejectInvite, new GuildRejectInviteRequest()
@@ -440,10 +440,10 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<bool> CancelJoinRequest()
 		{
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
 
-			var sendResult = _client.OpCustom(OperationCode.GuildCancelJoinRequest, true, false);
+			var sendResult = _client.OpCustom(OperationCode.GuildCancelAskJoin, true, false);
 			if (!sendResult)
 				return new OperationResult<bool>(false);
 
@@ -454,7 +454,7 @@ namespace QuaneRel.Client.Guild
 					GuildJoinRequested = default(DbEntity.Guild.PublishedInfo);
 				}
 			});
-			_client.ResponsesHandlingQueue[OperationCode.GuildCancelJoinRequest] += (rr) =>
+			_client.ResponsesHandlingQueue[OperationCode.GuildCancelAskJoin] += (rr) =>
 			{
 				result.Result = rr.ReturnCode == 0;
 			};
@@ -463,7 +463,7 @@ namespace QuaneRel.Client.Guild
 
 		public IOperationResult<bool> Leave()
 		{
-			if (_client.Server != ServerKey.Master)
+			if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
 				throw new InvalidOperationException("Not connected to master server");
 
 			var sendResult = _client.OpCustom(OperationCode.GuildLeave, true, false);
@@ -527,9 +527,9 @@ namespace QuaneRel.Client.Guild
 
 		bool IPhotonEventsHandler.TryHandleEvent(EventData photonEvent)
 		{
-			switch (photonEvent.Code)
+			switch ((EventCode)photonEvent.Code)
 			{
-				case EventCode.GuildBattleStateChanged:
+				case EventCode.GuildBattleData:
 					{
 						var bt = DataContract.Event<GuildBattleDataEvent>(photonEvent).State;
 						// A repeated state is ignored, so OnBattleStateChanged fires only on real
@@ -551,7 +551,7 @@ namespace QuaneRel.Client.Guild
 					}
 					break;
 
-				case EventCode.GuildInternalDataChanged:
+				case EventCode.GuildInternalData:
 					{
 						var evt = DataContract.Event<GuildInternalDataEvent>(photonEvent);
 
@@ -615,8 +615,8 @@ namespace QuaneRel.Client.Guild
 							OnBadgeChanged?.Invoke(Guild);
 					}
 					break;
-				case EventCode.GuildMemberLeaved:
-				case EventCode.GuildMemberKicked:
+				case EventCode.GuildUserLeaved:
+				case EventCode.GuildUserKicked:
 					{
 						var evt = DataContract.Event<PublicUsedDataEvent>(photonEvent);
 						evt.Configure(_client.StaticData);
@@ -630,7 +630,7 @@ namespace QuaneRel.Client.Guild
 						// notices raise nothing. WasKicked comes from which of the two codes
 						// arrived.
 						if (_members.RemoveWhere(u => u.Id == evt.User.Id) > 0)
-							OnMemberLeaved?.Invoke(this, new MemberLeavedArgs(evt.User, photonEvent.Code == EventCode.GuildMemberKicked));
+							OnMemberLeaved?.Invoke(this, new MemberLeavedArgs(evt.User, (EventCode)photonEvent.Code == EventCode.GuildUserKicked));
 					}
 					break;
 				case EventCode.GuildInviteReceived:
@@ -686,7 +686,7 @@ namespace QuaneRel.Client.Guild
 						OnJoinRequestRejected?.Invoke(evt.Guild);
 					}
 					break;
-				case EventCode.GuildMemberKickedYou:
+				case EventCode.GuildYouKicked:
 					{
 						var evt = DataContract.Event<GuildPublicDataEvent>(photonEvent);
 						evt.Configure(_client.StaticData);

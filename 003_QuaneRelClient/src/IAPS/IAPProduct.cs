@@ -37,12 +37,12 @@ namespace QuaneRel.Client.IAPS
 	
 	/// <summary>
 	/// Adapter exposing an IAPProduct through IapProductAdapter, with the remaining base arguments
-	/// fixed at 0, 0.5 and "USD".
+	/// fixed at 0, 0.5, "USD" and no class tier.
 	/// </summary>
 	public class IAPProductAdapter : IapProductAdapter<IAPProduct>
 	{
 		public IAPProductAdapter(IAPProduct product, IAPTypeEnum iapType, int coins,int gold,int vipMinutes, int offerAdditionalPotionSlots): 
-			base(product, iapType, coins, gold, vipMinutes, offerAdditionalPotionSlots, 0, (decimal)0.5, "USD")
+			base(product, iapType, coins, gold, vipMinutes, offerAdditionalPotionSlots, 0, (decimal)0.5, "USD", null)
 		{
 		}
 	

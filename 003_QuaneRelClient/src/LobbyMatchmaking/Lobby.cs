@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ExitGames.Client.Photon;
 using QuaneRel.Client.Guild;
-using QuaneRel.Client.Serialization.DataContract;
+using static QuaneRel.Client.Serialization.DataContract;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Events.Master;
 using QuaneRel.InGame;
 using QuaneRel.MasterServer.LobbyMatchmaking.Core.Core;
@@ -105,7 +105,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
             // result without sending a request.
             if (_lobbyService.CurrentLobby != this) return new OperationResult<bool>(false);
             return
-                _client.RequestAsync(OperationCode.JoinRandomRoom, new JoinRandomGameRequest(gameTypes, map?.Name, _client.MasterService.GetPreferredGameServers(), debugFast),
+                _client.RequestAsync(OperationCode.JoinRandomGame, new JoinRandomGameRequest(gameTypes, map?.Name, _client.MasterService.GetPreferredGameServers(), debugFast),
                     false).ChainAsOkOrError();
         }
 
@@ -116,7 +116,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
         {
             if (_lobbyService.CurrentLobby != this) return new OperationResult<bool>(false);
             // Passing null means the stop request carries no parameters.
-            return _client.RequestAsync(OperationCode.StopMatchmaking, null, false).ChainAsOkOrError();
+            return _client.RequestAsync(OperationCode.LobbyCancelMatchmaking, null, false).ChainAsOkOrError();
         }
 
         bool IPhotonEventsHandler.TryHandleEvent(EventData photonEvent)
@@ -125,10 +125,10 @@ namespace QuaneRel.Client.LobbyMatchmaking
             switch (code)
             {
                 //received when someone joins/has left for another lobby. Also may occur when someone loses connection in lobby or reconnects, or gets disqualified from lobby
-                case EventCode.LobbyState:
+                case EventCode.LobbyStateChanged:
                     State = photonEvent.Event<GenericEnumEvent<LobbyStateEnum>>().Value;
                     break;
-                case EventCode.MatchmakingPropertiesChanged:
+                case EventCode.LobbyStateChangedWithData:
                     var value = photonEvent.Event<LobbyStateChangedWithDataEvent>();
                     // Properties are set before State, so a handler reacting to the State change
                     // already sees the new properties.
@@ -142,8 +142,8 @@ namespace QuaneRel.Client.LobbyMatchmaking
                 default:
                     // Handlers are asked in order, and the first one that claims the event stops
                     // the chain. An event no handler claims returns false.
-                    return PlayersTracking.TryHandleEvent(photonEvent) || Slots.TryHandleEvent(photonEvent) ||
-                           Invites.TryHandleEvent(photonEvent);
+                    return ((IPhotonEventsHandler)PlayersTracking).TryHandleEvent(photonEvent) || Slots.TryHandleEvent(photonEvent) ||
+                           ((IPhotonEventsHandler)Invites).TryHandleEvent(photonEvent);
             }
             return true;
         }

@@ -5,7 +5,7 @@ using ExitGames.Client.Photon;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Common;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Events.Master;
 using QuaneRel.Operations.Master;
 using QuaneRel.Shared;
@@ -47,7 +47,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
 
         public IOperationResult<bool> SetInvites(int[] userIds)
         {
-            return _client.RequestAsync(OperationCode.LobbySetInvitedUserList,
+            return _client.RequestAsync(OperationCode.LobbySetInvitedUsersList,
                 new LobbySetInvitedUserListRequest(userIds), false).ChainAsOkOrError();
         }
 

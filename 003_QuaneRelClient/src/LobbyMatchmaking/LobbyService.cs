@@ -71,12 +71,12 @@ namespace QuaneRel.Client.LobbyMatchmaking
 
         public IOperationResult<bool> ConfirmReady()
         {
-            return _client.RequestAsync(OperationCode.LobbyReady, null, false)
+            return _client.RequestAsync(OperationCode.LobbyConfirmReady, null, false)
                 .Chain(x =>
                 {
                     // Only an Ok return moves the client into matching; any other code or a
                     // missing response yields false.
-                    var loobyStarted = x?.ReturnCode == (int) OperationReturnCode.Ok;
+                    var loobyStarted = x?.ReturnCode == (int) ErrorCode.Ok;
                     if (loobyStarted)
                         _client.MasterService.SetInMatching();
                     return loobyStarted;
@@ -85,10 +85,10 @@ namespace QuaneRel.Client.LobbyMatchmaking
 
         public IOperationResult<bool> CancelReady()
         {
-            return _client.RequestAsync(OperationCode.LobbyReadyCancel, null, false)
+            return _client.RequestAsync(OperationCode.LobbyCancelReady, null, false)
                 .Chain(x =>
                 {
-                    var loobyStartCanceled = x?.ReturnCode == (int) OperationReturnCode.Ok;
+                    var loobyStartCanceled = x?.ReturnCode == (int) ErrorCode.Ok;
                     if (loobyStartCanceled)
                         _client.MasterService.ResetInMatching();
                     return loobyStartCanceled;
@@ -104,7 +104,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
                     _isEnteringOrLeavingLobby.Remove();
                     // Unlike the ready calls, this reads the return code without a null check, so
                     // it relies on a non-null response.
-                    if (x.ReturnCode == (int)OperationReturnCode.Ok)
+                    if (x.ReturnCode == (int)ErrorCode.Ok)
                         _client.MasterService.ResetInMatching();
                     return x;
                 }).ChainAsOkOrError();
@@ -113,8 +113,8 @@ namespace QuaneRel.Client.LobbyMatchmaking
         public IOperationResult<bool> SendChatMessage(string message)
         {
             return _client.RequestAsync(
-                OperationCode.LobbyChatSendMessage,
-                new ChatMessageRequest(message, ChatMessageType.Current), true).ChainAsOkOrError();
+                OperationCode.LobbyChatMessage,
+                new ChatMessageRequest(message, ChatMessageType.Lobby), true).ChainAsOkOrError();
         }
 
         bool IPhotonEventsHandler.TryHandleEvent(EventData photonEvent)
@@ -164,7 +164,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
         {
             // Leaving the master server or any other state clears the lobby locally, because no
             // leave event will arrive to do it.
-            if (!(_client.Server == Server.Master &&
+            if (!(_client.Server == QuaneRelClient.ServerConnection.MasterServer &&
                  (e.Value == ClientState.Authenticated || e.Value == ClientState.Joining)))
             {
                 if (CurrentLobby != null)

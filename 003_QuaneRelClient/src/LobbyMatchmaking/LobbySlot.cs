@@ -1,5 +1,5 @@
 using QuaneRel.Client.Guild;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.MasterServer.LobbyMatchmaking.Core.Slots;
 #pragma warning disable 1591
 

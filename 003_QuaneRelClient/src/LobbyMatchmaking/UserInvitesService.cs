@@ -41,7 +41,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
 	    {
 	        // Reaching Authenticated on the lobby matchmaking server drops all known invites; the
 	        // server is expected to resend the current set as LobbyInvitesAdded events.
-	        if (e.Value == ClientState.Authenticated && _client.Server == QuaneRelServer.LobbyMatchmaking)
+	        if (e.Value == ClientState.Authenticated && _client.Server == QuaneRelClient.ServerConnection.MasterServer)
 	        {
 	            _invites.Clear();
 	            ClearedDuringInitialization?.Invoke(this, EventArgs.Empty);
@@ -54,13 +54,13 @@ namespace QuaneRel.Client.LobbyMatchmaking
             // stays set for as long as the accept is in flight.
             _isEnteringOrLeavingLobby.Add();
 	        return _client
-	            .RequestAsync(OperationCode.AcceptLobbyInvite, new LobbyByGuidRequest(lobbyGuid))
+	            .RequestAsync(OperationCode.LobbyAcceptInvite, new LobbyByGuidRequest(lobbyGuid))
 	            .Chain(x =>
 	            {
 	                // Lowered before the return code is checked, so a failed accept also releases
 	                // the counter.
 	                _isEnteringOrLeavingLobby.Remove();
-	                if (x.ReturnCode == PhotonErrorCodes.Ok)
+	                if (x.ReturnCode == ErrorCode.Ok)
 	                {
 	                    // Only a successful accept drops the invite; it is reported as not
 	                    // revoked.
@@ -75,10 +75,10 @@ namespace QuaneRel.Client.LobbyMatchmaking
 	    public IOperationResult<bool> RejectInvite (Guid lobbyGuid)
 		{
 		    return _client
-		        .RequestAsync(OperationCode.RejectLobbyInvite, new LobbyByGuidRequest(lobbyGuid))
+		        .RequestAsync(OperationCode.LobbyRejectInvite, new LobbyByGuidRequest(lobbyGuid))
 		        .Chain(x =>
 		        {
-		            if (x.ReturnCode == PhotonErrorCodes.Ok)
+		            if (x.ReturnCode == ErrorCode.Ok)
 		            {
 		                RemoveInvite(lobbyGuid);
 		                return true;
@@ -120,7 +120,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
 			EventCode ec = (EventCode)photonEvent.Code;
 			switch (ec)
 			{
-				case EventCode.LobbyInvitesAdded:
+				case EventCode.LobbyMyInviteAdded:
 				{
 		            foreach (var p in DataContract.Event<LobbyInfoEvent>(photonEvent).Lobby)
 			        {
@@ -134,7 +134,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
 			        }
 				}
 				return true;
-			    case EventCode.LobbyInvitesRemoved:
+			    case EventCode.LobbyMyInviteRemoved:
 			    {
 			        foreach (var p in DataContract.Event<LobbyInfoEvent>(photonEvent).Lobby)
 			        {

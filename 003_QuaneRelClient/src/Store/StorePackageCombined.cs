@@ -103,7 +103,7 @@ namespace QuaneRel.Client.Store
                 return;
             }
 
-            if (StoreItemType == StoreItemType.Chest)
+            if (StoreItemType == StoreItemType.Chests)
             {
                 // Chest prices depend on the player's rating at build time, so they change only
                 // when packages are rebuilt.
@@ -134,13 +134,13 @@ namespace QuaneRel.Client.Store
         {
             // Talent packages need an explicit amount, so this overload returns an error response
             // instead of sending anything.
-            if (this.StoreItemType == StoreItemType.Talents)
+            if (this.StoreItemType == StoreItemType.Cards)
             {
                 Console.WriteLine(
                     string.Format("Use constructor with amount argument for package type {0}", this.StoreItemType));
                 return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                 {
-                    Response = StorePackageOpenResponseType.StaticError
+                    Response = StorePackageOpenResponseType.InternalClientError
                 });
             }
 
@@ -153,7 +153,7 @@ namespace QuaneRel.Client.Store
         public IOperationResult<StorePurchasePackageResponse> Purchase(int amount)
         {
             // For talents the request goes by ability id through ItemId, not by package id.
-            if (this.StoreItemType == StoreItemType.Talents)
+            if (this.StoreItemType == StoreItemType.Cards)
             {
                 return _storeService.PurchaseTalentCards(this.ItemId, amount);
             }
@@ -167,7 +167,7 @@ namespace QuaneRel.Client.Store
                         string.Format("Amount cannot be used with package type {0}", this.StoreItemType));
                     return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                     {
-                        Response = StorePackageOpenResponseType.StaticError
+                        Response = StorePackageOpenResponseType.InternalClientError
                     });
                 }
                 return _storeService.PurchasePackage(Id);

@@ -5,7 +5,6 @@ using ExitGames.Client.Photon;
 using JetBrains.Annotations;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
-using QuaneRel.Client.Shared;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Events.Master;
@@ -142,10 +141,10 @@ namespace QuaneRel.Client.Store
 
             if (spd == null)
             {
-                TalentCardsPurchaseFailed?.Invoke(this, new ValueChangedEventArgs<StorePackageOpenResponseType>(StorePackageOpenResponseType.ItemIsExceedingMaximum));
+                TalentCardsPurchaseFailed?.Invoke(this, new ValueChangedEventArgs<StorePackageOpenResponseType>(StorePackageOpenResponseType.CardsLimitReached));
                 return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                 {
-                    Response = StorePackageOpenResponseType.ItemIsExceedingMaximum
+                    Response = StorePackageOpenResponseType.CardsLimitReached
                 });
             }
             // A matching dynamic package must have a PackageId, or Value throws.
@@ -164,7 +163,7 @@ namespace QuaneRel.Client.Store
             int amount = 0, 
             int packageDynamicId = 0)
         {
-            if (_client.Server != QuaneRelClient.ConnectionTarget.Master)
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
             {
                 throw new InvalidOperationException("Should be connected to master server!");
             }
@@ -183,7 +182,7 @@ namespace QuaneRel.Client.Store
             var package = _client.StaticData.StorePackages[packageId];
 
             return _client.RequestAsync(
-                OperationCode.PurchaseStorePackage,
+                OperationCode.PackagePurchase,
                 new StorePurchasePackageRequest
                 {
                     PackageId = packageId,
@@ -193,7 +192,7 @@ namespace QuaneRel.Client.Store
                     if (r.ReturnCode == 0)
                     {
                         var result = DataContract.Response<StorePurchasePackageResponse>(r.Parameters);
-                        if (result.Response == StorePackageOpenResponseType.Success)
+                        if (result.Response == StorePackageOpenResponseType.Ok)
                         {
                             // Gold is changed by the value the server returns for a successful
                             // purchase, before local effects are applied.
@@ -213,7 +212,7 @@ namespace QuaneRel.Client.Store
                     }
                     return new StorePurchasePackageResponse
                     {
-                        Response = StorePackageOpenResponseType.StaticError
+                        Response = StorePackageOpenResponseType.InternalClientError
                     };
                 });
         }
@@ -230,7 +229,7 @@ namespace QuaneRel.Client.Store
                 Console.WriteLine(string.Format("Server sent a package that does not exist in the store: {0}", rr));
                 return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                 {
-                    Response = StorePackageOpenResponseType.InternalError
+                    Response = StorePackageOpenResponseType.InternalServerError
                 });
             }
             
@@ -239,7 +238,7 @@ namespace QuaneRel.Client.Store
                 Console.WriteLine(string.Format("Cannot buy inactive package {0} for request {1}", package, rr));
                 return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                 {
-                    Response = StorePackageOpenResponseType.StaticError
+                    Response = StorePackageOpenResponseType.InternalClientError
                 });
             }
 
@@ -251,7 +250,7 @@ namespace QuaneRel.Client.Store
                 Console.WriteLine(string.Format("Cannot find dynamic part for package {0} for request {1}", package, rr));
                 return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                 {
-                    Response = StorePackageOpenResponseType.StaticError
+                    Response = StorePackageOpenResponseType.InternalClientError
                 });
             }
 
@@ -263,7 +262,7 @@ namespace QuaneRel.Client.Store
                     CoinsPurchased?.Invoke(this, new ValueChangedEventArgs<int>(package.Count.Value));
                     _client.MasterService.CurrenciesService.ChangeCurrencies(package.Count.Value, 0);
                    break;
-                case StoreItemType.Talents:
+                case StoreItemType.Cards:
                     Console.WriteLine($"Talents for ability Id {spd.ItemId} were purchased, amount  {amount}, packageDynamic {spd}");
                     TalentCardsPurchased?.Invoke(this, new ValueChangedEventArgs<PurchasedTalent>(
                         new PurchasedTalent
@@ -275,19 +274,19 @@ namespace QuaneRel.Client.Store
                     // returns, with the amount requested here.
                     _client.Balance.Ability.AddAbilityCard(_client.User.DbEntity, rr.ItemId, amount);
                     break;
-                case StoreItemType.Chest:
+                case StoreItemType.Chests:
                     // Chests need no local change here.
                     break;
                 default:
                     Console.WriteLine("Error: Do not know package type " + package);
                     return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
                     {
-                        Response = StorePackageOpenResponseType.StaticError
+                        Response = StorePackageOpenResponseType.InternalClientError
                     });
             }
             return new OperationResult<StorePurchasePackageResponse>(new StorePurchasePackageResponse
             {
-                Response = StorePackageOpenResponseType.Success
+                Response = StorePackageOpenResponseType.Ok
             });
         }
 

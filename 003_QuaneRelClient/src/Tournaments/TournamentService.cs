@@ -4,7 +4,6 @@ using ExitGames.Client.Photon;
 using JetBrains.Annotations;
 using QuaneRel.Client.Guild;
 using QuaneRel.Client.Serialization;
-using QuaneRel.Client.Shared;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Events.Master;
 using QuaneRel.MasterServer.Tournament;
@@ -68,16 +67,16 @@ namespace QuaneRel.Client.Tournaments
 
             // Only the master connection serves tournament operations; calling this while
             // connected elsewhere throws rather than returning a failed result.
-            if (_client.Server != QuaneRelClient.ConnectionTarget.Master)
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
             {
                 throw new InvalidOperationException("Not connected to master server");
             }
 
             // When the request cannot be sent, the result is created already completed with a null
             // value, so callers cannot tell a send failure from a server error.
-            if (!_client.OpCustom(OperationCode.GetTournamentTop, withCrypto: true))
+            if (!_client.OpCustom(OperationCode.GetTournamentTop, encrypt: true))
             {
-                return new OperationResult<GetTournamentTopResponse>(null);
+                return new OperationResult<GetTournamentTopResponse>((GetTournamentTopResponse)null);
             }
 
             var result = new OperationResult<GetTournamentTopResponse>();
@@ -139,7 +138,7 @@ namespace QuaneRel.Client.Tournaments
         {
             if (rewards == null) { throw new ArgumentNullException(nameof(rewards)); }
 
-            if (_client.Server != QuaneRelClient.ConnectionTarget.Master)
+            if (_client.Server != QuaneRelClient.ServerConnection.MasterServer)
             {
                 throw new InvalidOperationException("Not connected to master server");
             }
@@ -158,7 +157,7 @@ namespace QuaneRel.Client.Tournaments
                     LeagueFirstPlace = leagueFirstPlace,
                     GuildLeagueFirstPlace = guildLeagueFirstPlace
                 },
-                withCrypto: true))
+                encrypt: true))
             {
                 return new OperationResult<bool>(false);
             }
@@ -247,14 +246,14 @@ namespace QuaneRel.Client.Tournaments
             var c = photonEvent.Code;
             switch (c)
             {
-                case (byte) EventCode.TournamentUserPositionUpdated:
+                case (byte) EventCode.TournamentUserPosition:
                 {
                     var event_ = DataContract.Event<TournamentUserPositionEvent>(photonEvent);
                     UserPosition = event_.Position;
                     OnUserPositionUpdated.Raise(this, UserPosition);
                     break;
                 }
-                case (byte) EventCode.TournamentEnded:
+                case (byte) EventCode.TournamentRestarted:
                 {
                     var event_ = DataContract.Event<TournamentRestartedEvent>(photonEvent);
                     // Position and state are replaced before the restart event is raised, so

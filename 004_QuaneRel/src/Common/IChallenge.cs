@@ -1,6 +1,5 @@
 using System;
 using QuaneRel.Db.Model.ChallengeSettings;
-using QuaneRel.Db.Model.Constants;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Services;
 using QuaneRel.Shared;

@@ -1,5 +1,4 @@
 using System;
-using QuaneRel.Db.Model.Constants;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Services;
 using QuaneRel.Db.Model.SmartChallengeSettings;

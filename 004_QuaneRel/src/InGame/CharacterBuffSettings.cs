@@ -8,7 +8,6 @@ using QuaneRel.Db.Model.BuffSettings;
 using QuaneRel.Db.Model.EffectSettings;
 using QuaneRel.Shared;
 
-using Lite.Components;
 
 using SlimMath;
 

@@ -20,8 +20,6 @@ using SimpleLogger;
 using Logger = SimpleLogger.Logger;
 using QuaneRel.FuseboxxAds;
 using QuaneRel.Socials;
-using Tutorial.Inapp;
-using Soomla.Store;
 
 namespace Abilities.Menu 
 {
@@ -74,12 +72,12 @@ namespace Abilities.Menu
                 }
                 Animator.SetTrigger("in");
                 IsCooperative = MapManager.Instance.Current.IsFacebookBattle;
-                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.DM)
+                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Deathmatch)
                 {
                      _adManager.TryShowAdByZone(AdZone.DM_BATTLE_ENTER, false);
                 }
-                // TDM and Sandbox share the TDM ad zones. Other modes show no ad.
-                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.TDM || MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Sandbox)
+                // Team and TeamPve share the TDM ad zones. Other modes show no ad.
+                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Team || MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.TeamPve)
                 {
                     _adManager.TryShowAdByZone(AdZone.TDM_BATTLE_ENTER, false);
                 }
@@ -91,11 +89,11 @@ namespace Abilities.Menu
             }
             else
             {
-                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.DM)
+                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Deathmatch)
                 {
                     _adManager.TryShowAdByZone(AdZone.DM_BATTLE_EXIT, false);
                 }
-                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.TDM || MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Sandbox)
+                if (MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.Team || MapManager.Instance.Current.GameMode == QuaneRel.InGame.GameMode.TeamPve)
                 {
                     _adManager.TryShowAdByZone(AdZone.TDM_BATTLE_EXIT, false);
                 }

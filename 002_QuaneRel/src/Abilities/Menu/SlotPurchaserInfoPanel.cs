@@ -1,7 +1,5 @@
 using System;
-using ConditionBonuses;
 using EZData;
-using QuaneRel.Gainers;
 using QuaneRel.InGame;
 using Ninject;
 using UnityClient;

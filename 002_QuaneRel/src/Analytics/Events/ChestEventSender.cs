@@ -1,4 +1,3 @@
-using QuaneRel.Contexts.Menu.UI.InstantSuccess;
 using QuaneRel.Db.Model.Entities;
 using Ninject;
 

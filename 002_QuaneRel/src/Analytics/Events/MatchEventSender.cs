@@ -57,8 +57,8 @@ namespace Analytics.Events
         public void MatchComplete(MatchResults matchResult)
         {
             var message = MessageTemplate(MATCH_COMPLETE);
-            // Every mode other than CTF is labelled PTK.
-            message.ParamName = matchResult.GameMode == InGame.GameMode.CTF ? "CTF" : "PTK";
+            // Every mode other than TeamFlag is labelled PTK.
+            message.ParamName = matchResult.GameMode == QuaneRel.InGame.GameMode.TeamFlag ? "CTF" : "PTK";
             message.ParamValue = HeroValue;
             message.VariableValue = new Hashtable
             {

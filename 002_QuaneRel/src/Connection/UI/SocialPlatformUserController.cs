@@ -4,7 +4,6 @@ using Analytics.Events;
 using QuaneRel.Client.Serialization;
 using QuaneRel.Operations.Master;
 using QuaneRel.Socials;
-using QuaneRel.Socials.Data;
 using SimpleLogger;
 using UniRx;
 using UnityClient;

@@ -1,11 +1,6 @@
 using Match;
 using Uniject;
-using UnityClient.Api;
-using UnityClient.GameMatch.GameEntities;
-using UnityClient.GameMatch.GameLogick;
-using UnityClient.GameMatch.GameLogick.Stages;
 using UnityClient.GameMatch.Loot;
-using UnityClient.GameMatch.Utilities;
 using UnityEngine;
 
 namespace Match.Loot{

@@ -62,8 +62,8 @@ namespace Match.TextCallbacks {
         }
 
         /// <summary>
-        /// Types not listed play no sound; both skin types share the defence sound, and Xp and
-        /// Freeze share the star sound.
+        /// Types not listed play no sound; ArmorUp and Dodge share the defence sound, and ExperiencePoint and
+        /// EarthTrap share the star sound.
         /// </summary>
         private void PlayLootPickUpSound()
         {
@@ -73,31 +73,31 @@ namespace Match.TextCallbacks {
                 case LootableObjectType.Coin:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpCoin);
                     break;
-                case LootableObjectType.Gem:
+                case LootableObjectType.Gold:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpGem);
                     break;
-                case LootableObjectType.Xp:
+                case LootableObjectType.ExperiencePoint:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpStar);
                     break;
-                case LootableObjectType.Health:
+                case LootableObjectType.Life:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpLife);
                     break;
-                case LootableObjectType.Charge:
+                case LootableObjectType.Potion:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpEnergy);
                     break;
-                case LootableObjectType.MightySkin:
+                case LootableObjectType.ArmorUp:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpDefence);
                     break;
-                case LootableObjectType.MySkin:
+                case LootableObjectType.Dodge:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpDefence);
                     break;
-                case LootableObjectType.BoostAttack:
+                case LootableObjectType.AttackUp:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpAttack);
                     break;
-                case LootableObjectType.BoostSpeed:
+                case LootableObjectType.SpeedUp:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpSpeed);
                     break;
-                case LootableObjectType.Freeze:
+                case LootableObjectType.EarthTrap:
                     AudioManager.Instance.PlayBattleSound(BattleSound.Battle.PickUpStar);
                     break;
             }

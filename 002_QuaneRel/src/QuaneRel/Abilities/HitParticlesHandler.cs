@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QuaneRel.Abilities;
+using UnityClient;
 using UnityClient.AbilitySystem;
 using UnityEngine;
 using UnityClient.Heroes.Models;

@@ -3,9 +3,7 @@ namespace QuaneRel.Chests
     using System;
     using System.Linq;
     using Common.Shared;
-    using Config;
     using Db.Model.Entities;
-    using Resources;
     using UniRx;
     using UnityEngine;
     using Uniject;
@@ -102,7 +100,7 @@ namespace QuaneRel.Chests
         {
             var ray = Camera.ScreenPointToRay(position);
             var hitInfo = default(RaycastHit);
-            if (Physics.Raycast(ray, out hitInfo))
+            if (UnityEngine.Physics.Raycast(ray, out hitInfo))
             {
                 // Instance IDs are compared, so only a hit on this chest's own root collider opens
                 // details. A hit on a child collider does not.

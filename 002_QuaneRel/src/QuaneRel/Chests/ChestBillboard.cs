@@ -1,10 +1,8 @@
 namespace QuaneRel.Chests
 {
     using System;
-    using Config;
     using Db.Model.Entities;
     using EZData;
-    using Resources;
     using UniRx;
     using UnityEngine;
     using Uniject;

@@ -6,7 +6,6 @@ namespace QuaneRel.Chests
     using Talents;
     using Db.Model.Entities;
     using Db.Model.Entities.Static;
-    using SpriteCoder;
     using UnityEngine;
 
     /// <summary>

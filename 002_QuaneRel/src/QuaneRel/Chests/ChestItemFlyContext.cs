@@ -1,12 +1,8 @@
 using System;
 using EZData;
-using QuaneRel.Client.Contexts.Contexts;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 using UnityEngine.EventSystems;
-using Vectrosity;
 using UniRx;
-using QuaneRel.Skins;
 
 namespace QuaneRel.Chests
 {
@@ -14,7 +10,7 @@ namespace QuaneRel.Chests
     /// One reward card. It jumps out of the chest through its Animator, then flies along a parabola
     /// to the target set by SetTarget, shrinking as it goes.
     /// </summary>
-    public class ChestItemFlyContext: Context
+    public class ChestItemFlyContext: EZData.Context
     {
         #region Binded properties
         private readonly Property<bool> _privateVisibleProperty = new Property<bool>();

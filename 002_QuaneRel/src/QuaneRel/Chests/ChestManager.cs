@@ -435,9 +435,9 @@ namespace QuaneRel.Chests
                 // cycles never run two checks at once.
                 _checkConnectDisposable.Dispose();
                 // Polls every 20 Update frames after resume until the client is back in the
-                // Playing state, then stops itself so daily chests are re-announced exactly once
+                // Authenticated state, then stops itself so daily chests are re-announced exactly once
                 // per resume.
-                _checkConnectDisposable = Observable.IntervalFrame(20, FrameCountType.Update).Where((ok) => { return _networkManager.Client.State == Client.ClientState.Playing; }).Subscribe((_) =>
+                _checkConnectDisposable = Observable.IntervalFrame(20, FrameCountType.Update).Where((ok) => { return _networkManager.Client.State == Client.ClientState.Authenticated; }).Subscribe((_) =>
                 {
                     Logger.Log<ChestManager>("Server connection checked");
                     _checkConnectDisposable.Dispose();

@@ -1,23 +1,16 @@
 using System;
 using System.Linq;
-using Assets.Scripts.Contexts.Chests;
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using EZData;
 using QuaneRel.Client;
 using QuaneRel.Chests;
-using QuaneRel.Client.Contexts;
-using FullSerializer;
-using QuaneRel.Client.Communication;
 using Newtonsoft.Json;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using QuaneRel.Skins;
 using QuaneRel.InGame;
 using UnityClient;
-using Assets.Scripts.Helpers;
 using Assets.Scripts.Contexts.MenuContext;
-using QuaneRel.Client.Contexts.Contexts.ShopContext.Boosters;
 
 namespace QuaneRel.Chests
 {
@@ -25,7 +18,7 @@ namespace QuaneRel.Chests
     /// Popup that plays the chest reward animation. Show stores the content and queues the popup,
     /// and the animation itself starts only when VisibleProperty turns true.
     /// </summary>
-    public class ChestRewardAnimationContext : Context, IDisposable, IQueablePopup, IVisible
+    public class ChestRewardAnimationContext : EZData.Context, IDisposable, IQueablePopup, IVisible
     {
         #region Binded properties
         private readonly Property<bool> _privateVisibleProperty = new Property<bool>();

@@ -16,7 +16,7 @@ namespace QuaneRel.Chests
 	/// Links the server chest events to the chest context; constructor subscribes and Destroy must
 	/// be called to unsubscribe the same handlers.
 	/// </summary>
-	public class ChestService : Context
+	public class ChestService : EZData.Context
 	{
 		private readonly INetworkManager _networkManager;
 

@@ -14,7 +14,7 @@ namespace QuaneRel.Chests
     /// Popup that reveals an opened chest's rewards: talent cards first, then currency rewards, one
     /// per tap or all at once, then closes on the next tap.
     /// </summary>
-    public class CollectChestContentContext : Context, IQueablePopup, IVisible
+    public class CollectChestContentContext : EZData.Context, IQueablePopup, IVisible
     {
         private readonly IGameCurrency _gameCurrency;
         private int _curIndex;
@@ -235,17 +235,17 @@ namespace QuaneRel.Chests
             set { ContentEzVariableContext.Value = value; }
         }
 
-        public readonly VariableContext<Context> CurrentEzVariableContext = new VariableContext<Context>();
+        public readonly VariableContext<EZData.Context> CurrentEzVariableContext = new VariableContext<EZData.Context>();
 
-        public Context Current
+        public EZData.Context Current
         {
             get { return CurrentEzVariableContext.Value; }
             set { CurrentEzVariableContext.Value = value; }
         }
 
-        private readonly Collection<Context> _privateItems = new Collection<Context>();
+        private readonly Collection<EZData.Context> _privateItems = new Collection<EZData.Context>();
 
-        public Collection<Context> Items { get { return _privateItems; } }
+        public Collection<EZData.Context> Items { get { return _privateItems; } }
 
         public string ChestIcon
         {

@@ -7,7 +7,7 @@ namespace QuaneRel.Chests
     /// <summary>
     /// Bindable view data for one currency reward card.
     /// </summary>
-    public class CurrencyRewardContext : Context
+    public class CurrencyRewardContext : EZData.Context
     {
         public Currency Currency
         {

@@ -8,7 +8,7 @@ namespace QuaneRel.Chests
     /// Bindable view data for one talent card reward: the talent, the count granted, and its
     /// display fields.
     /// </summary>
-    public class TalentCardRewardContext : Context
+    public class TalentCardRewardContext : EZData.Context
     {
         /// <summary>
         /// Wraps Talent in a variable context so views can bind to its nested properties.

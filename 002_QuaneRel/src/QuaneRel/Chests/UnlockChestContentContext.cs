@@ -6,7 +6,7 @@ namespace QuaneRel.Chests
     /// <summary>
     /// One entry in the unlock popup's expected loot list: an icon plus an amount text.
     /// </summary>
-    public class UnlockChestContentContext : Context
+    public class UnlockChestContentContext : EZData.Context
     {
         public void ConfigureForCoins(int minAmount,int maxAmount)
         {

@@ -19,7 +19,7 @@ namespace QuaneRel.Chests
     /// Popup for a chest that is not yet opened: lock status, unlock timer, guaranteed loot and an
     /// open-for-crystals price.
     /// </summary>
-    public class UnlockChestPopup : Context, IDisposable, IVisibleProperty
+    public class UnlockChestPopup : EZData.Context, IDisposable, IVisibleProperty
     {
 		private readonly INetworkManager _networkManager;
 		private readonly IGameCurrency _gameCurrency;

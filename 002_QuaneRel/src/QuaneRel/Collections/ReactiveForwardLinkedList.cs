@@ -33,7 +33,7 @@ namespace QuaneRel.Collections
         /// </summary>
         public bool HasNext { get { return _index < _states.Length; } }
 
-        public IDisposable Subscribe(UniRx.IObserver<T> observer)
+        public IDisposable Subscribe(System.IObserver<T> observer)
         {
             return _subject.Subscribe(observer);
         }

@@ -1,11 +1,10 @@
-using Assets.Canvas.Scripts;
 using QuaneRel.Client;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Utils;
 using UnityClient;
 using UnityEngine;
 using UnityEngine.UI;
-using QuaneRel.Client.MasterService;
+using static QuaneRel.Client.MasterService;
 
 namespace QuaneRel.Context
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using EZData;
 using Iesi.Collections.Generic;
 using QuaneRel.Client;
-using QuaneRel.Client.MasterService;
+using static QuaneRel.Client.MasterService;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.UI.Menu.Heroes;
 using QuaneRel.Utils;

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Assets.Scripts.Context.RedButton;
 using Assets.Scripts.Contexts.MenuContext.Popup;
 using QuaneRel.Client;
-using QuaneRel.Client.MasterService;
+using static QuaneRel.Client.MasterService;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Utils;
 using Ninject;
@@ -12,8 +11,6 @@ using UnityClient;
 using UnityClient.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Assets.Scripts.Utils;
-using RSG;
 using UniRx;
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Leaderboards.Loaders;
-using CollectedPopupComponents;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Db.Model.Services;

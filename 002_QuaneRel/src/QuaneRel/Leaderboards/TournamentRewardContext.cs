@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CollectedPopupComponents;
 using EZData;
 using QuaneRel.Client.Tournaments;
 using QuaneRel.Shared;
@@ -19,7 +18,7 @@ namespace QuaneRel.Leaderboards
     /// Obsolete with error set to true, so any reference fails to compile.
     /// </summary>
     [Obsolete("Postponed", true)]
-    public class TournamentRewardContext : Context, IInitializable, IDisposable
+    public class TournamentRewardContext : EZData.Context, IInitializable, IDisposable
     {
         #region Fields
 

@@ -14,7 +14,7 @@ namespace QuaneRel.Lobby
     /// Popup that shows one battle invitation at a time, taken from a FIFO queue. Configure
     /// subscribes to invite events and Dispose unsubscribes.
     /// </summary>
-    public class JoinBattleRequestPopup : Context, IDisposable
+    public class JoinBattleRequestPopup : EZData.Context, IDisposable
     {
         private readonly INetworkManager _networkManager;
 

@@ -11,7 +11,6 @@ using SimpleLogger;
 using UniRx;
 using UnityClient;
 using UnityClient.Messaging;
-using UnityClient.SimpleController;
 using UnityClient.UI;
 using QuaneRel.Chests;
 using QuaneRel.Client.LobbyMatchmaking;
@@ -33,7 +32,7 @@ namespace QuaneRel.Lobby
     /// battle and waiting. Only one lobby is followed at a time, and its events are rewired
     /// whenever the current lobby changes.
     /// </summary>
-    public class LobbyContext : Context, IDisposable
+    public class LobbyContext : EZData.Context, IDisposable
     {
         private readonly CompositeDisposable _updateUserDisposables = new CompositeDisposable();
         private readonly INetworkManager _networkManager;
@@ -444,7 +443,7 @@ namespace QuaneRel.Lobby
             {
                 if (res.HasResult && res.Result)
                 {
-                    _networkManager.Client.MasterService.GetStartGame(GameMode.PVP, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
+                    _networkManager.Client.MasterService.GetStartGame(GameMode.Team, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
                 }
                 else
                 {
@@ -464,7 +463,7 @@ namespace QuaneRel.Lobby
             // Set before the request so the matching screen opens in instant-loading mode when the
             // tutorial starts.
             _matchingScreenContext.InstantLoading = true;
-            _networkManager.Client.MasterService.StartGame(GameMode.PVPTutorial, null, false).OnReceived += res1 =>
+            _networkManager.Client.MasterService.StartGame(GameMode.Tutorial, null, false).OnReceived += res1 =>
             {
                 StartMatchmaingHandler(res1.HasResult && res1.Result);
             };

@@ -3,7 +3,7 @@ using System.Linq;
 using EZData;
 using QuaneRel;
 using QuaneRel.Client.LobbyMatchmaking;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using SimpleLogger;
 using UnityClient;
 using UnityClient.UI;

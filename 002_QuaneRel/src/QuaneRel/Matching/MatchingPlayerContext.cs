@@ -9,7 +9,7 @@ namespace QuaneRel.Matching
     /// Binds one player's match-making card to the UI: profile fields plus an integer State and an
     /// Animator whose triggers drive the card's animation.
     /// </summary>
-    public class MatchingPlayerContext : Context
+    public class MatchingPlayerContext : EZData.Context
     {
         private readonly Property<Sprite> _privateFlagProperty = new Property<Sprite>();
         private readonly Property<string> _privateNicknameProperty = new Property<string>();

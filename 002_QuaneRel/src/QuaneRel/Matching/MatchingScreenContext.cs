@@ -387,7 +387,7 @@ namespace QuaneRel.Matching {
 			// State changes are ignored while InstantLoading is set, so none of the title, view or
 			// load steps below run for an instant load; OnGameStartRequested then loads the match
 			// itself.
-			UniRx.IObservable<string> stateObs = this._states.Where(_ => !this.InstantLoading);
+			System.IObservable<string> stateObs = this._states.Where(_ => !this.InstantLoading);
 			stateObs.Select(state => Language.Get(state, SHEET).ToUpper()).Do(title => { this.Title = title; }).Subscribe().AddTo(this._disposable);
 			stateObs.Where(state => state == MATCHMAKING_SEARCHING)
 				.Do(_ => this._stateConteroller.ChangeState(UnityClient.Management.ApplicationState.MatchMacking))
@@ -500,12 +500,12 @@ namespace QuaneRel.Matching {
 		}
 
 		void OnStateChangedHandler(object sender, QuaneRel.Client.ValueChangedEventArgs<QuaneRel.Client.ClientState> e) {
-			if (e.Value != QuaneRel.Client.ClientState.Playing) return;
+			if (e.Value != QuaneRel.Client.ClientState.Joined) return;
 			this._networkManager.Client.OnStateChangedHandler -= OnStateChangedHandler;
 			// Runs only once per visible session: the handler unsubscribes itself on the first
-			// Playing state, so later state changes cannot reshuffle the shown ratings. Min throws
+			// Joined state, so later state changes cannot reshuffle the shown ratings. Min throws
 			// if no entry in _players has a valid user, so at least one valid player must have
-			// been added before the client reaches Playing.
+			// been added before the client reaches Joined.
 			int baseRating = this._players.Where(x => x.User.IsValid).Min(x => x.User.Rating) + RATING_GAP;
 			int gap = this.RATING_GAP * 2;
 			// The bounds run downward: with a lowest valid rating of 1000 and RATING_GAP 75,
@@ -518,12 +518,12 @@ namespace QuaneRel.Matching {
 			// entries because _playerPlaces holds exactly six.
 			var players = this._players.OrderBy(x => x.Team).ToList();
 			int start = players.Count;
-			var ratings = new Contexts.MenuContext.Lobby.UserBattleRating[start];
+			var ratings = new global::Contexts.MenuContext.Lobby.UserBattleRating[start];
 			for (int i = 0; i < start; i++) {
 				var current = this._playerPlaces[i];
 				current.SetMixingStatus();
 				current.SetPlayer(players[i], UnityEngine.Random.Range(baseRating, maxRating));
-				ratings[i] = new Contexts.MenuContext.Lobby.UserBattleRating(current.UserId, current.Rating);
+				ratings[i] = new global::Contexts.MenuContext.Lobby.UserBattleRating(current.UserId, current.Rating);
 			}
 			// The ratings are stored before the state advances so the match scene can read the
 			// same numbers that were shown here.

@@ -69,7 +69,7 @@ namespace QuaneRel.Pools
 
 
         /// <summary>
-        /// Each type maps to a prefab of the same name at the Resources root. A type not listed
+        /// Each type maps to a prefab named in the switch at the Resources root. A type not listed
         /// here gives an empty path, and null is returned.
         /// </summary>
         private Loot LoadPrefabByType(LootableObjectType type)
@@ -80,7 +80,7 @@ namespace QuaneRel.Pools
                 case LootableObjectType.ArmorUp:
                     path = "ArmorUp";
                     break;
-                case LootableObjectType.DodgeUp:
+                case LootableObjectType.Dodge:
                     path = "DodgeUp";
                     break;
                 case LootableObjectType.AttackUp:
@@ -92,7 +92,7 @@ namespace QuaneRel.Pools
                 case LootableObjectType.Coin:
                     path = "Coin";
                     break;
-                case LootableObjectType.Crystal:
+                case LootableObjectType.Gold:
                     path = "Crystal";
                     break;
                 case LootableObjectType.Drop:
@@ -104,10 +104,10 @@ namespace QuaneRel.Pools
                 case LootableObjectType.Potion:
                     path = "Potion";
                     break;
-                case LootableObjectType.Trap:
+                case LootableObjectType.EarthTrap:
                     path = "Trap";
                     break;
-                case LootableObjectType.Xp:
+                case LootableObjectType.ExperiencePoint:
                     path = "Xp";
                     break;
             }

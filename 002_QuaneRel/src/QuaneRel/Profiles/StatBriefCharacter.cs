@@ -7,7 +7,7 @@ namespace QuaneRel.Profiles
     /// <summary>
     /// Bindable data for a character's brief stats card; each property notifies the view when set.
     /// </summary>
-    public class StatBriefCharacter : Context
+    public class StatBriefCharacter : EZData.Context
     {
         /// <summary>
         /// ClassId and Lifetime are plain fields, so changing them does not update the view.

@@ -1,6 +1,6 @@
 using EZData;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.Utils;
 using UnityClient;
 

@@ -133,7 +133,7 @@ namespace QuaneRel.Socials {
             // so the unlock is attempted.
             if (_socialManager.AchievementLockStatus(EAchievement.FIRST_BATTLE) == false) {
 
-                if (MainEntryPoint.Instance.LastMatchResults.GameMode == InGame.GameMode.Battleground) {
+                if (MainEntryPoint.Instance.LastMatchResults.GameMode == InGame.GameMode.Team) {
                     _socialManager.UnlockAchievement(EAchievement.FIRST_BATTLE);
                 }
             }

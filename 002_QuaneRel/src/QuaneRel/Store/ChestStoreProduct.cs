@@ -13,7 +13,7 @@ namespace QuaneRel.Store
 	/// Store entry for one chest pack: price, tier label, coin range and card counts for the
 	/// player's tier, and whether the player can afford it.
 	/// </summary>
-	public class ChestStoreProduct : Context
+	public class ChestStoreProduct : EZData.Context
 	{
 		private readonly StoreManager _storeManager;
 		private readonly DialogPopup _dialogPopup;

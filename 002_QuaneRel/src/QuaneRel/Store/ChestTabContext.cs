@@ -2,7 +2,6 @@ using EZData;
 using QuaneRel.Client.Store;
 using QuaneRel.Chests;
 using QuaneRel.Common;
-using QuaneRel.Tutorials;
 using QuaneRel.UI.Menu.Tiers;
 using System.Collections.Generic;
 using Ninject;
@@ -12,7 +11,7 @@ namespace QuaneRel.Store
 	/// <summary>
 	/// Chest tab: rebuilds its list of chest products from store packages.
 	/// </summary>
-	public class ChestTabContext : Context
+	public class ChestTabContext : EZData.Context
 	{
 		#region Public Methods
 

@@ -9,7 +9,7 @@ namespace QuaneRel.Store
 	/// Store entry for one coin pack with an affordability flag kept current from the store
 	/// manager's currency stream.
 	/// </summary>
-	public class CoinStoreProduct : Context
+	public class CoinStoreProduct : EZData.Context
 	{
 		#region Properties
 

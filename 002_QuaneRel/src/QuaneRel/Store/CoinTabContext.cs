@@ -1,7 +1,6 @@
 using UniRx;
 using EZData;
 using QuaneRel.Client.Store;
-using QuaneRel.Tutorials;
 using System;
 using System.Collections.Generic;
 using Ninject;
@@ -12,7 +11,7 @@ namespace QuaneRel.Store
 	/// Coin tab: builds coin products from packages and rechecks their prices after each coin
 	/// purchase.
 	/// </summary>
-	public class CoinTabContext : Context , IDisposable
+	public class CoinTabContext : EZData.Context , IDisposable
 	{
 		private readonly CompositeDisposable _disposables = new CompositeDisposable();
 

@@ -13,7 +13,7 @@ namespace QuaneRel.Store
     /// Bindable entry for one in-app gem pack. Purchase passes ProductId and the current Amount to
     /// the purchase service.
     /// </summary>
-    public class GemStoreProduct : Context
+    public class GemStoreProduct : EZData.Context
     {
         private readonly IInAppPurchase _inAppPurchase;
 

@@ -12,7 +12,7 @@ namespace QuaneRel.Store
     /// <summary>
     /// Gem tab listing the in-app purchase gem products, rebuilt on each Configure call.
     /// </summary>
-    public class GemTabContext : Context
+    public class GemTabContext : EZData.Context
     {
 		public GemTabContext()
 		{

@@ -19,7 +19,6 @@ using UnityClient.Store.IAP.Classes;
 using UniRx;
 using QuaneRel.Operations.Master;
 using UnityEngine;
-using I2.Loc;
 using System.Security.Cryptography;
 using UnityClient.Store;
 

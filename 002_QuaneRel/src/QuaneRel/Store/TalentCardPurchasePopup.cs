@@ -7,7 +7,7 @@ namespace QuaneRel.Store
     /// Popup context bound to the view; it holds the product being bought and its own visibility
     /// flag, and buying goes through the product rather than this class.
     /// </summary>
-    public class TalentCardPurchasePopup : Context
+    public class TalentCardPurchasePopup : EZData.Context
     {
         private readonly StoreManager _storeManager;
 

@@ -9,7 +9,7 @@ namespace QuaneRel.Store
     /// One buyable talent pack on the tab. It keeps its EnoughGold flag current by re-checking the
     /// price each time the game currency changes.
     /// </summary>
-    public class TalentCardStoreProduct : Context
+    public class TalentCardStoreProduct : EZData.Context
     {
         private readonly TalentCardPurchasePopup _talentCardPurchasePopup;
         private readonly StoreManager _storeManager;

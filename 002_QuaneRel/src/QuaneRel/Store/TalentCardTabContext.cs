@@ -12,7 +12,7 @@ namespace QuaneRel.Store
     /// Talent tab of the store. It rebuilds the product list from the store packages and counts
     /// down each second until the next talent refresh, then rebuilds again.
     /// </summary>
-    public class TalentCardTabContext : Context, IDisposable
+    public class TalentCardTabContext : EZData.Context, IDisposable
     {
         private IDisposable _disposable = Disposable.Empty;
         private TimeSpan _time;

@@ -10,7 +10,7 @@ namespace QuaneRel.Store
     /// <summary>
     /// View data for one talent card: rarity colour, card counts and upgrade progress.
     /// </summary>
-    public class TalentContext : Context
+    public class TalentContext : EZData.Context
     {
         private readonly Property<string> _privateNameProperty = new Property<string>();
         private readonly Property<Ability> _privateAbilityProperty = new Property<Ability>();

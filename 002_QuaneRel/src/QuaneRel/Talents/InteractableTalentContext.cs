@@ -12,7 +12,7 @@ namespace QuaneRel.Talents
     /// View model for one talent slot in the collection or deck; taps and drags route through here
     /// into the shared selection and replace state held by the talent service.
     /// </summary>
-    public class InteractableTalentContext : Context
+    public class InteractableTalentContext : EZData.Context
     {
         public readonly VariableContext<TalentContext> TalentEzVariableContext = new VariableContext<TalentContext>(null);
 

@@ -8,7 +8,7 @@ namespace QuaneRel.Talents
     /// <summary>
     /// View model for the talent image that follows the pointer while dragging.
     /// </summary>
-    public class MovableTalentContext : Context
+    public class MovableTalentContext : EZData.Context
     {
         public readonly UniRx.ISubject<UserAbility> MoveFinished = new UniRx.Subject<UserAbility>();
         public readonly VariableContext<TalentContext> TalentEzVariableContext = new VariableContext<TalentContext>(null);

@@ -12,7 +12,7 @@ namespace QuaneRel.Talents
     /// <summary>
     /// Display data for one talent: level, cards, mana cost, rarity colour and lock state.
     /// </summary>
-    public class TalentContext : Context
+    public class TalentContext : EZData.Context
     {
         private const string NAME_NULL = "NULL";
         private const string NAME_NULL_CLASS = "NULL_CLASS";

@@ -11,7 +11,7 @@ namespace QuaneRel.Talents
     /// Popup showing the details of one talent; subclasses extend the configure methods to fill in
     /// more content.
     /// </summary>
-    public class TalentInfoPopup : Context
+    public class TalentInfoPopup : EZData.Context
     {
         public readonly VariableContext<TalentContext> TalentEzVariableContext = new VariableContext<TalentContext>(null);
 

@@ -13,7 +13,7 @@ namespace QuaneRel.Talents
     /// under it, and on release either triggers that slot's click or glides the icon back to its
     /// start.
     /// </summary>
-    public class TalentMoveManager : Context
+    public class TalentMoveManager : EZData.Context
     {
         private IDisposable _activateDisposable;
         private Vector3 _replacingDestination;

@@ -9,11 +9,8 @@ using Ninject;
 using UniRx;
 using System.Collections.Generic;
 using IoC;
-using Game.Util;
 using QuaneRel.Context;
-using QuaneRel.Serialization;
-using QuaneRel.Services;
-using QuaneRel.SimpleLogger;
+using SimpleLogger;
 using UnityClient.Messaging;
 using UnityClient.UI;
 

@@ -1,9 +1,7 @@
 using System;
-using Assets.Scripts.Contexts.MenuContext.Map;
-using Assets.Scripts.Handlers.Match;
+using UnityClient;
 using UnityClient.Common;
 using Ninject;
-using QuaneRel.Game;
 using QuaneRel.InGame;
 using Abilities.Menu;
 using UniRx;

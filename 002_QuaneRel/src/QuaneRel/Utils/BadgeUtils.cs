@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Db.Model.Entities.Static;
 using UnityClient;
 using UnityEngine;

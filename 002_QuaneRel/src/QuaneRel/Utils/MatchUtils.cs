@@ -1,31 +1,14 @@
 using System;
 using UnityEngine;
 using ExitGames.Client.Photon.LoadBalancing;
-using Holoville.HOTween;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
-using QuaneRel.Exceptions;
-using QuaneRel.FloatingText;
 using QuaneRel.InGame;
-using QuaneRel.Statistics.Enums;
-using QuaneRel.Statistics.Events;
-using QuaneRel.Statistics.Events.Bonuses;
-using QuaneRel.Statistics.Events.Item;
-using QuaneRel.Statistics.Events.MultiplayerRoom;
-using QuaneRel.Statistics.Events.Status;
-using QuaneRel.Statistics.Events.Troop;
-using QuaneRel.Statistics.Events.User;
-using QuaneRel.Statistics.Events.View;
-using SimpleLogger.Logger;
+using static SimpleLogger.Logger;
 using QuaneRel.Heroes.Mediators;
-using UnityClient.Jobs;
 using UnityClient.GameMatch.ShootSystem;
-using QuaneRel.Shared.Utils;
 using QuaneRel.Shared;
-using QuaneRel.Shared.Services.Authentication.Responses;
 using Connection;
-using QuaneRel.Db.Model.Entities.Joins;
-using Message = QuaneRel.Callbacks.Shared.Message;
 
 namespace QuaneRel.Utils
 {
@@ -124,11 +107,11 @@ namespace QuaneRel.Utils
             {
                 switch (map.GameType)
                 {
-                    case GameMode.CaptureFlag:
-                    case GameMode.SoloCtf:
+                    case GameMode.TeamFlag:
+                    case GameMode.TeamFlagPve:
                         gameMode = global::Language.Get("CTF_MODE", "localization");
                         break;
-                    case GameMode.SoloPtk:
+                    case GameMode.TeamPtk:
                         gameMode = global::Language.Get("PTK_MODE", "localization");
                         break;
                 }

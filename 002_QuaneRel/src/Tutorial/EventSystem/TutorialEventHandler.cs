@@ -6,7 +6,6 @@ using Ninject;
 using SimpleLogger;
 using UnityClient;
 using UnityEngine;
-using UnityClient.Requests;
 using UniRx;
 using Logger = SimpleLogger.Logger;
 

@@ -27,7 +27,7 @@ namespace Tutorial.Match
             _networkManager.Client.GameService.CurrentGame.OnLootableObjectRemoved += OnLootRemoved;
             
             // The crystal stays hidden until Show, which needs it to be non-null.
-            _crystal = _lootManager.Pool.GetByType(LootableObjectType.Crystal);
+            _crystal = _lootManager.Pool.GetByType(LootableObjectType.Gold);
             if (_crystal != null)
             {
                 _crystal.Visible = false;                

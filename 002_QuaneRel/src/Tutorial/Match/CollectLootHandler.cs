@@ -99,14 +99,14 @@ namespace Tutorial.Match
                        else if (_lootCount == 2)
                        {
                            TutorialContext.ShowCollectCrystalTip();
-                           ShowLoot(LootableObjectType.Crystal);
+                           ShowLoot(LootableObjectType.Gold);
                        }
                        break;
                    }
-                   case LootableObjectType.Crystal:
+                   case LootableObjectType.Gold:
                    {
                        TutorialContext.ShowCollectCrystalTip();
-                       ShowLoot(LootableObjectType.Crystal);
+                       ShowLoot(LootableObjectType.Gold);
                        
                        break;
                    }

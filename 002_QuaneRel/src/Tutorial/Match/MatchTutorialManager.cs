@@ -44,7 +44,7 @@ namespace Tutorial.Match
 
         private void OnGameStartRequested(object sender, GameService.OnGameStartRequestedArgs args)
         {
-            if (_networkManager.Client.GameService.CurrentGame.GameType == GameMode.Raid)
+            if (_networkManager.Client.GameService.CurrentGame.GameType == GameMode.Tutorial)
                 InitScoreContext();
         }
 

@@ -110,7 +110,7 @@ namespace Tutorial.Menu
             }
             
             // Ads are switched off for the tutorial, and nothing in this class turns them back on.
-            QuaneRel.QuabefenAds.AdManager.Enabled = false;
+            QuaneRel.FuseboxxAds.AdManager.Enabled = false;
             
             CurrentPhase = TutorialPhase.Phase2;
             
@@ -141,7 +141,7 @@ namespace Tutorial.Menu
                 return;
             }
             
-            QuaneRel.QuabefenAds.AdManager.Enabled = false;
+            QuaneRel.FuseboxxAds.AdManager.Enabled = false;
 
             CurrentPhase = TutorialPhase.Phase3;
 

@@ -96,7 +96,7 @@ namespace Tutorial.Menu
                 Successor.Show();
             }
 
-            Tutorial.MenuTutorialManager.CurrentPhase = Tutorial.MenuTutorialManager.TutorialPhase.Finished;
+            MenuTutorialManager.CurrentPhase = MenuTutorialManager.TutorialPhase.Finished;
 
             ArmorStore.FitSuccessor.OnDeactivated -= OnUpgradeFinished;
             ArmorStore.UpgradeSuccessor.OnDeactivated -= OnPurchaseCompleted;

@@ -2,7 +2,6 @@ using System;
 using EZData;
 using QuaneRel.Client;
 using QuaneRel.InGame;
-using UI.Hud;
 using UniRx;
 using UnityClient;
 using UnityEngine;
@@ -48,8 +47,8 @@ namespace UI.Match
         {
             // Any mode other than the two capture modes is labelled as protect the king.
             GameMode gameMode = _networkManager.Client.GameService.CurrentGame.GameType;
-            Gamemode = gameMode == GameMode.CaptureTheFlag ||
-                       gameMode == GameMode.CaptureTheFlagTraining ? "Capture the flag" : "Protect the king";
+            Gamemode = gameMode == GameMode.TeamFlag ||
+                       gameMode == GameMode.TeamFlagPve ? "Capture the flag" : "Protect the king";
         }
 
         public void ShowWhenPTKRoundFinished(byte winnerTeam, int kingTeam, bool lastRound)

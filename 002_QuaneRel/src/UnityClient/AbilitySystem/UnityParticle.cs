@@ -3,6 +3,7 @@ namespace UnityClient.AbilitySystem
 	using System.Collections;
 	using System.Collections.Generic;
 	using QuaneRel.Heroes.Shoot;
+	using UnityClient.GameMatch.ShootSystem;
 	using UnityEngine;
 
 	/// <summary>

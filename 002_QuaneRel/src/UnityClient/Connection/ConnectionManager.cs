@@ -1,6 +1,5 @@
 using System;
 using QuaneRel.Client;
-using QuaneRel.Messaging;
 using Ninject;
 using UniRx;
 using UnityClient.Connection.Interfaces;
@@ -61,7 +60,7 @@ namespace UnityClient.Connection
         {
             switch (e.Value)
             {
-                case ClientState.Connecting:
+                case ClientState.ConnectingToMasterserver:
                     Info = "Connecting to server...";
                     SimpleLogger.Logger.Log(Info);
                     break;
@@ -90,7 +89,7 @@ namespace UnityClient.Connection
                     }
                     break;
 
-                case ClientState.PeerCreated:
+                case ClientState.ConnectedToMaster:
                     Info = "Connected to server...";
                     SimpleLogger.Logger.Log(Info);
                     break;

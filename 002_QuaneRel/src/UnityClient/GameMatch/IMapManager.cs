@@ -1,6 +1,5 @@
 using QuaneRel.InGame;
 using System.Collections.Generic;
-using UnityClient.Utilities;
 
 namespace UnityClient.GameMatch
 {

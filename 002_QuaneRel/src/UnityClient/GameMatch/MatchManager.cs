@@ -1,26 +1,22 @@
 using DG.Tweening;
 using ExitGames.Client.Photon.LoadBalancing;
 using QuaneRel.Client;
-using QuaneRel.Client.GameService;
-using QuaneRel.Client.StaticData;
+using static QuaneRel.Client.GameService;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Events.Game;
 using QuaneRel.Heroes.Mediators;
-using QuaneRel.Messaging.Enums;
-using QuaneRel.Messaging.Rooms.Game;
 using QuaneRel.Pools;
 using QuaneRel.Utils;
 using SimpleLogger;
 using System.Collections.Generic;
 using System.Linq;
 using UnityClient.GameMatch.Loot;
-using UnityClient.GameMatch.MatchItems.Billboard;
 using UnityClient.GameMatch.ShootSystem;
 using UnityClient.Messaging;
-using UnityClient.Server;
+using UnityClient.PoolManager;
 using UniRx;
 using System;
-using UnityClient.GameMatch.MatchItems.Traps;
+using MatchItems.Traps;
 using UnityClient.Heroes.Models;
 
 namespace UnityClient.GameMatch

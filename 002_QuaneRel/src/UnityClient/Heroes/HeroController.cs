@@ -1,9 +1,7 @@
-using QuaneRel.Db.Context;
 using Ninject;
 using UniRx;
 using UnityClient.Heroes.Models;
 using UnityClient.Heroes.Views;
-using UnityClient.Tools;
 using UnityClient.Unsorted;
 using Uniject;
 

@@ -9,7 +9,6 @@ using QuaneRel.Db.Model.Entities.Static;
 using Ninject;
 using UniRx;
 using UnityClient.Common;
-using UnityClient.Scenes;
 using UnityClient.Store.Armors;
 using UnityClient.Unsorted;
 using UnityEngine;

@@ -1,11 +1,9 @@
 using QuaneRel.Client;
 using QuaneRel.Common;
-using QuaneRel.Common.Abilities;
 using QuaneRel.Db.Model.Entities;
 using Ninject;
 using System;
 using UniRx;
-using UnityClient.GameMatch.Factories;
 using UnityClient.Unsorted;
 using UnityEngine;
 

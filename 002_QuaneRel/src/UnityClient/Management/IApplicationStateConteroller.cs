@@ -7,7 +7,7 @@ namespace UnityClient.Management
     /// <summary>
     /// Holds the application state and lets callers observe it.
     /// </summary>
-    public interface IApplicationStateConteroller : IConfigurable, IReadOnlyReactiveProperty<ApplicationState>, UniRx.IObservable<ApplicationState>
+    public interface IApplicationStateConteroller : IConfigurable, IReadOnlyReactiveProperty<ApplicationState>, System.IObservable<ApplicationState>
     {
         void ChangeState(ApplicationState state);
         /// <summary>

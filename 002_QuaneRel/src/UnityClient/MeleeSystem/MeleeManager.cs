@@ -1,7 +1,5 @@
 using QuaneRel.InGame;
-using QuaneRel.Messaging.Enums;
 using QuaneRel.Utils;
-using UnityClient.GameMatch.MatchItems.Obstacles;
 using UnityClient.GameMatch.ShootSystem;
 using UnityClient.Heroes.Models;
 using SimpleLogger;

@@ -1,4 +1,3 @@
-using UnityClient.GameMatch.MatchItems.Obstacles;
 using UnityClient.GameMatch.ShootSystem;
 using UnityClient.GameMatch.ShootSystem.Spawners;
 

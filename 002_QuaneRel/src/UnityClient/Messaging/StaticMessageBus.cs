@@ -28,6 +28,16 @@ namespace UnityClient.Messaging
             SafeMessageBus<T>.Unsubscribe(subscriber);
         }
 
+        public void Subscribe<T>(Action<object, T> callback)
+        {
+            UnsafeMessageBus<T>.Event += callback;
+        }
+
+        public void Unsubscribe<T>(Action<object, T> callback)
+        {
+            UnsafeMessageBus<T>.Event -= callback;
+        }
+
         /// <summary>
         /// Weakly held subscribers get the message first, then the static event.
         /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuaneRel.Client;
 using QuaneRel.Client.Purchases;
 using QuaneRel.Client.Purchases.Adapters;
-using QuaneRel.Svc;
 using Ninject;
 using SimpleLogger;
 using UnityClient.Purchases;

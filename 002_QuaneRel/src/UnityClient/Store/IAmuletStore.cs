@@ -1,4 +1,3 @@
-using QuaneRel.ClientSide.Purchases;
 using System;
 
 namespace UnityClient.Store

@@ -7,7 +7,6 @@ using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Shared;
 using ExitGames.Logging;
-using MoreLinq;
 
 namespace QuaneRel.Common.GameBalance
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using QuaneRel.Common.GameBalance.Shared;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
-using MoreLinq;
 
 namespace QuaneRel.Common.GameBalance
 {
@@ -201,7 +200,7 @@ namespace QuaneRel.Common.GameBalance
 			// null check.
 			return _staticData.VipRanks.Values
 				.Where(x => user.VipBalance >= x.RequiredBalance)
-				.MaxBy(x => x.Nr);
+				.MaxByOrDefault(x => x.Nr);
 		}
 
 		public void ApplyVipOnIap(User user, DateTime serverUtcNow, ref int coins, ref int gold)

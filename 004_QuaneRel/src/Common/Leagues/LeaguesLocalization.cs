@@ -1,6 +1,5 @@
 using System;
 using AqlaSerializer;
-using QuaneRel.Common.Extensions;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.InGame;
 

@@ -1,4 +1,3 @@
-using QuaneRel.Db.Model.Constants;
 using QuaneRel.Db.Model.EffectSettings;
 
 namespace QuaneRel.Db.Model

@@ -257,14 +257,14 @@ namespace QuaneRel.Db.Model.SmartChallengeSettings
         /// <summary>
         /// Any type is suitable if Empty
         /// </summary>
-        public List<Lootable.LootableObjectType> LootTypesOrAny { get; set; }
+        public List<InGame.Lootable.LootableObjectType> LootTypesOrAny { get; set; }
 
         public bool ExplodeCountable { get; set; }
 
         public LootSmartChallengeSettings()
         {
             // Empty by default, so any loot type counts, as the summary says.
-            LootTypesOrAny = new List<Lootable.LootableObjectType>();
+            LootTypesOrAny = new List<InGame.Lootable.LootableObjectType>();
         }
     }
 

@@ -1,6 +1,6 @@
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.BuffSettings;
-using QuaneRel.Lite.Events;
+using Lite.Events;
 
 namespace QuaneRel.Events.Game
 {

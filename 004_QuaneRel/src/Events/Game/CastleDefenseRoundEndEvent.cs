@@ -1,4 +1,4 @@
-using QuaneRel.Lite.Events;
+using Lite.Events;
 
 namespace QuaneRel.Events.Game
 {

@@ -1,6 +1,6 @@
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.EffectSettings.CustomEvents;
-using QuaneRel.Lite.Events;
+using Lite.Events;
 
 namespace QuaneRel.Events.Game
 {

@@ -1,10 +1,6 @@
 using System;
 using AqlaSerializer;
-using QuaneRel.Common.Shared.CommonCharacterSettings;
-using QuaneRel.Db.Model.Constants;
 using QuaneRel.Db.Model.EffectSettings;
-using QuaneRel.GameServer.Model;
-using QuaneRel.GameServer.Model.Behaviors;
 using QuaneRel.InGame;
 using QuaneRel.InGame.Lootable;
 

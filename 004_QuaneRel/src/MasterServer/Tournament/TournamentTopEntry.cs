@@ -3,7 +3,7 @@ namespace QuaneRel.MasterServer.Tournament
     using System;
 
     using GuildPublishedInfo = QuaneRel.Db.Model.Entities.Guild.PublishedInfo;
-    using QuaneRel.Db.Model.Entities.User;
+    using static QuaneRel.Db.Model.Entities.User;
     using QuaneRel.Db.Model.Services;
 
     /// <summary>

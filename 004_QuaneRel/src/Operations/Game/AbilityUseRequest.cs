@@ -1,4 +1,3 @@
-using QuaneRel.Logging;
 using QuaneRel.Operations;
 
 namespace QuaneRel.Operations.Game

@@ -1,4 +1,3 @@
-using QuaneRel.Logging;
 using QuaneRel.Common;
 
 namespace QuaneRel.Operations.Game

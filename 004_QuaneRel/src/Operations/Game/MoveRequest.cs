@@ -1,5 +1,4 @@
 using SlimMath;
-using QuaneRel.Logging;
 
 namespace QuaneRel.Operations.Game
 {

@@ -1,4 +1,3 @@
-using QuaneRel.Logging;
 
 namespace QuaneRel.Operations.Game
 {

@@ -3,7 +3,6 @@ using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.InGame;
 using QuaneRel.MasterServer.Tournament;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuaneRel.Common.Shared;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,6 +1,5 @@
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.Entities;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

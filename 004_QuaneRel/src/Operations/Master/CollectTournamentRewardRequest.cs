@@ -1,6 +1,5 @@
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.MasterServer.Tournament;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,6 +1,5 @@
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.InGame;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,5 +1,4 @@
 using QuaneRel.Db.Model.Entities;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

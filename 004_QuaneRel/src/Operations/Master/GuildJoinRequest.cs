@@ -1,4 +1,3 @@
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

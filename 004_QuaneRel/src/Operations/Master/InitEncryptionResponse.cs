@@ -1,4 +1,4 @@
-using Photon.SocketServer.Rpc;
+using QuaneRel.Client.Serialization;
 
 namespace QuaneRel.Operations.Master
 {

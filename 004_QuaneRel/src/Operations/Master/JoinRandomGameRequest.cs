@@ -1,7 +1,6 @@
 using System.Linq;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.InGame;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

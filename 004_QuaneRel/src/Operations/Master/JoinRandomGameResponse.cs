@@ -1,5 +1,4 @@
 using QuaneRel.Common.Shared;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,6 +1,5 @@
 using System;
 using QuaneRel.InGame;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,6 +1,5 @@
 using QuaneRel.InGame;
 using QuaneRel.MasterServer.LobbyMatchmaking.Core.Slots;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

@@ -1,5 +1,4 @@
 using QuaneRel.InGame;
-using Photon.SocketServer.Rpc;
 
 namespace QuaneRel.Operations.Master
 {

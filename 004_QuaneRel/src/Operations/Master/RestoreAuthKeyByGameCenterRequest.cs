@@ -1,5 +1,4 @@
 using QuaneRel.Events;
-using QuaneRel.Logging;
 using QuaneRel.Common;
 
 namespace QuaneRel.Operations.Master

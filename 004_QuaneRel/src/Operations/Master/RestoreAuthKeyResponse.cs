@@ -1,5 +1,4 @@
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.Logging;
 using System;
 
 namespace QuaneRel.Operations.Master

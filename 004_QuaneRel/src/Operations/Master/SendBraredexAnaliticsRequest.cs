@@ -1,5 +1,4 @@
 using QuaneRel.Events;
-using QuaneRel.Logging;
 namespace QuaneRel.Operations.Master
 {
 	/// <summary>

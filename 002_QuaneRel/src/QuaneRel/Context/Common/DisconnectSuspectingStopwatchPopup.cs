@@ -59,7 +59,7 @@ namespace QuaneRel.Context.Common
                 _timerDisposable = Observable.Timer(TimeSpan.FromMilliseconds(_waitMs)).Subscribe(_ =>
                 {
                     // Stops watching first, so the disconnect's own stopwatch changes do not start
-                    // a new timer. A later Connected state subscribes again.
+                    // a new timer. A later Authenticated state subscribes again.
                     _disconnectSuspectingStopwatchDisposable.Dispose();
                     _timerDisposable.Dispose();
                     _timerDisposable = null;
@@ -101,7 +101,7 @@ namespace QuaneRel.Context.Common
         {
             // A fresh connection renews the watcher, which may have been disposed by a forced
             // disconnect, and drops any stale timer.
-            if (e.Value == ClientState.Connected)
+            if (e.Value == ClientState.Authenticated)
             {
                 _disconnectSuspectingStopwatchDisposable.Dispose();
                 _disconnectSuspectingStopwatchDisposable = _networkManager.Client.ObserveEveryValueChanged(c => c.DisconnectSuspectingStopwatch).Where(v=>_enabled).Subscribe(DisconnectSuspectingStopwatchChanged);

@@ -4,9 +4,7 @@ using UnityClient;
 using UnityClient.Store;
 using UnityClient.Store.IAP.Classes;
 using UnityEngine;
-using UnityClient.Services.Distribution.Interfaces;
 using QuaneRel.Socials;
-using UnityClient.Utils;
 
 namespace QuaneRel.Context.Common
 {

@@ -10,7 +10,6 @@ using UnityClient;
 using UnityClient.UI;
 using Utils;
 using QuaneRel.Client;
-using QuaneRel.Client.Data;
 using QuaneRel.Shared;
 using QuaneRel.UI.Menu.Tables;
 
@@ -20,7 +19,7 @@ namespace QuaneRel.Contexts.TopScreen
     /// Screen context for the two leaderboard tabs: UserTop feeds the worldwide list and CountryTop
     /// the player's country list. Each tab has its own scroll rect and its own cached content list.
     /// </summary>
-    public class TopScreenContext : Context, IInitializable, IDisposable
+    public class TopScreenContext : EZData.Context, IInitializable, IDisposable
     {
         private MenuContext _menuContext;
         readonly INetworkManager _networkManager;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using QuaneRel.Common;
 using QuaneRel.Db.Model.AbilitySettings;
-using QuaneRel.Lobbies.Controllers;
 
 namespace QuaneRel.Heroes.Abilities
 {

@@ -1,6 +1,4 @@
 using QuaneRel.Common;
-using QuaneRel.Db.Model.AbilitySettings.Passive;
-using QuaneRel.Lobbies.Controllers;
 
 namespace QuaneRel.Heroes.Abilities
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using SimpleLogger;
 using System.Collections;
 using UnityClient.GameMatch.ShootSystem;
-using UnityClient.Patterns;
+using UnityClient.AbilitySystem;
 using System.Collections.Generic;
 using QuaneRel.Heroes.Controllers;
 

@@ -1,3 +1,4 @@
+using UnityClient.AbilitySystem;
 using UnityClient.AbilitySystem.Abilities;
 using UnityEngine;
 using SimpleLogger;

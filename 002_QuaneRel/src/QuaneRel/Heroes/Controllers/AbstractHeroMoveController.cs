@@ -44,7 +44,7 @@ namespace QuaneRel.Heroes.Controllers
             // then applies the platform multiplier; a setting equal to the max gives 90 before the
             // multiplier.
             _rotationSensitivity = Mathf.Lerp(10, 90, Mathf.InverseLerp(1f , (float)SettingsDataSerializer.Instance.SettingsData.SensitivityMax, (float)SettingsDataSerializer.Instance.SettingsData.ControlSensitivity)) 
-                * QuabefenManager.Instance.GetSensitivityMultiplier();
+                * FuseboxxManager.Instance.GetSensitivityMultiplier();
         }
 
         public virtual void UpdateLocalMovement()

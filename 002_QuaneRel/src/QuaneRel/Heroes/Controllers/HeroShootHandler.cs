@@ -4,6 +4,7 @@ using QuaneRel.Heroes.Shoot;
 using QuaneRel.Pools;
 using SimpleLogger;
 using UnityClient.GameMatch.ShootSystem;
+using UnityClient.PoolManager;
 using UnityClient.Unsorted;
 using Uniject;
 

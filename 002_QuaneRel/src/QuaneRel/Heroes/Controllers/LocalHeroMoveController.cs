@@ -6,7 +6,6 @@ using SlimMathExtensions;
 
 using UnityEngine;
 
-using QuaneRel.Controllers;
 using Ninject;
 using Uniject;
 

@@ -247,7 +247,7 @@ namespace QuaneRel.Heroes.Controllers
                     // Enemy tags are hidden when the line between the two heads hits layer 22;
                     // friendly tags skip this test.
                     if (!_hero.Friendly &&
-                        Physics.Linecast(_hero.Position + _hero.Transform.Rotation*HeadPos,
+                        UnityEngine.Physics.Linecast(_hero.Position + _hero.Transform.Rotation*HeadPos,
                             LocalHeroTransform.Position + LocalHeroTransform.Rotation*HeadPos,
                             1 << 22))
                     {

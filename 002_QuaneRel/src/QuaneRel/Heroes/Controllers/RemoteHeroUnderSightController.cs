@@ -43,7 +43,7 @@ namespace QuaneRel.Heroes.Controllers
 
             if (_hero.CurrentAttacker != null && !_hero.CurrentAttacker.Melee && _currentAimZone != AimZone.None && !_hero.IsDead.Value)
 
-                UI.Match.Hud.Crosshair.ComplexCrosshairHandler.Instance.LockTarget(_currentAimZone, _crosshairSight);
+                global::UI.Match.Hud.Crosshair.ComplexCrosshairHandler.Instance.LockTarget(_currentAimZone, _crosshairSight);
         }
 
         private void Hero_OnDie()
@@ -55,7 +55,7 @@ namespace QuaneRel.Heroes.Controllers
         public void Destroy()
         {
             // Crosshair search mode is reset on Destroy so no lock stays on a hero that is gone.
-            UI.Match.Hud.Crosshair.ComplexCrosshairHandler.Instance.SetSearchTargetStatus();
+            global::UI.Match.Hud.Crosshair.ComplexCrosshairHandler.Instance.SetSearchTargetStatus();
             _disposables.Clear();
         }
     }

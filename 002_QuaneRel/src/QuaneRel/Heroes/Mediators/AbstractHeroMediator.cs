@@ -6,7 +6,6 @@ using QuaneRel.Heroes.Dummies;
 using QuaneRel.Heroes.Views;
 using QuaneRel.InGame;
 using QuaneRel.Shared;
-using QuaneRel.Unsorted;
 using QuaneRel.Utils;
 using Logic.AbilitySystem;
 using Ninject;

@@ -13,7 +13,6 @@ using QuaneRel.Heroes.Dummies;
 using QuaneRel.Heroes.Views;
 using QuaneRel.UI.Match.Hud;
 using QuaneRel.Utils;
-using QuaneRel.Volumetric;
 using Logic.AbilitySystem;
 using Logic.Heroes.Models;
 using SlimMath;
@@ -29,6 +28,7 @@ using UnityClient.Heroes.Models;
 using UnityClient.Unsorted;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;
+using SlimVector3 = SlimMath.Vector3;
 
 namespace QuaneRel.Heroes.Mediators
 {

@@ -1,7 +1,6 @@
 using System;
 using UniRx;
 using QuaneRel.Client;
-using UnityClient.GameMatch.Network;
 using UnityClient.Heroes.Models;
 using UnityEngine;
 using UnityClient.Unsorted;

@@ -4,6 +4,7 @@ using Uniject.Impl;
 using QuaneRel.Heroes.Models;
 using SimpleLogger;
 using UnityClient.PoolManager;
+using UnityClient.GameMatch.ShootSystem;
 using UnityEngine;
 
 namespace QuaneRel.Heroes.Shoot

@@ -1,5 +1,4 @@
 using QuaneRel.InGame;
-using QuaneRel.Particles;
 using SlimMath;
 using SlimMathExtensions;
 using UniRx;

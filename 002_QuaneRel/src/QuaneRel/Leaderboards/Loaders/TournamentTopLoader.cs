@@ -28,7 +28,7 @@ namespace QuaneRel.Leaderboards.Loaders
         {
             // No request can be made before the master server is ready, so listeners get null at
             // once.
-            if (_networkManager.Client.State != global::QuaneRel.Client.ClientState.MasterServerReady)
+            if (_networkManager.Client.State != global::QuaneRel.Client.ClientState.Authenticated)
             {
                 if (OnLoaded != null)
                 {

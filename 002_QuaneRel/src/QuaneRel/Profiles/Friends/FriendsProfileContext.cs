@@ -1,6 +1,5 @@
 using System;
 using EZData;
-using QuaneRel.Dispatchers;
 using QuaneRel.Socials;
 using Ninject;
 using UnityClient;

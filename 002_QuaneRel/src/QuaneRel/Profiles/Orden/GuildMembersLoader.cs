@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using EZData;
 using GuildInfo = QuaneRel.Db.Model.Entities.Guild.PublishedInfo;
-using QuaneRel.Db.Model.Entities.GuildPromotion;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.GuildPromotion;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.UI.Menu.Tables;
 using SimpleLogger;
 using UnityClient;
@@ -70,13 +70,13 @@ namespace QuaneRel.Profiles.Orden
 
             var isPlayerAdmin = isPlayerInFormer &&
                                 (_networkManager.Client.User.DbEntity.GuildPromotionLevel ==  Level.Admin ||
-                                 _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Officer);
+                                 _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Legend);
 
             //Show invites if player is in guild and can do invites
             var showInvited = isPlayerAdmin ||
                               _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Veteran
-                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Pjer
-                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Newbie
+                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Inviter
+                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Lowest
                 ;
 
             // A null Members array gives an empty list, so a guild with no member data still goes
@@ -118,8 +118,8 @@ namespace QuaneRel.Profiles.Orden
                 resUser.GuildPromotionLevel = Level.Admin;
             // This writes the corrected rank back onto the shared member object, so the change is
             // seen by anything else that holds the same instance.
-            if (resUser.GuildPromotionLevel < Level.Admin || resUser.GuildPromotionLevel > Level.Newbie)
-                resUser.GuildPromotionLevel = Level.Newbie;
+            if (resUser.GuildPromotionLevel < Level.Admin || resUser.GuildPromotionLevel > Level.Lowest)
+                resUser.GuildPromotionLevel = Level.Lowest;
 
             var userData = new UserCellData(resUser, resUser.GuildPromotionLevel, num);
             userData.HighLighted = Guild.Admin.Id == resUser.Id;

@@ -11,11 +11,11 @@ using QuaneRel.Client.Guild;
 using QuaneRel.Context.Common;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
 using QuaneRel.UI.Menu.Leagues;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.UI.Menu.Tables;
 using QuaneRel.Utils;
 using QuaneRel.Socials;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using UserPublishedInfo = QuaneRel.Db.Model.Entities.User.PublishedInfo;
 
 namespace QuaneRel.Profiles.Orden

@@ -12,7 +12,7 @@ using QuaneRel.Db.Model.Entities.Static;
 using UnityClient.Store.Purchasers;
 using UnityClient.UI;
 using QuaneRel.Profiles.Orden;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Profiles.Users;
 using QuaneRel.Profiles;
 using QuaneRel.Socials;
@@ -22,7 +22,7 @@ using PublishedInfo = QuaneRel.Db.Model.Entities.Guild.PublishedInfo;
 
 namespace QuaneRel.Profiles.Users
 {
-    public class UserProfileContext : Context, IInitializable, IDisposable
+    public class UserProfileContext : EZData.Context, IInitializable, IDisposable
     {
 		[Inject]
 		public DialogPopup DialogPopup { get; set; }

@@ -9,7 +9,7 @@ namespace QuaneRel.Profiles.Users
     /// <summary>
     /// User statistics container.
     /// </summary>
-    public class UserStats : Context
+    public class UserStats : EZData.Context
     {
         private readonly Collection<ProfileStatItem> _privateStats = new Collection<ProfileStatItem>();
         public Collection<ProfileStatItem> Stats { get { return _privateStats; } }
@@ -171,7 +171,7 @@ namespace QuaneRel.Profiles.Users
     /// <summary>
     /// Represents simple singe user statistic item.
     /// </summary>
-    public class ProfileStatItem : Context
+    public class ProfileStatItem : EZData.Context
     {
         /// <summary>
         /// Create user statistic item.

@@ -25,7 +25,7 @@ namespace QuaneRel.Specials.Armory
     /// selected when scrolled under the centre of the footer grid.
     /// </summary>
     [Obsolete("Use ArmorElement instead")]
-    public class ArmorContext : Context, INotifiable, IDisposable
+    public class ArmorContext : EZData.Context, INotifiable, IDisposable
     {
         public string Qualifier { get; set; }
         private const string TEXT_COLOR_NORMAL = "#C5C5C5";

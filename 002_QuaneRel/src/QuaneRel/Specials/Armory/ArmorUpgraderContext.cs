@@ -9,6 +9,7 @@ using Ninject;
 using SimpleLogger;
 using UnityClient;
 using UnityClient.Common;
+using Assets.Scripts.Contexts.MenuContext.Popup;
 using UnityClient.Context;
 using UnityClient.Flush;
 using UnityClient.Heroes;
@@ -25,7 +26,7 @@ namespace QuaneRel.Specials.Armory
     /// and right panel jumpers and the button animations through AnimationManager.
     /// </summary>
     [Obsolete("Use HeroesScreen instead")]
-    public class ArmorUpgraderContext : Context, IArmorUpgraderContext, IInitializable, IFlushable, IUpdatable, IDisposable, INotifiable
+    public class ArmorUpgraderContext : EZData.Context, IArmorUpgraderContext, IInitializable, IFlushable, IUpdatable, IDisposable, INotifiable
     {
         private readonly HeroesGridContext _heroSelector;
         private readonly IKernel _kernel;

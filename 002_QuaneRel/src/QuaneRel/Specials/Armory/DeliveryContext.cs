@@ -13,7 +13,7 @@ namespace QuaneRel.Specials.Armory
     /// View model for the timed armor delivery panel; Visible drives both the bound flag and the
     /// Animator's "execute" bool.
     /// </summary>
-    public class DeliveryContext : Context
+    public class DeliveryContext : EZData.Context
     {
         private Animator _animator;
 

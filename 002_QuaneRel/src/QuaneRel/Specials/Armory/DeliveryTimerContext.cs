@@ -4,7 +4,6 @@ using QuaneRel.Client.Serialization;
 using QuaneRel.Context.Common;
 using QuaneRel.Shared;
 using ProtoBuf;
-using UnityClient.Serialization;
 
 namespace QuaneRel.Specials.Armory
 {

@@ -80,7 +80,7 @@ namespace QuaneRel.Specials.Colors
     /// One colour preset entry in the picker list. Selecting it deselects every other entry and
     /// previews the preset on the hero.
     /// </summary>
-    public class ColorPicker : Context
+    public class ColorPicker : EZData.Context
     {
         private readonly CharacterColorPreset _preset;
         private readonly ColorPickerManager _colorManager;
@@ -138,7 +138,7 @@ namespace QuaneRel.Specials.Colors
     /// shows the time left on the active colour.
     /// </summary>
     [Obsolete("Not used now")]
-    public class ColorPickerManager : Context, IInitializable, IDisposable
+    public class ColorPickerManager : EZData.Context, IInitializable, IDisposable
     {
         private readonly INetworkManager _networkManager;
         private readonly VirtualPurchaser _purchaser;

@@ -6,7 +6,7 @@ namespace QuaneRel.UI.Menu
     /// <summary>
     /// One popup button: caption, optional tip and the action it runs.
     /// </summary>
-    public class ActionButtonContext : Context, IDisposable
+    public class ActionButtonContext : EZData.Context, IDisposable
     {
         private readonly Property<string> _privateCaptionProperty = new Property<string>();
         private readonly Property<string> _privateTipTextProperty = new Property<string>();

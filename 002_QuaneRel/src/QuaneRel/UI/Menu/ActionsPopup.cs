@@ -12,7 +12,7 @@ namespace QuaneRel.UI.Menu
     /// Popup listing action buttons next to the object that opened it. It uses the popup queue and
     /// plays in and out animations.
     /// </summary>
-    public class ActionsPopup : Context, IInitializable, IQueablePopup, IDisposable, IVisible
+    public class ActionsPopup : EZData.Context, IInitializable, IQueablePopup, IDisposable, IVisible
     {
         public delegate void ActionDelegate();
 

@@ -1,12 +1,9 @@
 using System;
-using Client.Photon;
 using EZData;
-using QuaneRel.Client.Social;
 using UnityClient;
 using Debug = UnityEngine.Debug;
 using Analytics;
 using Analytics.Events;
-using Analytics.Parameters;
 
 
 namespace UI.Match.BattleResults
@@ -102,7 +99,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsLocalPlayer
 		{
 			get { return IsLocalPlayerProperty.GetValue(); }
-			set { IsLocalPlayerProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { IsLocalPlayerProperty.SetValue(value, force: false); }
 		}
 
 
@@ -115,7 +112,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsFriendWithLocalPlayer
 		{
 			get { return IsFriendWithLocalPlayerProperty.GetValue(); }
-			set { IsFriendWithLocalPlayerProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { IsFriendWithLocalPlayerProperty.SetValue(value, force: false); }
 		}
 
 		/// This Property holds the Adult property value; when its value changes, the PropertyBoundContext's Adult property will be changed.
@@ -127,7 +124,7 @@ namespace UI.Match.BattleResults
 		public Boolean Adult
 		{
 			get { return AdultProperty.GetValue(); }
-			set { AdultProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { AdultProperty.SetValue(value, force: false); }
 		}
 
 
@@ -150,7 +147,7 @@ namespace UI.Match.BattleResults
 		public UnityEngine.Animator Animator
 		{
 			get { return AnimatorProperty.GetValue(); }
-			set { AnimatorProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { AnimatorProperty.SetValue(value, force: false); }
 		}
 		
 		public Property<Boolean> IsRequestSentProperty
@@ -161,7 +158,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsRequestSent
 		{
 			get { return IsRequestSentProperty.GetValue(); }
-			set { IsRequestSentProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { IsRequestSentProperty.SetValue(value, force: false); }
 		}
 	}
 }

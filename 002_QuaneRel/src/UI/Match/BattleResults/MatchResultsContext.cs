@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Analytics;
 using Analytics.Events;
-using Analytics.Parameters;
-using Client;
-using Client.Photon;
 using Contexts.MenuContext.Lobby;
 using QuaneRel;
 using QuaneRel.Client.Friends;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.InGame;
 using QuaneRel.Shared;
-using Models;
-using TinyJSON;
 using UniRx;
 using UnityClient;
 using UnityClient.Heroes;
@@ -162,8 +157,8 @@ namespace UI.Match.BattleResults
 			// scores and the caption is computed from those.
 			switch (matchResults.GameMode)
 			{
-				case GameMode.FriendlyFlagBattleFFA:
-				case GameMode.RatingFlagBattleFFA:
+				case GameMode.TeamFlagPve:
+				case GameMode.TeamFlag:
 					// Team 1 maps to Team1Score and every other team value to Team2Score; for
 					// example team 2 with Team1Score 1 and Team2Score 3 gives friendly 3 and
 					// opponent 1.
@@ -171,7 +166,7 @@ namespace UI.Match.BattleResults
 					OpponentTeamScore = team != 1 ? matchResults.Team1Score : matchResults.Team2Score;
 
 					break;
-				case GameMode.CastleSiege:
+				case GameMode.CastleDefense:
 					FriendlyTeamScore = team != 1 ? matchResults.Team2Score : matchResults.Team1Score;
 					OpponentTeamScore = team != 1 ? matchResults.Team1Score : matchResults.Team2Score;
 					break;
@@ -297,13 +292,13 @@ namespace UI.Match.BattleResults
 		}
 		
 		/// <summary>
-		/// Builds random results for CastleSiege with six players, the first three on team 1 and
+		/// Builds random results for CastleDefense with six players, the first three on team 1 and
 		/// the rest on team 2, each score between 0 and 3.
 		/// </summary>
 		public static MatchResults GetTestResults()
 		{
 			MatchResults matchResults = new MatchResults();
-			matchResults.GameMode = GameMode.CastleSiege;
+			matchResults.GameMode = GameMode.CastleDefense;
 			matchResults.Team1Score = Random.Range(0, 4);
 			matchResults.Team2Score = Random.Range(0, 4);
 			matchResults.Stats = new StatsEntry[6];
@@ -344,7 +339,7 @@ namespace UI.Match.BattleResults
 		public Int32 FriendlyTeamScore
 		{
 			get { return FriendlyTeamScoreProperty.GetValue(); }
-			set { FriendlyTeamScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { FriendlyTeamScoreProperty.SetValue(value, force: false); }
 		}
 
 
@@ -357,7 +352,7 @@ namespace UI.Match.BattleResults
 		public Int32 OpponentTeamScore
 		{
 			get { return OpponentTeamScoreProperty.GetValue(); }
-			set { OpponentTeamScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { OpponentTeamScoreProperty.SetValue(value, force: false); }
 		}
 
 
@@ -370,7 +365,7 @@ namespace UI.Match.BattleResults
 		public Color FriendlyTeamScoreColor
 		{
 			get { return FriendlyTeamScoreColorProperty.GetValue(); }
-			set { FriendlyTeamScoreColorProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { FriendlyTeamScoreColorProperty.SetValue(value, force: false); }
 		}
 
 
@@ -383,7 +378,7 @@ namespace UI.Match.BattleResults
 		public Color OpponentTeamScoreColor
 		{
 			get { return OpponentTeamScoreColorProperty.GetValue(); }
-			set { OpponentTeamScoreColorProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { OpponentTeamScoreColorProperty.SetValue(value, force: false); }
 		}
 
 
@@ -408,7 +403,7 @@ namespace UI.Match.BattleResults
 		public String Caption
 		{
 			get { return CaptionProperty.GetValue(); }
-			set { CaptionProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { CaptionProperty.SetValue(value, force: false); }
 		}
 
 
@@ -421,7 +416,7 @@ namespace UI.Match.BattleResults
 		public Int32 YourAdvantage
 		{
 			get { return YourAdvantageProperty.GetValue(); }
-			set { YourAdvantageProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { YourAdvantageProperty.SetValue(value, force: false); }
 		}
 
 
@@ -436,7 +431,7 @@ namespace UI.Match.BattleResults
 			get { return VisibleProperty.GetValue(); }
 			set
 			{
-				VisibleProperty.SetValue(value, raiseLocalValueChanged: false);
+				VisibleProperty.SetValue(value, force: false);
 				// Showing the screen also blurs the game camera, and hiding it removes the blur.
 				RPGCamera.singleton.Blur = value;
 			}
@@ -451,7 +446,7 @@ namespace UI.Match.BattleResults
 		public Boolean ShareButtonVisible
 		{
 			get { return ShareButtonVisibleProperty.GetValue(); }
-			set { ShareButtonVisibleProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { ShareButtonVisibleProperty.SetValue(value, force: false); }
 		}
 
 
@@ -464,7 +459,7 @@ namespace UI.Match.BattleResults
 		public Animator Animator
 		{
 			get { return AnimatorProperty.GetValue(); }
-			set { AnimatorProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { AnimatorProperty.SetValue(value, force: false); }
 		}
 
 
@@ -477,7 +472,7 @@ namespace UI.Match.BattleResults
 		public Boolean PlayWinnerScore
 		{
 			get { return PlayWinnerScoreProperty.GetValue(); }
-			set { PlayWinnerScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
+			set { PlayWinnerScoreProperty.SetValue(value, force: false); }
 		}
 
 

@@ -2,7 +2,6 @@ namespace UI.Match.Hud
 {
     using UnityClient.Heroes;
     using UnityClient.Heroes.Models;
-    using QuaneRel.Client.Common;
 
     using System;
     using EZData;

@@ -1,14 +1,11 @@
 using QuaneRel.Heroes;
-using QuaneRel.Heroes.Damages;
 using QuaneRel.Heroes.Mediators;
 using QuaneRel.InGame;
 using QuaneRel.UI.Match.Hud;
 using Ninject;
 using UnityClient;
-using UnityClient.Analytics;
 using UI.Match.Hud.Crosshair;
 using UI.Match.Hud.Handlers;
-using UI.Match.Hud.Indicators;
 using Match.TextCallbacks.Attack;
 using Match.TextCallbacks.Loot;
 using Tutorial.Match;
@@ -18,12 +15,9 @@ using UnityClient.GameMatch;
 using UnityClient.Heroes;
 using UnityClient.Heroes.Models;
 using UnityClient.Heroes.Weapons;
-using UnityClient.InputListener;
 using UnityClient.Unsorted;
 using UI;
-using UnityClient.Configs.FieldConfigs;
 using QuaneRel.Events.Game;
-using UnityClient.ObjectMap;
 using QuaneRel.Socials;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -579,11 +573,11 @@ namespace UI.Match.Hud
             // the score properties, so only that handler writes the team scores.
             GameModeCommon currentGameMode = _networkManager.Client.GameService.CurrentGame.GameType.ToCommon();
 
-            if(currentGameMode == GameModeCommon.CaptureTheFlag)
+            if(currentGameMode == GameModeCommon.Flag)
             {
                 CaptureTheFlagHandler.Configure(_localMediator.Hero, FriendlyTeamScoreProperty, OpponentTeamScoreProperty);
             }
-            if(currentGameMode == GameModeCommon.ProtectTheKing)
+            if(currentGameMode == GameModeCommon.Ptk)
             {
                 ProtectTheKingHandler.Configure();
             }

@@ -9,7 +9,6 @@ using Ninject;
 using UI.Match.Hud.Handlers;
 using UniRx;
 using UnityClient;
-using UnityClient.Configs.FieldConfigs;
 using UnityClient.GameMatch;
 using UnityClient.Heroes.Models;
 

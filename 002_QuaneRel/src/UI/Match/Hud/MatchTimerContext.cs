@@ -3,10 +3,8 @@ using System.Linq;
 using UI;
 using UI.Match.Hud;
 using UI.Menu;
-using UI.Menu.Building.Upgrade;
 using UniRx;
 using UnityClient;
-using UnityClient.Analytics;
 using UnityClient.Common;
 using UnityEngine;
 

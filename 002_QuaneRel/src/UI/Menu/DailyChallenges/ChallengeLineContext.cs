@@ -7,7 +7,7 @@ using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.SmartChallengeSettings;
 using QuaneRel.MasterServer.SmartChallenges;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.Utils;
 using UniRx;
 using UnityClient;
@@ -414,7 +414,7 @@ namespace UI.Menu.DailyChallenges
                         }
                         break;
                     }
-                case EventParameterMeaning.LeagueLevel:
+                case EventParameterMeaning.League:
                     {
                         int leagueLevel = -1;
                         int.TryParse(arg, out leagueLevel);
@@ -441,7 +441,7 @@ namespace UI.Menu.DailyChallenges
                         }
                         break;
                     }
-                case EventParameterMeaning.WorldMapLevel:
+                case EventParameterMeaning.MapNonUniqueName:
                     {
                         var mapName = Language.Get("MAP_" + arg.ToUpper());
                         result = string.Format(defaultStr, mapName);

@@ -7,15 +7,11 @@ using QuaneRel.Db.Model.Entities;
 using QuaneRel.Utils;
 using Ninject;
 using Tutorial.EventSystem;
-using UI.Menu.DailyChallenges.Info;
-using UI.Menu.MessageHandler;
 using UnityClient;
-using UnityClient.Common.ApplicationManagement;
 using UnityClient.Unsorted;
 using UnityClient.UI;
 using UniRx;
 using SimpleLogger;
-using UI.Menu.Chests.Info;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;
 

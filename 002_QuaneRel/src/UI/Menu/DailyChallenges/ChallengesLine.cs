@@ -4,8 +4,6 @@ using QuaneRel.Db.Model.Entities;
 using Ninject;
 using UI.Menu.Score;
 using UniRx;
-using UnityClient.Common.ApplicationManagement;
-using UnityClient.Common.Gui;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityClient.Common;
@@ -191,7 +189,7 @@ namespace UI.Menu.DailyChallenges {
             // The handler nulls OnCollect after running, so the analytics event is sent once per
             // showing and any other OnCollect listeners are dropped as well.
             _challengeLines[2].OnCollect += () => {
-                QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_3_bottom");
+                FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_3_bottom");
                 _challengeLines[2].OnCollect = null;
             };
 
@@ -202,7 +200,7 @@ namespace UI.Menu.DailyChallenges {
                 }).AddTo(_disposable);
             }).AddTo(_disposable);
             _challengeLines[1].OnCollect += () => {
-                QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_2_middle");
+                FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_2_middle");
                 _challengeLines[1].OnCollect = null;
             };
 
@@ -223,7 +221,7 @@ namespace UI.Menu.DailyChallenges {
             }).AddTo(_disposable);
 
             _challengeLines[0].OnCollect += () => {
-                QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_1_top");
+                FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_1_top");
                 _challengeLines[0].OnCollect = null;
             };
         }
@@ -244,17 +242,17 @@ namespace UI.Menu.DailyChallenges {
 
         private void RegisterCollectEventChallenge_0() {
             _challengeLines[0].OnCollect -= RegisterCollectEventChallenge_0;
-            QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_1_top");
+            FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_1_top");
         }
 
         private void RegisterCollectEventChallenge_1() {
             _challengeLines[1].OnCollect -= RegisterCollectEventChallenge_1;
-            QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_2_middle");
+            FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_2_middle");
         }
 
         private void RegisterCollectEventChallenge_2() {
             _challengeLines[2].OnCollect -= RegisterCollectEventChallenge_2;
-            QuabefenManager.Instance.EventHadnler.RegisterUIEvent("challenge_3_bottom");
+            FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("challenge_3_bottom");
         }
 
         public void Destroy() {

@@ -13,7 +13,6 @@ using UI.Menu.Score.Successors;
 using UnityEngine;
 using QuaneRel;
 using QuaneRel.Common.GameBalance;
-using QuaneRel.Common.GameLogicLayer;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Utils;
 using SlimMath;
@@ -501,10 +500,10 @@ namespace UI.Menu.Score
                     // logins never run two polls that would both share.
                     _checkConnectDisposable.Dispose();
                     // Every 20 frames the client state is checked, and the share proceeds on the
-                    // first tick where the client is Ready. The subscription is disposed inside
+                    // first tick where the client is Authenticated. The subscription is disposed inside
                     // its own handler, so DoShare runs once per login.
                     _checkConnectDisposable = Observable.Where(Observable.IntervalFrame(20, FrameCountType.Update),
-                        (long ok) => _networkManager.Client.State == QuaneRel.Client.ClientState.Ready).Subscribe(_ =>
+                        (long ok) => _networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated).Subscribe(_ =>
                         {
                             SimpleLogger.Logger.Log<ScoreContext>("Continue to share scores after fb-login");
 

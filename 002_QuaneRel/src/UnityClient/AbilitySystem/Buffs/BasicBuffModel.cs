@@ -121,8 +121,8 @@ namespace UnityClient.AbilitySystem.Buffs
         private void SetDurationTimerToMaxValue()
         {
             // Sets the count-up display to its finished state: full duration and progress 1.
-            DurationTimer.SetValue(_duration, notifyContainer: true);
-            DurationProgress01.SetValue(1f, notifyContainer: true);
+            DurationTimer.SetValue(_duration, force: true);
+            DurationProgress01.SetValue(1f, force: true);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace UnityClient.AbilitySystem.Buffs
                 value = _duration;
                 _isOnUpdate = false;
             }
-            DurationTimer.SetValue(value); // notifyContainer false
+            DurationTimer.SetValue(value); // force false
             var progress = value / (float)_duration;
             DurationProgress01.SetValue(progress);
         }

@@ -1,4 +1,3 @@
-using UnityClient.AudioSystem.ModelsPresents;
 
 namespace UnityClient.AudioSystem.Surface
 {

@@ -1,20 +1,15 @@
 using System;
 using System.Collections;
 using QuaneRel.Client;
-using QuaneRel.Client.Events;
 using QuaneRel.Db.Model;
 using UnityClient.GameMatch.ShootSystem;
 using logger = SimpleLogger.Logger;
 using UnityClient.PoolManager;
 using UnityClient.Heroes.Models;
-using UnityClient.GameMatch.Bullets;
 using UnityClient.Unsorted;
 using UnityClient.GameMatch;
-using UnityClient.GameMatch.Effects;
 using QuaneRel.Shared;
-using UnityClient.GameMatch.Weapons;
 using UnityClient.GameMatch.Finisher;
-using UnityClient.GameMatch.Misc;
 using Uniject;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -58,7 +53,7 @@ namespace UnityClient.GameMatch.Finisher
         {
             // Unity stops async loading at 0.9 progress while activation is held back; _enabled is
             // checked first so async is set before it is read.
-            if (_enabled && _client.State == ClientState.JoinedLobby && async.progress >= 0.9f)
+            if (_enabled && _client.State == ClientState.Authenticated && async.progress >= 0.9f)
             {
                 _enabled = false;
                 async.allowSceneActivation = true;

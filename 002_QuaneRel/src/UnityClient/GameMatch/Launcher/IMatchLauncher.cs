@@ -1,5 +1,5 @@
 using System;
-using QuaneRel.Client.GameService;
+using static QuaneRel.Client.GameService;
 
 namespace UnityClient.GameMatch.Launcher
 {

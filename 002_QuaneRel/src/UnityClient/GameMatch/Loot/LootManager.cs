@@ -1,10 +1,8 @@
 using ExitGames.Client.Photon.LoadBalancing;
 using QuaneRel.Client;
-using QuaneRel.Client.GameService;
+using static QuaneRel.Client.GameService;
 using QuaneRel.Events.Game;
-using QuaneRel.Exceptions;
 using QuaneRel.InGame;
-using QuaneRel.Messaging.Enums;
 using QuaneRel.Pools;
 using QuaneRel.Utils;
 using Lite.Events;

@@ -1,4 +1,3 @@
-using QuaneRel.Shared.Models.Enums;
 using UnityClient.AbilitySystem.Abilities;
 using UnityClient.Heroes.Models;
 

@@ -7,7 +7,6 @@ using SimpleLogger;
 using UnityClient.Heroes.Models;
 using UnityClient.MeleeSystem;
 using UnityClient.Unsorted;
-using UnityClient.Utilities;
 using UnityEngine;
 using Uniject;
 using Uniject.Impl;

@@ -15,14 +15,9 @@ using UnityClient.AudioSystem.Surface;
 using UnityClient.Common;
 using UnityClient.GameMatch.ShootSystem;
 using UnityClient.GameMatch.TrackingSystem;
-using UnityClient.InGameServerDataSynchronizing;
 using UnityClient.MeleeSystem;
-using UnityClient.MobaCharacterController.HudSystem;
 using UnityClient.Unsorted;
-using UnityBalance = QuaneRel.Common.Balance;
 using UnityEngine;
-using UnityClient.Bodies.Abilities;
-using UnityClient.Localization;
 
 namespace UnityClient.Heroes.Models
 {

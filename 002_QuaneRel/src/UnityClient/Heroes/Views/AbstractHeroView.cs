@@ -4,20 +4,18 @@ using System.Linq;
 using DG.Tweening;
 using Ninject;
 using UnityClient.Common;
-using UnityClient.GameMatch.NextGenRoute;
 using UnityClient.GameMatch.ShootSystem;
 using UnityClient.Unsorted;
 using UnityEngine;
 using QuaneRel.Heroes.Views;
-using QuaneRel.Shared.Client;
 using UnityClient.AbilitySystem;
 using UnityClient.Heroes.Models;
 using UnityClient.Heroes.Views.Handlers;
+using UnityClient.Heroes.AnimatorListeners;
 using Uniject;
 using Uniject.Impl;
 using UniRx;
 using UniRx.Triggers;
-using UnityClient.Controllers.QuitButtonController;
 
 namespace UnityClient.Heroes.Views
 {

@@ -1,5 +1,4 @@
 using Ninject;
-using UnityClient.GameMatch.NextGenRoute;
 using UnityClient.Unsorted;
 using UnityEngine;
 using QuaneRel.Heroes.Views;

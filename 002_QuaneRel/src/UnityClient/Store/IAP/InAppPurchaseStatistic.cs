@@ -1,5 +1,4 @@
 using QuaneRel.Db.Model;
-using UnityClient.Analytics.Events;
 
 namespace UnityClient.Store.IAP
 {

@@ -288,12 +288,12 @@ namespace UnityClient.TutorialSystem.Tutorial
         }
 
         /// <summary>
-        /// The step is sent to the server only in the JoinedLobby or Disconnected client state. The
+        /// The step is sent to the server only in the Authenticated or Disconnected client state. The
         /// local state is saved in every case, so progress survives a restart.
         /// </summary>
         private void OnTutorialStepComplete(TutorialType id, int step)
         {
-            if (_networkManager.Client.State == QuaneRel.Client.ClientState.JoinedLobby
+            if (_networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated
                 || _networkManager.Client.State == QuaneRel.Client.ClientState.Disconnected
                 )
             {
@@ -309,7 +309,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private void OnTutorialComplete(TutorialType id)
         {
             _tutorialChecker.RemoveConditionChecker(id);
-            if (_networkManager.Client.State == QuaneRel.Client.ClientState.JoinedLobby
+            if (_networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated
                 || _networkManager.Client.State == QuaneRel.Client.ClientState.Disconnected
                 )
             {
@@ -342,7 +342,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private void CompleteTutorialSilent(TutorialType id)
         {
             _tutorialChecker.RemoveConditionChecker(id);
-            if (_networkManager.Client.State == QuaneRel.Client.ClientState.JoinedLobby
+            if (_networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated
                 || _networkManager.Client.State == QuaneRel.Client.ClientState.Disconnected
                 )
             {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AqlaSerializer;
-using QuaneRel.Common.Extensions;
 using QuaneRel.Db.Model.Entities.Static;
 
 namespace QuaneRel.Common.GameBalance.Formulas

@@ -1,7 +1,6 @@
 using System;
 using AqlaSerializer;
 using System.Collections.Concurrent;
-using Serializer = AqlaSerializer.Serializer;
 namespace QuaneRel.Common.GameBalance.Formulas
 {
     public class NewTierInfo

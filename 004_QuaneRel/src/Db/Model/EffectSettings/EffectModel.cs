@@ -196,7 +196,7 @@ namespace QuaneRel.Db.Model.EffectSettings
                 AttackTypes = new List<AttackType>
                 {
                     AttackType.Melee,
-                    AttackType.Ranged,
+                    AttackType.Range,
                     AttackType.Ability,
                 }
             };
@@ -330,7 +330,7 @@ namespace QuaneRel.Db.Model.EffectSettings
                 ApplyTo = new List<AttackType>
                 {
                     AttackType.Melee,
-                    AttackType.Ranged,
+                    AttackType.Range,
                     AttackType.Ability,
                 }
             };
@@ -549,7 +549,7 @@ namespace QuaneRel.Db.Model.EffectSettings
                 ApplyTo = new List<AttackType>
                 {
                     AttackType.Melee,
-                    AttackType.Ranged,
+                    AttackType.Range,
                     AttackType.Ability,
                 }
             };

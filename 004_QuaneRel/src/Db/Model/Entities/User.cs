@@ -459,25 +459,25 @@ namespace QuaneRel.Db.Model.Entities {
 
         public virtual PublishingOnlineStatusMode PublishingOnlineStatusMode { get; set; }
 
-        public virtual ISet<Character> Characters { get; set; } = new HashedSet<Character>();
-        public virtual ISet<UserItem> Items { get; set; } = new HashedSet<UserItem>();
-        public virtual ISet<UserStoredMatchResult> MatchResults { get; set; } = new HashedSet<UserStoredMatchResult>();
-        public virtual ISet<UserFacebookInvite> FacebookInvites { get; set; } = new HashedSet<UserFacebookInvite>();
+        public virtual Iesi.Collections.Generic.ISet<Character> Characters { get; set; } = new HashedSet<Character>();
+        public virtual Iesi.Collections.Generic.ISet<UserItem> Items { get; set; } = new HashedSet<UserItem>();
+        public virtual Iesi.Collections.Generic.ISet<UserStoredMatchResult> MatchResults { get; set; } = new HashedSet<UserStoredMatchResult>();
+        public virtual Iesi.Collections.Generic.ISet<UserFacebookInvite> FacebookInvites { get; set; } = new HashedSet<UserFacebookInvite>();
         // flags are excluded from publishing because an evil user will be able to see who's flagged him later
         // (they are kept and deleted daily)
         // if all the flags (both incoming and outgoing) are removed right before publishing then it's ok
-        public virtual ISet<UserFlag> OutgoingFlags { get; set; } = new HashedSet<UserFlag>();
-        public virtual ISet<UserAbility> Abilities { get; set; } = new HashedSet<UserAbility>();
-        public virtual ISet<UserIncomingSupportMessage> IncomingSupportMessages { get; set; } = new HashedSet<UserIncomingSupportMessage>();
-        public virtual ISet<UserAuthenticationToken> AuthenticationTokens { get; set; } = new HashedSet<UserAuthenticationToken>();
-        public virtual ISet<UserChest> Chests { get; set; } = new HashedSet<UserChest>();
-        public virtual ISet<UserTutorial> Tutorials { get; set; } = new HashedSet<UserTutorial>();
-        public virtual ISet<UserSmartChallenge> SmartChallenges { get; set; } = new HashedSet<UserSmartChallenge>();
-        public virtual ISet<UserMap> Maps { get; set; } = new HashedSet<UserMap>();
-        public virtual ISet<GuildInvite> GuildInvites { get; set; } = new HashedSet<GuildInvite>();
+        public virtual Iesi.Collections.Generic.ISet<UserFlag> OutgoingFlags { get; set; } = new HashedSet<UserFlag>();
+        public virtual Iesi.Collections.Generic.ISet<UserAbility> Abilities { get; set; } = new HashedSet<UserAbility>();
+        public virtual Iesi.Collections.Generic.ISet<UserIncomingSupportMessage> IncomingSupportMessages { get; set; } = new HashedSet<UserIncomingSupportMessage>();
+        public virtual Iesi.Collections.Generic.ISet<UserAuthenticationToken> AuthenticationTokens { get; set; } = new HashedSet<UserAuthenticationToken>();
+        public virtual Iesi.Collections.Generic.ISet<UserChest> Chests { get; set; } = new HashedSet<UserChest>();
+        public virtual Iesi.Collections.Generic.ISet<UserTutorial> Tutorials { get; set; } = new HashedSet<UserTutorial>();
+        public virtual Iesi.Collections.Generic.ISet<UserSmartChallenge> SmartChallenges { get; set; } = new HashedSet<UserSmartChallenge>();
+        public virtual Iesi.Collections.Generic.ISet<UserMap> Maps { get; set; } = new HashedSet<UserMap>();
+        public virtual Iesi.Collections.Generic.ISet<GuildInvite> GuildInvites { get; set; } = new HashedSet<GuildInvite>();
 
-        public virtual ISet<UserFriendEntry> FriendEvents { get; set; } = new HashedSet<UserFriendEntry>();
-        public virtual ISet<UserFriendEntry> Friends { get; set; } = new HashedSet<UserFriendEntry>();
+        public virtual Iesi.Collections.Generic.ISet<UserFriendEntry> FriendEvents { get; set; } = new HashedSet<UserFriendEntry>();
+        public virtual Iesi.Collections.Generic.ISet<UserFriendEntry> Friends { get; set; } = new HashedSet<UserFriendEntry>();
 
         public virtual bool IsBannedFromGameNow(DateTime utcNow) {
             // A null BannedFromGameExpirationAt makes the lifted comparison false, so a banned

@@ -32,7 +32,7 @@ namespace QuaneRel.Db.Model.Entities
 		/// <summary>
 		/// Starts as an empty set so callers can add abilities without a null check.
 		/// </summary>
-		public virtual ISet<ChestAbility> Abilities {get;set;} = new HashedSet<ChestAbility>();
+		public virtual Iesi.Collections.Generic.ISet<ChestAbility> Abilities {get;set;} = new HashedSet<ChestAbility>();
 		public virtual DateTime? TimeLock {get;set;}
 		public virtual Boolean IsLocked {get;set;}
 		public virtual IList<ChestSlotState> SlotStates {get;set;}

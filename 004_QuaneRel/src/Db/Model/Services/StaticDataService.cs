@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using AqlaSerializer;
 using QuaneRel.Common;
-using QuaneRel.Common.DailyBonuses;
 using QuaneRel.Common.GameBalance;
-using QuaneRel.Common.GameBalance.BaseCharacterSettings;
 using QuaneRel.Common.GameBalance.Formulas;
 using QuaneRel.Common.GameBalance.Shared;
 using QuaneRel.Common.Leagues;
-using QuaneRel.Common.Logic;
-using QuaneRel.Common.Monetization;
-using QuaneRel.Common.Utils;
 using QuaneRel.Db.Model.BuffSettings;
 using QuaneRel.Db.Model.ChallengeSettings;
 using QuaneRel.Db.Model.Entities;
@@ -19,7 +14,6 @@ using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Db.Model.SmartChallengeSettings;
 using QuaneRel.GameServer;
 using QuaneRel.InGame;
-using MoreLinq;
 
 namespace QuaneRel.Db.Model.Services
 {

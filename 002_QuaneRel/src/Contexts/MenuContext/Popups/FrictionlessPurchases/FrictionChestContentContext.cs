@@ -1,9 +1,5 @@
-using Assets.Scripts.Contexts.MenuContext.BurgerMenu;
 using QuaneRel.Chests;
 using QuaneRel.Client.Chests;
-using QuaneRel.Client.Extensions;
-using QuaneRel.Constants;
-using QuaneRel.Data;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.InGame;
 using QuaneRel.UI.Menu.Tiers;

@@ -1,8 +1,5 @@
 using QuaneRel.InGame;
-using QuaneRel.Protocol.Inputs;
-using QuaneRel.Protocol.Outputs;
 using QuaneRel.UI;
-using QuaneRel.UI.Tools;
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,10 +1,8 @@
 using System;
 using EZData;
-using QuaneRel.Client.InternationalizationUtil.ClientSide.Util;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.InGame;
-using QuaneRel.Shared.Logic.Services.Inventory;
 using Ninject;
 using UniRx;
 using UnityClient.Store;

@@ -1,11 +1,10 @@
 using Ninject;
 using UnityClient;
 using UnityClient.UI;
-using Assets.Scripts.Contexts.MenuContext.Orden;
 using EZData;
 using System;
 using UnityEngine;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer;
 using QuaneRel.Socials;
 using GuildJoinStatus = QuaneRel.Db.Model.Entities.Guild.JoinStatus;

@@ -1,40 +1,22 @@
 using System;
 using DG.Tweening;
 using EZData;
-using FuseBox.Frictionless;
-using QuaneRel.Character;
-using QuaneRel.Client.Serialization.Json;
-using QuaneRel.Context.Menu.Item;
-using QuaneRel.Context.Menu.Menu.Story;
-using QuaneRel.Context.Menu.Missions.ResourceFight;
 using QuaneRel.Context.Menu.Orden;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
-using QuaneRel.Context.Menu.Payment;
-using QuaneRel.Context.Menu.Social;
-using QuaneRel.Context.Payment;
-using QuaneRel.Db.Model.Entities.Guild;
-using QuaneRel.Db.Model.Entities.InGameMessage;
-using QuaneRel.Db.Model.Entities.Item;
-using QuaneRel.Db.Model.Entities.QuestMessage;
-using QuaneRel.Db.Model.Entities.Resource;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.InGame;
-using QuaneRel.InGame.Currencies;
 using QuaneRel.Operations;
 using QuaneRel.Operations.Master;
 using QuaneRel.Profiles.Orden;
 using QuaneRel.Shared;
-using QuaneRel.Shared.Message;
-using QuaneRel.Shared.Message.Dragonica;
 using QuaneRel.Utils;
-using LoginServer.DTO;
 using Newtonsoft.Json;
 using Ninject;
 using SimpleLogger;
 using Tutorial;
 using Tutorial.EventSystem;
 using UnityClient;
-using UnityClient.Client.Services;
 using UnityClient.Common;
 using UnityClient.Store.Purchasers;
 using UnityClient.UI;
@@ -585,7 +567,7 @@ namespace QuaneRel.Context.Menu.Orden
         {
             FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("permission_clan_approval");
 
-            _joinStatus = QuaneRel.Db.Model.Entities.Guild.JoinStatus.WithApprove;
+            _joinStatus = QuaneRel.Db.Model.Entities.Guild.JoinStatus.WithApproval;
             JoinStatus = _joinStatus.ToString().ToLower();
         }
 

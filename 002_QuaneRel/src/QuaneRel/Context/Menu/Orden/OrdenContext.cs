@@ -1,14 +1,12 @@
 using EZData;
 using QuaneRel.Context.Menu.Orden;
 using QuaneRel.Contexts.UserProfile.Search;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Operations.Master;
 using QuaneRel.Profiles.Users;
 using Ninject;
 using SimpleLogger;
 using UnityClient;
-using UnityClient.Api;
-using UnityClient.Utils;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;
 
@@ -118,7 +116,7 @@ namespace QuaneRel.Context.Menu.Orden
         public EditOrdenContext EditOrden
         {
             get => EditOrdenProperty.GetValue();
-            set => EditOrdenProperty.SetValue(value, rebroadcast: false);
+            set => EditOrdenProperty.SetValue(value, force: false);
         }
 
         public readonly VariableContext<OrdenLeaderbord> LeaderbordEzVariableContext =
@@ -396,7 +394,7 @@ namespace QuaneRel.Context.Menu.Orden
         public bool Visible
         {
             get => VisibleProperty.GetValue();
-            set => VisibleProperty.SetValue(value, rebroadcast: false);
+            set => VisibleProperty.SetValue(value, force: false);
         }
 
         public Property<bool> ActiveProperty => _privateActiveProperty;
@@ -408,7 +406,7 @@ namespace QuaneRel.Context.Menu.Orden
         private bool Active
         {
             get => ActiveProperty.GetValue();
-            set => ActiveProperty.SetValue(value, rebroadcast: false);
+            set => ActiveProperty.SetValue(value, force: false);
         }
 
         public Property<Vector3> PositionProperty => _privatePositionProperty;
@@ -416,7 +414,7 @@ namespace QuaneRel.Context.Menu.Orden
         public Vector3 Position
         {
             get => PositionProperty.GetValue();
-            set => PositionProperty.SetValue(value, rebroadcast: false);
+            set => PositionProperty.SetValue(value, force: false);
         }
 
         #endregion

@@ -2,7 +2,7 @@ namespace QuaneRel.Context.Menu.Orden
 {
     using EZData;
     using QuaneRel.Context.Menu.Orden.Members;
-    using QuaneRel.Db.Model.Entities.Guild;
+    using static QuaneRel.Db.Model.Entities.Guild;
     using Ninject;
     using UnityClient;
 
@@ -100,7 +100,7 @@ namespace QuaneRel.Context.Menu.Orden
                 }
             }
             else if (!_networkManager.Client.MasterService.GuildService.InGuild &&
-                     _guild.Status != QuaneRel.Db.Model.Entities.Guild.JoinStatus.Closed)
+                     _guild.Status != QuaneRel.Db.Model.Entities.Guild.JoinStatus.WithInvite)
             {
                 JoinVisible = true;
             }

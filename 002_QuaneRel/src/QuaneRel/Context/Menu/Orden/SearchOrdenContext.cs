@@ -1,8 +1,6 @@
 using System;
 using EZData;
-using QuaneRel.Client.Core;
-using QuaneRel.Db.Model.Entities.Guild;
-using QuaneRel.Shared.Serialization.Messages.Orden;
+using static QuaneRel.Db.Model.Entities.Guild;
 using Ninject;
 using UnityClient;
 

@@ -1,6 +1,6 @@
 using System;
 using QuaneRel.Client.Serialization;
-using QuaneRel.Db.Model.Entities.Guild;
+using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.UI.Menu.Tables;
 using Photon.LoadBalancing.Operations;
 using UniRx;

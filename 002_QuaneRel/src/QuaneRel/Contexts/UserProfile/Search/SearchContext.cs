@@ -15,7 +15,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
     /// Search window model: switches between user and clan search, both writing into the same
     /// table, and checks the pattern before searching.
     /// </summary>
-    public class SearchContext : Context, IInitializable, IDisposable
+    public class SearchContext : EZData.Context, IInitializable, IDisposable
     {
         private readonly MenuContext    _menuContext;
         public readonly VariableContext<LineListTableContext>  TableContextEzVariableContext = new VariableContext<LineListTableContext>(null);

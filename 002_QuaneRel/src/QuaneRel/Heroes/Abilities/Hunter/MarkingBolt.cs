@@ -2,7 +2,7 @@ using UnityClient.AbilitySystem.Abilities;
 using UnityEngine;
 using SimpleLogger;
 using UnityClient.GameMatch.ShootSystem;
-using UnityClient.Patterns;
+using UnityClient.AbilitySystem;
 using QuaneRel.Heroes.Controllers;
 
 namespace QuaneRel.Heroes.Abilities.Hunter

@@ -3,7 +3,6 @@ using UnityClient.AbilitySystem;
 using UnityClient.AbilitySystem.Abilities;
 using QuaneRel.Heroes;
 using UnityEngine;
-using silentOrbit.ProtocolBuffers;
 using QuaneRel.Common;
 using QuaneRel.Db.Model.AbilitySettings;
 using System;

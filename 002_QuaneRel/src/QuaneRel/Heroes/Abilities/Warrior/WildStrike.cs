@@ -4,7 +4,6 @@ using UnityClient.AbilitySystem;
 using UnityClient.AbilitySystem.Abilities;
 using QuaneRel.Heroes;
 using UnityEngine;
-using UnityClient.Models;
 using QuaneRel.Common;
 using UnityClient.Heroes.Models;
 

@@ -108,7 +108,7 @@ namespace QuaneRel.Heroes.Idle.Views
 
             RaycastHit hit;
 
-            if (Physics.Raycast(ray, out hit))
+            if (UnityEngine.Physics.Raycast(ray, out hit))
             {
                 // Only a hit on the root's own collider counts; colliders on child objects do not
                 // match this ID.

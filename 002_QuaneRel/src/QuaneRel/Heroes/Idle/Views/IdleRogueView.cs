@@ -1,12 +1,9 @@
 using UnityEngine;
 using System;
-using UnityClient.Store.Weapons;
 using UnityClient.Store.Armors;
 using QuaneRel.Shared;
 using QuaneRel.Socials;
-using StatsCounter;
-using UnityClient.Store.Vanity;
-using CharacterArmorySound;
+using static CharacterArmorySound;
 using Uniject;
 
 namespace QuaneRel.Heroes.Idle.Views

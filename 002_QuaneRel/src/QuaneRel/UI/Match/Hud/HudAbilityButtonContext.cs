@@ -13,7 +13,7 @@ namespace QuaneRel.UI.Match.Hud
     /// View model for an ability button; clicks go out through the subject given to Configure,
     /// which must run before any other call.
     /// </summary>
-    public class HudAbilityButtonContext : Context
+    public class HudAbilityButtonContext : EZData.Context
     {
         private BasicAbilitySettings _settings;
 

@@ -2,7 +2,7 @@ using EZData;
 using Facebook.Unity;
 using JetBrains.Annotations;
 using QuaneRel.Client.Friends;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Shared;
 using QuaneRel.Socials;
 using QuaneRel.UI.Menu.Tables;
@@ -14,7 +14,7 @@ using UnityClient;
 
 namespace QuaneRel.UI.Menu.Friends
 {
-    public class FriendsBoardContext : Context, IDisposable
+    public class FriendsBoardContext : EZData.Context, IDisposable
     {
         private readonly INetworkManager _networkManager;
 
@@ -325,11 +325,11 @@ namespace QuaneRel.UI.Menu.Friends
                     // running.
                     _checkConnectDisposable.Dispose();
                     // Polls the client state every 20 frames and fetches friends at the first
-                    // frame the client is CONNECTED. The subscription disposes itself so the fetch
+                    // frame the client is Authenticated. The subscription disposes itself so the fetch
                     // runs once.
                     _checkConnectDisposable = Observable
                         .IntervalFrame(20)
-                        .Where(ok => _networkManager.Client.State == QuaneRel.Client.ClientState.CONNECTED)
+                        .Where(ok => _networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated)
                         .Subscribe(_ =>
                         {
                             SimpleLogger.Logger.Log<FriendsBoardContext>("Server connection checked", false);

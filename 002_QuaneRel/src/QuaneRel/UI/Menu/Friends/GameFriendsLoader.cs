@@ -1,5 +1,5 @@
 using QuaneRel.Client.Friends;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.UI.Menu.Tables;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,7 @@ namespace QuaneRel.UI.Menu.Heroes
     /// Data-binding context for one entry in the hero selection grid. Each displayed value is an
     /// EZData Property, so setting it through the plain accessor notifies the bound UI.
     /// </summary>
-    public class HeroElement : Context, IConfigurable
+    public class HeroElement : EZData.Context, IConfigurable
     {
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace QuaneRel.UI.Menu.Heroes
         }
     }
 
-    public class HeroElementStar: Context
+    public class HeroElementStar: EZData.Context
     {
         /// <summary>
         /// Starts as true, so a star is lit until InitStars assigns its real state.

@@ -8,7 +8,7 @@ namespace QuaneRel.UI.Menu.Heroes
     /// Bindable view model for one hero entry. Each value is held in an EZData Property, so bound
     /// UI updates whenever a setter runs.
     /// </summary>
-    public class HeroItem : Context
+    public class HeroItem : EZData.Context
     {
         public int ClassID { get; set; }
         public Property<bool> PickedProperty { get; } = new Property<bool>();

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using QuaneRel.UI.Menu.Armorer;
-using QuaneRel.UI.Menu.Town;
 using ProtoBuf;
 using ProtoBuf.Meta;
 using UniRx;

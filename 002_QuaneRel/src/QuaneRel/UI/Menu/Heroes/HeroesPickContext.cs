@@ -15,7 +15,7 @@ namespace QuaneRel.UI.Menu.Heroes
     /// Hero selection screen. It fills the melee and ranged lists, tracks which hero is picked,
     /// asks the server to switch the active hero, and shows talent badges.
     /// </summary>
-    public class HeroesPickContext : Context, IDisposable, IVisibleProperty
+    public class HeroesPickContext : EZData.Context, IDisposable, IVisibleProperty
     {
         private readonly INetworkManager _networkManager;
         private readonly Ninject.IKernel _kernel;

@@ -2,7 +2,7 @@ using EZData;
 using ExitGames.Client.Photon;
 using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
 using QuaneRel.Db.Model.Entities;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.Utils;
 using SimpleLogger;
 using System;
@@ -114,11 +114,11 @@ namespace QuaneRel.UI.Menu.Tables
             {
                 ControlText = Language.Get("CLAN_CONTROL_CANCEL_REQUEST", "localization"); 
             }
-            else if (JoinCondition == Guild.JoinStatus.Closed && !IsFull)
+            else if (JoinCondition == Guild.JoinStatus.WithApproval && !IsFull)
             {
                 ControlText = Language.Get("CLAN_CONTROL_REQUEST", "localization");
             }
-            else if (JoinCondition == Guild.JoinStatus.Open && !IsFull)
+            else if (JoinCondition == Guild.JoinStatus.Anyone && !IsFull)
             {
                 ControlText = Language.Get("BTN_JOIN", "localization");
             }
@@ -347,13 +347,13 @@ namespace QuaneRel.UI.Menu.Tables
                 _joinCondition = value;
                 switch (value)
                 {
-                    case Guild.JoinStatus.Open:
+                    case Guild.JoinStatus.Anyone:
                         JoinConditionProperty.SetValue(Language.Get("CLAN_ANYONE_CAN_JOIN", "localization"), false);
                         break;
-                    case Guild.JoinStatus.Invite:
+                    case Guild.JoinStatus.WithInvite:
                         JoinConditionProperty.SetValue(Language.Get("CLAN_INVITE_NEEDED", "localization"), false);
                         break; 
-                    case Guild.JoinStatus.Closed:
+                    case Guild.JoinStatus.WithApproval:
                         JoinConditionProperty.SetValue(Language.Get("CLAN_REQUEST_TO_JION", "localization"), false);
 						break;
                     default:
@@ -449,9 +449,9 @@ namespace QuaneRel.UI.Menu.Tables
                                                         NetworkManager.Instance.Client.StaticData.GuildMaxUsers);
             IsFull = (guild.UserJoinCounter - guild.UserLeaveCounter) >= NetworkManager.Instance.Client.StaticData.GuildMaxUsers;
             // Unknown statuses are normalised to -1, the same as the JoinCondition setter.
-            if (guild.Status == Guild.JoinStatus.Open) JoinCondition = Guild.JoinStatus.Open;
-            else if (guild.Status == Guild.JoinStatus.Invite) JoinCondition = Guild.JoinStatus.Invite;
-            else if (guild.Status == Guild.JoinStatus.Closed) JoinCondition = Guild.JoinStatus.Closed;
+            if (guild.Status == Guild.JoinStatus.Anyone) JoinCondition = Guild.JoinStatus.Anyone;
+            else if (guild.Status == Guild.JoinStatus.WithInvite) JoinCondition = Guild.JoinStatus.WithInvite;
+            else if (guild.Status == Guild.JoinStatus.WithApproval) JoinCondition = Guild.JoinStatus.WithApproval;
             else JoinCondition = (Guild.JoinStatus)(-1);
         }
 
@@ -466,9 +466,9 @@ namespace QuaneRel.UI.Menu.Tables
             MembersCount = string.Format("{0}/{1}", Mathf.Max(0, guild.UserJoinCounter - guild.UserLeaveCounter), 
                                                         NetworkManager.Instance.Client.StaticData.GuildMaxUsers);
 			IsFull = (guild.UserJoinCounter - guild.UserLeaveCounter) >= NetworkManager.Instance.Client.StaticData.GuildMaxUsers;
-            if (guild.Status == Guild.JoinStatus.Open) JoinCondition = Guild.JoinStatus.Open;
-            else if (guild.Status == Guild.JoinStatus.Invite) JoinCondition = Guild.JoinStatus.Invite;
-            else if (guild.Status == Guild.JoinStatus.Closed) JoinCondition = Guild.JoinStatus.Closed;
+            if (guild.Status == Guild.JoinStatus.Anyone) JoinCondition = Guild.JoinStatus.Anyone;
+            else if (guild.Status == Guild.JoinStatus.WithInvite) JoinCondition = Guild.JoinStatus.WithInvite;
+            else if (guild.Status == Guild.JoinStatus.WithApproval) JoinCondition = Guild.JoinStatus.WithApproval;
             else JoinCondition = (Guild.JoinStatus)(-1);
         }
 

@@ -1,9 +1,9 @@
 using System;
 using EZData;
-using QuaneRel.Db.Model.Entities.Guild;
-using QuaneRel.Db.Model.Entities.User;
+using GuildPublishedInfo = QuaneRel.Db.Model.Entities.Guild.PublishedInfo;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.UI.Menu.Leagues;
-using QuaneRel.UI.Menu.Leagues.LeagueProgress;
+using static QuaneRel.UI.Menu.Leagues.LeagueProgress;
 using QuaneRel.Utils;
 using UnityClient;
 using UnityEngine;

@@ -1,5 +1,5 @@
-using QuaneRel.Db.Model.Entities.Character;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.Character;
+using static QuaneRel.Db.Model.Entities.User;
 using QuaneRel.Utils;
 using UnityClient;
 

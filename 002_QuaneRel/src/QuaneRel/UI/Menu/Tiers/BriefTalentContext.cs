@@ -10,7 +10,7 @@ namespace QuaneRel.UI.Menu.Tiers {
 	/// <summary>
 	/// Compact tile for one talent in a tier grid; pressing it opens the full talent info popup.
 	/// </summary>
-	public class BriefTalentContext : Context {
+	public class BriefTalentContext : EZData.Context {
 
 		private readonly Property<string> _privateNameProperty = new Property<string>();
 		public Property<string> NameProperty

@@ -12,7 +12,7 @@ namespace QuaneRel.UI.Menu.Tiers {
 	/// Data context for one tier row: its flag icon, current-tier marker and the talents first
 	/// introduced at that tier.
 	/// </summary>
-	public class TierContext : Context {
+	public class TierContext : EZData.Context {
 		private readonly TierManager _tierManager;
 		private GridLayoutGroup _grid;
 		private ScrollRect _scroll;

@@ -2,7 +2,6 @@ using System;
 using QuaneRel.Heroes.Mediators;
 using UI.Match.Hud.Crosshair.Sight;
 using UniRx;
-using UnityClient.GameMatch.MeleeSystem;
 using UnityClient.Heroes.Models;
 using UnityClient.MeleeSystem;
 using UnityEngine;

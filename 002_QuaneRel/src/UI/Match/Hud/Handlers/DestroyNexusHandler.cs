@@ -6,9 +6,7 @@ namespace UI.Match.Hud.Handlers
     using UnityClient.Heroes;
     using UnityClient.Heroes.Models;
     using System;
-    using QuaneRel.Client.Networking;
     using QuaneRel.Context.Common;
-    using QuaneRel.Shared.Networking;
 
     using QuaneRel.Client;
     using QuaneRel.Events.Game;

@@ -1,6 +1,5 @@
 namespace UI.Match.Hud.Handlers
 {
-    using QuaneRel.Client.Common;
     using QuaneRel.Context.Common;
 
     using System;

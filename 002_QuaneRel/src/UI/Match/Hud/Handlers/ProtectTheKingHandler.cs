@@ -6,7 +6,6 @@ using Ninject;
 using UI.Match.Hud.KingIndicator;
 using UnityClient;
 using UnityClient.GameMatch;
-using UnityClient.Heroes.Messaging;
 
 namespace UI.Match.Hud.Handlers
 {

@@ -110,19 +110,19 @@ namespace UI.Match.Statistics.Builders
 			TableBuilder result = null;
 			switch (mode)
 			{
-			case GameMode.CaptureTheFlag:
-			case GameMode.CaptureTheFlagExtended:
-			case GameMode.CaptureTheFlagNoCooldown:
+			case GameMode.TeamFlag:
+			case GameMode.GuildTeamFlag:
+			case GameMode.TeamFlagPve:
 				result = new CtfTableBuilder();
 				break;
-			case GameMode.ControlArea:
-			case GameMode.ControlAreaNoCooldown:
+			case GameMode.TeamControlArea:
+			case GameMode.TeamControlAreaPve:
 				result = new ControlAreaTableBuilder();
 				break;
-			case GameMode.TeamBattle:
+			case GameMode.Team:
 				result = new TeambattleTableBuilder();
 				break;
-			case GameMode.DestroyNexus:
+			case GameMode.CastleDefense:
 				result = new DestroyNexusTableBuilder();
 				break;
 			default:

@@ -4,8 +4,6 @@ using EZData;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.UI.Menu.Leagues;
 using Ninject;
-using UI.Controllers;
-using UI.Screens;
 using UnityClient;
 
 #endregion

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using ClientResources;
 using EZData;
 using QuaneRel;
 using QuaneRel.Common.GameBalance;
 using QuaneRel.InGame;
-using QuaneRel.Shared.NetworkCommands.StoreIAPMiniPack.Response;
-using QuaneRel.Shared.NetworkCommands.StoreShop.Response;
 using Ninject;
 using SimpleLogger;
 using Tutorial;

@@ -1,7 +1,6 @@
 using System;
 using JetBrains.Annotations;
 using Ninject;
-using UltimateFracturing;
 using UniRx;
 using UnityClient.Common;
 using UnityEngine;

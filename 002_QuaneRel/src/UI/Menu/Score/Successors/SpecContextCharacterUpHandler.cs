@@ -1,4 +1,3 @@
-using AK.Wwise;
 using SimpleLogger;
 using UniRx;
 using UnityClient;

@@ -59,8 +59,8 @@ namespace UnityClient.Connection.Reconnect.Successors
 			if(OnStateChanged != null)
 				OnStateChanged(e.Value);
 
-			// With all attempts used up, falling back to PeerCreated counts as a final disconnect.
-			if (Attempts.Value == attempts_max && e.Value == ClientState.PeerCreated)
+			// With all attempts used up, falling back to Disconnected counts as a final disconnect.
+			if (Attempts.Value == attempts_max && e.Value == ClientState.Disconnected)
 			{
 				logger.Log<ReconnectSuccessor>("OnDisconnected");
 				if (OnDisconnected != null)
@@ -72,7 +72,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 
 			// Only lobby or master connection counts as reconnected; every other state falls
 			// through.
-			if (e.Value != ClientState.JoinedLobby && e.Value != ClientState.ConnectedToMaster)
+			if (e.Value != ClientState.Authenticated && e.Value != ClientState.ConnectedToMaster)
 				return;
 
 			if (OnConnected != null)

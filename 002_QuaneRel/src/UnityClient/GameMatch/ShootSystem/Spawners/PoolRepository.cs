@@ -1,5 +1,3 @@
-using QuaneRel.Exceptions;
-using QuaneRel.Messaging.Enums;
 using QuaneRel.Utils;
 using Ninject;
 using SimpleLogger;

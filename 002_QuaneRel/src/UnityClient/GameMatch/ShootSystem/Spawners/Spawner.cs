@@ -1,5 +1,4 @@
 using QuaneRel.InGame;
-using QuaneRel.Messaging.Enums;
 using QuaneRel.Utils;
 using SimpleLogger;
 using UnityClient.AbilitySystem;

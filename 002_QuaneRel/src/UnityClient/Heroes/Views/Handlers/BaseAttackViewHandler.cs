@@ -1,17 +1,12 @@
 using System;
-using QuaneRel.Shared.Client;
 using System.Collections.Generic;
-using BifrostJson.Configuration;
 using Ninject;
-using UnityClient.GameMatch.NextGenRoute;
 using UnityClient.GameMatch.ShootSystem;
-using UnityClient.GameMatch.Tutorial;
 using UnityClient.Heroes.Models;
 using UnityClient.Unsorted;
 using UnityEngine;
 using UnityClient.AbilitySystem;
 using UnityClient.Common;
-using UnityClient.Utilities;
 using Uniject;
 using Uniject.Impl;
 using UniRx;

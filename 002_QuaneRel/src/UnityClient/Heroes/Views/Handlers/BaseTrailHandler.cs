@@ -1,7 +1,6 @@
 using SlimMath;
 using Uniject;
 using UnityClient.Common;
-using UnityClient.Utilities;
 
 namespace UnityClient.Heroes.Views.Handlers
 {

@@ -1,4 +1,3 @@
-using QuaneRel.Shared.Client;
 using UnityEngine;
 using Uniject.Impl;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
-using UnityClient.Utilities;
 using UnityClient.Heroes.Models;
 using Uniject;
-using QuaneRel.Presentation;
 using UnityClient.Common;
-using UnityClient.Tools;
 
 namespace UnityClient.Heroes.Views.Handlers
 {

@@ -1,7 +1,5 @@
 using System;
-using QuaneRel.Shared.Client;
 using DG.Tweening;
-using UnityClient.GameMatch.TeamDm;
 using UnityClient.Heroes.Models;
 using UnityEngine;
 using Uniject;

@@ -14,7 +14,7 @@ namespace QuaneRel.Db.Model.Entities.Static
 		public virtual int Id { get; set; }
 		public virtual string Name { get; set; }
 
-		public virtual ISet<Ability> Abilities { get; set; } = new HashedSet<Ability>();
+		public virtual Iesi.Collections.Generic.ISet<Ability> Abilities { get; set; } = new HashedSet<Ability>();
 
 		public virtual IDictionary<int, AbilityRarityLevel> Levels { get; set; } = new Dictionary<int, AbilityRarityLevel>();
 

@@ -6,7 +6,7 @@ namespace QuaneRel.Db.Model.Entities.Static
 	using System.Linq;
 	using AqlaSerializer;
 	using Iesi.Collections.Generic;
-	using QuaneRel.Common.GameBalance.Formulas.Calculator;
+	using static QuaneRel.Common.GameBalance.Formulas.Calculator;
 	using QuaneRel.Db.Model.BuffSettings;
 
 	/// <summary>
@@ -137,9 +137,9 @@ namespace QuaneRel.Db.Model.Entities.Static
 		/// <summary>
 		/// Initialised so slot lookups work before any requirements are assigned.
 		/// </summary>
-		private ISet<SlotUnlockRequirements> _slotsRequirements = new HashedSet<SlotUnlockRequirements>();
+		private Iesi.Collections.Generic.ISet<SlotUnlockRequirements> _slotsRequirements = new HashedSet<SlotUnlockRequirements>();
 
-		public virtual ISet<SlotUnlockRequirements> SlotsRequirements
+		public virtual Iesi.Collections.Generic.ISet<SlotUnlockRequirements> SlotsRequirements
 		{
 			get { return _slotsRequirements; }
 			set { _slotsRequirements = value; }

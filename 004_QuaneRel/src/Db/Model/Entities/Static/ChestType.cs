@@ -48,7 +48,7 @@ namespace QuaneRel.Db.Model.Entities.Static
 
 		public virtual IDictionary<int, ChestProgressCoefficient> ChestProgressCoefficients { get; set; } = new Dictionary<int, ChestProgressCoefficient>();
 
-		public virtual ISet<ChestTier> ChestTierItems { get; set; } = new HashedSet<ChestTier>();
+		public virtual Iesi.Collections.Generic.ISet<ChestTier> ChestTierItems { get; set; } = new HashedSet<ChestTier>();
 
 		/// <inheritdoc />
 		public override string ToString()

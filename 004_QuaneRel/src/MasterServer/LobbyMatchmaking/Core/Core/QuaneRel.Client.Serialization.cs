@@ -37,7 +37,7 @@ namespace QuaneRel.MasterServer.SmartChallenges.Triggers
     [SerializableType(ModelId = AModelId.Client)]
     public class SmartChallengeTriggerBase
     {
-        public QuaneRel.Shared.EventParameterMeaning ArgumentMeaning { get; set; }
+        public QuaneRel.MasterServer.SmartChallenges.EventParameterMeaning ArgumentMeaning { get; set; }
         public SmartChallengeTriggerBase() { }
     }
 }

@@ -3,7 +3,6 @@ using QuaneRel.Context.Menu.Orden.BadgeCustomizer.Badges;
 using QuaneRel.Db.Model.Entities.Static;
 using Ninject;
 using System;
-using FuseboxxEvents;
 using UnityEngine;
 using UnityClient;
 using UnityClient.UI;

@@ -3,7 +3,6 @@ using EZData;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Events.Master;
 using QuaneRel.InGame;
-using QuaneRel.Operations.Game.GuildBattle;
 using QuaneRel.UI.Menu.Heroes;
 using Ninject;
 using SimpleLogger;
@@ -123,7 +122,7 @@ namespace QuaneRel.Context.Menu.Orden.Lobby
             // after the player confirms.
             _loading = true;
 
-            var gameMode = GameMode.Orden;
+            var gameMode = GameMode.GuildTeamFlag;
             MatchKernelManager.Instance.ConfigureKernelByGameMode(gameMode);
             _matchManager = MatchKernelManager.Instance.Kernel.Get<MatchManager>(new global::Ninject.Parameters.ConstructorArgument("gameMode", gameMode));
             // Negative depth puts the splash in front while the match loads.
@@ -137,7 +136,7 @@ namespace QuaneRel.Context.Menu.Orden.Lobby
             if (_loading)
             {
                 // Lobby data is read only once the room is ready for the match.
-                if (e.Value == global::QuaneRel.Client.ClientState.RoomReadyForMatch)
+                if (e.Value == global::QuaneRel.Client.ClientState.Joined)
                 {
                     ShowLobby();
                 }

@@ -1,6 +1,6 @@
 using System;
 using UnityClient.Entities.UserInfo;
-using QuaneRel.Db.Model.Entities.User;
+using static QuaneRel.Db.Model.Entities.User;
 
 namespace QuaneRel.Context.Menu.Orden.Lobby
 {

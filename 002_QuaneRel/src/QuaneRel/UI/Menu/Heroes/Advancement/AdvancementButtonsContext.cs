@@ -1,5 +1,4 @@
 using EZData;
-using QuaneRel.ClientServer;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.UI.Menu.Heroes.Advancement;
 using UnityClient.Store;
@@ -10,7 +9,7 @@ namespace QuaneRel.UI.Menu.Heroes.Advancement
     /// <summary>
     /// One tier purchase button in the advancement popup, bound to a single IAP product and tier.
     /// </summary>
-    public class AdvancementButtonsContext : Context
+    public class AdvancementButtonsContext : EZData.Context
     {
         private readonly AdvancementPopupContext _advancementPopup;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EZData;
-using QuaneRel.ClientServer;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.UI.Menu.Heroes.Advancement;
 using QuaneRel.Utils;
@@ -15,7 +14,7 @@ namespace QuaneRel.UI.Menu.Heroes.Advancement
     /// Shows the hero's tier stars and opens the tier advancement flow. Stars holds current tier +
     /// 1 entries unless the hero is at the max tier.
     /// </summary>
-    public class AdvancementHandlerContext : Context, IDisposable
+    public class AdvancementHandlerContext : EZData.Context, IDisposable
     {
         private readonly INetworkManager _networkManager;
         private readonly int _characterTierCount;

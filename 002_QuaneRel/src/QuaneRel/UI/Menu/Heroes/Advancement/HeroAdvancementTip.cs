@@ -4,7 +4,6 @@ using System;
 using UnityClient;
 
 using EZData;
-using EZGUI.Controls;
 using UniRx;
 
 using QuaneRel.Utils;

@@ -1,14 +1,11 @@
 using System;
 using UnityClient;
 using UnityClient.Store;
-using UnityClient.Store.IOS;
 using QuaneRel.Client.Purchases;
 using QuaneRel.Db.Model.Entities.Static;
 using SimpleLogger;
 
 using UnityClient.Store.IAP.Classes;
-using UnityClient.Store.IAP.Google;
-using UnityClient.Store.Stubs;
 
 using QuaneRel.UI;
 using QuaneRel.Client.Purchases.Adapters;

@@ -11,10 +11,7 @@ using UniRx;
 using QuaneRel.Client.Purchases.Adapters;
 using QuaneRel.Client.Purchases;
 using QuaneRel.Client;
-using QuaneRel.InGame.Resources;
-using QuaneRel.Db.Model.Entities.Balance;
 using FuseMisc;
-using QuaneRel.Gui.UiElements;
 
 using QuaneRel.InGame;
 

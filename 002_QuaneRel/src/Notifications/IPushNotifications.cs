@@ -1,0 +1,9 @@
+namespace Notifications
+{
+    /// <summary>
+    /// Notifications sent to the device by the server.
+    /// </summary>
+    public interface IPushNotifications
+    {
+    }
+}

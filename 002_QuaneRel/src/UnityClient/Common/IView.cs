@@ -1,0 +1,9 @@
+namespace UnityClient.Common
+{
+    /// <summary>
+    /// Visual part of a game entity.
+    /// </summary>
+    public interface IView
+    {
+    }
+}

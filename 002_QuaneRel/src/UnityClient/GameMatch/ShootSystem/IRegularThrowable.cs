@@ -1,0 +1,11 @@
+using UnityClient.PoolManager;
+
+namespace UnityClient.GameMatch.ShootSystem
+{
+    /// <summary>
+    /// Pooled projectile of a regular ranged attack.
+    /// </summary>
+    public interface IRegularThrowable : IThrowable, IPoolable
+    {
+    }
+}

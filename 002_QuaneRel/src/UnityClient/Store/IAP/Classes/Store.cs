@@ -1,0 +1,9 @@
+namespace UnityClient.Store.IAP.Classes
+{
+    /// <summary>
+    /// Log category of the in-app store.
+    /// </summary>
+    public class Store
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuaneRel.Client
+{
+    /// <summary>
+    /// The result of an operation that completes without a value.
+    /// </summary>
+    public struct Empty
+    {
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for UniRx (reactive extensions for the engine): disposable groups, over System.Reactive.
+using System;
+
+namespace UniRx
+{
+    /// <summary>
+    /// Disposes what it holds on Clear or Dispose; once disposed, whatever is added is disposed at once.
+    /// </summary>
+    public class CompositeDisposable : IDisposable
+    {
+        private readonly System.Reactive.Disposables.CompositeDisposable _disposables;
+
+        public CompositeDisposable(params IDisposable[] disposables)
+        {
+            _disposables = new System.Reactive.Disposables.CompositeDisposable(disposables);
+        }
+
+        public int Count
+        {
+            get { return _disposables.Count; }
+        }
+
+        public void Add(IDisposable item)
+        {
+            _disposables.Add(item);
+        }
+
+        public void Clear()
+        {
+            _disposables.Clear();
+        }
+
+        public void Dispose()
+        {
+            _disposables.Dispose();
+        }
+    }
+
+    public static class Disposable
+    {
+        public static IDisposable Empty
+        {
+            get { return System.Reactive.Disposables.Disposable.Empty; }
+        }
+    }
+
+    /// <summary>
+    /// Tells a coroutine started by FromCoroutine that its subscription was disposed.
+    /// </summary>
+    public struct CancellationToken
+    {
+        private readonly System.Reactive.Disposables.BooleanDisposable _source;
+
+        internal CancellationToken(System.Reactive.Disposables.BooleanDisposable source)
+        {
+            _source = source;
+        }
+
+        public bool IsCancellationRequested
+        {
+            get { return _source != null && _source.IsDisposed; }
+        }
+    }
+
+    public enum FrameCountType
+    {
+        Update,
+        FixedUpdate
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the engine's UnityEngine.SceneManagement: loads run the host's scene builders at the start of the next frame.
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public static class SceneManager
+    {
+        public static void LoadScene(string sceneName)
+        {
+            EngineHost.LoadScene(sceneName, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            EngineHost.LoadScene(sceneName, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            return EngineHost.LoadScene(sceneName, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            return EngineHost.LoadScene(sceneName, mode);
+        }
+    }
+}
