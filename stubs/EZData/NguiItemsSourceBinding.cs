@@ -22,7 +22,7 @@ public class NguiItemsSourceBinding : NguiBinding
         base.Awake();
         if (_itemTemplate == null)
         {
-            _itemTemplate = GetComponentInChildren<NguiListItemTemplate>();
+            _itemTemplate = GetComponentInChildren<NguiListItemTemplate>(true);
         }
     }
 

@@ -390,7 +390,7 @@ namespace UnityEngine
         }
 
         // Instantiate: copies the object with its components and children; references inside the copied tree point at the copies
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        internal static Object Clone(Object original, Transform parent)
         {
             var go = original as GameObject ?? (original as Component)?.gameObject;
             if ((object)go == null)
@@ -413,7 +413,7 @@ namespace UnityEngine
             }
             copy.name = go.name + "(Clone)";
             if (parent != null)
-                copy.transform.SetParent(parent, worldPositionStays);
+                copy.transform.SetParent(parent, false);
             Refresh(copy);
             return map[original];
         }

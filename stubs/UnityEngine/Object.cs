@@ -114,29 +114,12 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)EngineHost.Clone(original, null, false);
+            return (T)EngineHost.Clone(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)EngineHost.Clone(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)EngineHost.Clone(original, parent, worldPositionStays);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)EngineHost.Clone(original, null, false);
-            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
+            return (T)EngineHost.Clone(original, parent);
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -154,9 +137,5 @@ namespace UnityEngine
             return EngineHost.FindObjects(typeof(T)).Cast<T>().ToArray();
         }
 
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return EngineHost.FindObjects(type).ToArray();
-        }
     }
 }

@@ -286,6 +286,8 @@ namespace Abilities.Menu
         [Inject]
         public Tutorial.TutorialDataHandler TutorialDataHandler { get; set; }
 
+        public Property<bool> VisibleProperty { get; } = new Property<bool>();
+
         [Property]
         public bool Visible
         {

@@ -116,6 +116,8 @@ namespace Abilities.Menu
         [Property]
         public bool Unlocked { get; set; }
 
+        public Property<string> RequiredPlayerLevelProperty { get; } = new Property<string>();
+
         [Property]
         public int RequiredPlayerLevel { 
             get

@@ -28,7 +28,7 @@ using UnityClient.Heroes.Models;
 using UnityClient.Unsorted;
 using UnityEngine;
 using Logger = SimpleLogger.Logger;
-using SlimVector3 = SlimMath.Vector3;
+using SlimVector3 = SlimMath.SlimVector3;
 
 namespace QuaneRel.Heroes.Mediators
 {

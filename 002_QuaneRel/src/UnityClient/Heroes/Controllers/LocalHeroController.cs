@@ -33,7 +33,7 @@ using UnityClient.AudioSystem;
 using QuaneRel.Db.Model.EffectSettings.CustomEvents;
 using static GlobalVariables;
 using AttackType = QuaneRel.Events.Game.AttackType;
-using SlimVector3 = SlimMath.Vector3;
+using SlimVector3 = SlimMath.SlimVector3;
 using SimpleLogger;
 
 namespace UnityClient.Heroes.Controllers
