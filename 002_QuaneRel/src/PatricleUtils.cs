@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class PatricleUtils
 {
-    public static void StartParticles(ParticleSystem[] particles)
+    public static void StartParticles(this ParticleSystem[] particles)
     {
         foreach (ParticleSystem particle in particles)
         {
@@ -13,7 +13,7 @@ public static class PatricleUtils
     /// <summary>
     /// With clear set, Clear(true) also empties the child systems of each one.
     /// </summary>
-    public static void StopParticles(ParticleSystem[] particles, bool clear = false)
+    public static void StopParticles(this ParticleSystem[] particles, bool clear = false)
     {
         foreach (ParticleSystem particle in particles)
         {

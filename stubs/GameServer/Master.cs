@@ -5,6 +5,7 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using QuaneRel;
 using QuaneRel.Client;
+using QuaneRel.Common.GameBalance;
 using QuaneRel.Common.Shared;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
@@ -371,7 +372,7 @@ namespace GameServer
                 _tournament.Id++;
                 _tournament.StartedAt = Now;
                 foreach (var online in _online.Keys.ToArray())
-                    Push(online, (byte)EventCode.TournamentRestarted, new TournamentRestartedEvent { NewState = _tournament });
+                    Push(online, (byte)EventCode.TournamentRestarted, new TournamentRestartedEvent { CurrentState = _tournament, PreviousStateId = _tournament.Id - 1, CurrentPosition = new TournamentUserPosition { UserId = online } });
             });
             _masterHandlers[(byte)OperationCode.AdminSetShutdownTimer] = (s, r) => Admin(s, () =>
             {

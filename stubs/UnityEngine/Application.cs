@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -79,7 +78,8 @@ namespace UnityEngine
 
         public static NetworkReachability internetReachability
         {
-            get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+            // the servers this player talks to are on this machine (loopback counts as a network here)
+            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
         public static void OpenURL(string url)

@@ -57,26 +57,21 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public abstract class PropertyAttribute : Attribute
-    {
-    }
-
-    public sealed class HeaderAttribute : PropertyAttribute
+    public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header)
         {
         }
     }
 
-    public sealed class TooltipAttribute : PropertyAttribute
+    public sealed class TooltipAttribute : Attribute
     {
         public TooltipAttribute(string tooltip)
         {
         }
     }
 
-    public sealed class SpaceAttribute : PropertyAttribute
+    public sealed class SpaceAttribute : Attribute
     {
         public SpaceAttribute(float height)
         {

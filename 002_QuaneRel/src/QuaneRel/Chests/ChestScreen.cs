@@ -14,6 +14,7 @@ namespace QuaneRel.Chests
     using JetBrains.Annotations;
     using Talents;
     using Utils;
+    using Slots;
     using Vector3 = UnityEngine.Vector3;
 
     /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Uniject;
 using UniRx;
+using QuaneRel.Chests.Slots;
 
 namespace QuaneRel.Chests
 {

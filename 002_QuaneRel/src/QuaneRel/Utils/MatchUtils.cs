@@ -17,7 +17,7 @@ namespace QuaneRel.Utils
         /// <summary>
         /// Reads the current game through NetworkManager, so a game must already be joined.
         /// </summary>
-        public static Player GetPlayerByActorNr(int actorNr)
+        public static Player GetPlayerByActorNr(this int actorNr)
         {
             return NetworkManager.Instance.Client.GameService.CurrentGame.GetPlayer(actorNr);
         }
@@ -25,7 +25,7 @@ namespace QuaneRel.Utils
         /// <summary>
         /// Maps the class Id to the projectile it fires; any Id not listed gets None.
         /// </summary>
-        public static ThrowableObjectType GetThrowableTypeByClass(Db.Model.Entities.Static.CharacterClass characterClass)
+        public static ThrowableObjectType GetThrowableTypeByClass(this Db.Model.Entities.Static.CharacterClass characterClass)
         {
             ThrowableObjectType result;
 

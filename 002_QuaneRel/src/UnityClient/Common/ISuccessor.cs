@@ -9,6 +9,6 @@ namespace UnityClient.Common
         /// <summary>
         /// Called when this step is activated.
         /// </summary>
-        void HandleActivated();
+        void Start();
     }
 }

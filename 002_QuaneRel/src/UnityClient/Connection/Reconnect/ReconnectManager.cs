@@ -48,7 +48,7 @@ namespace UnityClient.Connection.Reconnect
         {
             if (e.Value == ClientState.Disconnected && !ReconnectSuccessor.Activated)
             {
-                ReconnectSuccessor.HandleActivated();
+                ReconnectSuccessor.Start();
             }
             else if (e.Value == ClientState.Authenticated && _reconnecting)
             {

@@ -18,7 +18,7 @@ namespace UnityClient.Connection.Reconnect.Successors
             set { _successor = value; }
         }
 
-        public void HandleActivated()
+        public void Start()
         {
             if (OnActivated != null)
             {
@@ -28,7 +28,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 
         public void Restart()
         {
-            _successor.HandleActivated();
+            _successor.Start();
         }
     }
 }

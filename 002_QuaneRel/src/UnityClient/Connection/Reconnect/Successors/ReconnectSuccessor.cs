@@ -83,7 +83,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 			// Cancels the pending retry timer so no further attempt fires after success.
 			_disposable.Dispose();
 			if (Successor != null)
-				Successor.HandleActivated();
+				Successor.Start();
 			_loadingBar.SetLoading(false);
 			Activated = false;
 			if (!_stateConteroller.ClientStateIsValid(e.Value))
@@ -128,7 +128,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 				{	
 					Activated = false;
 					if (Failor != null)
-						Failor.HandleActivated();
+						Failor.Start();
 				}
 				// Clamped to 1..3 so a fourth try shows as 3; the next state change then matches
 				// attempts_max.
@@ -147,7 +147,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 		public event Action OnActivated;
 		public bool Activated { get; private set; }
 
-		public void HandleActivated()
+		public void Start()
 		{	
 			logger.Log();
 			// These causes go straight to Failor without any retry.
@@ -155,7 +155,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 			    _networkManager.Client.DisconnectedCause == DisconnectCause.UserCreationFailed)
 			{
 				if (Failor != null)
-					Failor.HandleActivated();
+					Failor.Start();
 				return;
 			}
 			if (OnActivated != null)
