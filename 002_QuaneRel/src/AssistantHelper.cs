@@ -477,7 +477,7 @@ public class AssistantHelper : MonoSingleton<AssistantHelper>
 
 		if (popup != null)
 		{
-			popup.Initialize(needToGiveRewardOn:false);
+			popup.Initialize();
 			popup.ShowPopup();
 		}
 	}

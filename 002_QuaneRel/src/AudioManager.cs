@@ -255,7 +255,7 @@ public class AudioManager : MonoBehaviour
             _uiCustomSources.Add(Instance.RegisterMenuSource<MenuSound.UI>(gameObject.AddComponent<AudioSource>()));
         }
 
-        _uiCustomSources[((int)priority)].PlaySound(soundType, playOneShot: playOneShot, forcePlay: forcePlay);
+        _uiCustomSources[((int)priority)].PlaySound(soundType, playOneShoot: playOneShot, forcePlay: forcePlay);
         // When both priorities overlap, source 1 is ducked to 75% so the other stays audible.
         // Otherwise it is restored to full volume.
         if ((_uiCustomSources[1].IsPlaying && priority == SoundPriority.High) || (_uiCustomSources[0].IsPlaying && priority == SoundPriority.Low))
@@ -305,7 +305,7 @@ public class AudioManager : MonoBehaviour
             _battleCustomSource = Instance.RegisterMenuSource<BattleSound.Battle>(_battleSource);
         }
 
-        _battleCustomSource.PlaySound(soundType, playOneShot: playOneShot);
+        _battleCustomSource.PlaySound(soundType, playOneShoot: playOneShot);
     }
 
     public void StopPlayBattleSound()

@@ -179,7 +179,7 @@ public class BattleInviteScreen : Context, IDisposable
     /// </summary>
     private List<LobbySlot> GetReservedSlots()
     {
-        return _networkManager.Client.MasterService.LobbyService.CurrentLobby.Slots.Slots.Where(x => x.Mode != SlotMode.Open).ToList();
+        return _networkManager.Client.MasterService.LobbyService.CurrentLobby.Slots.Slots.Where(x => x.Mode != SlotMode.PlaceForPlayer).ToList();
     }
 
     #endregion

@@ -202,7 +202,7 @@ public class CharacterAudioManager
 
 	private void owner_OnSurfaceTypeChanged(SurfaceType surfaceType)
 	{
-		if (surfaceType == SurfaceType.None)
+		if (surfaceType == SurfaceType.Unknown)
 			surfaceType = SurfaceType.Ground;
 
 		// Records whether the step sound was the active one before the IDs change, so the same

@@ -17,7 +17,7 @@ public class CustomAudioSource<T> : ICustomSource
     /// <summary>
     /// The group argument is accepted but never stored or applied to the source.
     /// </summary>
-    public CustomAudioSource(AudioSource source, Repository repository, int instanceId, string repositoryId, AudioMixerGroup group)
+    public CustomAudioSource(AudioSource source, Repository repository, int instanceId, string repositoryId, AudioMixerGroup group = null)
     {
         _source = source;
         _repository = repository;
@@ -153,6 +153,16 @@ public class CustomAudioSource<T> : ICustomSource
             _source.clip = clip;
             _source.Play();
         }
+    }
+
+    /// <summary>
+    /// Plays clip number channel of the sound; a clip that does not loop is layered over what the
+    /// source is playing, so several channels sound together.
+    /// </summary>
+    public void PlaySound(T soundId, bool loop, int channel)
+    {
+        IsLoop = loop;
+        PlaySound(soundId, soundNumber: channel, playOneShoot: !loop);
     }
 
     public void StopPlay()

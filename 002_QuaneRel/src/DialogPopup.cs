@@ -150,7 +150,7 @@ public class DialogPopup : Context, IQueablePopup, IDisposable, IVisible
     /// <summary>
     /// Single-button form: blue by default, and no second callback.
     /// </summary>
-    public void Init(ClickDelegate firstOption, ButtonColor firstOptionButtonColor = ButtonColor.BLUE)
+    public void Init(ClickDelegate firstOption = null, ButtonColor firstOptionButtonColor = ButtonColor.BLUE)
     {
         _firstOption = firstOption;
         FirstOptionButtonColor = (int)firstOptionButtonColor;
@@ -195,6 +195,19 @@ public class DialogPopup : Context, IQueablePopup, IDisposable, IVisible
         SecondOptionText = !string.IsNullOrEmpty(secondOptionLocKey) ? (useKeysAsText ? secondOptionLocKey : Language.Get(secondOptionLocKey, "localization")) : Language.Get("DIALOG_NO", "localization");
 
         ShowPopup();
+    }
+
+    /// <summary>
+    /// Keeps the buttons chosen by the last Init.
+    /// </summary>
+    public void Show(string title, string description)
+    {
+        Show(title, description, SingleButtonVisible);
+    }
+
+    public void Show(string text)
+    {
+        Show(string.Empty, text, SingleButtonVisible);
     }
 
     public void FirstOptionClick()

@@ -71,7 +71,7 @@ public class FacebookAccountSearcher:IUpdatable {
         {
             _execFailureTime = -1;
             // The executer is not detached here; Ac_OnNoResult does that through SwithOffExec.
-            Ac_OnNoResult(null, AuthKeyRestorationClient.FailureReason.RequestTimeout);
+            Ac_OnNoResult(null, AuthKeyRestorationClient.FailureReason.NetworkProblem);
             return;
         }
 
@@ -97,13 +97,13 @@ public class FacebookAccountSearcher:IUpdatable {
 
     private void Ac_OnNoResult(AuthKeyRestorationClient sender, AuthKeyRestorationClient.FailureReason failureReason)
     {
-        if (failureReason == AuthKeyRestorationClient.FailureReason.NoPersonWithSuchFacebookId)
+        if (failureReason == AuthKeyRestorationClient.FailureReason.RestorationProblem)
             Logger.Log<FacebookAccountSearcher>("user not found");
         else
             Logger.Log<FacebookAccountSearcher>(Logger.Level.Error, "failureReason = " + failureReason + " (E1201)");
 
         if (OnFBAccFound != null)
-            OnFBAccFound(false, failureReason != AuthKeyRestorationClient.FailureReason.NoPersonWithSuchFacebookId);
+            OnFBAccFound(false, failureReason != AuthKeyRestorationClient.FailureReason.RestorationProblem);
 
         SwithOffExec();
     }

@@ -224,7 +224,7 @@ public class FriendRequestPopup : Context,
         FriendInviteManager.RejectRequest(_curRequest, false, _ =>
         {
             // Blocking happens only after the reject call returns, inside its callback.
-            FriendInviteManager.Block(_curRequest);
+            FriendInviteManager.Block(_curRequest, false);
             LoadingBar.SetLoading(false);
             ClosePopup();
         });

@@ -102,7 +102,7 @@ public class GameCenterAccountSearcher : IUpdatable
 		{
 			// Cleared before reporting so the timeout fires at most once per search.
 			_execFailureTime = -1;
-			Ac_OnNoResult(null, AuthKeyRestorationClient.FailureReason.Unknown);
+			Ac_OnNoResult(null, AuthKeyRestorationClient.FailureReason.NetworkProblem);
 			return;
 		}
 
@@ -132,7 +132,7 @@ public class GameCenterAccountSearcher : IUpdatable
 
 	void Ac_OnNoResult(AuthKeyRestorationClient sender, AuthKeyRestorationClient.FailureReason failureReason)
 	{
-		if (failureReason == AuthKeyRestorationClient.FailureReason.NotFound)
+		if (failureReason == AuthKeyRestorationClient.FailureReason.RestorationProblem)
 		{
 			SimpleLogger.Logger.Log<GameCenterAccountSearcher>("user not found");
 		}
@@ -142,7 +142,7 @@ public class GameCenterAccountSearcher : IUpdatable
 		}
 
 		if (OnGCAccFound != null)
-		    OnGCAccFound(false, failureReason != AuthKeyRestorationClient.FailureReason.NotFound);
+		    OnGCAccFound(false, failureReason != AuthKeyRestorationClient.FailureReason.RestorationProblem);
 
 		SwithOffExec();
 	}

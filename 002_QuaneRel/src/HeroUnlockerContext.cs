@@ -164,21 +164,21 @@ public class HeroUnlockerContext : Context, IDisposable, IInitializable
 
             // Any other non-zero goblet type leaves GobletRequired false and GobletType unchanged
             // from the last hero.
-            GobletRequired = (goblet == TournamentGobletType.Global || goblet == TournamentGobletType.Guild || goblet == TournamentGobletType.Legendary);
+            GobletRequired = (goblet == TournamentGobletType.Global || goblet == TournamentGobletType.Guild || goblet == TournamentGobletType.Character);
 
             switch (goblet)
             {
                 case TournamentGobletType.Global:
                     GobletType = Color.white;
                     // Owning at least one goblet of the matching kind waives the requirement;
-                    // Legendary has no such check and stays required.
+                    // Character has no such check and stays required.
                     if (user.TournamentGobletsGlobal > 0) GobletRequired = false;
                     break;
                 case TournamentGobletType.Guild:
                     GobletType = new Color32(111, 255, 243, 255);
                     if (user.TournamentGobletsGuild > 0) GobletRequired = false;
                     break;
-                case TournamentGobletType.Legendary:
+                case TournamentGobletType.Character:
                     GobletType = new Color32(75, 75, 75, 255);
                     break;
             }

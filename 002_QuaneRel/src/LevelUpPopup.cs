@@ -3,7 +3,6 @@ using EZData;
 using Ninject;
 using UnityClient;
 using UnityEngine;
-using Photon;
 using SimpleLogger;
 using UniRx;
 using UnityClient.Common;

@@ -144,7 +144,7 @@ public class LoadingConnectionLostContext : EZData.Context, IDestoyable
 
         if (e.Value == ClientState.Disconnected)
         {
-            if (NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.UserBan)
+            if (NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.Ban)
                 BanPopup.Show(BanPopup.BanType.UserBan, false, false,
                     () => { Reconnect(); });
             else if (NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.InvalidAuthentication)
@@ -185,7 +185,7 @@ public class LoadingConnectionLostContext : EZData.Context, IDestoyable
                 }, DialogPopup.ButtonColor.BLUE);
                 DialogPopup.Show(Language.Get("CONNECTION_NOT_VALID_VERSION"), true, Language.Get("BTN_GET_UPDATE"));
             }
-            else if (NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.DisconnectByServerLogic ||
+            else if (NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.DisconnectByServer ||
                      NetworkManager.Instance.Client.DisconnectedCause == DisconnectCause.DisconnectByServerUserLimit)
             {
                 SimpleLogger.Logger.Log<LoadingConnectionLostContext>(SimpleLogger.Logger.Level.Warning, "ClientState.Disconnected, DisconnectCause.DisconnectByServer (E2301)", muteUnity: true);

@@ -156,7 +156,6 @@ public class MainModule : NinjectModule
             .WithConstructorArgument("updater", (object)null);
 
         Bind<FBLoginPopup>().ToSelf().InSingletonScope();
-        Bind<CountryLanguagePopup>().ToSelf().InSingletonScope();
         Bind<CycleCountyLanguagePopup>().ToSelf().InSingletonScope();
 
         Bind<CollectedPopup>().ToSelf().InSingletonScope();
@@ -188,6 +187,7 @@ public class MainModule : NinjectModule
 
         Bind<UserProfileContext>().ToSelf().InSingletonScope();
         Bind<TopScreenContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.UI.Menu.Leagues.LeagueContext>().ToSelf().InSingletonScope();
         Bind<SearchContext>().ToSelf().InSingletonScope();
         Bind<AboutContext>().ToSelf().InSingletonScope();
         Bind<OptionsContext>().ToSelf().InSingletonScope();

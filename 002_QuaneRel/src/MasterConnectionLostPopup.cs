@@ -138,7 +138,7 @@ public class MasterConnectionLostPopup : Context
         {
             // A user ban shows the ban popup in place of this one, and its callback reconnects
             // through the Intro scene.
-            if (_networkManager.Client.DisconnectedCause == DisconnectCause.BanByUserId)
+            if (_networkManager.Client.DisconnectedCause == DisconnectCause.Ban)
             {
                 _banPopup.Show(BanPopup.BanType.UserBan, false, false, () =>
                 {

@@ -45,19 +45,19 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
             ? Language.Get("MAP_ASIA", "localization")
             : Language.Get("MAP_" + MapManager.Instance.Selected.Name.Split('_')[0].ToUpper(), "localization");
         
-        // This overwrites any stored mode, so the read just below always yields Deathmatch and the
+        // This overwrites any stored mode, so the read just below always yields Team and the
         // first tab is "teamdeathmatch".
-        PlayerPrefs.SetInt("MatchGameMode", (int)GameMode.Deathmatch);
+        PlayerPrefs.SetInt("MatchGameMode", (int)GameMode.Team);
         PlayerPrefs.Save();
 
         // The stored int goes through byte before GameMode, so only its low 8 bits count.
-        _gameMode = (GameMode) (byte) PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Deathmatch);
+        _gameMode = (GameMode) (byte) PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Team);
 
-        // DeathmatchFacebook and PersonalDeath share the "deathmatch" tab. Any mode not listed, including both
+        // DeathmatchFacebook and Deathmatch share the "deathmatch" tab. Any mode not listed, including both
         // flag modes, falls back to "flag".
-        CurrentTab = _gameMode == GameMode.DeathmatchFacebook ||_gameMode == GameMode.PersonalDeath
+        CurrentTab = _gameMode == GameMode.DeathmatchFacebook ||_gameMode == GameMode.Deathmatch
             ? "deathmatch" 
-            : _gameMode == GameMode.Deathmatch
+            : _gameMode == GameMode.Team
             ? "teamdeathmatch"
             : _gameMode == GameMode.TeamControlArea
             ? "points"
@@ -105,9 +105,9 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         MapManager.Instance.ReloadCurrentFromPlayerPrefs();
         FlushHandler.AddFlushable(this);
         PersonalContext.Visible = false;
-        PersonalContext.GameMode = GameMode.PersonalDeath;
+        PersonalContext.GameMode = GameMode.Deathmatch;
         TeamContext.Visible = false;
-        TeamContext.GameMode = GameMode.Deathmatch;
+        TeamContext.GameMode = GameMode.Team;
         FnKContext.Visible = false;
         FnKContext.GameMode = GameMode.Jump;
         RequireLabel = Language.Get("MAR_ENTER_REQUIREMENT", "localization");
@@ -132,17 +132,17 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         {
             ShowPersonal();
             // The mode is read again because the constructor value may have changed since.
-            _gameMode = (GameMode)(byte)PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Deathmatch);
+            _gameMode = (GameMode)(byte)PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Team);
 
             switch (_gameMode)
             {
-                // DeathmatchFacebook is stored back as PersonalDeath, because DeathmatchSelect always writes
-                // PersonalDeath.
+                // DeathmatchFacebook is stored back as Deathmatch, because DeathmatchSelect always writes
+                // Deathmatch.
                 case GameMode.DeathmatchFacebook:
-                case GameMode.PersonalDeath:
+                case GameMode.Deathmatch:
                     DeathmatchSelect();
                     break;
-                case GameMode.Deathmatch:
+                case GameMode.Team:
                     TeamDeathmatchSelect();
                     break;
                 case GameMode.TeamControlArea:
@@ -184,7 +184,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     {
         AudioManager.Instance.PlayUISound(MenuSound.UI.Click);
         CurrentTab = "deathmatch";
-        _gameMode = GameMode.PersonalDeath;
+        _gameMode = GameMode.Deathmatch;
         // This only sets the value; it is written to disk when the screen hides or Fight is
         // pressed.
         PlayerPrefs.SetInt("MatchGameMode", (int) _gameMode);
@@ -195,7 +195,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     {
         AudioManager.Instance.PlayUISound(MenuSound.UI.Click);
         CurrentTab = "teamdeathmatch";
-        _gameMode = GameMode.Deathmatch;
+        _gameMode = GameMode.Team;
         PlayerPrefs.SetInt("MatchGameMode", (int) _gameMode);
         GameModeChanged();
     }
@@ -242,21 +242,21 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     }
 
     /// <summary>
-    /// FnK cannot be used on PersonalDeath maps.
+    /// FnK cannot be used on Deathmatch maps.
     /// </summary>
     public void MapSelected(MapContext map)
     {
         PotionPrice = map.PotionPrice;
         Title = map.Title;
         Description = map.Description;
-        FnKenabled = map.Map.GameMode != GameMode.PersonalDeath;
+        FnKenabled = map.Map.GameMode != GameMode.Deathmatch;
         // Assigning FnK to itself runs the setter again, which copies the flag onto the map that
         // is now Current.
         FnK = FnK;
     }
 
     /// <summary>
-    /// Only Deathmatch maps are added, all into the personal panel and all bound to TeamContext.
+    /// Only Team maps are added, all into the personal panel and all bound to TeamContext.
     /// The team and FnK panels still build paginators over their own lists.
     /// </summary>
     private void SetMaps()
@@ -264,7 +264,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         foreach (Map map in MapManager.Instance.Maps)
         {
             var gamemode = map.GameMode;
-            if (gamemode != GameMode.Deathmatch)
+            if (gamemode != GameMode.Team)
                 continue;
 
             PersonalContext.Maps.Add(_kernel.Get<MapContext>(new ConstructorArgument("map", map), new ConstructorArgument("match", TeamContext)));

@@ -75,7 +75,6 @@ public class MenuModule : NinjectModule
         Bind<FBLoginPopup>().ToSelf().InSingletonScope();
         Bind<TableCellPopup>().ToSelf().InSingletonScope();
         Bind<ActionsPopup>().ToSelf().InSingletonScope();
-        Bind<CountryLanguagePopup>().ToSelf().InSingletonScope();
         Bind<CycleCountyLanguagePopup>().ToSelf().InSingletonScope();
         Bind<CollectedPopup>().ToSelf().InSingletonScope();
         Bind<RewardHandler>().ToSelf().InSingletonScope();

@@ -13,6 +13,7 @@ using UnityEngine.UI;
 public class NguiCycleItemsSourceBinding : NguiItemsSourceBinding
 {
     private ICycleGrid _cycleGrid;
+    public QuaneRel.UI.Menu.Tables.LeaderboardsGridController GridController;
 
     protected readonly List<GameObject> UsedItems = new List<GameObject>();
     private Dictionary<GameObject, NguiItemDataContext> _cachedChilds = new Dictionary<GameObject, NguiItemDataContext>();

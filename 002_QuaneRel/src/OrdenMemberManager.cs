@@ -272,7 +272,7 @@ public class OrdenMemberManager : IDisposable
 			{
 				switch (result.Result.Response)
 				{
-                    case GuildJoinResponse.ResponseType.JoinSuccessful:
+                    case GuildJoinResponse.ResponseType.Joined:
                     {
                         SimpleLogger.Logger.Log(this, _networkManager.Client.User.DbEntity.Nickname + " did join to guild " + guildName);
                         // The dialog's confirm button leads to the first-join reward check.
@@ -291,7 +291,7 @@ public class OrdenMemberManager : IDisposable
                     }
 
                     // The guild requires approval, so listeners are told a request is now pending.
-                    case GuildJoinResponse.ResponseType.JoinRequestSent:
+                    case GuildJoinResponse.ResponseType.Requested:
                     {
                         SimpleLogger.Logger.Log(this, _networkManager.Client.User.DbEntity.Nickname + " did request to guild " + guildName);
 

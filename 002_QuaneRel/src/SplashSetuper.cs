@@ -1,8 +1,9 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using QuaneRel.Utils;
 
 /// <summary>
-/// Shows the splash picture for the current screen level on the attached UITexture.
+/// Shows the splash picture for the current scene (by its build index) on the attached UITexture.
 /// </summary>
 public class SplashSetuper : MonoBehaviour {
     UITexture splashTex;
@@ -10,7 +11,7 @@ public class SplashSetuper : MonoBehaviour {
     private void Awake()
     {
         splashTex = GetComponent<UITexture>();
-        string textureName = "splash_" + SceneManager.GetScreenLevel();
+        string textureName = "splash_" + SceneManager.GetActiveScene().buildIndex;
 
         // Skips the reload when the wanted texture is already shown, e.g. a prefab already holding
         // "splash_3".

@@ -151,7 +151,7 @@ public class StatContext : Context, IAnyProfileContextHolder, IDisposable
 														// loading.
 														if (recommendations)
 														{
-															SearchContext.SearchRecommendations();
+															SearchContext.SearchRecommendations(false);
 														}
 
 														SwitcherState = "clan";

@@ -56,7 +56,7 @@ public class TierInfoPopup : Context, IQueablePopup, System.IDisposable, IVisibl
 		// Only chest-type store packages count; their sub type ids are the candidate chest types
 		// passed to the tier filter.
 		var chestTypes = _storeManager.GetAllStorePackages()
-			.Where(p => p.StoreItemType == StoreItemType.Chest)
+			.Where(p => p.StoreItemType == StoreItemType.Chests)
 			.Select(x => x.SubTypeId).ToList();
 
 		List<ChestType> availableChestTypesByTier = _chestManager.GetAvailableChestTypesByTier(_userTier, chestTypes);

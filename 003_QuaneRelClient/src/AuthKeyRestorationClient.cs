@@ -20,7 +20,10 @@ namespace QuaneRel.Client
             NetworkProblem,
             RestorationProblem,
             WrongClientVersion,
-            Cancelled
+            Cancelled,
+            // Reported by callers before any request: unreadable Facebook id, Game Center not signed in.
+            InvalidFacebookId,
+            NotAuthenticated
         }
 
         private const short OkReturnCode = 0;
@@ -317,7 +320,7 @@ namespace QuaneRel.Client
         /// <summary>
         /// Setting _disposed stops the pump thread at its next iteration.
         /// </summary>
-        void IDisposable.Dispose()
+        public void Dispose()
         {
             lock (_lock)
             {

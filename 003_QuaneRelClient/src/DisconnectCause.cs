@@ -19,5 +19,9 @@ namespace QuaneRel.Client
 		UserTemporarilyUnavailable,
 		ClientException,
 		ServerCapacityIsFull,
+		// Named by the game's connection screens; this client does not set them itself.
+		ClientConnectionRequestDeclinedByServerWhenClientExist,
+		ClientSeatedTimeout,
+		UserCreationFailed,
 	}
 }

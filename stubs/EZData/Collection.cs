@@ -140,7 +140,7 @@ namespace EZData
 
         public void Remove(T item)
         {
-            RemoveAt(_items.IndexOf(item));
+            Remove(_items.IndexOf(item));
         }
 
         public override void RemoveItem(Context item)
@@ -149,6 +149,11 @@ namespace EZData
         }
 
         public void RemoveAt(int index)
+        {
+            Remove(index);
+        }
+
+        public void Remove(int index)
         {
             if (index < 0 || index >= _items.Count)
             {

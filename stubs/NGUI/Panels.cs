@@ -17,6 +17,31 @@ public class UIPanel : UIWidgetContainer
     {
         get { return new Vector4(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y, baseClipRegion.z, baseClipRegion.w); }
     }
+
+    // a panel with no clip region shows the whole screen
+    private bool Clipped
+    {
+        get { return baseClipRegion.z > 0f && baseClipRegion.w > 0f; }
+    }
+
+    public float width
+    {
+        get { return Clipped ? baseClipRegion.z : Screen.width; }
+    }
+
+    /// <summary>
+    /// Whether the world position falls inside the clip region.
+    /// </summary>
+    public bool IsVisible(Vector3 worldPos)
+    {
+        if (!Clipped)
+        {
+            return true;
+        }
+        var local = transform.InverseTransformPoint(worldPos);
+        var clip = finalClipRegion;
+        return Mathf.Abs(local.x - clip.x) <= clip.z * 0.5f && Mathf.Abs(local.y - clip.y) <= clip.w * 0.5f;
+    }
 }
 
 public class UIScrollView : UIWidgetContainer
@@ -36,6 +61,20 @@ public class UIScrollView : UIWidgetContainer
     public void SetDragAmount(float x, float y, bool updateScrollbars)
     {
         dragAmount = new Vector2(x, y);
+    }
+
+    /// <summary>
+    /// Brings the scroll position back within its range along the asked axes; true if it moved.
+    /// </summary>
+    public bool RestrictWithinBounds(bool instant, bool horizontal, bool vertical)
+    {
+        var restricted = new Vector2(horizontal ? Mathf.Clamp01(dragAmount.x) : dragAmount.x, vertical ? Mathf.Clamp01(dragAmount.y) : dragAmount.y);
+        if (restricted == dragAmount)
+        {
+            return false;
+        }
+        SetDragAmount(restricted.x, restricted.y, false);
+        return true;
     }
 
     public void ResetPosition()

@@ -17,6 +17,7 @@ namespace Ninject
         IBindingToSyntax<T> Bind<T>();
         void Unbind<T>();
         T Get<T>(params IParameter[] parameters);
+        object Get(Type service, params IParameter[] parameters);
         IEnumerable<NinjectModule> GetModules();
     }
 
@@ -55,7 +56,12 @@ namespace Ninject
 
         public T Get<T>(params IParameter[] parameters)
         {
-            return (T)Resolve(new Request(typeof(T), null, null), parameters);
+            return (T)Get(typeof(T), parameters);
+        }
+
+        public object Get(Type service, params IParameter[] parameters)
+        {
+            return Resolve(new Request(service, null, null), parameters);
         }
 
         public IEnumerable<NinjectModule> GetModules()

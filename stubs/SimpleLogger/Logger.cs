@@ -48,6 +48,14 @@ namespace SimpleLogger
         }
 
         /// <summary>
+        /// The text itself as a plain message.
+        /// </summary>
+        public static void Log(this string message)
+        {
+            Write(Level.Info, null, message, false);
+        }
+
+        /// <summary>
         /// A message of the sender's class, as Log&lt;T&gt;.
         /// </summary>
         public static void Log(this object sender, string message, bool muteUnity = false)

@@ -1,6 +1,7 @@
 // Stand-in for the engine's UnityEngine.Component, Behaviour and MonoBehaviour (scripts run by EngineHost).
 using System;
 using System.Collections;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -52,6 +53,11 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             return _gameObject.GetComponentInChildren<T>(false);
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return _gameObject.GetComponentsInChildren<Component>(false).FirstOrDefault(type.IsInstanceOfType);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)

@@ -16,6 +16,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         private static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
+        private static readonly List<string> _sceneOrder = new List<string>();
         internal static readonly Dictionary<string, Object> _resources = new Dictionary<string, Object>();
         private static readonly List<GameObject> _objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
@@ -49,10 +50,19 @@ namespace UnityEngine
         /// <summary>Name of the last scene loaded in single mode.</summary>
         public static string ActiveScene { get; private set; } = "";
 
-        /// <summary>Registers the builder that makes the objects of a scene; it runs when the game loads that scene.</summary>
+        /// <summary>Registers the builder that makes the objects of a scene; it runs when the game loads that scene.
+        /// The order of first registration is the scenes' build order.</summary>
         public static void AddScene(string name, Action build)
         {
             _scenes[name] = build;
+            if (!_sceneOrder.Contains(name))
+                _sceneOrder.Add(name);
+        }
+
+        // -1 for a scene that is not registered, as for one not in the build
+        internal static int SceneBuildIndex(string name)
+        {
+            return _sceneOrder.IndexOf(name);
         }
 
         /// <summary>Registers what Resources.Load answers for this path (a GameObject becomes a prefab: its scripts never run).</summary>

@@ -151,6 +151,11 @@ namespace UnityEngine
             return Cast(new Ray(origin, direction), float.PositiveInfinity, DefaultRaycastLayers, out hitInfo);
         }
 
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            return Cast(new Ray(origin, direction), maxDistance, layerMask, out hitInfo);
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
             return Cast(new Ray(origin, direction), maxDistance, layerMask, out _);

@@ -36,6 +36,16 @@ namespace UnityEngine
             get { return y + height; }
         }
 
+        public Vector2 min
+        {
+            get { return new Vector2(xMin, yMin); }
+        }
+
+        public Vector2 max
+        {
+            get { return new Vector2(xMax, yMax); }
+        }
+
         public Vector2 size
         {
             get { return new Vector2(width, height); }

@@ -113,7 +113,7 @@ namespace Notifications
 
             // Only the first talent package is used; with none found, or no generation time,
             // nothing is scheduled.
-            QuaneRel.Client.Store.StorePackageCombined talentPackage = _storeManager.GetAllStorePackages().FirstOrDefault(p => p.StoreItemType == StoreItemType.TALENT);
+            QuaneRel.Client.Store.StorePackageCombined talentPackage = _storeManager.GetAllStorePackages().FirstOrDefault(p => p.StoreItemType == StoreItemType.Cards);
 
             if(talentPackage == null || talentPackage.GenerationTime == null)
             {

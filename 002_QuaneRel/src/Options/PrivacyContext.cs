@@ -61,7 +61,7 @@ namespace Options
             // saves, so all three agree on the same value.
             SettingsDataSerializer.Instance.SettingsData.PrivacyMode = 0;
 			PrivacyState = 0;
-			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.Everyone);
+			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.Anyone);
 			SettingsDataSerializer.Instance.Save();
             SimpleLogger.Logger.Log<PrivacyContext>("set_privacy_everyone");
 
@@ -73,7 +73,7 @@ namespace Options
             FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("set_privacy_friends");
             SettingsDataSerializer.Instance.SettingsData.PrivacyMode = 1;
 			PrivacyState = 1;
-			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.JustFriends);
+			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.Friends);
 			SettingsDataSerializer.Instance.Save();
             SimpleLogger.Logger.Log<PrivacyContext>("set_privacy_friends");
 
@@ -85,7 +85,7 @@ namespace Options
             FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("set_privacy_noone");
 			SettingsDataSerializer.Instance.SettingsData.PrivacyMode = 2;
 			PrivacyState = 2;
-			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.NoOne);
+			_networkManager.Client.MasterService.SetPublishingOnlineStatusMode(QuaneRel.Db.Model.Entities.PublishingOnlineStatusMode.None);
             SettingsDataSerializer.Instance.Save();
             SimpleLogger.Logger.Log<PrivacyContext>("set_privacy_noone");
         }

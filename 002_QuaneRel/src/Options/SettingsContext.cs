@@ -305,14 +305,14 @@ namespace Options
                 OnlineState = OFF;
                 // The server is told the new visibility mode before the local setting flips. The
                 // call is not awaited, and no result is checked here.
-                _networkManager.Client.MasterService.SetPublishingOnlineStatusMode(PublishingOnlineStatusMode.Hidden);
+                _networkManager.Client.MasterService.SetPublishingOnlineStatusMode(PublishingOnlineStatusMode.None);
                 settings.ShowOnlineStatusOn = false;
             }
             else
             {
                 FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("online_status_on");
                 OnlineState = ON;
-                _networkManager.Client.MasterService.SetPublishingOnlineStatusMode(PublishingOnlineStatusMode.Standard);
+                _networkManager.Client.MasterService.SetPublishingOnlineStatusMode(PublishingOnlineStatusMode.Anyone);
                 settings.ShowOnlineStatusOn = true;
             }
 

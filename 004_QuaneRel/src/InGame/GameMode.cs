@@ -37,6 +37,22 @@ namespace QuaneRel.InGame
         /// every later value.
         /// </summary>
         Tutorial3,
+
+        // Named by the game client only; the server runs none of these.
+        Jump,
+        CaptureTheAsiaFlag,
+        JumpMatchCaptureAsiaFlag,
+        CoopFountain,
+        FFA1v1,
+        HR,
+        Ranked1v1,
+        FFA2v2,
+        FFA3v3,
+        Mob2v2,
+        Mob3v3,
+        Coop2v2,
+        Coop3v3,
+        HighScore,
     }
 
     /// <summary>

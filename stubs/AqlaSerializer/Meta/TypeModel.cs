@@ -155,9 +155,12 @@ namespace AqlaSerializer.Meta
                 Configure(memberType);
                 var field = meta.AddField(++tag, member.Name, null, DefaultCollectionType(memberType));
                 if (memberType == typeof(object)) field.DynamicType = true;
+                // like Aqla, reading into an existing object replaces its collections instead of adding to them
+                field.OverwriteList = ItemType(memberType) != null;
                 // objects of serializable classes keep their identity: shared ones stay shared and cycles end
                 var itemType = ItemType(memberType) ?? memberType;
-                if (itemType.IsClass && itemType != typeof(string) && Find(itemType) != null) field.AsReference = true;
+                // (not inside a struct: protobuf-net can't resolve references read while the struct is being built)
+                if (itemType.IsClass && itemType != typeof(string) && Find(itemType) != null && !type.IsValueType) field.AsReference = true;
             }
             var subTypes = type.Assembly.GetTypes().Concat(_assemblies.SelectMany(a => a.GetTypes())).Distinct()
                 .Where(t => t.BaseType == type && Find(t) != null).OrderBy(t => t.FullName, StringComparer.Ordinal);

@@ -7,8 +7,19 @@ namespace UnityEngine.SceneManagement
         Additive = 1
     }
 
+    public struct Scene
+    {
+        public string name { get; internal set; }
+        public int buildIndex { get; internal set; }
+    }
+
     public static class SceneManager
     {
+        public static Scene GetActiveScene()
+        {
+            return new Scene { name = EngineHost.ActiveScene, buildIndex = EngineHost.SceneBuildIndex(EngineHost.ActiveScene) };
+        }
+
         public static void LoadScene(string sceneName)
         {
             EngineHost.LoadScene(sceneName, LoadSceneMode.Single);

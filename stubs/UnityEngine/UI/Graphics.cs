@@ -153,6 +153,7 @@ namespace UnityEngine.UI
             Clamped = 2
         }
 
+        public RectTransform content { get; set; }
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;

@@ -503,10 +503,10 @@ namespace Abilities.Menu
                     _networkManager.Client.StaticData.GameBalance.CalculateMatchCosts(
                         _networkManager.Client.StaticData,
                         _networkManager.Client.User,
-                        utcTimeNow: _networkManager.Client.ServerUtcNow,
-                        potionPrice: out potionPrice,
-                        coinPrice: out coinPrice,
-                        crystalPrice: out crystalPrice);
+                        utcNow: _networkManager.Client.ServerUtcNow,
+                        potions: out potionPrice,
+                        coins: out coinPrice,
+                        gold: out crystalPrice);
                 }
                 else
                 {
@@ -514,10 +514,10 @@ namespace Abilities.Menu
                             _networkManager.Client.StaticData,
                             _networkManager.Client.User,
                             character: character,
-                            utcTimeNow: _networkManager.Client.ServerUtcNow,
-                            potionPrice: out potionPrice,
-                            coinPrice: out coinPrice,
-                            crystalPrice: out crystalPrice);
+                            utcNow: _networkManager.Client.ServerUtcNow,
+                            potions: out potionPrice,
+                            coins: out coinPrice,
+                            gold: out crystalPrice);
                 }
             }
             else

@@ -32,12 +32,12 @@ namespace Analytics.Events
 
         protected INetworkManager NetworkManager { get { return _networkManager; } }
 
-        protected AnalyticsEventSender(IKernel kernel, IEnumerable<AnalyticsMessage> templates)
+        protected AnalyticsEventSender(IKernel kernel, IEnumerable<AnalyticsMessage> templates = null)
         {
             _kernel = kernel;
             _networkManager = _kernel.Get<INetworkManager>();
             _subject = new Subject<AnalyticsMessage>();
-            _templates = templates;
+            _templates = templates ?? new AnalyticsMessage[0];
         }
 
         /// <summary>

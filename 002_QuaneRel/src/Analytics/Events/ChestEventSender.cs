@@ -9,6 +9,10 @@ namespace Analytics.Events
         public const string CHEST_UNLOCK_START = "chestUnlockStart";
         public const string CHEST_OPEN = "chestOpen";
 
+        public ChestEventSender(IKernel kernel) : base(kernel)
+        {
+        }
+
         public void ChestReceived(UserChest chest)
         {
             OnNext(CreateMessage(CHEST_RECEIVED, chest));

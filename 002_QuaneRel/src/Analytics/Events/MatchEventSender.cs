@@ -1,4 +1,5 @@
 using System.Collections;
+using Ninject;
 using System.Collections.Generic;
 using System.Linq;
 using QuaneRel;
@@ -26,6 +27,10 @@ namespace Analytics.Events
         public const string MATCH_COMPLETE = "matchComplete";
 
         public const string MAP_INFO = "mapInfo";
+
+        public MatchEventSender(IKernel kernel) : base(kernel)
+        {
+        }
 
         public void PressBattle()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Ninject;
 using System.Collections.Generic;
 using System.Linq;
 using QuaneRel.Db.Model.Entities.Static;
@@ -56,6 +57,10 @@ namespace Analytics.Events
         public const string SEVENTH_DAY_RETENTION = "day_7_retention";
         
         public const string SECOD_SESSIONS = "2_sessions_on_install_day";
+
+        public SocialEventSender(IKernel kernel) : base(kernel)
+        {
+        }
         
         private struct RetetionRange
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Ninject;
 using System.Collections.Generic;
 using QuaneRel.Client.Store;
 using QuaneRel.Db.Model.Entities;
@@ -26,6 +27,10 @@ namespace Analytics.Events
         public const string PLAYER_LEVEL = "battleRating";
 
         public const string PIRACY_INITIALIZED = "PiracyInitialized";
+
+        public StoreEventSender(IKernel kernel) : base(kernel)
+        {
+        }
 
         /// <summary>
         /// Last seen coins, gems and rating, in slots 0, 1 and 2; zero means no value seen yet.

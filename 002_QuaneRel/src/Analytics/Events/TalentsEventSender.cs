@@ -1,4 +1,5 @@
 using System.Collections;
+using Ninject;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using UniRx;
@@ -21,6 +22,10 @@ namespace Analytics.Events
         public const string TALENT_UNLOCKED = "talentUnlocked";
 
         public const string TALENT_USEIN_BATTLE = "talentUseInBattle";
+
+        public TalentsEventSender(IKernel kernel) : base(kernel)
+        {
+        }
 
         /// <summary>
         /// The new level is reported as the current one plus one, so call this before the level is

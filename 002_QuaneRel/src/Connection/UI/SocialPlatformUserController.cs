@@ -250,7 +250,7 @@ namespace Connection.UI
             _socialManager.OnLinkToServer -= OnLinkSocialPlatform;
             switch (response)
             {
-                case SetAuthenticationFactorResponse.Success:
+                case SetAuthenticationFactorResponse.Ok:
                     Logger.Log<SocialPlatformUserController>("Link to social platform status = success");
                     SaveSocialUserId();
                     _socialEvent.AccountLink(false);

@@ -122,7 +122,7 @@ namespace QuaneRel.Chests
 
             switch (Status)
             {
-                case ChestLockStatusType.Unlocked:
+                case ChestLockStatusType.Availible:
                 {
                     Locked(false);
                     break;
@@ -166,7 +166,7 @@ namespace QuaneRel.Chests
 
         /// <summary>
         /// Stops itself once the status is no longer Unlocking. At zero or below it switches to
-        /// Unlocked, which also refreshes the billboard.
+        /// Availible, which also refreshes the billboard.
         /// </summary>
         private void UpdateTimer()
         {
@@ -181,7 +181,7 @@ namespace QuaneRel.Chests
             if (_timeLeftSpan.TotalSeconds <= 0)
             {
                 this._timerDisposable.Dispose();
-                SetData(this.UserChest, ChestLockStatusType.Unlocked);
+                SetData(this.UserChest, ChestLockStatusType.Availible);
             }
         }
 

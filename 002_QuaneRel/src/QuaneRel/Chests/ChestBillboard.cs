@@ -96,7 +96,7 @@ namespace QuaneRel.Chests
 
             switch (Status)
             {
-                case ChestLockStatusType.Unlocked:
+                case ChestLockStatusType.Availible:
                     {
                         this._container.SetUnlocked();
                         break;

@@ -210,7 +210,7 @@ namespace QuaneRel.Chests
                 // Success needs a result, a valid result and a Success response type; anything
                 // else is logged as a failure. The failure log reads res.Result, so a missing
                 // result throws here before the blocker is hidden.
-                if (res.HasResult && res.Result.IsValid && res.Result.Response.Response == ChestOpenResponseType.Success)
+                if (res.HasResult && res.Result.IsValid && res.Result.Response.Response == ChestOpenResponseType.Ok)
                 {
                     Logger.Log<ChestManager>("OpenChest -> Success, chest id = " + res.Result.ChestId);
                     if (instant)

@@ -321,10 +321,10 @@ namespace QuaneRel.Chests
             if (!_chestSlotList[userChest.SlotIndex].IsEmpty)
                 return;
 
-            // When full, the log shows status Open whatever the chest's real status is.
+            // When full, the log shows status Availible whatever the chest's real status is.
             if (ChestCount >= _chestManager.TotalSlotCount)
             {
-                LogChestCreation(userChest, manualSlotSet, ChestLockStatusType.Open);
+                LogChestCreation(userChest, manualSlotSet, ChestLockStatusType.Availible);
                 return;
             }
 
@@ -344,7 +344,7 @@ namespace QuaneRel.Chests
 			SetChestToSlot(userChest.SlotIndex, chest);
 		}
 
-        private static void LogChestCreation(UserChest userChest, bool manualSlotSet, ChestLockStatusType status = ChestLockStatusType.Open)
+        private static void LogChestCreation(UserChest userChest, bool manualSlotSet, ChestLockStatusType status = ChestLockStatusType.Availible)
         {
             SimpleLogger.Logger.Log<ChestScreen>(string.Format("CreateChest, id {0}, name {1} manually {2}, status {3}", userChest.Id, userChest.ChestType.Name, manualSlotSet, status), false);
         }

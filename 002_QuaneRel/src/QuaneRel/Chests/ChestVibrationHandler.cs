@@ -79,9 +79,9 @@ namespace QuaneRel.Chests
 
             for (int i = 0; i < _chests.Count; i++)
             {
-                // Only chests with status Open take part; the last shaken chest is skipped so the
+                // Only chests with status Availible take part; the last shaken chest is skipped so the
                 // same one does not shake twice in a row.
-                if (_chests[i] == lastVibrated || _chests[i].Status != ChestLockStatusType.Open)
+                if (_chests[i] == lastVibrated || _chests[i].Status != ChestLockStatusType.Availible)
                     continue;
 
                 float chestPoweredRarityValue = GetRandomPoweredByRarity(_chests[i].UserChest.ChestType.Id);

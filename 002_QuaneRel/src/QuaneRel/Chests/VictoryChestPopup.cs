@@ -328,7 +328,7 @@ namespace QuaneRel.Chests
             {
                 // The placeholder is assigned to the local parameter only, so _victoryChest
                 // remains null for Collect.
-                victoryChest = _networkManager.Client.MasterService.ChestsService.MakeFakeChest(QuaneRel.Common.ChestSlotType.Victory, false);
+                victoryChest = _networkManager.Client.MasterService.ChestsService.MakeFakeChest(QuaneRel.Common.ChestSlotType.Bonus, false);
                 this.ChestType = victoryChest.ChestType.Id;
             }
 

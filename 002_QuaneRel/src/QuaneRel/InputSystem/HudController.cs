@@ -104,7 +104,7 @@ namespace QuaneRel.InputSystem
 
         public void Block(bool useBlock)
         {
-            _inputInfo = new InputInfo(useBlock ? InputType.BLOCK : InputType.RELEASE_BLOCK);
+            _inputInfo = new InputInfo(useBlock ? InputType.BLOCK : InputType.UNBLOCK);
             if (_inputInfoUpdated != null)
             {
                 _inputInfoUpdated(_inputInfo);

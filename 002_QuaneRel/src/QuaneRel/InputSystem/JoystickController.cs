@@ -86,9 +86,9 @@ namespace QuaneRel.InputSystem
 
         private void MakeSwipe(global::SwipeSide side)
         {
-            // Swipe directions are mirrored: a right swipe sets SwipeLeft, and any other side sets
-            // SwipeRight.
-            _inputInfo.MovementType = side == global::SwipeSide.Right ? UnityClient.MovementType.SwipeLeft : UnityClient.MovementType.SwipeRight;
+            // Swipe directions are mirrored: a right swipe sets U_ROTATION_LEFT, and any other side
+            // sets U_ROTATION_RIGHT.
+            _inputInfo.MovementType = side == global::SwipeSide.Right ? UnityClient.MovementType.U_ROTATION_LEFT : UnityClient.MovementType.U_ROTATION_RIGHT;
             _inputInfo.InputType = InputType.NONE;
             _inputInfo.SpeedCoef = 0.0f;
             _inputInfo.Angle = 0.0f;
@@ -263,7 +263,7 @@ namespace QuaneRel.InputSystem
         /// </summary>
         public void Block(bool isBlocking)
         {
-            _inputInfo.InputType = isBlocking ? InputType.BLOCK : InputType.RELEASE_BLOCK;
+            _inputInfo.InputType = isBlocking ? InputType.BLOCK : InputType.UNBLOCK;
             if (_inputInfoUpdated != null)
             {
                 _inputInfoUpdated(_inputInfo);

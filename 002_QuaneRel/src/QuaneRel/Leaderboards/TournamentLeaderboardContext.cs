@@ -487,7 +487,7 @@ namespace QuaneRel.Leaderboards
                     dbRewards = StaticDataService.Instance.TournamentRewards.Where(x => x.Type == TournamentReward.TournamentRewardType.Class).ToList();
                     break;
                 case TournamentType.Clan:
-                    dbRewards = StaticDataService.Instance.TournamentRewards.Where(x => x.Type == TournamentReward.TournamentRewardType.Clan).ToList();
+                    dbRewards = StaticDataService.Instance.TournamentRewards.Where(x => x.Type == TournamentReward.TournamentRewardType.Guild).ToList();
                     break;
                 default:
                     dbRewards = new List<TournamentReward>();

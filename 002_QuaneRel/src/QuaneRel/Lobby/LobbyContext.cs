@@ -223,9 +223,9 @@ namespace QuaneRel.Lobby
             {
                 if (e.PropertyName.Equals("State"))
                 {
-                    if (_networkManager.Client.MasterService.LobbyService.CurrentLobby.State == Core.LobbyStateEnum.STARTED)
+                    if (_networkManager.Client.MasterService.LobbyService.CurrentLobby.State == Core.LobbyStateEnum.DelegatedToMatchmaking)
                     {
-                        Logger.Log<LobbyContext>($"CurrentLobby_PropertyChanged -> lobby state {Core.LobbyStateEnum.STARTED}");
+                        Logger.Log<LobbyContext>($"CurrentLobby_PropertyChanged -> lobby state {Core.LobbyStateEnum.DelegatedToMatchmaking}");
                         _windowsHandler.ShowWindowByName(WindowType.MatchingScreen);
                     }
                 }
@@ -256,7 +256,7 @@ namespace QuaneRel.Lobby
                 .AddTo(_updateUserDisposables);
 
             var playerId = _networkManager.Client.User.DbEntity.Id;
-            var slot = new LobbySlot(0, SlotMode.Opened, _networkManager.Client.User.DbEntity);
+            var slot = new LobbySlot(0, SlotMode.PlaceForPlayer, _networkManager.Client.User.DbEntity, SlotPlayerState.NotReadyYet);
             PlayerSlot1.Configure(slot, hostId: playerId, localPlayerId: playerId);
 
             PlayerSlot2.ConfigureAsEmpty();
@@ -443,7 +443,7 @@ namespace QuaneRel.Lobby
             {
                 if (res.HasResult && res.Result)
                 {
-                    _networkManager.Client.MasterService.GetStartGame(GameMode.Team, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
+                    _networkManager.Client.MasterService.StartGame(new[] { GameMode.Team }, null, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
                 }
                 else
                 {
@@ -463,7 +463,7 @@ namespace QuaneRel.Lobby
             // Set before the request so the matching screen opens in instant-loading mode when the
             // tutorial starts.
             _matchingScreenContext.InstantLoading = true;
-            _networkManager.Client.MasterService.StartGame(GameMode.Tutorial, null, false).OnReceived += res1 =>
+            _networkManager.Client.MasterService.StartGame(new[] { GameMode.Tutorial }, null, false).OnReceived += res1 =>
             {
                 StartMatchmaingHandler(res1.HasResult && res1.Result);
             };

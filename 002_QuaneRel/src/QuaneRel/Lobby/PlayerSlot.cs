@@ -3,6 +3,7 @@ using System.Linq;
 using EZData;
 using QuaneRel;
 using QuaneRel.Client.LobbyMatchmaking;
+using QuaneRel.MasterServer.LobbyMatchmaking.Core.Slots;
 using static QuaneRel.Db.Model.Entities.User;
 using SimpleLogger;
 using UnityClient;
@@ -117,7 +118,7 @@ namespace QuaneRel.Lobby
 
 			// Set before SetUser. With _lobbySlot null, the setter passes Invited through and dims
 			// the row to 0.4 opacity.
-			PlayerState = (int)LobbySlot.State.Invited;
+			PlayerState = (int)SlotPlayerState.Invited;
 			SetUser(invitee);
 
 			AddFriendAvailable = false;
@@ -292,15 +293,15 @@ namespace QuaneRel.Lobby
 			{
 				// The host's slot shows None unless the host is Ready, so a host is never shown as
 				// waiting or invited.
-				if (!Empty && _lobbySlot.PlacedUser.Id == _hostId && value != (int)LobbySlot.State.Ready)
+				if (!Empty && _lobbySlot.PlacedUser.Id == _hostId && value != (int)SlotPlayerState.Ready)
 				{
-					_privatePlayerStatProperty.SetValue((int)LobbySlot.State.None);
+					_privatePlayerStatProperty.SetValue((int)SlotPlayerState.None);
 					Opacity = 1f;
 				}
 				else
 				{
 					_privatePlayerStatProperty.SetValue(value);
-					Opacity = value != (int)LobbySlot.State.Invited ? 1f : 0.4f;
+					Opacity = value != (int)SlotPlayerState.Invited ? 1f : 0.4f;
 				}
 			}
 		}

@@ -441,13 +441,13 @@ namespace QuaneRel.Matching {
 		}
 
 		void ConfigureHostObserving() {
-			// Only a non-host watches the lobby: when the host returns the lobby to Idle, this
+			// Only a non-host watches the lobby: when the host returns the lobby to AcceptingPlayers, this
 			// client cancels too through the forced drop.
 			if (IsHost) return;
 			this._statusDisposable.Dispose();
 			this._statusDisposable = this.CurrentLobby
 				.ObserveEveryValueChanged(x => x.State)
-				.Where(x => x == QuaneRel.MasterServer.LobbyMatchmaking.Core.Core.LobbyStateEnum.Idle)
+				.Where(x => x == QuaneRel.MasterServer.LobbyMatchmaking.Core.Core.LobbyStateEnum.AcceptingPlayers)
 				.Subscribe(_ => {
 					// Passing true makes DropOperation cancel matchmaking instead of leaving the
 					// lobby, even though this client is not the host.

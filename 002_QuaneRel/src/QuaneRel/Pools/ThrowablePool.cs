@@ -64,7 +64,7 @@ namespace QuaneRel.Pools
             }
         }
 
-        public IThrowable GetByType(ThrowableObjectType type)
+        public IRegularThrowable GetByType(ThrowableObjectType type)
         {
             var p = Available.Find(t => t.Type == type);
 
@@ -84,7 +84,7 @@ namespace QuaneRel.Pools
         /// an object named "throw_fireball". Unity gives objects made by Instantiate a "(Clone)"
         /// suffix, so they match only if renamed.
         /// </summary>
-        public IThrowable GetByShootingAbilityName(TargetShootingAbility shootingAbility)
+        public IRegularThrowable GetByShootingAbilityName(TargetShootingAbility shootingAbility)
         {
             var p = Available.Find(t => t.name.Equals("throw_" + shootingAbility.Name.ToLower()));
 
@@ -102,7 +102,7 @@ namespace QuaneRel.Pools
         /// The cast throws InvalidCastException for any IThrowable that is not a ThrowableObject.
         /// It returns true whenever it does not throw.
         /// </summary>
-        public bool Release(IThrowable throwable)
+        public bool Release(IRegularThrowable throwable)
         {
             SimpleLogger.Logger.Log<ThrowablePool>("Release throwable, type = " + throwable.Type);
             base.Release((ThrowableObject)throwable);

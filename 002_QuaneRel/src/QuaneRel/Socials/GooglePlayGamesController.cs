@@ -246,7 +246,7 @@ namespace QuaneRel.Socials
                 return false;
             }
 
-            Achievement state = PlayGamesPlatform.Instance.GetAchievement(AchievementIds[achievement]);
+            GooglePlayGames.BasicApi.Achievement state = PlayGamesPlatform.Instance.GetAchievement(AchievementIds[achievement]);
             return state != null && state.IsUnlocked;
         }
 

@@ -489,7 +489,7 @@ namespace QuaneRel.Socials {
         private void OnFlagCapture(FlagEvent flag) {
             // Only a pick-up counts as a capture for this achievement; drops and other flag events
             // are ignored.
-            if (flag.TypeCasted != FlagEvent.FlagEventType.Pick) {
+            if (flag.TypeCasted != FlagEvent.FlagEventType.PickedUp) {
                 return;
             }
 

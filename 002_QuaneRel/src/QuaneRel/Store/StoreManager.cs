@@ -175,10 +175,10 @@ namespace QuaneRel.Store
 
             switch (pack.StoreItemType)
             {
-                case StoreItemType.Talent:
+                case StoreItemType.Cards:
                     HandleTalensPurchase(purchase, disposable);
                     break;
-                case StoreItemType.Chest:
+                case StoreItemType.Chests:
                     HandleChestPurchase(purchase, disposable);
                     break;
                 case StoreItemType.Coins:
@@ -192,7 +192,7 @@ namespace QuaneRel.Store
         private void HandleTalensPurchase(IObservable<StorePackageCombined> purchase, CompositeDisposable disposable)
         {
             purchase
-                .Where(package => package.StoreItemType == StoreItemType.Talent)
+                .Where(package => package.StoreItemType == StoreItemType.Cards)
                 .Do(package =>
                 {
                     Debug.Log("HandleTalensPurchase: " + package.Name);
@@ -212,7 +212,7 @@ namespace QuaneRel.Store
         private void HandleChestPurchase(IObservable<StorePackageCombined> purchase, CompositeDisposable disposable)
         {           
             purchase
-                .Where(package => package.StoreItemType == StoreItemType.Chest)
+                .Where(package => package.StoreItemType == StoreItemType.Chests)
                 .Do(package =>
                 {
                     Debug.LogFormat("HandleChestPurchase: {0}, Id = {1} ", package.Name, package.Id);

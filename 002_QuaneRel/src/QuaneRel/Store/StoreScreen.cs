@@ -93,7 +93,7 @@ namespace QuaneRel.Store
 
         void ConfigureChestTab()
         {
-            var packs = _storeManager.GetAllStorePackages().Where(p => p.StoreItemType == StoreItemType.Chest);
+            var packs = _storeManager.GetAllStorePackages().Where(p => p.StoreItemType == StoreItemType.Chests);
             ChestTab.Configure(packs, _storeManager);
         }
 

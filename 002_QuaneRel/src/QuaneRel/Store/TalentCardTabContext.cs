@@ -35,7 +35,7 @@ namespace QuaneRel.Store
             // The query is deferred; it is enumerated once in the loop and again by First() below.
             var talentPacks = StoreManager
                 .GetAllStorePackages()
-                .Where(p => p.StoreItemType == QuaneRel.Db.Model.Entities.Static.StoreItemType.Talent);
+                .Where(p => p.StoreItemType == QuaneRel.Db.Model.Entities.Static.StoreItemType.Cards);
 
             var talent = StoreManager.GetAllAbilities();
             var userTalent = StoreManager.GetAllUserAbilities();

@@ -689,7 +689,7 @@ namespace QuaneRel.Talents
                 return;
             }
 
-            _talentService.LogTalentsReplacement<TalentScreen>(replacement, replacable);
+            _talentService.LogTalentsReplacement<TalentScreen>(replacement, replacable, true);
 
             InteractableTalentContext equippedTalent = DeckTalents.Items.First(c => c.SortToken == replacable.ClientSortToken);
             TalentMoveManager.SetReplacableTalent(equippedTalent);

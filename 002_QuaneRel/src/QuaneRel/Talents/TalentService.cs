@@ -587,7 +587,7 @@ namespace QuaneRel.Talents
         /// On success, UserShowNewTalentMessage is posted before onSucces runs. Both callbacks may
         /// be null.
         /// </summary>
-        public void SetUserAbilityViewed(int abilityId, Action onSucces, Action onFail)
+        public void SetUserAbilityViewed(int abilityId, Action onSucces, Action onFail = null)
         {
             _networkManager.Client.MasterService.SetAbilityViewed(abilityId).OnReceived += res =>
             {

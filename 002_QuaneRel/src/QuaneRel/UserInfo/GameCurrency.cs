@@ -24,14 +24,26 @@ namespace QuaneRel.UserInfo
             Refresh();
         }
 
+        /// <summary>
+        /// Read from the user entity on each access, so a balance changed without an event is
+        /// seen too.
+        /// </summary>
         public IReadOnlyReactiveProperty<int> Soft
         {
-            get { return _soft; }
+            get
+            {
+                Refresh();
+                return _soft;
+            }
         }
 
         public IReadOnlyReactiveProperty<int> Hard
         {
-            get { return _hard; }
+            get
+            {
+                Refresh();
+                return _hard;
+            }
         }
 
         public bool HasEnough(Currency currency, int amount)

@@ -58,7 +58,7 @@ namespace QuaneRel.Utils
 		}
 
 		[CanBeNull]
-		public static Sprite GetIcon(Ability ability)
+		public static Sprite GetIcon(this Ability ability)
 		{
 			// Icon from the database first, then by name.
 			return GetIcon(ability.Id)
@@ -66,14 +66,14 @@ namespace QuaneRel.Utils
 		}
 
 		[CanBeNull]
-		public static Sprite GetIcon(int id)
+		public static Sprite GetIcon(this int id)
 		{
 			LinkageFxEntity linkage = _database.GetEntity<LinkageFxEntity>((e) => e.HasId(id));
 			return _database.GetEntity<TalentIcon>((i) => i.Equalse(linkage)).Sprite;
 		}
 
 		[CanBeNull]
-		public static Sprite GetIcon([CanBeNull] string name)
+		public static Sprite GetIcon([CanBeNull] this string name)
 		{
 			if (string.IsNullOrEmpty(name))
 			{

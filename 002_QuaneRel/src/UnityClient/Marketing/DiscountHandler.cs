@@ -70,7 +70,7 @@ namespace UnityClient.Marketing
             // logged.
             switch (CurrentDiscount.DiscountType)
             {
-                case DiscountType.Armor:
+                case DiscountType.Item:
                     SimpleLogger.Logger.Log("Accept item discount");
                     AcceptArmorDiscount();
                     break;

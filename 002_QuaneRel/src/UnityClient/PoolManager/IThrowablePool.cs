@@ -11,9 +11,9 @@ namespace UnityClient.PoolManager
     public interface IThrowablePool: IInitializable
     {
         /// <summary>
-        /// Adds count projectiles for the hero controller.
+        /// Adds count projectiles of this type.
         /// </summary>
-        void AddLootForHeroController(AbstractHeroController heroController, int count);
+        void AddThrowablesByType(ThrowableObjectType type, int count);
 
         /// <summary>
         /// Gets a projectile of this type.

@@ -1,3 +1,5 @@
+using QuaneRel.Db.Model.Entities.Static;
+
 namespace UnityClient.Store
 {
     /// <summary>
@@ -14,6 +16,37 @@ namespace UnityClient.Store
         UNKNOWN,
         TIER,
         TALENT,
-        CHEST
+        CHEST,
+        REAL
+    }
+
+    public static class ProductTypeExtensions
+    {
+        /// <summary>
+        /// The kind of in-app purchase the master server grants for this product; kinds it has no
+        /// own entry for go as Default.
+        /// </summary>
+        public static IAPTypeEnum ToIAPTypeEnum(this ProductType type)
+        {
+            switch (type)
+            {
+                case ProductType.COIN:
+                    return IAPTypeEnum.GoldTier;
+                case ProductType.CRYSTAL:
+                    return IAPTypeEnum.GemsTier;
+                case ProductType.VIP:
+                    return IAPTypeEnum.VipMinutes;
+                case ProductType.NAME:
+                    return IAPTypeEnum.ChangeNick;
+                case ProductType.EXTRA_SLOTS:
+                    return IAPTypeEnum.ExtraSlots;
+                case ProductType.TIER:
+                    return IAPTypeEnum.CharacterTier;
+                case ProductType.CHEST:
+                    return IAPTypeEnum.Chest;
+                default:
+                    return IAPTypeEnum.Default;
+            }
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace UnityClient.UI
 				Button button = target.GetComponent<Button>();
 				button.interactable = isInteractable;
 				break;
-			case InteractableType.Interactable:
+			case InteractableType.Image:
 				Image targetImage = target.GetComponent<Image>();
 				targetImage.raycastTarget = isInteractable;
 				break;

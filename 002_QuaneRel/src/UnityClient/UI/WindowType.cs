@@ -22,9 +22,10 @@ namespace UnityClient.UI
         Talents,
         Tiers,
         Search,
+        BlackList,
         /// <summary>
-        /// BlackList is last.
+        /// No window.
         /// </summary>
-        BlackList
+        Unknown
     }
 }

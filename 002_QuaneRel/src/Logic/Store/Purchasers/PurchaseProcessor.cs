@@ -179,7 +179,7 @@ namespace Logic.Store.Purchasers
 			// The blocker stays up until the server answers; it is hidden on success and failure
 			// alike.
 			_blockerContext.Show();
-			var result = process.Package.StoreItemType == StoreItemType.MarketItem
+			var result = process.Package.StoreItemType == StoreItemType.Cards
 				? process.Package.Purchase(1)
 				: process.Package.Purchase();
 
@@ -194,7 +194,7 @@ namespace Logic.Store.Purchasers
 				})
 				.Do((responce) =>
 				{
-					process.Result = responce.Response == StorePackageOpenResponseType.Success;
+					process.Result = responce.Response == StorePackageOpenResponseType.Ok;
 				})
 				.Select(_ => process)
 				.Where(proc => proc.Result)

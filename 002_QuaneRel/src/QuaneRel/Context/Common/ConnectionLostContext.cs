@@ -96,7 +96,7 @@ namespace QuaneRel.Context.Common
         private void disconnectedSuccessor_OnActivated()
         {
             FuseboxxManager.Instance.EventHadnler.RegisterUIEvent(UIParameter.Dialog_Resync, "no_action");
-            if (_networkManager.Client.DisconnectedCause == QuaneRel.Client.DisconnectCause.AccountIsUnderReview)
+            if (_networkManager.Client.DisconnectedCause == QuaneRel.Client.DisconnectCause.UserTemporarilyUnavailable)
             {
                 Description = Language.Get("CONNECTION_ACCOUNT_REVIEW", "localization");
                 // An account under review may arrive without the retry popup ever being shown, so
@@ -106,7 +106,7 @@ namespace QuaneRel.Context.Common
                     ShowPopup();
                 }
             }
-            else if (_networkManager.Client.DisconnectedCause == QuaneRel.Client.DisconnectCause.AccountIsBanned)
+            else if (_networkManager.Client.DisconnectedCause == QuaneRel.Client.DisconnectCause.Ban)
             {
                 // A ban replaces this popup with the ban popup. The close flag is forced so the
                 // queued entry is really removed.

@@ -64,9 +64,9 @@ namespace QuaneRel.Heroes.Controllers
             var targetingAbilitySettings = settings as TargetingAbilitySettings;
             if (targetingAbilitySettings != null)
             {
-                // For abilities with neutral targets, a missing target raises NoTarget but does
+                // For abilities with no target relation (None), a missing target raises NoTarget but does
                 // not by itself block use.
-                if (targetingAbilitySettings.ApplicableTargets == TargetRelationsType.Neutral)
+                if (targetingAbilitySettings.ApplicableTargets == TargetRelationsType.None)
                 {
                     //если цель не выбрана, то покажем просьбу выбрать ее
                     if (target == null)

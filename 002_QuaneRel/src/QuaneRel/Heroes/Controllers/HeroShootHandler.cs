@@ -113,7 +113,7 @@ namespace QuaneRel.Heroes.Controllers
         public void ReleaseThrowable(IThrowable throwable)
         {
             Logger.Log<ThrowableSpawner>(nameof(ReleaseThrowable) + " -> throwable hash code " + throwable.GetHashCode());
-            _pool.Release(throwable);
+            _pool.Release((IRegularThrowable)throwable);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace QuaneRel.Heroes.Mediators
             _attackView.SetFastAttackAnimSpeedMultiplier(FuseboxxManager.Instance.GetHeroAttackAnimationSpeedFastAttackAnimSpeedMultiplier(_hero.Info.Character.Class.Name));
             _attackController.Configure(_hero, _dummy);
 
-            _hero.InteractWithSurface(Surface.SurfaceType.Ground);
+            _hero.InteractWithSurface(UnityClient.AudioSystem.Surface.SurfaceType.Ground);
 
             _actor.OnOutgoingDamage += Actor_OnOutcomingDamage;
             _actor.OnIncomingDamage += Actor_OnDamaged;

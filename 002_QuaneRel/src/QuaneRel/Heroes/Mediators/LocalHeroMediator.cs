@@ -227,7 +227,7 @@ namespace QuaneRel.Heroes.Mediators
             var attacker = attackerActor.Tag as IAttacker;
             // The hit counts as ability damage only when it is a damaging attack and also carries
             // an ability id. Any other hit shows regular damage.
-            var isAbilityDamage = e.AttackType == AttackType.DamagingAttack && e.AbilityId != null;
+            var isAbilityDamage = e.AttackType == AttackType.Ability && e.AbilityId != null;
 
             if (isAbilityDamage)
             {
@@ -368,7 +368,7 @@ namespace QuaneRel.Heroes.Mediators
 
             for (var i = 0; i < _aimManager.CurrentTargets.Count; i++)
             {
-                _tempTargets.Add(_aimManager.CurrentTargets[i].ActorId.GetPlayerByActorNr());
+                _tempTargets.Add((QuaneRelRoomActor)_aimManager.CurrentTargets[i].ActorId.GetPlayerByActorNr());
             }
 
             Logger.Log<LocalHeroMediator>("LocalActorDealDamage -> targets count = " + _tempTargets.Count, false);

@@ -2,6 +2,7 @@ using System;
 using Uniject;
 using Uniject.Impl;
 using QuaneRel.Heroes.Models;
+using UnityClient.Heroes.Models;
 using SimpleLogger;
 using UnityClient.PoolManager;
 using UnityClient.GameMatch.ShootSystem;
@@ -13,7 +14,7 @@ namespace QuaneRel.Heroes.Shoot
     /// Pooled projectile view that plays its effects on use and returns to its initial parent when
     /// released.
     /// </summary>
-    public class ThrowableObject : MonoBehaviour, IThrowable, IPoolable
+    public class ThrowableObject : MonoBehaviour, IRegularThrowable
     {
         [SerializeField]
         protected UnityClient.GameMatch.ShootSystem.ThrowableObjectType _type;
@@ -43,6 +44,18 @@ namespace QuaneRel.Heroes.Shoot
         }
 
         private Transform _initialParent;
+        private float _delay;
+
+        public event Action OnTargetReached;
+
+        public Hero Owner { get; private set; }
+
+        public IAimable Target { get; private set; }
+
+        public Vector3 Position
+        {
+            get { return _transform.Position; }
+        }
 
         private ITransform _transform;
         public ITransform Transform
@@ -81,6 +94,27 @@ namespace QuaneRel.Heroes.Shoot
 
         public void HandleGet()
         {
+        }
+
+        public void Configure(Hero owner, IAimable target, float delay = 0f, float chargingProgress = 0f)
+        {
+            Owner = owner;
+            Target = target;
+            _delay = delay;
+        }
+
+        /// <summary>
+        /// Flies from the owner's shoot point to the target set by Configure.
+        /// </summary>
+        public void Throw()
+        {
+            var controller = new ThrowableController(this);
+            controller.OnTargetReached += (throwable, target) =>
+            {
+                if (OnTargetReached != null)
+                    OnTargetReached();
+            };
+            controller.Throw(Owner.Transform, Target, Owner.ShootPoint ?? Owner.Transform, _delay);
         }
 
         public void Play()

@@ -121,7 +121,7 @@ namespace QuaneRel.Profiles.Orden
             if (resUser.GuildPromotionLevel < Level.Admin || resUser.GuildPromotionLevel > Level.Lowest)
                 resUser.GuildPromotionLevel = Level.Lowest;
 
-            var userData = new UserCellData(resUser, resUser.GuildPromotionLevel, num);
+            var userData = new UserCellData(resUser, (UserCellData.MemberStatus)resUser.GuildPromotionLevel, num);
             userData.HighLighted = Guild.Admin.Id == resUser.Id;
 
             var cell = new UserCellContext(TableCellPopup);

@@ -402,7 +402,7 @@ namespace QuaneRel.Profiles.Orden
 		public void ShowClanLeague() {
 			WindowsHandler.ShowWindowByName(UnityClient.UI.WindowType.League);
 			// Switches the board away from user-only mode so the clan league view opens.
-			if (LeagueBoard.SearchType == LeagueType.OnlyUser) {
+			if (LeagueBoard.SearchType == SearchTypes.Player) {
 				LeagueBoard.SwitchSearchType();
 			}
 		}

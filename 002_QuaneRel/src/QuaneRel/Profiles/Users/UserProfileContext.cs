@@ -596,7 +596,7 @@ namespace QuaneRel.Profiles.Users
             if (_user.GuildId > 0)
             {
                 WindowsHandler.ShowWindowByName(WindowType.League, true);
-                if (LeagueBoard.SearchType == SearchTypes.Personal)
+                if (LeagueBoard.SearchType == SearchTypes.Player)
                 {
                     LeagueBoard.SwitchSearchType();
                 }

@@ -91,7 +91,7 @@ namespace UI.Menu.DailyChallenges
             Description = GetChallengeDisplayName(UserChallengeData);
             Progress = UserChallengeData.SuccessCounter + "/" + Max;
             Slider = UserChallengeData.SuccessCounter;
-            Collected = UserChallengeData.Status == UserSmartChallengeStatus.Finished;
+            Collected = UserChallengeData.Status == UserSmartChallengeStatus.Collected;
             CanBeCollected = UserChallengeData.Status == UserSmartChallengeStatus.Completed;
             RewardValue = (int)UserChallengeData.SmartChallenge.RewardBaseValue;
             RewardCategory = (int)UserChallengeData.SmartChallenge.RewardCategory;
@@ -340,9 +340,9 @@ namespace UI.Menu.DailyChallenges
                 DayOfYear = _networkManager.Client.ServerUtcNow.DayOfYear,
                 ChallengeId = UserChallengeData.Id,
                 Counter = UserChallengeData.SuccessCounter,
-                Collected = UserChallengeData.Status == UserSmartChallengeStatus.Finished,
+                Collected = UserChallengeData.Status == UserSmartChallengeStatus.Collected,
                 CanBeCollected = UserChallengeData.Status == UserSmartChallengeStatus.Completed,
-                Active = UserChallengeData.Status == UserSmartChallengeStatus.Started
+                Active = UserChallengeData.Status == UserSmartChallengeStatus.New
             };
         }
 

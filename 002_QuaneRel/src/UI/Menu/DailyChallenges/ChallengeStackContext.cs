@@ -76,14 +76,14 @@ namespace UI.Menu.DailyChallenges {
             }
             Logger.Log<ChallengeStackContext>($"ChallengeStackContext -> StartCountdown, remainTime = {remainTime}");
             _leftTime = remainTime.TotalSeconds;
-            RemainTime = TimerUtils.CovertTimeSpanToString(TimeSpan.FromSeconds(_leftTime), useHours: false, useMinutes: false, usePluralization: true);
+            RemainTime = TimerUtils.CovertTimeSpanToString(TimeSpan.FromSeconds(_leftTime));
 
             // The ticker only decrements. It never re-reads server time and never stops at zero,
             // so it shows the right value only until the next restart event calls this method
             // again.
             Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => {
                 _leftTime--;
-                RemainTime = TimerUtils.CovertTimeSpanToString(TimeSpan.FromSeconds(_leftTime), useHours: false, useMinutes: false, usePluralization: true);
+                RemainTime = TimerUtils.CovertTimeSpanToString(TimeSpan.FromSeconds(_leftTime));
             }).AddTo(_timerDisposable);
         }
 

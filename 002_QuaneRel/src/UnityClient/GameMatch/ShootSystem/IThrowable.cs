@@ -15,6 +15,8 @@ namespace UnityClient.GameMatch.ShootSystem
         event Action OnTargetReached;
 
         ThrowableObjectType Type { get; }
+        float MinVelocity { get; }
+        float MaxVelocity { get; }
 
         /// <summary>
         /// Configure before Throw; delay and chargingProgress default to 0.
@@ -24,5 +26,10 @@ namespace UnityClient.GameMatch.ShootSystem
         Hero Owner { get; }
         IAimable Target { get; }
         void Throw();
+
+        /// <summary>
+        /// Starts the projectile's particles and animation.
+        /// </summary>
+        void Play();
     }
 }

@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using ExitGames.Client.Photon.LoadBalancing;
 using QuaneRel.Client;
 using QuaneRel.Db.Model;
+using QuaneRel.Db.Model.AbilitySettings;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Events;
 using QuaneRel.Events.Game;
@@ -81,7 +82,7 @@ namespace UnityClient.Heroes.Controllers
             _transform = transform;
             _mainCamera = mainCamera;
             _localActor = localActor;
-            Hero.InteractWithSurface(Surface.SurfaceType.Ground);
+            Hero.InteractWithSurface(UnityClient.AudioSystem.Surface.SurfaceType.Ground);
             _mainCamera.SetParent(obj.transform);
             _mainCamera.SetCharacterAttackType(melee);
             obj.layer = LayerMask.NameToLayer("Player");
@@ -211,7 +212,7 @@ namespace UnityClient.Heroes.Controllers
             IAttacker attacker = GetPlayerByActorNr(e.ActorNr).Tag as IAttacker;
             // A missing AbilityId is passed as -1.
             Hero.HandleDamage(attacker, e.Damage, e.ChargeK, e.AbilityId??-1);
-            if (e.AttackType == AttackType.ABILITY && e.AbilityId != null)
+            if (e.AttackType == AttackType.Ability && e.AbilityId != null)
                 Hero.AttackHandler.ReceiveDamageBySomeoneAbility(attacker, (int)e.AbilityId);
         }
 

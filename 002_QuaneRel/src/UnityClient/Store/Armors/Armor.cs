@@ -145,10 +145,15 @@ namespace UnityClient.Store.Armors
         }
 
         /// <summary>
-        /// Gold to finish the delivery now; it falls as the remaining time does.
+        /// Gold to finish the delivery now; it falls as the remaining time does (0 when no
+        /// delivery runs).
         /// </summary>
         public int GetInstantDeliveryGoldCost()
         {
+            if (!IsInDeliveryState)
+            {
+                return 0;
+            }
             return ItemUpgradeInfo.GetInstantDeliveryGoldCost((int)RemainDeliveryTime.TotalMilliseconds);
         }
 

@@ -33,7 +33,19 @@ namespace UnityClient.Store.Purchasers
             var client = _networkManager.Client;
             var entity = armor.Entity;
             var upgradeTime = armor.ItemUpgradeInfo.UpgradeTimeMs;
-            client.MasterService.Purchase(new ItemUpgradeAdapter(entity, quick)).OnCompleted += transaction =>
+            ITransaction request;
+            try
+            {
+                request = client.MasterService.Purchase(new ItemUpgradeAdapter(entity, quick));
+            }
+            catch (InvalidOperationException e)
+            {
+                // Not connected, or matchmaking is running: nothing was sent.
+                SimpleLogger.Logger.Log("Armor purchase refused: " + e.Message);
+                onCompleted(false);
+                return;
+            }
+            request.OnCompleted += transaction =>
             {
                 var success = transaction.Result == true;
                 // With full user data sent the item is already up to date; otherwise the

@@ -18,6 +18,11 @@ namespace UnityClient.Store.Purchasers
             WRONG_NICKNAME
         }
 
+        /// <summary>
+        /// The server's answer to a reservation of a nickname another player has.
+        /// </summary>
+        private const short NicknameTaken = 1;
+
         private readonly INetworkManager _networkManager;
         private readonly IInAppAdapter _iapAdapter;
         private IIapProduct _pendingProduct;
@@ -113,7 +118,7 @@ namespace UnityClient.Store.Purchasers
                     return ChangeNickCountyErrorCode.WRONG_COUNTRY_CODE;
                 case (short)QuaneRel.Operations.ErrorCode.OperationInvalid:
                     return ChangeNickCountyErrorCode.WRONG_NICKNAME;
-                case (short)QuaneRel.Operations.ErrorCode.OperationDenied:
+                case NicknameTaken:
                     return ChangeNickCountyErrorCode.NICKNAME_EXISTS;
                 default:
                     return ChangeNickCountyErrorCode.FAILED;

@@ -487,7 +487,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         /// </summary>
         private bool CheckForTutorialCompleteStatus()
         {
-            ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
+            Iesi.Collections.Generic.ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
             foreach (var userTutorial in tutorials)
             {
                 if (!userTutorial.IsFinished)
@@ -521,7 +521,7 @@ namespace UnityClient.TutorialSystem.Tutorial
 
         private void CheckForFtueCompleted()
         {
-            ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
+            Iesi.Collections.Generic.ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
             _isFtueCompleted = false;
             foreach (UserTutorial userTutorial in tutorials)
             {
@@ -542,7 +542,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private UserTutorial GetUserTutorialByType(TutorialType type)
         {
             UserTutorial result = null;
-            ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
+            Iesi.Collections.Generic.ISet<UserTutorial> tutorials = _networkManager.Client.User.DbEntity.Tutorials;
             foreach (UserTutorial userTutorial in tutorials)
             {
                 if (userTutorial.TutorialType == type)

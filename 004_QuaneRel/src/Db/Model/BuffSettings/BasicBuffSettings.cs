@@ -26,6 +26,8 @@ namespace QuaneRel.Db.Model.BuffSettings
 
         public bool IsNegative { get; set; }
 
+        public BuffStackingMode Stacking { get; set; }
+
         public List<AttachedEffectSettings> Effects { get; set; }
 
         public BasicBuffSettings()

@@ -76,7 +76,7 @@ namespace Contexts.MenuContext.Popups.FrictionlessPurchases
             Help = GetString(NOT_ENOUGH_HELP);
             CoinsContent.Visible = false;
             ChestContent.Visible = false;
-            if (pack.StoreItemType == StoreItemType.Talent)
+            if (pack.StoreItemType == StoreItemType.Cards)
             {
                 // Overrides the title set above so that a talent names coins as the missing
                 // currency, while the description and help still name gems.
@@ -84,7 +84,7 @@ namespace Contexts.MenuContext.Popups.FrictionlessPurchases
                 CoinsContent.ConfigureTalent(pack.AmountOfItemsInPack, pack.Price, Currency.Gold, pack.ItemId, pack.SubTypeId);
                 CoinsContent.Visible = true;
             }
-            else if (pack.StoreItemType == StoreItemType.Chest)
+            else if (pack.StoreItemType == StoreItemType.Chests)
             {
                 ChestContent.Configure(pack.NameDisplayed, pack.ItemId, pack.SubTypeId);
                 ChestContent.Visible = true;

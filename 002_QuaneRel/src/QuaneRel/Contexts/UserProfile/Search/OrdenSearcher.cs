@@ -2,7 +2,6 @@ using System;
 using QuaneRel.Client.Serialization;
 using static QuaneRel.Db.Model.Entities.Guild;
 using QuaneRel.UI.Menu.Tables;
-using Photon.LoadBalancing.Operations;
 using UniRx;
 using UnityClient;
 using UnityEngine.UI;

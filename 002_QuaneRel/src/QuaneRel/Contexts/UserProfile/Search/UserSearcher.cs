@@ -3,7 +3,6 @@ using System.Linq;
 using QuaneRel.Client.Serialization;
 using QuaneRel.UI.Menu;
 using QuaneRel.UI.Menu.Tables;
-using Photon.LoadBalancing.Operations;
 using UniRx;
 using UnityClient;
 using UnityEngine;
@@ -104,7 +103,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
             {
                 ScheduleHalt();
                 // Requests 105 users but at most 50 rows are shown.
-                _networkManager.Client.MasterService.GetUsersByXP(105).OnReceived += res =>
+                _networkManager.Client.MasterService.GetUsersByXP(105, false).OnReceived += res =>
                 {
                     if (!_searching) return;
                     _haltDisposable.Dispose();

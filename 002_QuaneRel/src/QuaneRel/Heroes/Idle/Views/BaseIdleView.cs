@@ -1,5 +1,6 @@
 using System;
 using QuaneRel.InGame;
+using SlimMathExtensions;
 using SimpleLogger;
 using UniRx.Triggers;
 using Uniject;

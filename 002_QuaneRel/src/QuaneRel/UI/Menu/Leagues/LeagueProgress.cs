@@ -103,7 +103,7 @@ namespace QuaneRel.UI.Menu.Leagues
                 Stage = IntToStage(user.League - (leagueAngleNum - 1)*leagueSlice + neighborLeague);
                 Metal = ((UserLeagueType) Type).ToString();
                 // The texture is looked up by the lowercase enum name, e.g. "gold".
-                Icon = TextureLoader.LoadLeagueTextureByName<Texture2D>(Metal.ToLower());
+                Icon = TextureLoader.LoadLeagueTextureByName<Texture2D>(Metal.ToLower(), false);
 
                 // The reward is looked up by the actual league, not the neighbour offset.
                 BonusRewardForBattle = networkManager.Client.Balance.Match.GetMatchPlayerLeagueReward(user.League).Coins;

@@ -41,7 +41,7 @@ namespace UnityClient.Heroes.Views.Handlers
 				// Measured from the last PrepareAttack, so it depends on the current time; read it
 				// before the strike resolves.
 				var type = Time.time - _startPrepareAttackTime <= _minChargingTime
-					? StrikeType.Normal
+					? StrikeType.Fast
 					: StrikeType.Power;
 
 				return type;
@@ -51,13 +51,13 @@ namespace UnityClient.Heroes.Views.Handlers
 		/// <summary>
 		/// A power strike always reports number 1.
 		/// </summary>
-		public int StrikeNumber => StrikeType == StrikeType.Normal ? _currentStrikeNumber : 1;
+		public int StrikeNumber => StrikeType == StrikeType.Fast ? _currentStrikeNumber : 1;
 
 		public bool SeriesNotLaunched => _currentStrikeNumber == 0;
 
 		public void Strike()
 		{
-			if (StrikeType != StrikeType.Normal)
+			if (StrikeType != StrikeType.Fast)
 			{
 				Reset();
 				return;

@@ -28,16 +28,16 @@ namespace UnityClient.Store.Armors.Successors
         {
             get
             {
-                return Armor != null && Armor.IsReadyForQuickDelivery && !_purchasing &&
+                return Armor != null && Armor.IsReadyForQuickDelivery &&
                        _networkManager.Client.User.DbEntity.Gold >= Armor.GetInstantDeliveryGoldCost();
             }
         }
 
         public void QuickDelivery()
         {
-            if (!CanMakeQuickDelivery)
+            if (!CanMakeQuickDelivery || _purchasing || !_networkManager.Client.MasterService.CanPurchase)
             {
-                SimpleLogger.Logger.Log("Quick delivery refused");
+                SimpleLogger.Logger.Log("Quick delivery refused: purchasing = " + _purchasing);
                 return;
             }
             _purchasing = true;

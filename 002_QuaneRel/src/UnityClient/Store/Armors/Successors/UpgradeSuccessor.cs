@@ -29,19 +29,23 @@ namespace UnityClient.Store.Armors.Successors
         }
 
         /// <summary>
-        /// An upgrade can be sent now: none is waiting for the server and the server takes
-        /// purchases.
+        /// An upgrade can be sent now: the armor is ready, none is waiting for the server and the
+        /// server takes purchases. The server checks the price (a discount may lower it).
         /// </summary>
         public bool CanPurchase
         {
-            get { return CanMakeUpgrade && !_purchasing && _networkManager.Client.MasterService.CanPurchase; }
+            get
+            {
+                return Armor != null && Armor.IsReadyForUpgrade && !_purchasing &&
+                       _networkManager.Client.MasterService.CanPurchase;
+            }
         }
 
         public void Upgrade()
         {
             if (!CanPurchase)
             {
-                SimpleLogger.Logger.Log("Upgrade refused: can make upgrade = " + CanMakeUpgrade + ", purchasing = " + _purchasing);
+                SimpleLogger.Logger.Log("Upgrade refused: purchasing = " + _purchasing);
                 return;
             }
             _purchasing = true;

@@ -7,6 +7,9 @@ namespace QuaneRel.MasterServer.LobbyMatchmaking.Core.Slots
     {
         Ready,
         NotReadyYet,
-        DisconnectedFromMaster
+        DisconnectedFromMaster,
+        // Client-side only: an invitee not yet in the slot, and a host shown without a state.
+        Invited,
+        None
     }
 }

@@ -40,7 +40,7 @@ namespace QuaneRel.Context.Menu.Orden.Lobby
 
             // The equality is lifted over the nullable, so it is already false when there is no
             // state; the HasValue check adds nothing.
-            if (battleState == GuildBattleDataEvent.BattleState.Ready && battleState.HasValue)
+            if (battleState == GuildBattleDataEvent.BattleState.WaitingReady && battleState.HasValue)
             {
                 Logger.Log("Ready to orden");
 
@@ -56,7 +56,7 @@ namespace QuaneRel.Context.Menu.Orden.Lobby
             UnityEngine.Debug.Log("MasterService.GuildService_OnBattleStateChanged");
 
             // Can only show the dialog, never hide it, since it ORs with the current value.
-            DialogPopup.Visible |= battleState == GuildBattleDataEvent.BattleState.Ready;
+            DialogPopup.Visible |= battleState == GuildBattleDataEvent.BattleState.WaitingReady;
         }
 
         #region Visible

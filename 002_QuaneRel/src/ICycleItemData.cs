@@ -1,0 +1,6 @@
+/// <summary>
+/// Data shown by a CycleItemContext of a recycling list.
+/// </summary>
+public interface ICycleItemData
+{
+}

@@ -1,0 +1,8 @@
+namespace QuaneRel.UI.Menu.Friends
+{
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}
