@@ -33,6 +33,8 @@ namespace Example
             EngineHost.AddPrefab("InitilizableObjects/AdManager", root => { });
             EngineHost.AddPrefab("InitilizableObjects/Loading", Loading);
             EngineHost.AddResource(Databases.DatabaseProvider.TALENTS_DB, TalentsDatabase());
+            // the ads service's bundled remote settings, "key,value" a line: none, the code's defaults hold
+            EngineHost.AddResource("fuseconfig", new TextAsset(""));
 
             EngineHost.AddScene("Intro", () => Add<ZalrizoLogoHandler>(null, "Logo").Image = Add<Image>(null, "LogoImage"));
             EngineHost.AddScene("EntryPoint", EntryPoint);

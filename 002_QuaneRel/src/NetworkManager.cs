@@ -34,6 +34,8 @@ public class NetworkManager : MonoBehaviour, INetworkManager
     public ServerType Server;
 
     private QuaneRelClient _client;
+    private ConnectionArguments _arguments;
+    private bool _clientUsed;
     private bool _checkInternetConnection;
     private readonly ReactiveProperty<bool> _isInternetConnected = new ReactiveProperty<bool>(true);
 
@@ -76,6 +78,8 @@ public class NetworkManager : MonoBehaviour, INetworkManager
     {
         _instance = this;
         DontDestroyOnLoad(gameObject);
+        // The services the kernel builds before the first connection subscribe to this client.
+        _client = NewClient();
     }
 
     private void Update()
@@ -137,21 +141,29 @@ public class NetworkManager : MonoBehaviour, INetworkManager
     }
 
     /// <summary>
-    /// A client serves one first connection, so each connect gets a new one and the old is closed.
+    /// A client serves one first connection: the first connect uses the client made in Awake,
+    /// each later one gets a new client and the old is closed.
     /// </summary>
     private QuaneRelClient CreateClient()
     {
-        CloseClient();
-        _client = new QuaneRelClient(new ConnectionArguments
+        if (_clientUsed)
         {
-            Host = MasterHost,
-            ConfigurationPairs = FuseboxxManager.Instance.GetConfigurationPairs().ToArray(),
-            DeviceToken = EntitiesRepository.Instance.DeviceToken,
-            ClientType = GetClientType()
-        }, false);
-        _client.MasterService.OnDailyBonusNotify += n => BonusDayNumber = n.Day;
-        _client.MasterService.OnDailyBonusCycleStarted += () => NewDailyBonusCycle = true;
+            CloseClient();
+            _client = NewClient();
+        }
+        _clientUsed = true;
+        _arguments.ConfigurationPairs = FuseboxxManager.Instance.GetConfigurationPairs().ToArray();
+        _arguments.DeviceToken = EntitiesRepository.Instance.DeviceToken;
         return _client;
+    }
+
+    private QuaneRelClient NewClient()
+    {
+        _arguments = new ConnectionArguments { Host = MasterHost, ClientType = GetClientType() };
+        var client = new QuaneRelClient(_arguments, false);
+        client.MasterService.OnDailyBonusNotify += n => BonusDayNumber = n.Day;
+        client.MasterService.OnDailyBonusCycleStarted += () => NewDailyBonusCycle = true;
+        return client;
     }
 
     private static ClientType GetClientType()
