@@ -1,5 +1,6 @@
-// The engine's part for the game: registers its scenes and resources, loads the first scene and runs frames.
-// Usage: Example [master host:port] [data folder]. Typed lines: "p" pauses and resumes, "q" quits (as Ctrl+C), a number answers the age gate.
+// The engine's part for the game: registers its scenes and resources, loads the first scene and runs frames, printing the game's log.
+// Usage: Example [master host:port] [data folder]. Typed lines: "p" pauses and resumes, "q" quits (as Ctrl+C); other lines answer
+// the age gate or dialog on screen, as its buttons would.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -10,10 +11,12 @@ namespace Example
 {
     public static class Program
     {
-        private static readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
+        private static readonly ConcurrentQueue<string> _answers = new ConcurrentQueue<string>();
         private static volatile bool _quit;
+        private static int _pauseToggles;
         private static bool _paused;
-        private static bool _agePrompted;
+        private static string _prompt;
+        private static bool _answered;
 
         public static int Main(string[] args)
         {
@@ -40,37 +43,37 @@ namespace Example
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                _lines.Enqueue(line.Trim());
+                line = line.Trim();
+                if (line == "q")
+                {
+                    _quit = true;
+                }
+                else if (line == "p")
+                {
+                    Interlocked.Increment(ref _pauseToggles);
+                }
+                else
+                {
+                    _answers.Enqueue(line);
+                }
             }
         }
 
-        // runs before each frame: hands the player's commands to the game; while paused no frame runs
+        // runs before each frame on the main thread: quit, pause (no frame runs while paused) and the player's answers
         private static bool Forward()
         {
             do
             {
-                string line;
-                while (_lines.TryDequeue(out line))
-                {
-                    if (line == "q")
-                    {
-                        _quit = true;
-                    }
-                    else if (line == "p")
-                    {
-                        _paused = !_paused;
-                        EngineHost.Pause(_paused);
-                        Console.WriteLine(_paused ? "Paused; type p to resume." : "Resumed.");
-                    }
-                    else
-                    {
-                        AnswerAgeGate(line);
-                    }
-                }
                 if (_quit)
                 {
                     EngineHost.Quit();
                     return true;
+                }
+                if (Interlocked.Exchange(ref _pauseToggles, 0) % 2 == 1)
+                {
+                    _paused = !_paused;
+                    EngineHost.Pause(_paused);
+                    Console.WriteLine(_paused ? "Paused; type p to resume." : "Resumed.");
                 }
                 if (_paused)
                 {
@@ -78,29 +81,65 @@ namespace Example
                 }
             }
             while (_paused);
-            if (!_agePrompted && AgeGate() != null && AgeGate().Visible)
+
+            var main = MainEntryPoint.Instance ? MainEntryPoint.Instance.RootContext.GetContext() as MainContext : null;
+            if (main == null)
             {
-                _agePrompted = true;
-                Console.WriteLine("Age gate: type your age and Enter.");
+                return false;
+            }
+            var underage = main.ConnectionContext.Underage;
+            var dialog = main.ConnectionContext.DialogPopup;
+            if (underage.Visible)
+            {
+                Prompt("Age gate: type your age.", line =>
+                {
+                    int age;
+                    if (!int.TryParse(line, out age))
+                    {
+                        return false;
+                    }
+                    underage.Age = age;
+                    underage.Accept();
+                    return true;
+                });
+            }
+            else if (dialog.Visible)
+            {
+                Prompt(dialog.Title + ": " + dialog.Description + "  [1] " + dialog.FirstOptionText
+                    + (dialog.SingleButtonVisible ? "" : "  [2] " + dialog.SecondOptionText), line =>
+                {
+                    if (line == "1")
+                    {
+                        dialog.FirstOptionClick();
+                    }
+                    else if (line == "2" && !dialog.SingleButtonVisible)
+                    {
+                        dialog.SecondOptionClick();
+                    }
+                    return line == "1" || line == "2" && !dialog.SingleButtonVisible;
+                });
+            }
+            else
+            {
+                _prompt = null;
             }
             return false;
         }
 
-        private static void AnswerAgeGate(string line)
+        // shows the prompt once and hands it the first typed answer; an answered prompt takes no more
+        private static void Prompt(string text, Func<string, bool> answer)
         {
-            int age;
-            var gate = AgeGate();
-            if (gate != null && gate.Visible && int.TryParse(line, out age))
+            if (text != _prompt)
             {
-                gate.Age = age;
-                gate.Accept();
+                _prompt = text;
+                _answered = false;
+                Console.WriteLine(text);
             }
-        }
-
-        private static UnderageContext AgeGate()
-        {
-            var main = MainEntryPoint.Instance ? MainEntryPoint.Instance.RootContext.GetContext() as MainContext : null;
-            return main == null ? null : main.ConnectionContext.Underage;
+            string line;
+            if (!_answered && _answers.TryDequeue(out line))
+            {
+                _answered = answer(line);
+            }
         }
     }
 }

@@ -57,6 +57,7 @@ namespace Example
                 Add<Window>(type <= WindowType.Talents ? windows : popups, type.ToString()).Type = type;
             }
             main.Screens = ScreenNames.Select(name => Add<NguiDataContext>(main.RootContext.gameObject, name)).ToArray();
+            View(main.RootContext.gameObject, "DialogPopup", "ConnectionContext.DialogPopup.Animator");
             main.Joystick = Add<NGUIJoystick>(entry, "Joystick");
 
             Add<AudioManager>(null, "AudioManager");
@@ -123,6 +124,13 @@ namespace Example
             var table = ScriptableObject.CreateInstance<T>();
             Set(table, "_entities", Array.CreateInstance(table.EntitiesType, 0));
             return table;
+        }
+
+        // a view whose animator the context plays
+        private static void View(GameObject parent, string name, string animatorPath)
+        {
+            var view = Add<Animator>(parent, name);
+            view.gameObject.AddComponent<AnimatorBinding>().Path = animatorPath;
         }
 
         private static GameObject Child(GameObject parent, string name)

@@ -185,7 +185,7 @@ public class ChatContext : Context, IDisposable
             _pending.Add((ChatCardContext)item);
             if (limited && collection.Count > MessageChatHandler.MaxMessages)
             {
-                collection.RemoveAt(0);
+                collection.Remove(0);
             }
         };
         collection.OnItemRemove += position => DropRemovedCards();

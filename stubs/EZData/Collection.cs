@@ -148,11 +148,6 @@ namespace EZData
             Remove(item as T);
         }
 
-        public void RemoveAt(int index)
-        {
-            Remove(index);
-        }
-
         public void Remove(int index)
         {
             if (index < 0 || index >= _items.Count)

@@ -43,7 +43,7 @@ namespace QuaneRel.Leaderboards
             int viewCount = Math.Min(MAX_VIEWS, DataSource.Count);
             while (Items.Count > viewCount)
             {
-                Items.RemoveAt(Items.Count - 1);
+                Items.Remove(Items.Count - 1);
             }
             while (Items.Count < viewCount)
             {

@@ -104,7 +104,7 @@ namespace QuaneRel.Socials
 
         public bool IsLinked
         {
-            get { return _networkManager.Client != null && !string.IsNullOrEmpty(_networkManager.Client.User.DbEntity.AndroidUserId); }
+            get { return _networkManager.Client != null && _networkManager.Client.User != null && !string.IsNullOrEmpty(_networkManager.Client.User.DbEntity.AndroidUserId); }
         }
 
         public string UserId
