@@ -153,7 +153,8 @@ public class NetworkManager : MonoBehaviour, INetworkManager
         }
         _clientUsed = true;
         _arguments.ConfigurationPairs = FuseboxxManager.Instance.GetConfigurationPairs().ToArray();
-        _arguments.DeviceToken = EntitiesRepository.Instance.DeviceToken;
+        // No push token until the device has registered for notifications.
+        _arguments.DeviceToken = EntitiesRepository.Instance.DeviceToken ?? string.Empty;
         return _client;
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using QuaneRel;
 using QuaneRel.Client;
+using QuaneRel.Common;
 using QuaneRel.Common.GameBalance;
 using QuaneRel.Common.Shared;
 using QuaneRel.Db.Model.Entities;
@@ -367,13 +368,7 @@ namespace GameServer
             };
 
             _masterHandlers[(byte)OperationCode.AdminReloadStaticData] = (s, r) => Admin(s, () => s.Send((byte)EventCode.UserData, new UserDataEvent { SerializedUser = ProtocolTypesInitializer.Serialize(s.User) }));
-            _masterHandlers[(byte)OperationCode.AdminRestartTournament] = (s, r) => Admin(s, () =>
-            {
-                _tournament.Id++;
-                _tournament.StartedAt = Now;
-                foreach (var online in _online.Keys.ToArray())
-                    Push(online, (byte)EventCode.TournamentRestarted, new TournamentRestartedEvent { CurrentState = _tournament, PreviousStateId = _tournament.Id - 1, CurrentPosition = new TournamentUserPosition { UserId = online } });
-            });
+            _masterHandlers[(byte)OperationCode.AdminRestartTournament] = (s, r) => Admin(s, RestartTournament);
             _masterHandlers[(byte)OperationCode.AdminSetShutdownTimer] = (s, r) => Admin(s, () =>
             {
                 var q = Read<AdminSetShutdownTimerRequest>(r);
@@ -381,6 +376,26 @@ namespace GameServer
                 foreach (var online in _online.Keys.ToArray())
                     Push(online, (byte)EventCode.ShutdownTimerUpdated, new ShutdownTimerUpdatedEvent { ServerUtcTime = at });
             });
+        }
+
+        /// <summary>
+        /// Ends the tournament: the users get the rewards of their places (static data), then a new one starts.
+        /// </summary>
+        private void RestartTournament()
+        {
+            var ended = new TournamentState { Id = _tournament.Id, StartedAt = _tournament.StartedAt, TournamentClassId = _tournament.TournamentClassId };
+            var position = 0;
+            foreach (var user in _users.Values.Where(u => u.DbEntity.TournamentXP > 0).OrderByDescending(u => u.DbEntity.TournamentXP).ToArray())
+            {
+                var rewards = new UserTournamentNewRewards { Id = _nextId++, Timestamp = Now, Tournament = ended, GlobalPosition = ++position, GlobalReward = StaticData.GetTournamentGlobalReward(position) };
+                user.TournamentRewards = user.TournamentRewards.Concat(new[] { rewards }).ToArray();
+                user.DbEntity.TournamentXP = 0;
+                PushUserData(user);
+            }
+            _tournament.Id++;
+            _tournament.StartedAt = Now;
+            foreach (var online in _online.Keys.ToArray())
+                Push(online, (byte)EventCode.TournamentRestarted, new TournamentRestartedEvent { CurrentState = _tournament, PreviousStateId = ended.Id, CurrentPosition = new TournamentUserPosition { UserId = online } });
         }
 
         private IEnumerable<User> Users()
@@ -500,12 +515,22 @@ namespace GameServer
             });
             s.Peer.Send(new OperationResponse { OperationCode = r.OperationCode, Parameters = response.Parameters }, s.Peer.IsEncryptionAvailable);
             FriendStatusChanged(user.DbEntity, (byte)EventCode.FriendOnline);
+            var lobby = LobbyOf(user.Id);
+            if (lobby != null && true.Equals(r.Parameters[196])) // AutoLeaveLobby
+                LeaveLobby(user.Id);
+            else if (lobby != null)
+                EnterLobby(lobby, user.Id);
             List<MatchResults> results;
             if (_pendingResults.TryGetValue(user.Id, out results))
             {
                 _pendingResults.Remove(user.Id);
                 foreach (var result in results)
+                {
+                    // the purse takes the match's gains now, as the client does on this event
+                    user.DbEntity.ChangeCoins(result.CoinsGained);
+                    user.DbEntity.ChangeGold(result.GoldGained - result.GoldUsed);
                     s.Send((byte)EventCode.MatchResults, new MatchResultsEvent { Results = result });
+                }
             }
             return null;
         }
@@ -513,7 +538,9 @@ namespace GameServer
         private void GoOffline(UserService user)
         {
             _online.Remove(user.Id);
-            LeaveLobby(user.Id);
+            // a user on its way to a match keeps its lobby
+            if (!_matches.Any(m => m.AuthCodes.ContainsValue(user.Id)))
+                LeaveLobby(user.Id);
             FriendStatusChanged(user.DbEntity, (byte)EventCode.FriendOffline);
         }
 
@@ -571,6 +598,8 @@ namespace GameServer
             user.DeviceAuthKey = Convert.ToBase64String(DeviceAuthKeyHelper.GenerateNew(user.Id));
             var service = new UserService(user);
             _users[user.Id] = service;
+            service.Challenges = StaticData.Challenges.Values.Take(StaticData.ChallengesPerUserAtOnce)
+                .Select(c => new UserChallengeData { UserChallenge = new UserChallenge { Id = _nextId++, Challenge = c.DbEntity, StartAt = Now }, ChallengeSettings = c }).ToArray();
             user.Configure(StaticData);
             user.ChangeCoins(NewUser.Coins, false);
             user.ChangeGold(NewUser.Gold);
@@ -623,6 +652,7 @@ namespace GameServer
             user.AddXP(xp);
             user.LastDailyBonusDay = day;
             user.LastDailyLogin = Now;
+            PushUserData(s.User);
             return Ok(new CollectDailyBonusResponse
             {
                 Day = day,

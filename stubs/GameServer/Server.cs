@@ -28,7 +28,8 @@ namespace GameServer
 
         public void Send(byte code, object contract)
         {
-            Peer.Send(new EventData { Code = code, Parameters = contract == null ? new Dictionary<byte, object>() : DataContract.Request(contract, contract.GetType()) }, false);
+            var parameters = contract as Dictionary<byte, object> ?? (contract == null ? new Dictionary<byte, object>() : DataContract.Request(contract, contract.GetType()));
+            Peer.Send(new EventData { Code = code, Parameters = parameters }, false);
         }
     }
 
@@ -127,17 +128,18 @@ namespace GameServer
                             Reply(session, request, Fail((short)QuaneRel.Operations.ErrorCode.InvalidAuthentication, "Not authenticated"));
                             continue;
                         }
-                        OperationResponse response;
                         try
                         {
-                            response = handler(session, request);
+                            Reply(session, request, handler(session, request));
+                            // what the answer must precede (e.g. the match found after the matchmaking answer)
+                            _afterReply?.Invoke();
                         }
                         catch (Exception e)
                         {
                             Console.WriteLine("Operation " + request.OperationCode + " failed: " + e);
-                            response = Fail(-1, e.Message);
+                            Reply(session, request, Fail(-1, e.Message));
                         }
-                        Reply(session, request, response);
+                        _afterReply = null;
                     }
                 }
             }
@@ -153,7 +155,12 @@ namespace GameServer
                     if (session.Match != null)
                         LeaveMatch(session);
                     else if (session.User != null && _online.TryGetValue(session.User.Id, out var current) && current == session)
-                        GoOffline(session.User);
+                    {
+                        if (session.IsGame)
+                            _online.Remove(session.User.Id);
+                        else
+                            GoOffline(session.User);
+                    }
                 }
                 session.Peer.Dispose();
             }
@@ -226,6 +233,7 @@ namespace GameServer
 
         public void Dispose()
         {
+            _tick?.Dispose();
             foreach (var listener in _listeners)
                 listener.Stop();
             lock (_lock)

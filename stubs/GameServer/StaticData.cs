@@ -21,7 +21,6 @@ namespace GameServer
             {
                 PreserveReferencesHandling = PreserveReferencesHandling.Objects,
                 TypeNameHandling = TypeNameHandling.Auto,
-                ObjectCreationHandling = ObjectCreationHandling.Replace,
             });
             var staticData = data.StaticData;
             foreach (var item in staticData.Items.Values)

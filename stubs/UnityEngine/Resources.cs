@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
@@ -42,13 +44,40 @@ namespace UnityEngine
                 var placeholder = EngineHost.NewAsset(name, go =>
                 {
                     if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform))
-                        go.AddComponent(type);
+                        Empty(go.AddComponent(type), 0);
                 });
                 return typeof(Component).IsAssignableFrom(type) ? (Object)placeholder.GetComponent(type) : placeholder;
             }
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
+            Empty(asset, 0);
             return asset;
+        }
+
+        // as the engine's serializer leaves a blank asset: the game's serialized strings, lists and serializable objects are empty, not null
+        private static void Empty(object obj, int depth)
+        {
+            for (var type = obj.GetType(); type != null && type.Assembly.GetName().Name == "Assembly-CSharp"; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var t = field.FieldType;
+                    if (field.IsNotSerialized || field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)) || field.GetValue(obj) != null)
+                        continue;
+                    if (t == typeof(string))
+                        field.SetValue(obj, "");
+                    else if (t.IsArray)
+                        field.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                        field.SetValue(obj, Activator.CreateInstance(t));
+                    else if (depth < 5 && t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false))
+                    {
+                        var value = FormatterServices.GetUninitializedObject(t);
+                        Empty(value, depth + 1);
+                        field.SetValue(obj, value);
+                    }
+                }
+            }
         }
 
         public static T[] LoadAll<T>(string path) where T : Object

@@ -1,11 +1,14 @@
 using System;
+using System.Linq;
 using QuaneRel.Client;
+using QuaneRel.Common;
+using QuaneRel.Db.Model.Entities;
+using QuaneRel.Operations.Master;
 using Xunit;
 
 namespace QuaneRel.Tests.Client
 {
-    [Collection("Server")]
-    public class ConnectTests
+    public class ConnectTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _f;
 
@@ -22,7 +25,7 @@ namespace QuaneRel.Tests.Client
             ServerFixture.Until(client, () => client.State == ClientState.Authenticated);
             Assert.Equal(restore.Info.Id, client.User.Id);
             Assert.Equal(500, client.User.DbEntity.Coins);
-            Assert.NotEmpty(client.StaticData.Classes);
+            Assert.Equal(1, client.User.DbEntity.SelectedCharacter.PublicInfo.ClassId);
             client.Dispose();
 
             var again = _f.NewClient();
@@ -35,6 +38,88 @@ namespace QuaneRel.Tests.Client
             Assert.True(ServerFixture.Await(legacy, legacy.ConnectWithLegacyAuthenticate(key)));
             Assert.Equal(restore.Info.Id, legacy.User.Id);
             legacy.Dispose();
+        }
+
+        [Fact]
+        public void C2_RestoreTheAccountByFacebookGoogleAndGameCenter()
+        {
+            var client = _f.Registered();
+            var id = client.User.Id;
+            Assert.True(ServerFixture.Await(client, client.MasterService.SetFacebook(7000 + id, new long[0])));
+            _f.Server.AddSignIn("google-token-" + id, "android-" + id);
+            Assert.Equal(SetAuthenticationFactorResponse.Ok, ServerFixture.Await(client, client.MasterService.SetGooglePlayService("google-token-" + id)));
+            Assert.Equal(SetAuthenticationFactorResponse.Ok, ServerFixture.Await(client, client.MasterService.SetGameCenter("gc-" + id, null)));
+            client.Dispose();
+            _f.Server.AddSignIn("fb-token-" + id, (7000 + id).ToString());
+            _f.Server.AddSignIn("gc-signature-" + id, "gc-" + id);
+
+            Assert.Equal(id, Restore(r => r.InitiateOperationByFacebook(7000 + id, "fb-token-" + id)));
+            Assert.Equal(id, Restore(r => r.InitiateOperationByGooglePlayService("google-token-" + id)));
+            Assert.Equal(id, Restore(r => r.InitiateOperationByGameCenter(new GameCenterAuthArgs("gc-" + id, 1, "bundle", "gc-signature-" + id, "salt", "url"))));
+            Assert.Equal(0, Restore(r => r.InitiateOperationByFacebook(7000 + id, "forged")));
+        }
+
+        /// <summary>
+        /// The restored user's id, 0 when restoration failed; the new token then logs that user in.
+        /// </summary>
+        private int Restore(Action<AuthKeyRestorationClient> initiate)
+        {
+            using (var restoration = new AuthKeyRestorationClient(_f.Server.MasterAddress, "tests"))
+            {
+                RestoreAuthKeyResponse restored = null;
+                var failed = false;
+                restoration.OnSucceded += (s, r) => restored = r;
+                restoration.OnFailed += (s, r) => failed = true;
+                initiate(restoration);
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (restored == null && !failed && watch.ElapsedMilliseconds < 5000)
+                {
+                    restoration.ConsumeEvents();
+                    System.Threading.Thread.Sleep(5);
+                }
+                if (restored == null)
+                    return 0;
+                var client = _f.NewClient();
+                Assert.True(ServerFixture.Await(client, client.ConnectWithAuthenticate(restored.Token)));
+                client.Dispose();
+                return client.User.Id;
+            }
+        }
+
+        [Fact]
+        public void C16_NearestGameServerIsFoundByPing()
+        {
+            var client = _f.NewClient(noNearestServerCheck: false);
+            ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests"));
+            ServerFixture.Until(client, () => client.MasterService.IsNearestGameServerCheckSuccessed);
+            client.Dispose();
+        }
+
+        [Fact]
+        public void AnotherClientVersionIsRefusedWithTheRequiredOne()
+        {
+            using (var server = ServerFixture.StartServer(s => s.RequiredClientVersion = "2.0.0.0"))
+            {
+                var client = _f.NewClient(server.MasterAddress);
+                Assert.Null(ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests")));
+                Assert.Equal(DisconnectCause.InvalidAuthenticationVersion, client.DisconnectedCause);
+                Assert.Equal("2.0.0.0", client.RequiredClientVersion);
+            }
+        }
+
+        [Fact]
+        public void BannedUserIsRefusedUntilTheBanEnds()
+        {
+            var client = _f.NewClient();
+            var restore = ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests"));
+            var until = DateTime.UtcNow.AddDays(1);
+            _f.Server.Ban(restore.Info.Id, until);
+            ServerFixture.Until(client, () => client.DisconnectedCause == DisconnectCause.Ban);
+
+            var again = _f.NewClient();
+            Assert.False(ServerFixture.Await(again, again.ConnectWithAuthenticate(restore.Token)));
+            Assert.Equal(DisconnectCause.Ban, again.DisconnectedCause);
+            Assert.Equal(until, again.BanExpiration.Value, TimeSpan.FromSeconds(1));
         }
     }
 }

@@ -11,27 +11,35 @@ using Xunit;
 namespace QuaneRel.Tests.Client
 {
     /// <summary>
-    /// The server stand-in, started in-process on loopback with free ports, shared by the client tests.
+    /// The server stand-in, started in-process on loopback with free ports, shared by the client tests (each test class
+    /// runs in parallel with the others, with users of its own).
     /// </summary>
-    public class ServerFixture : IDisposable
+    public class ServerFixture
     {
-        public Server Server { get; }
+        private static readonly Lazy<Server> Shared = new Lazy<Server>(() => StartServer(s => { }));
 
-        public ServerFixture()
-        {
-            var data = DataFile.Load(Path.Combine(AppContext.BaseDirectory, "StaticData.json"));
-            Server = new Server(data.StaticData) { NewUser = data.NewUser };
-            Server.Start(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
-        }
+        public Server Server => Shared.Value;
 
-        public QuaneRelClient NewClient()
+        public QuaneRelClient NewClient(string host = null, bool noNearestServerCheck = true)
         {
             return new QuaneRelClient(new ConnectionArguments
             {
-                Host = Server.MasterAddress,
+                Host = host ?? Server.MasterAddress,
                 ConfigurationPairs = new ConfigurationPair[0],
                 DeviceToken = "",
-            }, true);
+            }, noNearestServerCheck);
+        }
+
+        /// <summary>
+        /// Another server on loopback, for tests that change its settings.
+        /// </summary>
+        public static Server StartServer(Action<Server> configure)
+        {
+            var data = DataFile.Load(Path.Combine(AppContext.BaseDirectory, "StaticData.json"));
+            var server = new Server(data.StaticData) { NewUser = data.NewUser };
+            configure(server);
+            server.Start(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
+            return server;
         }
 
         /// <summary>
@@ -67,15 +75,5 @@ namespace QuaneRel.Tests.Client
             Until(client, () => result.HasResult, others);
             return result.Result;
         }
-
-        public void Dispose()
-        {
-            Server.Dispose();
-        }
-    }
-
-    [CollectionDefinition("Server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture>
-    {
     }
 }
