@@ -26,6 +26,11 @@ namespace Example
             "SocialBarContext", "TopScreenContext", "StatContext", "MatchingScreenContext"
         };
 
+        /// <summary>
+        /// The classes whose menu models the game holds.
+        /// </summary>
+        private static readonly string[] HeroNames = { "Archer", "Hunter", "Knight", "Mage", "Monk", "Necromancer", "Paladin", "Priest", "Rogue" };
+
         /// <param name="masterHost">The master server stand-in's "host:port" on this machine.</param>
         public static void Register(string masterHost)
         {
@@ -35,6 +40,12 @@ namespace Example
             EngineHost.AddResource(Databases.DatabaseProvider.TALENTS_DB, TalentsDatabase());
             // the ads service's bundled remote settings, "key,value" a line: none, the code's defaults hold
             EngineHost.AddResource("fuseconfig", new TextAsset(""));
+            foreach (var hero in HeroNames)
+            {
+                EngineHost.AddPrefab("GameEntities/IdleHeroes/" + hero + "_menu", IdleHero);
+            }
+            EngineHost.AddPrefab("GameEntities/Chests/chestBillboard", root => Parts(root.AddComponent<ChestBillboardContainer>()));
+            EngineHost.AddPrefab("GameEntities/Chests/ChestSlot", root => Add<ParticleSystem>(root, "ChestEmptyVFX"));
 
             EngineHost.AddScene("Intro", () => Add<ZalrizoLogoHandler>(null, "Logo").Image = Add<Image>(null, "LogoImage"));
             EngineHost.AddScene("EntryPoint", EntryPoint);
@@ -58,6 +69,12 @@ namespace Example
             }
             main.Screens = ScreenNames.Select(name => Add<NguiDataContext>(main.RootContext.gameObject, name)).ToArray();
             View(main.RootContext.gameObject, "DialogPopup", "ConnectionContext.DialogPopup.Animator");
+            var matching = main.Screens[9].gameObject;
+            View(matching, "MatchingScreen", "Animator");
+            for (var place = 1; place <= 6; place++)
+            {
+                View(matching, "Player" + place, "MatchingPlayerPlace" + place + ".Animator");
+            }
             main.Joystick = Add<NGUIJoystick>(entry, "Joystick");
 
             Add<AudioManager>(null, "AudioManager");
@@ -73,6 +90,7 @@ namespace Example
             var blur = camera.gameObject.AddComponent<BlurEffect>();
             Add<ObserveCamera>(null, "ObserveCamera");
             Add<MenuSpecs>(null, "MenuSpecs");
+            Child(null, "ChestsUI");
             Add<MenuUILoader>(null, "MenuUILoader").BlurCameraEffect = blur;
         }
 
@@ -100,12 +118,15 @@ namespace Example
         private static void Loading(GameObject root)
         {
             root.AddComponent<NguiDataContext>();
-            var loading = root.AddComponent<LoadingManager>();
-            Set(loading, "_splashUI", Child(root, "Splash"));
-            Set(loading, "_loadingUI", Child(root, "Loading"));
-            Set(loading, "_slideAnimator", root.AddComponent<Animator>());
-            loading.ProgressBar = Add<Slider>(root, "ProgressBar");
-            loading.PlaytagonProgressBar = Add<Slider>(root, "PlaytagonProgressBar");
+            Parts(root.AddComponent<LoadingManager>());
+        }
+
+        // a hero of the menu: its animator, the body and the elements meshes
+        private static void IdleHero(GameObject root)
+        {
+            root.AddComponent<Animator>();
+            Add<SkinnedMeshRenderer>(root, "Body");
+            Add<SkinnedMeshRenderer>(root, "Elements");
         }
 
         private static Database TalentsDatabase()
@@ -147,6 +168,26 @@ namespace Example
         {
             var go = Child(parent, name);
             return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        // the component's serialized parts (objects, texts, animators...), each a child named after its field
+        private static T Parts<T>(T component) where T : Component
+        {
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var t = field.FieldType;
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), true)) || field.GetValue(component) != null || t.IsAbstract
+                        || !(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)))
+                    {
+                        continue;
+                    }
+                    var child = Child(component.gameObject, field.Name);
+                    field.SetValue(component, t == typeof(GameObject) ? child : (object)(child.GetComponent(t) ?? child.AddComponent(t)));
+                }
+            }
+            return component;
         }
 
         // a private serialized field, as the engine fills it from the scene or asset file

@@ -1078,8 +1078,9 @@ namespace QuaneRel.Client
         private void EnsureConnectedToMaster(Master.OperationCode code)
         {
             // On master, Authenticate and InitializeClientVersion require ConnectedToMaster. Every
-            // other operation requires Authenticated.
-            if (Server != ServerConnection.MasterServer || State != ((code == Master.OperationCode.Authenticate || code == Master.OperationCode.InitializeClientVersion) ? ClientState.ConnectedToMaster : ClientState.Authenticated))
+            // other operation requires Authenticated, or Joining while a matchmaking request is pending.
+            var authOp = code == Master.OperationCode.Authenticate || code == Master.OperationCode.InitializeClientVersion;
+            if (Server != ServerConnection.MasterServer || (State != (authOp ? ClientState.ConnectedToMaster : ClientState.Authenticated) && (authOp || State != ClientState.Joining)))
                 throw new InvalidOperationException("Not connected to master server");
         }
 

@@ -39,7 +39,6 @@ namespace AqlaSerializer
     [Flags]
     public enum AttributeType
     {
-        None = 0,
         Protobuf = 1,
     }
 }

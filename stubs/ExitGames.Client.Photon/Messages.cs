@@ -17,12 +17,6 @@ namespace ExitGames.Client.Photon
         public string DebugMessage { get; set; }
         public Dictionary<byte, object> Parameters { get; set; }
 
-        public object this[byte parameterCode]
-        {
-            get { object v; return Parameters != null && Parameters.TryGetValue(parameterCode, out v) ? v : null; }
-            set { (Parameters ?? (Parameters = new Dictionary<byte, object>()))[parameterCode] = value; }
-        }
-
         public string ToStringFull()
         {
             var ps = Parameters == null ? "" : string.Join(", ", Parameters.Select(p => p.Key + "=" + p.Value));

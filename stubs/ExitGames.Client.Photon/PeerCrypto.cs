@@ -25,11 +25,6 @@ namespace ExitGames.Client.Photon
 
         public byte[] PublicKey { get; }
 
-        public bool HasKey
-        {
-            get { return _key != null; }
-        }
-
         public PeerCrypto()
         {
             var bytes = new byte[33];

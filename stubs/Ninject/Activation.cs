@@ -5,11 +5,10 @@ using System.Reflection;
 namespace Ninject.Activation
 {
     /// <summary>
-    /// One resolution: the kernel, what was asked for, and the type being built (null for method bindings).
+    /// One resolution: what was asked for, and the type being built (null for method bindings).
     /// </summary>
     public interface IContext
     {
-        IKernel Kernel { get; }
         IRequest Request { get; }
         Type Implementation { get; }
     }
@@ -31,8 +30,6 @@ namespace Ninject.Activation
     public interface ITarget
     {
         string Name { get; }
-        Type Type { get; }
-        MemberInfo Member { get; }
         object[] GetCustomAttributes(Type attributeType, bool inherit);
     }
 
@@ -41,24 +38,17 @@ namespace Ninject.Activation
     /// </summary>
     public abstract class Provider<T>
     {
-        public object Create(IContext context)
-        {
-            return CreateInstance(context);
-        }
-
         protected abstract T CreateInstance(IContext context);
     }
 
     internal class Context : IContext
     {
-        public Context(IKernel kernel, IRequest request, Type implementation)
+        public Context(IRequest request, Type implementation)
         {
-            Kernel = kernel;
             Request = request;
             Implementation = implementation;
         }
 
-        public IKernel Kernel { get; private set; }
         public IRequest Request { get; private set; }
         public Type Implementation { get; private set; }
     }
@@ -81,17 +71,13 @@ namespace Ninject.Activation
     {
         private readonly ICustomAttributeProvider _attributes;
 
-        public Target(string name, Type type, MemberInfo member, ICustomAttributeProvider attributes)
+        public Target(string name, ICustomAttributeProvider attributes)
         {
             Name = name;
-            Type = type;
-            Member = member;
             _attributes = attributes;
         }
 
         public string Name { get; private set; }
-        public Type Type { get; private set; }
-        public MemberInfo Member { get; private set; }
 
         public object[] GetCustomAttributes(Type attributeType, bool inherit)
         {

@@ -3,8 +3,6 @@ namespace Ninject.Parameters
 {
     public interface IParameter
     {
-        string Name { get; }
-        object Value { get; }
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ namespace Ninject
                 return binding.Instance;
             }
 
-            var context = new Context(this, request, binding.Method == null ? binding.Implementation : null);
+            var context = new Context(request, binding.Method == null ? binding.Implementation : null);
             var all = parameters == null ? binding.Parameters : binding.Parameters.Concat(parameters).ToList();
             var instance = binding.Method != null ? binding.Method(context) : Construct(context, all);
             if (binding.Singleton)
@@ -140,7 +140,7 @@ namespace Ninject
             var arguments = constructor.GetParameters().Select(p =>
             {
                 var argument = parameters.OfType<ConstructorArgument>().FirstOrDefault(a => a.Name == p.Name);
-                return argument != null ? argument.Value : ResolveTarget(p.ParameterType, p.Name, p.Member, p, context);
+                return argument != null ? argument.Value : ResolveTarget(p.ParameterType, p.Name, p, context);
             }).ToArray();
             return Invoke(() => constructor.Invoke(arguments));
         }
@@ -170,12 +170,12 @@ namespace Ninject
                 }
                 else if (property.CanWrite && Attribute.IsDefined(property, typeof(InjectAttribute)))
                 {
-                    property.SetValue(instance, ResolveTarget(property.PropertyType, property.Name, property, property, context), null);
+                    property.SetValue(instance, ResolveTarget(property.PropertyType, property.Name, property, context), null);
                 }
             }
             foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.IsDefined(typeof(InjectAttribute), true)))
             {
-                var arguments = method.GetParameters().Select(p => ResolveTarget(p.ParameterType, p.Name, method, p, context)).ToArray();
+                var arguments = method.GetParameters().Select(p => ResolveTarget(p.ParameterType, p.Name, p, context)).ToArray();
                 Invoke(() => method.Invoke(instance, arguments));
             }
 
@@ -186,9 +186,9 @@ namespace Ninject
             }
         }
 
-        private object ResolveTarget(Type service, string name, MemberInfo member, ICustomAttributeProvider attributes, IContext parent)
+        private object ResolveTarget(Type service, string name, ICustomAttributeProvider attributes, IContext parent)
         {
-            return Resolve(new Request(service, new Target(name, service, member, attributes), parent), null);
+            return Resolve(new Request(service, new Target(name, attributes), parent), null);
         }
 
         private static bool IsSelfBindable(Type type)

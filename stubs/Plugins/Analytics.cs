@@ -7,17 +7,12 @@ namespace com.adjust.sdk
 {
     public enum AdjustEnvironment
     {
-        Sandbox,
-        Production
+        Sandbox
     }
 
     public enum AdjustLogLevel
     {
-        Verbose,
-        Debug,
-        Info,
-        Warn,
-        Error
+        Debug
     }
 
     public class AdjustEvent

@@ -43,11 +43,6 @@ namespace SlimMath
             return new SlimVector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         }
 
-        public static SlimVector3 operator -(SlimVector3 a, SlimVector3 b)
-        {
-            return new SlimVector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        }
-
         public static SlimVector3 operator *(SlimVector3 a, float k)
         {
             return new SlimVector3(a.X * k, a.Y * k, a.Z * k);

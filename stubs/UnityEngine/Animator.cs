@@ -18,11 +18,6 @@ namespace UnityEngine
         public int shortNameHash { get; }
         public float normalizedTime { get; }
 
-        public bool IsName(string name)
-        {
-            return shortNameHash != 0 && shortNameHash == Animator.StringToHash(name);
-        }
-
         // the blank controller's states carry no tags
         public bool IsTag(string tag)
         {
@@ -75,11 +70,9 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) { _parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { _parameters[id] = value; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { return _parameters.TryGetValue(id, out var v) && v is bool b && b; }
         public void SetInteger(string name, int value) { _parameters[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { _parameters[id] = value; }
         public void SetFloat(string name, float value) { _parameters[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { _parameters[id] = value; }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }

@@ -10,8 +10,7 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4
+        RGB24 = 3
     }
 
     public class Texture : Object
@@ -180,11 +179,6 @@ namespace UnityEngine
         }
 
         public string text { get; private set; }
-
-        public byte[] bytes
-        {
-            get { return Encoding.UTF8.GetBytes(text); }
-        }
     }
 
     public class AudioClip : Object

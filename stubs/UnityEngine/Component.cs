@@ -40,11 +40,6 @@ namespace UnityEngine
             return _gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return _gameObject.GetComponents<T>();
@@ -122,11 +117,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(IEnumerator routine)
-        {
-            EngineHost.StopCoroutines(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
         {
             EngineHost.StopCoroutines(this, routine);
         }

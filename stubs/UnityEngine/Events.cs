@@ -16,16 +16,6 @@ namespace UnityEngine.Events
             _listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            _listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
-
         public void Invoke()
         {
             foreach (var listener in _listeners.ToArray())
@@ -40,11 +30,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             _listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            _listeners.Remove(call);
         }
 
         public void RemoveAllListeners()

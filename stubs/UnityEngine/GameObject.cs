@@ -26,21 +26,9 @@ namespace UnityEngine
             EngineHost.Register(this);
         }
 
-        public GameObject(string name, params Type[] components)
-            : this(name)
-        {
-            foreach (var type in components)
-                AddComponent(type);
-        }
-
         public Transform transform
         {
             get { return (Transform)_components[0]; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public string tag { get; set; } = "Untagged";

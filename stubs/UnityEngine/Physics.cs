@@ -119,10 +119,7 @@ namespace UnityEngine
     [Flags]
     public enum CollisionFlags
     {
-        None = 0,
-        Sides = 1,
-        Above = 2,
-        Below = 4
+        None = 0
     }
 
     public struct RaycastHit
@@ -130,11 +127,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-
-        public Transform transform
-        {
-            get { return collider == null ? null : collider.transform; }
-        }
     }
 
     public static class Physics

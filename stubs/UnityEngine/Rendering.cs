@@ -100,7 +100,6 @@ namespace UnityEngine
         private int _rowIndex;
 
         public bool playOnAwake { get; set; } = true;
-        public bool loop { get; set; } = true;
         public Color startColor { get; set; } = Color.white;
         public float startSize { get; set; } = 1f;
 
@@ -292,11 +291,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask)
         {
             return mask.value;
-        }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            return new LayerMask { value = intVal };
         }
 
         private static readonly List<string> _names = new List<string>

@@ -31,6 +31,8 @@ namespace QuaneRel.Tests.Client
             Assert.True(ServerFixture.Await(waiting, waiting.MasterService.StartGame(new[] { GameMode.Team })));
             ServerFixture.Until(waiting, () => waiting.MasterService.MatchmakingService.Players.Count == 1);
             Assert.Equal(waiting.User.Id, waiting.MasterService.MatchmakingService.Players[0].User.Id);
+            Assert.True(ServerFixture.Await(waiting, waiting.MasterService.CancelStartGame()));
+            Assert.False(waiting.MasterService.IsInMatching);
             waiting.Dispose();
 
             var client = Joined(60000);

@@ -25,11 +25,6 @@ namespace UnityEngine.SceneManagement
             EngineHost.LoadScene(sceneName, LoadSceneMode.Single);
         }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            EngineHost.LoadScene(sceneName, mode);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return EngineHost.LoadScene(sceneName, LoadSceneMode.Single);

@@ -32,16 +32,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
-
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
         public float fillAmount { get; set; } = 1f;
 
         // the sprite's own size in pixels
@@ -80,10 +71,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Mask : UIBehaviour
-    {
-    }
-
     public class CanvasScaler : UIBehaviour
     {
         public float scaleFactor { get; set; } = 1f;
@@ -103,16 +90,6 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
-    }
-
-    public class Toggle : Selectable
-    {
-        public bool isOn { get; set; }
     }
 
     public class Slider : Selectable
@@ -148,7 +125,6 @@ namespace UnityEngine.UI
     {
         public enum MovementType
         {
-            Unrestricted = 0,
             Elastic = 1,
             Clamped = 2
         }

@@ -8,20 +8,14 @@ namespace UnityEngine
     public enum TextAnchor
     {
         UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
         MiddleLeft = 3,
         MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        MiddleRight = 5
     }
 
     [Flags]
     public enum DrivenTransformProperties
     {
-        None = 0,
         AnchoredPositionX = 2,
         AnchoredPositionY = 4,
         AnchoredPosition = AnchoredPositionX | AnchoredPositionY,
@@ -54,18 +48,6 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public RectOffset()
-        {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-
         public int left { get; set; }
         public int right { get; set; }
         public int top { get; set; }

@@ -30,6 +30,7 @@ namespace Analytics.Events
 
         public StoreEventSender(IKernel kernel) : base(kernel)
         {
+            _networkManager = NetworkManager;
         }
 
         /// <summary>
