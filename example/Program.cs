@@ -1,5 +1,5 @@
 // The engine's part for the game: registers its scenes and resources, loads the first scene and runs frames, printing the game's log.
-// Usage: Example [master host:port] [data folder]. Typed lines: "p" pauses and resumes, "q" quits (as Ctrl+C); other lines answer
+// Usage: Example <master host:port> [data folder]. Typed lines: "p" pauses and resumes, "q" quits (as Ctrl+C); other lines answer
 // the age gate or dialog on screen, as its buttons would.
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +20,12 @@ namespace Example
 
         public static int Main(string[] args)
         {
-            var master = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("QUANEREL_MASTER") ?? "127.0.0.1:5055";
+            var master = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("QUANEREL_MASTER");
+            if (string.IsNullOrEmpty(master))
+            {
+                Console.WriteLine("Usage: Example <master server host:port> [data folder] (or the setting QUANEREL_MASTER)");
+                return 1;
+            }
             if (args.Length > 1)
             {
                 EngineHost.DataPath = args[1];

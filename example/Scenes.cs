@@ -69,6 +69,7 @@ namespace Example
             }
             main.Screens = ScreenNames.Select(name => Add<NguiDataContext>(main.RootContext.gameObject, name)).ToArray();
             View(main.RootContext.gameObject, "DialogPopup", "ConnectionContext.DialogPopup.Animator");
+            View(main.RootContext.gameObject, "LoadingBar", "LoadingBar.Animator");
             var matching = main.Screens[9].gameObject;
             View(matching, "MatchingScreen", "Animator");
             for (var place = 1; place <= 6; place++)
@@ -78,7 +79,7 @@ namespace Example
             main.Joystick = Add<NGUIJoystick>(entry, "Joystick");
 
             Add<AudioManager>(null, "AudioManager");
-            Add<AssistantHelper>(null, "AssistantHelper");
+            Parts(Add<AssistantHelper>(null, "AssistantHelper"));
         }
 
         private static void Menu()
@@ -104,7 +105,7 @@ namespace Example
             var joystick = Add<JoystickArea>(ui, "JoystickArea");
             joystick.dpad = Add<RectTransform>(joystick.gameObject, "DPad");
             joystick.thumb = Add<NGUIJoystick>(joystick.dpad.gameObject, "Thumb");
-            Add<CallbackTransformContainer>(ui, "Callbacks").WarningIndicators = Add<RectTransform>(ui, "WarningIndicators");
+            Parts(Add<CallbackTransformContainer>(ui, "Callbacks"));
 
             // last: its Awake starts the battle
             var battle = Add<BattleContainer>(null, "BattleContainer");

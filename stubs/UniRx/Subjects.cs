@@ -21,7 +21,16 @@ namespace UniRx
     /// </summary>
     public class Subject<T> : ISubject<T>, IDisposable
     {
-        private readonly System.Reactive.Subjects.Subject<T> _subject = new System.Reactive.Subjects.Subject<T>();
+        private readonly System.Reactive.Subjects.SubjectBase<T> _subject;
+
+        public Subject() : this(new System.Reactive.Subjects.Subject<T>())
+        {
+        }
+
+        internal Subject(System.Reactive.Subjects.SubjectBase<T> subject)
+        {
+            _subject = subject;
+        }
 
         public void OnNext(T value)
         {
@@ -52,28 +61,10 @@ namespace UniRx
     /// <summary>
     /// Keeps the last value and gives it, with completion, to subscribers once completed (also to later ones).
     /// </summary>
-    public class AsyncSubject<T> : ISubject<T>
+    public class AsyncSubject<T> : Subject<T>
     {
-        private readonly System.Reactive.Subjects.AsyncSubject<T> _subject = new System.Reactive.Subjects.AsyncSubject<T>();
-
-        public void OnNext(T value)
+        public AsyncSubject() : base(new System.Reactive.Subjects.AsyncSubject<T>())
         {
-            _subject.OnNext(value);
-        }
-
-        public void OnError(Exception error)
-        {
-            _subject.OnError(error);
-        }
-
-        public void OnCompleted()
-        {
-            _subject.OnCompleted();
-        }
-
-        public IDisposable Subscribe(IObserver<T> observer)
-        {
-            return _subject.Subscribe(observer);
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for the engine's UnityEngine.Object: identity, lifetime (a destroyed object equals null), Instantiate and Find.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine

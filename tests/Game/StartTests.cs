@@ -1,10 +1,13 @@
+using System;
 using Example;
 using Ninject;
 using QuaneRel.Client;
 using QuaneRel.Tests.Client;
+using UnityClient.Connection.Reconnect;
 using UnityClient.Management;
 using UnityClient.UI;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -13,8 +16,7 @@ namespace QuaneRel.Tests.Game
     /// <summary>
     /// The game from its start: the example's scenes under the engine stand-in, against the server stand-in on loopback.
     /// </summary>
-    [Collection("Server")]
-    public class StartTests
+    public class StartTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _f;
 
@@ -24,21 +26,20 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G1_StartRunsFromTheLogoThroughTheAgeGateToTheMainMenu()
+        public void G1_StartGoesFromTheLogoThroughTheAgeGateToTheMainMenu()
         {
             using (var device = new Device())
-            {
-                Assert.True((bool)device.Start(typeof(Starts), nameof(Starts.FirstStart), _f.Server.MasterAddress, device.DataPath));
-            }
+                device.Start(typeof(Starts), nameof(Starts.FirstStart), _f.Server.MasterAddress, device.DataPath);
         }
 
         [Fact]
-        public void G2_FirstStartRegistersANewAccountTheNextLogsInWithTheSavedToken()
+        public void G2_FirstStartRegistersTheNextLogsInWithTheSavedTokenAndALostConnectionReconnects()
         {
             using (var device = new Device())
+            using (var network = new Network(_f.Server.MasterAddress))
             {
-                var registered = (int)device.Start(typeof(Starts), nameof(Starts.ToMenu), _f.Server.MasterAddress, device.DataPath, true);
-                var again = (int)device.Start(typeof(Starts), nameof(Starts.ToMenu), _f.Server.MasterAddress, device.DataPath, false);
+                var registered = (int)device.Start(typeof(Starts), nameof(Starts.ToMenu), network.Address, device.DataPath, true, null);
+                var again = (int)device.Start(typeof(Starts), nameof(Starts.ToMenu), network.Address, device.DataPath, false, (Action)network.Cut);
                 Assert.Equal(registered, again);
             }
         }
@@ -49,52 +50,59 @@ namespace QuaneRel.Tests.Game
     /// </summary>
     public static class Starts
     {
-        public static bool FirstStart(string master, string dataPath)
+        public static void FirstStart(string master, string dataPath)
         {
             Boot(master, dataPath);
-            var logo = Object.FindObjectOfType<ZalrizoLogoHandler>();
-            Assert.NotNull(logo.Image.sprite);
+            Assert.Equal("Intro", EngineHost.ActiveScene);
+            Assert.NotNull(Object.FindObjectOfType<ZalrizoLogoHandler>().Image.sprite);
             Assert.True(EngineHost.RunUntil(() => EngineHost.ActiveScene == "EntryPoint", 5));
-            var connection = Main().ConnectionContext;
+            var connection = Menu().ConnectionContext;
             Assert.True(EngineHost.RunUntil(() => connection.Underage.Visible, 5));
             Assert.True(connection.ConnectionSplash.Visible);
             Assert.NotNull(connection.ConnectionSplash.Splash);
-            EngineHost.RunFrame();
-            Assert.NotEqual("main", EngineHost.ActiveScene);
+            EngineHost.RunUntil(() => false, 1);
+            Assert.Equal("EntryPoint", EngineHost.ActiveScene);
 
-            connection.Underage.Age = 20;
-            connection.Underage.Accept();
+            PassFirstStartGates(connection);
             var state = MenuViewModel.Instance.Kernel.Get<IApplicationStateConteroller>();
             Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
             Assert.Equal("main", EngineHost.ActiveScene);
             Assert.Equal(ClientState.Authenticated, NetworkManager.Instance.Client.State);
             Assert.False(connection.ConnectionSplash.Visible);
             var windows = MenuViewModel.Instance.Kernel.Get<IWindowsHandler>();
-            Assert.True(EngineHost.RunUntil(() => windows.Current != null && windows.Current.Type == WindowType.Main, 5));
+            Assert.Equal(WindowType.Main, windows.Current.Type);
             EngineHost.Quit();
-            return true;
         }
 
         /// <summary>
-        /// Runs a start to the main menu, accepting the age gate on the first one; returns the user's id.
+        /// Runs a start to the main menu, passing the first start's gates; then, if given, loses the connection and waits for
+        /// the reconnection. Returns the user's id.
         /// </summary>
-        public static int ToMenu(string master, string dataPath, bool firstStart)
+        public static int ToMenu(string master, string dataPath, bool firstStart, Action loseConnection)
         {
             Boot(master, dataPath);
             Assert.True(EngineHost.RunUntil(() => MainEntryPoint.Instance, 5));
-            var underage = Main().ConnectionContext.Underage;
-            Assert.Equal(firstStart, underage.IsFirstStart);
+            var connection = Menu().ConnectionContext;
             Assert.Equal(firstStart, !PlayerPrefs.HasKey("authToken"));
             if (firstStart)
             {
-                Assert.True(EngineHost.RunUntil(() => underage.Visible, 5));
-                underage.Age = 20;
-                underage.Accept();
+                PassFirstStartGates(connection);
             }
             var state = MenuViewModel.Instance.Kernel.Get<IApplicationStateConteroller>();
             Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
             Assert.True(PlayerPrefs.HasKey("authToken"));
-            var id = NetworkManager.Instance.Client.User.Id;
+            var client = NetworkManager.Instance.Client;
+            var id = client.User.Id;
+            if (loseConnection != null)
+            {
+                var reconnected = false;
+                MenuViewModel.Instance.Kernel.Get<ReconnectManager>().OnAuthenticated += () => reconnected = true;
+                loseConnection();
+                Assert.True(EngineHost.RunUntil(() => client.State == ClientState.Disconnected, 5));
+                Assert.True(EngineHost.RunUntil(() => reconnected, 20));
+                Assert.Equal(ClientState.Authenticated, client.State);
+                Assert.Equal(id, client.User.Id);
+            }
             EngineHost.Quit();
             return id;
         }
@@ -107,7 +115,17 @@ namespace QuaneRel.Tests.Game
             EngineHost.RunFrame();
         }
 
-        private static MainContext Main()
+        // an adult's age, then no restoring of progress from a social account: a new account
+        private static void PassFirstStartGates(ConnectionContext connection)
+        {
+            Assert.True(EngineHost.RunUntil(() => connection.Underage.Visible, 5));
+            connection.Underage.Age = 20;
+            connection.Underage.Accept();
+            Assert.True(EngineHost.RunUntil(() => connection.DialogPopup.Visible, 10));
+            connection.DialogPopup.SecondOptionClick();
+        }
+
+        private static MainContext Menu()
         {
             return (MainContext)MainEntryPoint.Instance.RootContext.GetContext();
         }
