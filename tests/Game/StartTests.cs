@@ -80,16 +80,7 @@ namespace QuaneRel.Tests.Game
         /// </summary>
         public static int ToMenu(string master, string dataPath, bool firstStart, Action loseConnection)
         {
-            Boot(master, dataPath);
-            Assert.True(EngineHost.RunUntil(() => MainEntryPoint.Instance, 5));
-            var connection = Menu().ConnectionContext;
-            Assert.Equal(firstStart, !PlayerPrefs.HasKey("authToken"));
-            if (firstStart)
-            {
-                PassFirstStartGates(connection);
-            }
-            var state = MenuViewModel.Instance.Kernel.Get<IApplicationStateConteroller>();
-            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
+            InMenu(master, dataPath, firstStart);
             Assert.True(PlayerPrefs.HasKey("authToken"));
             var client = NetworkManager.Instance.Client;
             var id = client.User.Id;
@@ -105,6 +96,23 @@ namespace QuaneRel.Tests.Game
             }
             EngineHost.Quit();
             return id;
+        }
+
+        /// <summary>
+        /// Starts the game and runs it to the main menu, authenticated (on a first start passing its gates); the game goes on running
+        /// in this load context until the caller quits it (EngineHost.Quit).
+        /// </summary>
+        public static void InMenu(string master, string dataPath, bool firstStart = true)
+        {
+            Boot(master, dataPath);
+            Assert.True(EngineHost.RunUntil(() => MainEntryPoint.Instance, 5));
+            Assert.Equal(firstStart, !PlayerPrefs.HasKey("authToken"));
+            if (firstStart)
+            {
+                PassFirstStartGates(Menu().ConnectionContext);
+            }
+            var state = MenuViewModel.Instance.Kernel.Get<IApplicationStateConteroller>();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
         }
 
         private static void Boot(string master, string dataPath)
@@ -125,7 +133,7 @@ namespace QuaneRel.Tests.Game
             connection.DialogPopup.SecondOptionClick();
         }
 
-        private static MainContext Menu()
+        public static MainContext Menu()
         {
             return (MainContext)MainEntryPoint.Instance.RootContext.GetContext();
         }
