@@ -1,5 +1,6 @@
 // What the game's scenes and Resources prefabs hold that its code reads, registered with the engine stand-in; art stays blank.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Match.TextCallbacks;
@@ -7,7 +8,10 @@ using QuaneRel.Abilities;
 using QuaneRel.Databases.Base;
 using QuaneRel.Databases.TalentsEffects;
 using QuaneRel.Pools;
+using UI.Match.Hud.Crosshair;
+using UI.Match.Hud.Crosshair.Sight;
 using UnityClient.AbilitySystem;
+using UnityClient.TutorialSystem.Tutorial;
 using UnityClient.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -40,12 +44,37 @@ namespace Example
             EngineHost.AddResource(Databases.DatabaseProvider.TALENTS_DB, TalentsDatabase());
             // the ads service's bundled remote settings, "key,value" a line: none, the code's defaults hold
             EngineHost.AddResource("fuseconfig", new TextAsset(""));
+            // the clans' badge parts: a frame with its two patterns, an ornament and a blazon
+            foreach (var part in new[] { "frame1", "pattern1_shape1", "pattern1_shape2", "ornament1", "blazon1" })
+            {
+                EngineHost.AddResource("UI/OrdenBadges/badges_part1/" + part, new Sprite { name = part });
+            }
+            var badges = ScriptableObject.CreateInstance<BadgesRepository>();
+            badges.Colors = new List<Color> { Color.white, Color.red };
+            EngineHost.AddResource("UI/OrdenBadges/BadgesRepo", badges);
+            foreach (var data in TutorialData.Resources)
+            {
+                EngineHost.AddResource(data.Key, new TextAsset(data.Value));
+            }
             foreach (var hero in HeroNames)
             {
                 EngineHost.AddPrefab("GameEntities/IdleHeroes/" + hero + "_menu", IdleHero);
             }
+            // the effect a newly chosen hero appears with, one a class id
+            for (var classId = 1; classId <= HeroNames.Length; classId++)
+            {
+                EngineHost.AddPrefab("GameEntities/FX/FX_heroes_appear/hero_id_" + classId + "_appear_vfx",
+                    root => Set(root.AddComponent<UnityParticle>(), "_animators", new Animator[0]));
+            }
             EngineHost.AddPrefab("GameEntities/Chests/chestBillboard", root => Parts(root.AddComponent<ChestBillboardContainer>()));
             EngineHost.AddPrefab("GameEntities/Chests/ChestSlot", root => Add<ParticleSystem>(root, "ChestEmptyVFX"));
+            EngineHost.AddPrefab("GameEntities/Chests/Chest", Chest);
+            EngineHost.AddPrefab("Cameras/MatchHeroCamera", MatchHeroCamera);
+            EngineHost.AddPrefab("BillboardAnchors", BillboardAnchors);
+            foreach (var hero in HeroNames)
+            {
+                EngineHost.AddPrefab("GameEntities/Heroes/" + hero + "_matchNew", MatchHero);
+            }
 
             EngineHost.AddScene("Intro", () => Add<ZalrizoLogoHandler>(null, "Logo").Image = Add<Image>(null, "LogoImage"));
             EngineHost.AddScene("EntryPoint", EntryPoint);
@@ -57,6 +86,8 @@ namespace Example
 
         private static void EntryPoint()
         {
+            // the match's notices, in the HUD: awake before the entry point, whose kernel makes the HUD's callbacks
+            var callbacks = Parts(Add<CallbackTransformContainer>(null, "Callbacks"));
             var entry = new GameObject("MainEntryPoint");
             entry.AddComponent<DoNotDestroyThis>();
             var main = entry.AddComponent<MainEntryPoint>();
@@ -70,16 +101,56 @@ namespace Example
             main.Screens = ScreenNames.Select(name => Add<NguiDataContext>(main.RootContext.gameObject, name)).ToArray();
             View(main.RootContext.gameObject, "DialogPopup", "ConnectionContext.DialogPopup.Animator");
             View(main.RootContext.gameObject, "LoadingBar", "LoadingBar.Animator");
+            View(main.RootContext.gameObject, "FBLoginPopup", "ConnectionContext.FBLoginPopup.Animator");
+            View(main.RootContext.gameObject, "UserNamePurchaserPopup", "MenuContext.UserNamePurchaserPopup.Animator");
+            View(main.RootContext.gameObject, "FriendRequestPopup", "MenuContext.FriendRequestPopup.Animator");
+            View(main.Screens[5].gameObject, "OptionsContext", "Animator");
+            View(main.RootContext.gameObject, "ConnectionLost", "MenuContext.ConnectionLost.Animator");
+            View(main.RootContext.gameObject, "CollectChestContent", "MenuContext.ChestScreen.CollectChestContent.ChestAnimator");
+            View(main.RootContext.gameObject, "CollectChestCard", "MenuContext.ChestScreen.CollectChestContent.CardAnimator");
+            Add<InputField>(main.RootContext.gameObject, "SearchInput").gameObject.AddComponent<TransformBinding>().Path = "MenuContext.Search.InputTransform";
             var matching = main.Screens[9].gameObject;
             View(matching, "MatchingScreen", "Animator");
             for (var place = 1; place <= 6; place++)
             {
                 View(matching, "Player" + place, "MatchingPlayerPlace" + place + ".Animator");
             }
+            var top = main.Screens[7].gameObject;
+            View(top, "TopScreen", "Animator");
+            foreach (var list in new[] { "GlobalScrollRectTransform", "LocalScrollRectTransform" })
+            {
+                var scroll = Add<ScrollRectAdvanced>(top, list);
+                scroll.gameObject.AddComponent<TransformBinding>().Path = list;
+                scroll.content = Add<RectTransform>(scroll.gameObject, "Content");
+                scroll.cellPrefab = Add<RectTransform>(scroll.gameObject, "Cell").gameObject;
+            }
+            var talents = main.Screens[3].gameObject;
+            foreach (var list in new[] { "DeckTalents", "CollectionTalents" })
+            {
+                var items = Child(talents, list);
+                Add<NguiListItemTemplate>(items, "Talent").gameObject.SetActive(false);
+                items.AddComponent<NguiItemsSourceBinding>().Path = list;
+            }
+            foreach (var moving in new[] { "ReplacingTalent", "ReplacableTalent" })
+            {
+                Add<TransformBinding>(talents, moving).Path = "TalentMoveManager." + moving + ".LocalTransform";
+            }
             main.Joystick = Add<NGUIJoystick>(entry, "Joystick");
+            var hud = main.Screens[2].gameObject;
+            callbacks.transform.SetParent(hud.transform, false);
+            var crosshair = Add<RectTransform>(hud, "Crosshair").gameObject.AddComponent<ComplexCrosshairHandler>();
+            crosshair.InnerSight = Sight<InnerSight>(crosshair.gameObject);
+            crosshair.OuterSight = Sight<OuterSight>(crosshair.gameObject);
+            crosshair.OuterSight.Parts = new[] { Add<CanvasGroup>(crosshair.OuterSight.gameObject, "Part") };
+            crosshair.OuterSight.Parts[0].gameObject.AddComponent<Image>();
+            Parts(crosshair);
+            Add<UIDamageManager>(hud, "DamageIndicators");
 
             Add<AudioManager>(null, "AudioManager");
-            Parts(Add<AssistantHelper>(null, "AssistantHelper"));
+            var assistants = Parts(Add<AssistantHelper>(null, "AssistantHelper")).GetComponentInChildren<AssistantDataBase>();
+            var assistant = Add<NguiDataContext>(assistants.gameObject, "Assistant").gameObject;
+            Set(assistants, "_assistantPrefab", new List<AssistantPrefabHelper> { new AssistantPrefabHelper { Type = AssistantPrefabType.HorizontalSmall, Prefab = assistant } });
+            Set(assistants, "_backlightPrefabs", new List<BacklightPrefabHelper>());
         }
 
         private static void Menu()
@@ -92,20 +163,19 @@ namespace Example
             Add<ObserveCamera>(null, "ObserveCamera");
             Add<MenuSpecs>(null, "MenuSpecs");
             Child(null, "ChestsUI");
+            Add<Camera>(null, "camera");
+            Add<RectTransform>(null, "CanvasMain");
             Add<MenuUILoader>(null, "MenuUILoader").BlurCameraEffect = blur;
         }
 
         private static void Match()
         {
-            var camera = Add<Camera>(null, "MatchCamera");
-            camera.tag = "MainCamera";
-            camera.gameObject.AddComponent<RPGCamera>();
-
             var ui = Child(null, "MatchUI");
-            var joystick = Add<JoystickArea>(ui, "JoystickArea");
+            Child(ui, "BillboardAnchorsRoot");
+            var joystick = Add<RectTransform>(ui, "JoystickArea").gameObject.AddComponent<JoystickArea>();
             joystick.dpad = Add<RectTransform>(joystick.gameObject, "DPad");
+            joystick.dpad.gameObject.AddComponent<RawImage>();
             joystick.thumb = Add<NGUIJoystick>(joystick.dpad.gameObject, "Thumb");
-            Parts(Add<CallbackTransformContainer>(ui, "Callbacks"));
 
             // last: its Awake starts the battle
             var battle = Add<BattleContainer>(null, "BattleContainer");
@@ -114,6 +184,31 @@ namespace Example
             battle.BuffParticlesPool = Add<BuffParticlesPool>(battle.gameObject, "BuffParticlesPool");
             battle.HitParticlesPool = Add<HitParticlesPool>(battle.gameObject, "HitParticlesPool");
             battle.LootPickupPool = Child(battle.gameObject, "LootPickupPool").transform;
+        }
+
+        // a chest in its slot: its animator, the waiting-to-open effect and the skins of each chest type
+        private static void Chest(GameObject root)
+        {
+            root.AddComponent<Animator>();
+            Child(root, "FX_Chest_Waitopen");
+            Child(Child(root, "chests:atlas_01"), "wooden");
+            Child(Child(root, "chests:atlas_02"), "daily");
+        }
+
+        // the local hero's camera: a pivot and the camera under it
+        private static void MatchHeroCamera(GameObject root)
+        {
+            var camera = Add<Camera>(root, "Camera");
+            camera.tag = "MainCamera";
+            camera.gameObject.AddComponent<RPGCamera>();
+        }
+
+        // a sight of the crosshair, animated, on the crosshair it returns to
+        private static T Sight<T>(GameObject crosshair) where T : BasicSight
+        {
+            var sight = Add<RectTransform>(crosshair, typeof(T).Name).gameObject;
+            sight.AddComponent<Animator>();
+            return Parts(sight.AddComponent<T>());
         }
 
         private static void Loading(GameObject root)
@@ -128,6 +223,24 @@ namespace Example
             root.AddComponent<Animator>();
             Add<SkinnedMeshRenderer>(root, "Body");
             Add<SkinnedMeshRenderer>(root, "Elements");
+        }
+
+        // a hero in a match: its animator, the effects and voice audio sources
+        private static void MatchHero(GameObject root)
+        {
+            root.AddComponent<Animator>();
+            root.AddComponent<AudioSource>();
+            root.AddComponent<AudioSource>();
+        }
+
+        // a remote hero's name and health tag; its crown holds the exclamation mark
+        private static void BillboardAnchors(GameObject root)
+        {
+            var tag = root.AddComponent<AnchorsBillboardContainer>();
+            tag.Crown = Add<RectTransform>(root, "Crown").gameObject;
+            tag.Crown.AddComponent<Image>();
+            Add<RectTransform>(tag.Crown, "Exclamation").gameObject.AddComponent<Text>();
+            Parts(tag);
         }
 
         private static Database TalentsDatabase()

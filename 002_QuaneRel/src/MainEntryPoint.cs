@@ -485,6 +485,7 @@ public class MainEntryPoint : MonoBehaviour
         _menuContext.BlurCameraEffect = _blurCameraEffect;
         _mainContext.ReconnectManager.Configure();
         _kernel.Get<ISocialAchievementManager>().Configure();
+        CustomAnalyticsHandler.Instance.Configure(_networkManager);
         _applicationPauseHandler = _kernel.Get<ApplicationPauseHandler>();
       
         _kernel.Get<INotificationsManager>().Configure();

@@ -85,6 +85,9 @@ public class MainModule : NinjectModule
         Bind<UnderageContext>().ToSelf().InSingletonScope();
 
         Bind<UserCurrencyContext>().ToSelf().InSingletonScope();
+        Bind<HeaderContext>().ToSelf().InSingletonScope();
+        Bind<PopupJumper>().ToSelf().WhenInjectedExactlyInto<RefillPotionPopup>().WithConstructorArgument("side", PopupJumper.JumpSide.TOP);
+        Bind<PopupJumper>().ToSelf().WhenInjectedExactlyInto<FreezePowerPopup>().WithConstructorArgument("side", PopupJumper.JumpSide.RIGHT);
 
         // menu container
         Bind<MenuContext>().ToSelf().InSingletonScope();
@@ -125,6 +128,12 @@ public class MainModule : NinjectModule
 
         Bind<HeroesPickContext>().ToSelf().InSingletonScope();
         Bind<HeroesCreator>().ToSelf().InSingletonScope();
+        Bind<IHeroStore>().To<HeroStore>().InSingletonScope();
+        Bind<HeroesScreenContext>().ToSelf().InSingletonScope();
+        Bind<HeroesGridContext>().ToSelf().InSingletonScope();
+        Bind<HeroesNotificationHandler>().ToSelf().InSingletonScope();
+        Bind<IAmuletStore>().To<AmuletStore>().InSingletonScope();
+        Bind<UnityClient.Common.ITimer>().To<MenuTimerContext>();
 
         Bind<ChestManager>().ToSelf().InSingletonScope();
         Bind<ChestScreen>().ToSelf().InSingletonScope();
@@ -156,6 +165,7 @@ public class MainModule : NinjectModule
             .WithConstructorArgument("updater", (object)null);
 
         Bind<FBLoginPopup>().ToSelf().InSingletonScope();
+        Bind<RefillPotionPopup>().ToSelf().InSingletonScope();
         Bind<CycleCountyLanguagePopup>().ToSelf().InSingletonScope();
 
         Bind<CollectedPopup>().ToSelf().InSingletonScope();
@@ -200,6 +210,16 @@ public class MainModule : NinjectModule
         Bind<FriendRequestPopup>().ToSelf().InSingletonScope();
         Bind<BlackListContext>().ToSelf().InSingletonScope();
 
+        // clans: the profile's clan panels, their badge screens, the members' manager and the clans' events
+        Bind<QuaneRel.Profiles.Orden.OrdenEventManager>().ToSelf().InSingletonScope();
+        Bind<OrdenMemberManager>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Profiles.Orden.OrdenProfileContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Context.Menu.Orden.EditOrdenContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeScreenContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Context.Menu.Orden.BadgeCustomizer.CustomBadgeScreenContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Context.Menu.Orden.BadgeCustomizer.SelectPresetBadgeContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeColorPicker>().ToSelf().InSingletonScope();
+
         Bind<FacebookFriends>().ToSelf().InSingletonScope();
         Bind<FacebookHandler>().ToSelf().InSingletonScope();
 
@@ -218,6 +238,7 @@ public class MainModule : NinjectModule
         Bind<TutorialManager>().ToSelf().InSingletonScope();
         Bind<TutorialContext>().ToSelf().InSingletonScope();
         Bind<TutorialTriggerChecker>().ToSelf().InSingletonScope();
+        Bind<Tutorial.TutorialDataHandler>().ToMethod(m => Tutorial.TutorialDataHandler.Instance);
 
         Bind<IGameCurrency>().To<GameCurrency>().InSingletonScope();
         // Passes the kernel itself so the adapter can resolve further services at runtime.

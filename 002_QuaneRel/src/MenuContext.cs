@@ -447,6 +447,20 @@ public class MenuContext : EZData.Context, Ninject.IInitializable, System.IDispo
     public readonly VariableContext<QuaneRel.Context.Common.DisconnectSuspectingStopwatchPopup> DisconnectSuspectingStopwatchPopupEzVariableContext = new VariableContext<QuaneRel.Context.Common.DisconnectSuspectingStopwatchPopup>(null);
     
     [Ninject.Inject]
+    public QuaneRel.Context.Common.ConnectionLostContext ConnectionLost
+    {
+    	get
+    	{
+    		return ConnectionLostEzVariableContext.Value;
+    	}
+    	set
+    	{
+            ConnectionLostEzVariableContext.Value = value;
+    	}
+    }
+    public readonly VariableContext<QuaneRel.Context.Common.ConnectionLostContext> ConnectionLostEzVariableContext = new VariableContext<QuaneRel.Context.Common.ConnectionLostContext>(null);
+    
+    [Ninject.Inject]
     public RateAppContext RateApp
     {
     	get

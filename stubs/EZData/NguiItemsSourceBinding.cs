@@ -29,6 +29,11 @@ public class NguiItemsSourceBinding : NguiBinding
     protected override void Bind()
     {
         base.Bind();
+        // a context set on the scene's root before this view woke binds it at once
+        if (_itemTemplate == null)
+        {
+            Awake();
+        }
         var context = GetContext(Path);
         _collection = context == null ? null : context.FindCollection(Path, this);
         if (_collection == null)

@@ -256,11 +256,12 @@ namespace GameServer
             {
                 var q = Read<StorePurchasePackageRequest>(r);
                 StorePackage package;
-                if (!StaticData.StorePackages.TryGetValue(q.PackageId, out package) || !package.IsActive || package.IsDynamic)
+                if (!StaticData.StorePackages.TryGetValue(q.PackageId, out package) || !package.IsActive
+                    || package.IsDynamic && (q.PackageDynamicId != package.Id || q.Amount < 1 || q.Amount > package.Count))
                     return Ok(new StorePurchasePackageResponse(StorePackageOpenResponseType.InternalServerError));
                 var user = s.User.DbEntity;
                 var price = package.StoreItemType == StoreItemType.Chests
-                    ? StaticData.GameBalance.Chest.GetChestPriceInStore(package.SubTypeId.Value, user.Rating) : package.Price ?? 0;
+                    ? StaticData.GameBalance.Chest.GetChestPriceInStore(package.SubTypeId.Value, user.Rating) : (package.Price ?? 0) * (package.IsDynamic ? q.Amount : 1);
                 if (user.Gold < price)
                     return Ok(new StorePurchasePackageResponse(StorePackageOpenResponseType.NotEnoughGems));
                 user.ChangeGold(-price);
@@ -268,7 +269,9 @@ namespace GameServer
                     user.ChangeCoins(package.Count ?? 0, false);
                 else if (package.StoreItemType == StoreItemType.Chests)
                     AddChest(s.User, StaticData.GameBalance.Chest.ChestCreateFull(StaticData.ChestTypes[package.SubTypeId.Value], user));
-                return Ok(new StorePurchasePackageResponse(StorePackageOpenResponseType.Ok) { PackageId = package.Id, Gold = -price });
+                else if (package.StoreItemType == StoreItemType.Cards)
+                    StaticData.GameBalance.Ability.AddAbilityCard(user, package.SubTypeId.Value, q.Amount);
+                return Ok(new StorePurchasePackageResponse(StorePackageOpenResponseType.Ok) { PackageId = package.Id, ItemId = package.SubTypeId ?? 0, Gold = -price });
             };
 
             _masterHandlers[(byte)OperationCode.GetTournamentTop] = (s, r) =>
@@ -339,9 +342,38 @@ namespace GameServer
         }
 
         /// <summary>
+        /// Counts one event of the category (a match played, a purchase...) towards the user's smart challenges still open; one
+        /// that reaches its criteria is completed. The online user is told each new counter.
+        /// </summary>
+        public void CountSmartChallenges(int userId, SmartChallengeCategory category)
+        {
+            lock (_lock)
+            {
+                foreach (var challenge in FindUser(userId).DbEntity.SmartChallenges.Where(c => c.Status == UserSmartChallengeStatus.New && c.SmartChallenge.Category == category))
+                {
+                    challenge.SuccessCounter++;
+                    if (challenge.SuccessCounter >= challenge.SmartChallenge.SuccessCounterCriteria)
+                        challenge.Status = UserSmartChallengeStatus.Completed;
+                    Push(userId, (byte)EventCode.SmartChallengeCounterUpdated, new SmartChallengeCounterUpdatedEvent(challenge.Id, challenge.SuccessCounter));
+                }
+            }
+        }
+
+        /// <summary>
         /// The code that cheats need besides an admin user.
         /// </summary>
         public string CheatCode { get; set; } = Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// Today's offers of the dynamic packages: the package's item (SubTypeId), up to Count of it, at Price each.
+        /// </summary>
+        private StorePackageDynamic[] StoreOffers()
+        {
+            return StaticData.StorePackages.Values.Where(p => p.IsDynamic && p.IsActive).Select(p => new StorePackageDynamic
+            {
+                Id = p.Id, PackageId = p.Id, ItemId = p.SubTypeId ?? 0, MaxAmount = p.Count ?? 1, Price = p.Price ?? 0, GenerationTime = Now.Date,
+            }).ToArray();
+        }
 
         private static UserTopEntry[] TopUsers(IEnumerable<User> users)
         {

@@ -120,7 +120,7 @@ namespace GameServer
                 }
                 else if (other.GuildInvites.All(i => i.GuildId != guild.Id))
                 {
-                    var invite = new GuildInvite { Id = _nextId++, UserPublishedInfo = Published(other), GuildPublishedInfo = GuildInfo(guild, false) };
+                    var invite = new GuildInvite { Id = _nextId++, GuildId = guild.Id, UserId = other.Id, UserPublishedInfo = Published(other), GuildPublishedInfo = GuildInfo(guild, false) };
                     other.GuildInvites.Add(invite);
                     guild.UserInvites.Add(invite);
                     Push(other.Id, (byte)EventCode.GuildInviteReceived, new GuildPublicDataEvent { Guild = GuildInfo(guild, false) });

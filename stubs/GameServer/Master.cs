@@ -511,7 +511,7 @@ namespace GameServer
                 FriendsOutgoingInvitesInfos = Linked(user.DbEntity, UserFriendEntryType.OutgoingInvite),
                 FriendsInvitedEventsUsers = new User.PublishedInfo[0],
                 FriendOutogingBanInfos = Linked(user.DbEntity, UserFriendEntryType.OutgoingBan),
-                StoreDynamicData = new StoreDynamicData { DynamicData = new StorePackageDynamic[0], UserAccountings = new StoreUserAccounting[0] },
+                StoreDynamicData = new StoreDynamicData { DynamicData = StoreOffers(), UserAccountings = new StoreUserAccounting[0] },
             });
             s.Peer.Send(new OperationResponse { OperationCode = r.OperationCode, Parameters = response.Parameters }, s.Peer.IsEncryptionAvailable);
             FriendStatusChanged(user.DbEntity, (byte)EventCode.FriendOnline);
@@ -608,6 +608,10 @@ namespace GameServer
             user.SelectedCharacter = user.Characters.First();
             foreach (TutorialType type in Enum.GetValues(typeof(TutorialType)))
                 user.Tutorials.Add(new UserTutorial { Id = _nextId++, TutorialType = type });
+            foreach (var smart in StaticData.SmartChallenges.Values)
+                user.SmartChallenges.Add(new UserSmartChallenge(user, smart.DbEntity, (int)smart.DbEntity.RewardBaseValue, null) { Id = _nextId++ });
+            user.SmartChallengesWereSetAtTime = Now;
+            user.SmartChallengeRestartWasViewed = true;
             StaticData.GameBalance.Vip.SetVipRank(user, StaticData.VipRanks[0], Now);
             user.SetPotions(user.GetMaxPotions(Now), Now);
             return service;

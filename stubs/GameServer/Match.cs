@@ -539,6 +539,8 @@ namespace GameServer
             user.TournamentXP += xp;
             foreach (var challenge in finished ? actor.User.Challenges : new UserChallengeData[0])
                 challenge.UserChallenge.Counter++;
+            if (finished)
+                CountSmartChallenges(user.Id, SmartChallengeCategory.PlayMore);
             character.XP += reward.CharacterXP + actor.Stats.CharacterXP;
             character.TotalBattles++;
             character.Kills += actor.Kills;

@@ -140,7 +140,10 @@ namespace Ninject
             var arguments = constructor.GetParameters().Select(p =>
             {
                 var argument = parameters.OfType<ConstructorArgument>().FirstOrDefault(a => a.Name == p.Name);
-                return argument != null ? argument.Value : ResolveTarget(p.ParameterType, p.Name, p, context);
+                // a parameter with a default value that nothing is bound for gets the default, as in Ninject
+                return argument != null ? argument.Value
+                    : p.HasDefaultValue && !_bindings.Any(b => b.Service == p.ParameterType) ? p.DefaultValue
+                    : ResolveTarget(p.ParameterType, p.Name, p, context);
             }).ToArray();
             return Invoke(() => constructor.Invoke(arguments));
         }
@@ -149,7 +152,7 @@ namespace Ninject
         {
             return parameters.OfType<ConstructorArgument>().Any(a => a.Name == parameter.Name)
                 || _bindings.Any(b => b.Service == parameter.ParameterType)
-                || IsSelfBindable(parameter.ParameterType);
+                || IsSelfBindable(parameter.ParameterType) || parameter.HasDefaultValue;
         }
 
         private void Activate(object instance, Context context, IList<IParameter> parameters)

@@ -40,9 +40,12 @@ namespace Common
                 }
             }
 
+            /// <summary>
+            /// A member of an abstract type (a tutorial's conditions and waiters) names its class in "$type".
+            /// </summary>
             public override object DeSerialize(string data, Type type)
             {
-                return JsonConvert.DeserializeObject(data, type);
+                return JsonConvert.DeserializeObject(data, type, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
             }
         }
 

@@ -6,7 +6,8 @@ namespace Analytics.FuseboxxAPI
 {
     /// <summary>
     /// Forwards analytics messages to Fuse as events of the same name, parameter and variable.
-    /// Ready at once: the Fuse event handler keeps events until the session starts.
+    /// Ready at once: the Fuse event handler keeps events until the session starts. A variable of several values (a table)
+    /// has no single number to send: it goes as 0.
     /// </summary>
     public class FuseboxxDispatcher : AnalyticsDispatcher
     {
@@ -30,7 +31,7 @@ namespace Analytics.FuseboxxAPI
                 .Do(message => Debug.Log("Fuse: " + message))
                 .Subscribe(message => FuseboxxManager.Instance.EventHadnler.RegisterRegularEvent(message.EventName,
                     message.ParamName, Convert.ToString(message.ParamValue), message.VariableName,
-                    Convert.ToInt32(message.VariableValue ?? 0)))
+                    message.VariableValue is IConvertible ? Convert.ToInt32(message.VariableValue) : 0))
                 .AddTo(_disposable);
         }
     }

@@ -57,14 +57,14 @@ namespace QuaneRel.Talents {
 			var upgradePrice = _talentService.GetUpgradePrice(Talent.UserAbility);
 			var processor = _kernel.Get<IPurchaseProcessor>();
 			_disposable.Add(processor);
-			// Any result from the processor clears the subscriptions and disposes the processor,
-			// so each Do() starts with a fresh one.
-			processor.Subscribe(_ => _disposable.Clear()).AddTo(_disposable);
 			// The talent is upgraded only when the purchase result is true; a failed or cancelled
 			// purchase leaves it unchanged.
 			processor.Where(process => process.Result)
 				.Subscribe(_ => _talentService.UpgradeTalent(Talent.UserAbility))
 				.AddTo(_disposable);
+			// Then any result from the processor clears the subscriptions and disposes the processor,
+			// so each Do() starts with a fresh one; attached second, it runs after the upgrade.
+			processor.Subscribe(_ => _disposable.Clear()).AddTo(_disposable);
 			// Buy runs after both subscriptions are attached so a result reported at once is not
 			// missed.
 			processor.Buy((int)upgradePrice);

@@ -53,7 +53,7 @@ namespace UnityClient.Connection
                 }
                 Connect(false, linkSocial);
             };
-            _socialController.OnSocialActionsEnd = RaiseAuthenticated;
+            _socialController.OnSocialActionsEnd = LoadStoredData;
         }
 
         public void ConnectToFuseboxx()
@@ -93,7 +93,7 @@ namespace UnityClient.Connection
                     }
                     else
                     {
-                        RaiseAuthenticated();
+                        LoadStoredData();
                     }
                 }
             }
@@ -112,6 +112,22 @@ namespace UnityClient.Connection
             }
             _connectionLostPopup.CheckClientConnection = true;
             _connecting = true;
+        }
+
+        /// <summary>
+        /// The player's analytics counters and tutorial progress, kept in the client storage (a new player's progress is
+        /// stored at once), are read before the menu, whose header and panels count on them; the answers come in order.
+        /// </summary>
+        private void LoadStoredData()
+        {
+            CustomAnalyticsHandler.Instance.Configure(NetworkManager.Instance);
+            var tutorialData = Tutorial.TutorialDataHandler.Instance;
+            tutorialData.OnDataLoaded = tutorialData.OnDataSaved = () =>
+            {
+                tutorialData.OnDataLoaded = tutorialData.OnDataSaved = null;
+                RaiseAuthenticated();
+            };
+            tutorialData.Load();
         }
 
         private void RaiseAuthenticated()

@@ -46,7 +46,12 @@ namespace UnityClient.Connection.Reconnect
 
         private void client_OnStateChangedHandler(object sender, ValueChangedEventArgs<ClientState> e)
         {
-            if (e.Value == ClientState.Disconnected && !ReconnectSuccessor.Activated)
+            // a ban is no lost connection: trying again can't succeed, the disconnected state shows it
+            if (e.Value == ClientState.Disconnected && _client.DisconnectedCause == DisconnectCause.Ban)
+            {
+                DisconnectedSuccessor.Start();
+            }
+            else if (e.Value == ClientState.Disconnected && !ReconnectSuccessor.Activated)
             {
                 ReconnectSuccessor.Start();
             }

@@ -20,6 +20,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private bool _isNewStart;
         private BaseEventWaiters _waiter;
         private bool _waitingForTap;
+        private bool _backlightShown;
 
         public event Action<TutorialType, int> OnStepComplete;
         public event Action<TutorialType> OnTutorialComplete;
@@ -145,10 +146,11 @@ namespace UnityClient.TutorialSystem.Tutorial
             {
                 _assistantHelper.PrepareBacklight(step.Backlight);
                 _assistantHelper.BacklightElement(step.BacklightElement);
+                _backlightShown = true;
             }
             else
             {
-                _assistantHelper.HideBacklight();
+                HideBacklight();
             }
 
             _assistantHelper.SetFreeTapButtonVisability(step.FreeTapButtonVisible || step.Waiter == null);
@@ -202,8 +204,17 @@ namespace UnityClient.TutorialSystem.Tutorial
             if (_assistantHelper != null)
             {
                 _assistantHelper.HideAssistant();
-                _assistantHelper.HideBacklight();
+                HideBacklight();
                 _assistantHelper.SetFreeTapButtonVisability(false);
+            }
+        }
+
+        // a step with no backlight hides the one an earlier step showed; none is made before the first is shown
+        private void HideBacklight()
+        {
+            if (_backlightShown)
+            {
+                _assistantHelper.HideBacklight();
             }
         }
 
@@ -226,7 +237,10 @@ namespace UnityClient.TutorialSystem.Tutorial
             if (_assistantHelper != null)
             {
                 _assistantHelper.DestroyAssistant();
-                _assistantHelper.DestroyBacklight();
+                if (_backlightShown)
+                {
+                    _assistantHelper.DestroyBacklight();
+                }
             }
             _data = null;
         }

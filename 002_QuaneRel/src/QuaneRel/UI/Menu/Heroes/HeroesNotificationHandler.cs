@@ -15,7 +15,7 @@ namespace QuaneRel.UI.Menu.Heroes
 	/// <summary>
 	/// Manages if a hero element is displayed with a notification (highlight)
 	/// </summary>
-	[ProtoContract]
+	[ProtoContract(SkipConstructor = true)]
 	public class HeroesNotificationHandler : IDisposable
 	{
 		private readonly UnityClient.INetworkManager _networkManager;

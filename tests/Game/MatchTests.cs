@@ -1,0 +1,69 @@
+using System;
+using GameServer;
+using Ninject;
+using QuaneRel.Client;
+using QuaneRel.Tests.Client;
+using UnityClient.Management;
+using UnityEngine;
+using Xunit;
+
+namespace QuaneRel.Tests.Game
+{
+    /// <summary>
+    /// A server of the match tests' own: its matchmaking fills the places left with bots at once.
+    /// </summary>
+    public sealed class MatchServer : IDisposable
+    {
+        public readonly Server Server = ServerFixture.StartServer(s => s.StaticData.MatchingTimeout2 = 0);
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// From the menu into a match and back, as the player goes.
+    /// </summary>
+    public class MatchTests : IClassFixture<MatchServer>
+    {
+        private readonly MatchServer _f;
+
+        public MatchTests(MatchServer f)
+        {
+            _f = f;
+        }
+
+        [Fact]
+        public void G11_BattleMatchesWithBotsLoadsTheMapAndStartsTheMatch()
+        {
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.IntoMatch), _f.Server.MasterAddress, device.DataPath);
+        }
+    }
+
+    /// <summary>
+    /// Starts of the game for the match tests, each in a load context of its own (Device.Start).
+    /// </summary>
+    public static class MatchStarts
+    {
+        public static void IntoMatch(string master, string dataPath)
+        {
+            Battle(master, dataPath);
+            EngineHost.Quit();
+        }
+
+        // from the menu's battle button to the started match
+        private static QuaneRelClient Battle(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath);
+            var kernel = MenuViewModel.Instance.Kernel;
+            var state = kernel.Get<IApplicationStateConteroller>();
+            kernel.Get<MenuContext>().Lobby.Battle();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
+            var client = NetworkManager.Instance.Client;
+            Assert.True(client.GameService.IsGameStarted);
+            return client;
+        }
+    }
+}

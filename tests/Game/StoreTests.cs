@@ -1,0 +1,194 @@
+using System.Linq;
+using Ninject;
+using QuaneRel.Chests;
+using QuaneRel.Common.Shared;
+using QuaneRel.Store;
+using UniRx;
+using UnityClient.Store.IAP.Classes;
+using QuaneRel.Tests.Client;
+using QuaneRel.UserInfo;
+using UnityEngine;
+using Xunit;
+
+namespace QuaneRel.Tests.Game
+{
+    /// <summary>
+    /// The store, chests and currencies from the main menu, as the player goes.
+    /// </summary>
+    public class StoreTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _f;
+
+        public StoreTests(ServerFixture f)
+        {
+            _f = f;
+        }
+
+        [Fact]
+        public void G8_AChestUnlocksAndOpensForGemsIntoTheCollectPopup()
+        {
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.UnlockAndOpenChest), _f.Server.MasterAddress, device.DataPath);
+                var user = _f.Server.GetUser(id);
+                Assert.Empty(user.Chests);
+                Assert.Equal(50 - 4 - 3, user.Gold);
+                Assert.InRange(user.Coins, 510, 520);
+            }
+        }
+
+        [Fact]
+        public void G9_StoreSellsCoinsAChestAndTalentCardsForGems()
+        {
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.BuyInStore), _f.Server.MasterAddress, device.DataPath);
+                var user = _f.Server.GetUser(id);
+                Assert.Equal(700, user.Coins);
+                Assert.Equal(50 - 5 - 4 - 2, user.Gold);
+                Assert.Single(user.Chests);
+                Assert.Equal(1, user.Abilities.Single(a => a.AbilityId == 8).Cards);
+            }
+        }
+
+        [Fact]
+        public void G9_AnUnpaidRealMoneyPurchaseGrantsNothing()
+        {
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.BuyGemsUnpaid), _f.Server.MasterAddress, device.DataPath);
+                var user = _f.Server.GetUser(id);
+                Assert.Equal(50, user.Gold);
+                Assert.Equal(0, user.TotalIapsMade);
+            }
+        }
+
+        [Fact]
+        public void G10_TheCurrenciesHeaderShowsThePurseKeptOnTheServerAtTheNextStart()
+        {
+            using (var device = new Device())
+            {
+                var header = (int[])device.Start(typeof(StoreStarts), nameof(StoreStarts.Header), _f.Server.MasterAddress, device.DataPath, true);
+                Assert.Equal(new[] { 500, 50 }, header);
+                header = (int[])device.Start(typeof(StoreStarts), nameof(StoreStarts.Header), _f.Server.MasterAddress, device.DataPath, false);
+                Assert.Equal(new[] { 700, 45 }, header);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Starts of the game for the store tests, each in a load context of its own (Device.Start).
+    /// </summary>
+    public static class StoreStarts
+    {
+        public static int UnlockAndOpenChest(string master, string dataPath)
+        {
+            var store = OpenStore(master, dataPath);
+            var chests = Kernel.Get<ChestManager>();
+            store.OpenChestTab();
+            store.ChestTab.Chests.GetItem(0).Purchase();
+            Assert.True(EngineHost.RunUntil(() => chests.UserChests.Any(), 5));
+            var chest = chests.UserChests.Single();
+            Assert.True(chest.ChestType.IsVictorious);
+            Assert.Equal(ChestLockStatusType.Locked, chests.GetChestStatus(chest));
+
+            // the chest tapped in its slot
+            chests.ChestDetailsOpened.OnNext(chest);
+            var screen = Kernel.Get<MenuContext>().ChestScreen;
+            Assert.True(screen.UnlockChestPopup.Visible);
+            screen.UnlockChestPopup.StartUnlocking();
+            Assert.True(EngineHost.RunUntil(() => chests.GetChestStatus(chest) == ChestLockStatusType.Unlocking, 5));
+            screen.UnlockChestPopup.OpenForCrystals();
+            Assert.True(EngineHost.RunUntil(() => screen.CollectChestContent.Visible, 5));
+            Assert.False(screen.UnlockChestPopup.Visible);
+            Assert.Empty(chests.UserChests);
+            Assert.Equal(50 - 4 - 3, Kernel.Get<MenuContext>().UserCurrency.Gems);
+            Assert.Equal(500 + chest.Coins, Kernel.Get<MenuContext>().UserCurrency.Coins);
+            var id = NetworkManager.Instance.Client.User.Id;
+            EngineHost.Quit();
+            return id;
+        }
+
+        public static int BuyInStore(string master, string dataPath)
+        {
+            var store = OpenStore(master, dataPath);
+            var menu = Kernel.Get<MenuContext>();
+            var currency = Kernel.Get<IGameCurrency>();
+            Assert.True(store.CoinTab.Visible);
+            store.CoinTab.Coins.GetItem(0).Purchase();
+            Assert.True(EngineHost.RunUntil(() => currency.Soft.Value == 700, 5));
+            Assert.Equal(50 - 5, menu.UserCurrency.Gems);
+            Assert.Equal(700, menu.UserCurrency.Coins);
+
+            store.OpenChestTab();
+            store.ChestTab.Chests.GetItem(0).Purchase();
+            Assert.True(EngineHost.RunUntil(() => NetworkManager.Instance.Client.User.DbEntity.Chests.Count == 1, 5));
+
+            store.OpenTalentTab();
+            var card = store.TalentTab.Talents.GetItem(0);
+            Assert.Equal(8, card.Pack.ItemId);
+            card.Purchase();
+            Assert.True(EngineHost.RunUntil(() => NetworkManager.Instance.Client.User.DbEntity.Abilities.Single(a => a.AbilityId == 8).Cards == 1, 5));
+            Assert.Equal(50 - 5 - 4 - 2, menu.UserCurrency.Gems);
+            var id = NetworkManager.Instance.Client.User.Id;
+            EngineHost.Quit();
+            return id;
+        }
+
+        public static int BuyGemsUnpaid(string master, string dataPath)
+        {
+            var store = OpenStore(master, dataPath);
+            store.OpenGemTab();
+            // the platform store has sold nothing: no gems on offer, and a purchase asked for anyway fails there, before any
+            // receipt could reach the server's check
+            Assert.Equal(0, store.GemTab.Gems.Count);
+            var storeManager = Kernel.Get<StoreManager>();
+            storeManager.Configure();
+            var granted = false;
+            var failed = false;
+            storeManager.GoldPurchased.Subscribe(_ => granted = true);
+            Kernel.Get<IInAppPurchaser>().PurchaseFailedEvent += _ => failed = true;
+            storeManager.Purchase("gems_small", 10);
+            Assert.True(EngineHost.RunUntil(() => failed, 5));
+            EngineHost.RunUntil(() => granted, 1);
+            Assert.False(granted);
+            Assert.Equal(50, Kernel.Get<MenuContext>().UserCurrency.Gems);
+            var id = NetworkManager.Instance.Client.User.Id;
+            EngineHost.Quit();
+            return id;
+        }
+
+        /// <summary>
+        /// Returns the coins and gems the currencies header shows in the menu; on the first start then buys a coin pack.
+        /// </summary>
+        public static int[] Header(string master, string dataPath, bool firstStart)
+        {
+            Starts.InMenu(master, dataPath, firstStart);
+            var currencies = Kernel.Get<MenuContext>().UserCurrency;
+            var header = new[] { currencies.Coins, currencies.Gems };
+            if (firstStart)
+            {
+                currencies.OpenStore();
+                Kernel.Get<MenuContext>().IapStore.CoinTab.Coins.GetItem(0).Purchase();
+                Assert.True(EngineHost.RunUntil(() => currencies.Coins == 700, 5));
+            }
+            EngineHost.Quit();
+            return header;
+        }
+
+        private static IKernel Kernel
+        {
+            get { return MenuViewModel.Instance.Kernel; }
+        }
+
+        // the main menu's store, opened from the currencies header
+        private static StoreScreen OpenStore(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath);
+            var menu = Kernel.Get<MenuContext>();
+            menu.UserCurrency.OpenStore();
+            Assert.True(menu.IapStore.Visible);
+            return menu.IapStore;
+        }
+    }
+}
