@@ -105,6 +105,7 @@ namespace Example
             View(main.RootContext.gameObject, "UserNamePurchaserPopup", "MenuContext.UserNamePurchaserPopup.Animator");
             View(main.RootContext.gameObject, "FriendRequestPopup", "MenuContext.FriendRequestPopup.Animator");
             View(main.Screens[5].gameObject, "OptionsContext", "Animator");
+            View(main.Screens[8].gameObject, "StatContext", "Animator");
             View(main.RootContext.gameObject, "ConnectionLost", "MenuContext.ConnectionLost.Animator");
             View(main.RootContext.gameObject, "CollectChestContent", "MenuContext.ChestScreen.CollectChestContent.ChestAnimator");
             View(main.RootContext.gameObject, "CollectChestCard", "MenuContext.ChestScreen.CollectChestContent.CardAnimator");
@@ -145,6 +146,22 @@ namespace Example
             crosshair.OuterSight.Parts[0].gameObject.AddComponent<Image>();
             Parts(crosshair);
             Add<UIDamageManager>(hud, "DamageIndicators");
+            View(hud, "Hud", "Animator");
+            View(hud, "PauseMenu", "PauseHandler.Animator");
+            View(main.RootContext.gameObject, "MatchResults", "MatchContext.MatchResults.Animator");
+            foreach (var team in new[] { "MatchResultFriendlyTeamPlayers", "MatchResultOpponentTeamPlayers" })
+            {
+                var rows = Child(main.RootContext.gameObject, team);
+                View(rows, "Player", "Animator");
+                rows.transform.GetChild(0).gameObject.AddComponent<NguiListItemTemplate>().gameObject.SetActive(false);
+                rows.AddComponent<NguiItemsSourceBinding>().Path = "MatchContext.MatchResults." + team;
+            }
+            foreach (var vfx in new[] { "WinnerScoreInitVFX", "WinnerScoreConstVFX" })
+            {
+                var particles = Add<ParticleSystem>(main.RootContext.gameObject, vfx);
+                particles.gameObject.AddComponent<ParticleSystemRenderer>().sharedMaterial = new Material((Shader)null);
+                particles.gameObject.AddComponent<TransformBinding>().Path = "MatchContext.MatchResults." + vfx;
+            }
 
             Add<AudioManager>(null, "AudioManager");
             var assistants = Parts(Add<AssistantHelper>(null, "AssistantHelper")).GetComponentInChildren<AssistantDataBase>();
@@ -201,6 +218,7 @@ namespace Example
             var camera = Add<Camera>(root, "Camera");
             camera.tag = "MainCamera";
             camera.gameObject.AddComponent<RPGCamera>();
+            camera.gameObject.AddComponent<BlurEffect>();
         }
 
         // a sight of the crosshair, animated, on the crosshair it returns to

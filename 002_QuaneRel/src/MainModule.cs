@@ -134,6 +134,7 @@ public class MainModule : NinjectModule
         Bind<HeroesNotificationHandler>().ToSelf().InSingletonScope();
         Bind<IAmuletStore>().To<AmuletStore>().InSingletonScope();
         Bind<UnityClient.Common.ITimer>().To<MenuTimerContext>();
+        Bind<ILoginPopup>().To<MenuLoginPopupContext>().InSingletonScope();
 
         Bind<ChestManager>().ToSelf().InSingletonScope();
         Bind<ChestScreen>().ToSelf().InSingletonScope();

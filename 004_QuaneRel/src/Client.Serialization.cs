@@ -432,6 +432,10 @@ namespace QuaneRel {
             MatchingDescriminator = matchingDescriminator;
         }
 
+        // for the serializer: an entry read back keeps its (empty) reward and loot tables
+        private StatsEntry() {
+        }
+
         [AqlaSerializer.SerializableTypeAttribute(ModelId = (AModelId)3)]
         public class RewardEntry {
             public int XP {

@@ -128,6 +128,12 @@ namespace GameServer
                             Reply(session, request, Fail((short)QuaneRel.Operations.ErrorCode.InvalidAuthentication, "Not authenticated"));
                             continue;
                         }
+                        // a game operation after the match ended (or was left) has no match to act in
+                        if (session.IsGame && !open && session.Match == null)
+                        {
+                            Reply(session, request, Fail(-3, "Not in a match"));
+                            continue;
+                        }
                         try
                         {
                             Reply(session, request, handler(session, request));

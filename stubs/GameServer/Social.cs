@@ -46,9 +46,13 @@ namespace GameServer
             _gameHandlers[(byte)SharedOperationCodes.ChatMessage] = Chat;
             _masterHandlers[(byte)OperationCode.LobbyChatMessage] = (s, r) =>
             {
-                var lobby = LobbyOf(s.User.Id);
-                var to = lobby != null ? lobby.Members : GuildMembers(FindGuild(s.User.DbEntity.GuildId ?? 0));
-                return Check(to.Any() && SendChat(s, Read<ChatMessageRequest>(r), to), "Neither in a lobby nor in a guild");
+                // the clan's chat for a clan member (the game's clan tab), else the party lobby's
+                var q = Read<ChatMessageRequest>(r);
+                var guild = FindGuild(s.User.DbEntity.GuildId ?? 0);
+                if (guild != null)
+                    q.Type = ChatMessageType.GuildOrFriends;
+                var to = guild != null ? GuildMembers(guild) : LobbyOf(s.User.Id)?.Members ?? new int[0];
+                return Check(to.Any() && SendChat(s, q, to), "Neither in a lobby nor in a guild");
             };
 
             _masterHandlers[(byte)OperationCode.FriendsSendInvite] = (s, r) => Befriend(s, r, (me, other) =>

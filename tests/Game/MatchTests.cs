@@ -1,6 +1,7 @@
 using System;
 using GameServer;
 using Ninject;
+using QuaneRel.Chests;
 using QuaneRel.Client;
 using QuaneRel.Tests.Client;
 using UnityClient.Management;
@@ -40,6 +41,18 @@ namespace QuaneRel.Tests.Game
             using (var device = new Device())
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.IntoMatch), _f.Server.MasterAddress, device.DataPath);
         }
+
+        [Fact]
+        public void G14_TheMatchEndsItsRewardsReachTheMenuAndTheServer()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 3000;
+            using (var device = new Device())
+            {
+                var user = (int[])device.Start(typeof(MatchStarts), nameof(MatchStarts.ToResults), _f.Server.MasterAddress, device.DataPath);
+                Assert.True(user[2] > user[1]);
+                Assert.Equal(user[2], _f.Server.GetUser(user[0]).Coins);
+            }
+        }
     }
 
     /// <summary>
@@ -51,6 +64,26 @@ namespace QuaneRel.Tests.Game
         {
             Battle(master, dataPath);
             EngineHost.Quit();
+        }
+
+        /// <summary>
+        /// Plays a match to its end, through its results back to the menu; returns the user's id and its coins before and after.
+        /// </summary>
+        public static int[] ToResults(string master, string dataPath)
+        {
+            var client = Battle(master, dataPath);
+            var coins = client.User.DbEntity.Coins;
+            var kernel = MenuViewModel.Instance.Kernel;
+            var results = kernel.Get<MatchContext>().MatchResults;
+            Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
+            results.Next();
+            var state = kernel.Get<IApplicationStateConteroller>();
+            var victory = kernel.Get<VictoryChestPopup>();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu && victory.Visible, 30));
+            Assert.Equal("main", EngineHost.ActiveScene);
+            Assert.Equal(client.User.DbEntity.Coins - coins, victory.CoinsReward);
+            EngineHost.Quit();
+            return new[] { client.User.Id, coins, client.User.DbEntity.Coins };
         }
 
         // from the menu's battle button to the started match

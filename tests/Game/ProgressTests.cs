@@ -113,6 +113,9 @@ namespace QuaneRel.Tests.Game
             line.Collect();
             Assert.True(EngineHost.RunUntil(() => line.Collected, 5));
             Assert.True(EngineHost.RunUntil(() => client.User.DbEntity.Coins == coins + 40, 5));
+            // the game's own analytics count it (in the client storage) and the connection stays up
+            Assert.True(EngineHost.RunUntil(() => CustomAnalyticsHandler.Instance.Data.CompletedDailyChallengesAmount == 1, 5));
+            Assert.Equal(QuaneRel.Client.ClientState.Authenticated, client.State);
             var id = client.User.Id;
             EngineHost.Quit();
             return new[] { id, coins };

@@ -3,10 +3,10 @@ using Ninject;
 using QuaneRel.Chests;
 using QuaneRel.Common.Shared;
 using QuaneRel.Store;
-using UniRx;
-using UnityClient.Store.IAP.Classes;
 using QuaneRel.Tests.Client;
 using QuaneRel.UserInfo;
+using UniRx;
+using UnityClient.Store.IAP.Classes;
 using UnityEngine;
 using Xunit;
 

@@ -99,12 +99,12 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer.Json
         public ColorJSON Color;
     }
 
-    [ProtoContract]
+    [ProtoContract(SkipConstructor = true)]
     public class ColorJSON
     {
         /// <summary>
-        /// No parameterless constructor, so when reading data protobuf-net has to build this type
-        /// in another way.
+        /// No parameterless constructor, so when reading data protobuf-net builds this type
+        /// without calling a constructor.
         /// </summary>
         public ColorJSON( float r, float g, float b )
         {
