@@ -38,6 +38,7 @@ namespace QuaneRel.Tests.Game
         [Fact]
         public void G11_BattleMatchesWithBotsLoadsTheMapAndStartsTheMatch()
         {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
             using (var device = new Device())
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.IntoMatch), _f.Server.MasterAddress, device.DataPath);
         }
@@ -96,6 +97,9 @@ namespace QuaneRel.Tests.Game
             Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
             var client = NetworkManager.Instance.Client;
             Assert.True(client.GameService.IsGameStarted);
+            Assert.Equal(2, client.GameService.CurrentGame.PlayerCount);
+            Assert.NotNull(BattleContainer.Instance);
+            Assert.True(kernel.Get<MatchContext>().Hud.Visible);
             return client;
         }
     }

@@ -49,11 +49,11 @@ namespace QuaneRel.UI.Menu.Tables
         }
         
         /// <summary>
-        /// This constructor sets nothing: the network manager, popup and action stay null and Adult
+        /// This constructor sets only the network manager: popup and action stay null and Adult
         /// keeps its default false, so no avatar is loaded and the member status is hidden.
         /// </summary>
         [Obsolete("Dependencies need refactoring")]
-        public UserCellContext(TableCellPopup tableCellPopup) { }
+        public UserCellContext(TableCellPopup tableCellPopup) { _networkManager = NetworkManager.Instance; }
 
         public UserCellData Data { get { return _data; } }
 
