@@ -10,6 +10,7 @@ using QuaneRel.Databases.TalentsEffects;
 using QuaneRel.Pools;
 using UI.Match.Hud.Crosshair;
 using UI.Match.Hud.Crosshair.Sight;
+using UI.Match.Hud.Trackers;
 using UnityClient.AbilitySystem;
 using UnityClient.TutorialSystem.Tutorial;
 using UnityClient.UI;
@@ -66,6 +67,7 @@ namespace Example
                 EngineHost.AddPrefab("GameEntities/FX/FX_heroes_appear/hero_id_" + classId + "_appear_vfx",
                     root => Set(root.AddComponent<UnityParticle>(), "_animators", new Animator[0]));
             }
+            EngineHost.AddPrefab("GameEntities/FX/Blood_Hit", root => Add<ParticleSystem>(root, "Blood").transform.parent.gameObject.AddComponent<BloodEffect>());
             EngineHost.AddPrefab("GameEntities/Chests/chestBillboard", root => Parts(root.AddComponent<ChestBillboardContainer>()));
             EngineHost.AddPrefab("GameEntities/Chests/ChestSlot", root => Add<ParticleSystem>(root, "ChestEmptyVFX"));
             EngineHost.AddPrefab("GameEntities/Chests/Chest", Chest);
@@ -146,6 +148,7 @@ namespace Example
             crosshair.OuterSight.Parts[0].gameObject.AddComponent<Image>();
             Parts(crosshair);
             Add<UIDamageManager>(hud, "DamageIndicators");
+            Parts(Add<CTFFlagTracker>(hud, "CTFFlagTracker"));
             View(hud, "Hud", "Animator");
             View(hud, "PauseMenu", "PauseHandler.Animator");
             View(main.RootContext.gameObject, "MatchResults", "MatchContext.MatchResults.Animator");
@@ -193,6 +196,10 @@ namespace Example
             joystick.dpad = Add<RectTransform>(joystick.gameObject, "DPad");
             joystick.dpad.gameObject.AddComponent<RawImage>();
             joystick.thumb = Add<NGUIJoystick>(joystick.dpad.gameObject, "Thumb");
+
+            var ground = Add<BoxCollider>(null, "Ground");
+            ground.center = new Vector3(0f, -0.5f, 0f);
+            ground.size = new Vector3(1000f, 1f, 1000f);
 
             // last: its Awake starts the battle
             var battle = Add<BattleContainer>(null, "BattleContainer");

@@ -311,7 +311,7 @@ public class MainModule : NinjectModule
         Bind<IMapManager>().ToMethod(m => MapManager.Instance);
 
         Bind<HudContext>().ToSelf().InSingletonScope();
-        Bind<MatchTimerContext>().ToSelf().InSingletonScope();
+        Bind<UI.Match.Hud.MatchTimerContext>().ToSelf().InSingletonScope();
         Bind<MatchOrRoundCompleteContext>().ToSelf().InSingletonScope();
         Bind<CTFPopupContext>().ToSelf().InSingletonScope();
 

@@ -432,6 +432,9 @@ namespace GameServer
             actor.HitPoints = actor.MaxHP;
             Broadcast(match, null, LiteEvent.PropertiesChanged, ActorProperties(actor, new Dictionary<object, object> { { (byte)ActorParameter.HitPoints, actor.HitPoints } }));
             Broadcast(match, null, (byte)GameEvent.SpawnStateChanged, new ActorSpawnStateChangedEvent { ActorNr = actor.Nr, State = ActorSpawnStateChangedEvent.SpawnStateType.Spawned });
+            // the players appear at the origin and walk themselves; a bot stands 2 ahead of them
+            if (actor.Session == null)
+                Broadcast(match, null, (byte)GameEvent.Move, new MoveEvent { ActorNr = actor.Nr, Position = new SlimMath.SlimVector3(0, 0, 2), Timestamp = Environment.TickCount });
         }
 
         /// <summary>

@@ -103,10 +103,19 @@ namespace UnityEngine
         public float slopeLimit { get; set; } = 45f;
         public float stepOffset { get; set; } = 0.3f;
 
-        // no collision is solved: the object moves by the whole motion
+        // no collision is solved but the ground's: a fall stops on the top of the highest collider under the object
         public CollisionFlags Move(Vector3 motion)
         {
-            transform.position += motion;
+            var position = transform.position + new Vector3(motion.x, 0f, motion.z);
+            var floor = float.NegativeInfinity;
+            foreach (var other in EngineHost.FindObjects(typeof(Collider)).Cast<Collider>())
+            {
+                var b = other.bounds;
+                if (other != this && other.enabled && b.max.y <= position.y && position.x >= b.min.x && position.x <= b.max.x && position.z >= b.min.z && position.z <= b.max.z)
+                    floor = Math.Max(floor, b.max.y);
+            }
+            position.y = Math.Max(position.y + motion.y, floor);
+            transform.position = position;
             return CollisionFlags.None;
         }
 

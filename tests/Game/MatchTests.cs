@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using GameServer;
 using Ninject;
 using QuaneRel.Chests;
 using QuaneRel.Client;
 using QuaneRel.Tests.Client;
+using UnityClient.GameMatch;
 using UnityClient.Management;
 using UnityEngine;
 using Xunit;
@@ -54,6 +56,22 @@ namespace QuaneRel.Tests.Game
                 Assert.Equal(user[2], _f.Server.GetUser(user[0]).Coins);
             }
         }
+
+        [Fact]
+        public void G12_AnAttackLowersTheBotsHealth()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.AttackTheBot), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G14_PauseAndLeaveReturnsToTheMenuOnMaster()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.PauseAndLeave), _f.Server.MasterAddress, device.DataPath);
+        }
     }
 
     /// <summary>
@@ -85,6 +103,37 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(client.User.DbEntity.Coins - coins, victory.CoinsReward);
             EngineHost.Quit();
             return new[] { client.User.Id, coins, client.User.DbEntity.Coins };
+        }
+
+        // the knight strikes the bot the server placed before it; the bot's health falls as the server reports it
+        public static void AttackTheBot(string master, string dataPath)
+        {
+            var client = Battle(master, dataPath);
+            var hud = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud;
+            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
+            var hp = bot.HitPoints;
+            var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
+            Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
+            hud.Attack();
+            Assert.True(EngineHost.RunUntil(() => bot.HitPoints < hp, 10));
+            EngineHost.Quit();
+        }
+
+        // the pause menu's leave: out of the game, back in the menu on the master, still authenticated
+        public static void PauseAndLeave(string master, string dataPath)
+        {
+            var client = Battle(master, dataPath);
+            var kernel = MenuViewModel.Instance.Kernel;
+            var hud = kernel.Get<MatchContext>().Hud;
+            hud.Pause();
+            Assert.True(hud.PauseHandler.Visible);
+            hud.PauseHandler.Quit();
+            var state = kernel.Get<IApplicationStateConteroller>();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
+            Assert.Equal("main", EngineHost.ActiveScene);
+            Assert.False(client.GameService.IsGameStarted);
+            Assert.Equal(ClientState.Authenticated, client.State);
+            EngineHost.Quit();
         }
 
         // from the menu's battle button to the started match
