@@ -90,6 +90,8 @@ namespace Example
         {
             // the match's notices, in the HUD: awake before the entry point, whose kernel makes the HUD's callbacks
             var callbacks = Parts(Add<CallbackTransformContainer>(null, "Callbacks"));
+            Parts(Add<AttackCallbackContainer>(callbacks.AttackCallbackParent.gameObject, "AttackCallback"));
+            Parts(callbacks.KillCallbackContainer);
             var entry = new GameObject("MainEntryPoint");
             entry.AddComponent<DoNotDestroyThis>();
             var main = entry.AddComponent<MainEntryPoint>();
@@ -250,10 +252,12 @@ namespace Example
             Add<SkinnedMeshRenderer>(root, "Elements");
         }
 
-        // a hero in a match: its animator, the effects and voice audio sources
+        // a hero in a match: its animator with the controller's attack and ability finishing behaviours, the effects and voice audio sources
         private static void MatchHero(GameObject root)
         {
-            root.AddComponent<Animator>();
+            var animator = root.AddComponent<Animator>();
+            animator.GetBehaviour<HeroFinishAttackStateMachine>();
+            animator.GetBehaviour<HeroFinishAbilityStateMachine>();
             root.AddComponent<AudioSource>();
             root.AddComponent<AudioSource>();
         }

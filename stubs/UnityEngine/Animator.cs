@@ -1,4 +1,4 @@
-// Stand-in for the engine's Animator with a blank controller: parameters are kept; a trigger or Play passes through a state
+// Stand-in for the engine's Animator with a blank controller: parameters are kept; a trigger, Play or a non-zero integer passes through a state
 // with an empty clip, so the state machine behaviours see it enter on the next frame and exit on the one after.
 using System;
 using System.Collections.Generic;
@@ -48,6 +48,8 @@ namespace UnityEngine
         private readonly List<int> _pending = new List<int>();
         private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
         private readonly List<StateMachineBehaviour> _behaviours = new List<StateMachineBehaviour>();
+        // the controller asset's behaviours, kept by a copy of the animator, which makes its own instances of them
+        private List<StateMachineBehaviour> _controller = new List<StateMachineBehaviour>();
         private int _state;
         private float _normalizedTime;
         private bool _playback;
@@ -72,7 +74,14 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { _parameters[StringToHash(name)] = value; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { return _parameters.TryGetValue(id, out var v) && v is bool b && b; }
-        public void SetInteger(string name, int value) { _parameters[StringToHash(name)] = value; }
+        public void SetInteger(string name, int value)
+        {
+            _parameters[StringToHash(name)] = value;
+            // a non-zero index (a strike, an ability) leads into its state like a trigger
+            if (value != 0)
+                SetTrigger(name);
+        }
+
         public void SetFloat(string name, float value) { _parameters[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { _parameters[id] = value; }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
@@ -152,14 +161,19 @@ namespace UnityEngine
         // the controller's behaviours are made as first asked for, like any missing asset
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
-            var found = _behaviours.OfType<T>().FirstOrDefault();
+            var found = GetBehaviours().OfType<T>().FirstOrDefault();
             if (found == null)
+            {
                 _behaviours.Add(found = ScriptableObject.CreateInstance<T>());
+                _controller.Add(found);
+            }
             return found;
         }
 
         public StateMachineBehaviour[] GetBehaviours()
         {
+            foreach (var b in _controller.Skip(_behaviours.Count))
+                _behaviours.Add((StateMachineBehaviour)Activator.CreateInstance(b.GetType(), true));
             return _behaviours.ToArray();
         }
 
@@ -172,7 +186,7 @@ namespace UnityEngine
             {
                 var exited = new AnimatorStateInfo(_state, 1f);
                 _state = 0;
-                foreach (var b in _behaviours.ToArray())
+                foreach (var b in GetBehaviours())
                     b.OnStateExit(this, exited, 0);
             }
             if (_pending.Count == 0)
@@ -181,7 +195,7 @@ namespace UnityEngine
             _pending.RemoveAt(0);
             _normalizedTime = 0f;
             var entered = new AnimatorStateInfo(_state, 0f);
-            foreach (var b in _behaviours.ToArray())
+            foreach (var b in GetBehaviours())
                 b.OnStateEnter(this, entered, 0);
         }
     }

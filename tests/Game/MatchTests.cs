@@ -105,17 +105,22 @@ namespace QuaneRel.Tests.Game
             return new[] { client.User.Id, coins, client.User.DbEntity.Coins };
         }
 
-        // the knight strikes the bot the server placed before it; the bot's health falls as the server reports it
+        // the knight strikes the bot the server placed before it until it dies; each strike lowers its health as the server reports it
         public static void AttackTheBot(string master, string dataPath)
         {
             var client = Battle(master, dataPath);
             var hud = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud;
             var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
-            var hp = bot.HitPoints;
             var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
             Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
-            hud.Attack();
-            Assert.True(EngineHost.RunUntil(() => bot.HitPoints < hp, 10));
+            // tapped as a player does, every frame, until the strike lands; a strike still "attacking" lets none land
+            for (var strikes = 0; !bot.IsDestroyed; strikes++)
+            {
+                Assert.True(strikes < 30);
+                var hp = bot.HitPoints;
+                Assert.True(EngineHost.RunUntil(() => { hud.Attack(); return bot.HitPoints < hp || bot.IsDestroyed; }, 5));
+            }
+            Assert.Equal(0, bot.HitPoints);
             EngineHost.Quit();
         }
 
