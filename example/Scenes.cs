@@ -12,6 +12,7 @@ using UI.Match.Hud.Crosshair;
 using UI.Match.Hud.Crosshair.Sight;
 using UI.Match.Hud.Trackers;
 using UnityClient.AbilitySystem;
+using UnityClient.GameMatch.FlagSystem;
 using UnityClient.TutorialSystem.Tutorial;
 using UnityClient.UI;
 using UnityEngine;
@@ -73,25 +74,31 @@ namespace Example
             EngineHost.AddPrefab("GameEntities/Chests/Chest", Chest);
             EngineHost.AddPrefab("Cameras/MatchHeroCamera", MatchHeroCamera);
             EngineHost.AddPrefab("BillboardAnchors", BillboardAnchors);
+            EngineHost.AddPrefab("GameEntities/arrow", root => Child(root, "Circle"));
             foreach (var hero in HeroNames)
             {
                 EngineHost.AddPrefab("GameEntities/Heroes/" + hero + "_matchNew", MatchHero);
             }
+            // the control area's trigger and its ring, both scaled to the area's range
+            EngineHost.AddPrefab("GameEntities/CtaGame/ControlAreaCenter", root => { Child(root, "Trigger"); Child(root, "Ring"); });
 
             EngineHost.AddScene("Intro", () => Add<ZalrizoLogoHandler>(null, "Logo").Image = Add<Image>(null, "LogoImage"));
             EngineHost.AddScene("EntryPoint", EntryPoint);
             EngineHost.AddScene("main", Menu);
             EngineHost.AddScene("LoadingScene", () => Add<LevelLoader>(null, "LevelLoader"));
-            EngineHost.AddScene(LevelLoader.LevelForLoad, () => Add<MatchStarter>(null, "MatchStarter"));
+            EngineHost.AddScene(LevelLoader.LevelForLoad, Map);
             EngineHost.AddScene("Match", Match);
         }
 
         private static void EntryPoint()
         {
-            // the match's notices, in the HUD: awake before the entry point, whose kernel makes the HUD's callbacks
+            // the match's notices and the flags' tracker, in the HUD: awake before the entry point, whose kernel makes the HUD's handlers
             var callbacks = Parts(Add<CallbackTransformContainer>(null, "Callbacks"));
-            Parts(Add<AttackCallbackContainer>(callbacks.AttackCallbackParent.gameObject, "AttackCallback"));
+            // a few notices: a strike may kill several at once
+            for (var i = 0; i < 3; i++)
+                Parts(Add<AttackCallbackContainer>(callbacks.AttackCallbackParent.gameObject, "AttackCallback"));
             Parts(callbacks.KillCallbackContainer);
+            var tracker = Parts(Add<CTFFlagTracker>(null, "CTFFlagTracker"));
             var entry = new GameObject("MainEntryPoint");
             entry.AddComponent<DoNotDestroyThis>();
             var main = entry.AddComponent<MainEntryPoint>();
@@ -150,7 +157,7 @@ namespace Example
             crosshair.OuterSight.Parts[0].gameObject.AddComponent<Image>();
             Parts(crosshair);
             Add<UIDamageManager>(hud, "DamageIndicators");
-            Parts(Add<CTFFlagTracker>(hud, "CTFFlagTracker"));
+            tracker.transform.SetParent(hud.transform, false);
             View(hud, "Hud", "Animator");
             View(hud, "PauseMenu", "PauseHandler.Animator");
             View(main.RootContext.gameObject, "MatchResults", "MatchContext.MatchResults.Animator");
@@ -190,6 +197,18 @@ namespace Example
             Add<MenuUILoader>(null, "MenuUILoader").BlurCameraEffect = blur;
         }
 
+        // the map: the teams' flags at the flag points of its data (team 2 at the spawn, team 1 ten ahead), then the match's start
+        private static void Map()
+        {
+            for (byte team = 1; team <= 2; team++)
+            {
+                var flag = Child(null, "Flag" + team);
+                flag.transform.position = new Vector3(0f, 0f, team == 1 ? 10f : 0f);
+                flag.AddComponent<Flag>().Team = team;
+            }
+            Add<MatchStarter>(null, "MatchStarter");
+        }
+
         private static void Match()
         {
             var ui = Child(null, "MatchUI");
@@ -199,16 +218,41 @@ namespace Example
             joystick.dpad.gameObject.AddComponent<RawImage>();
             joystick.thumb = Add<NGUIJoystick>(joystick.dpad.gameObject, "Thumb");
 
+            // the tutorial's tip (a shade over the screen, the tip's frame with its text, a skip button) and the match tutorial's start
+            var tip = Add<RectTransform>(ui, "TutorialTip").gameObject;
+            tip.AddComponent<Image>();
+            tip.AddComponent<Animator>();
+            Child(tip, "Shade");
+            var back = Add<RectTransform>(Add<RectTransform>(Add<RectTransform>(tip, "Tip").gameObject, "Frame").gameObject, "Back").gameObject;
+            Child(back, "Icon");
+            Add<Text>(Child(back, "Label"), "Text");
+            Child(tip, "Button - Skip");
+            tip.AddComponent<TutorialTip>();
+            Add<MatchTutorialStarter>(ui, "MatchTutorial");
+            // on the HUD (made at the start, its context set in the entry point's Awake), once: the joystick's area that the tip
+            // points at, bound when it has awoken
+            var hud = MainEntryPoint.Instance.Screens[2].gameObject;
+            if (hud.transform.Find("JoystickAreaTip") == null)
+            {
+                Add<RectTransform>(hud, "JoystickAreaTip").gameObject.AddComponent<NguiTipInteractableElementBinding>().Path = "TutorialManager.InteractableJoystickArea";
+            }
+
             var ground = Add<BoxCollider>(null, "Ground");
             ground.center = new Vector3(0f, -0.5f, 0f);
             ground.size = new Vector3(1000f, 1f, 1000f);
 
-            // last: its Awake starts the battle
+            // last: its Awake starts the battle, after its pools' own (they awake in the order made, then go under it)
+            var loot = Add<LootPool>(null, "LootPool");
+            var throwables = Add<ThrowablePool>(null, "ThrowablePool");
+            var buffs = Add<BuffParticlesPool>(null, "BuffParticlesPool");
+            var hits = Add<HitParticlesPool>(null, "HitParticlesPool");
             var battle = Add<BattleContainer>(null, "BattleContainer");
-            battle.LootPool = Add<LootPool>(battle.gameObject, "LootPool");
-            battle.ThrowablePool = Add<ThrowablePool>(battle.gameObject, "ThrowablePool");
-            battle.BuffParticlesPool = Add<BuffParticlesPool>(battle.gameObject, "BuffParticlesPool");
-            battle.HitParticlesPool = Add<HitParticlesPool>(battle.gameObject, "HitParticlesPool");
+            foreach (var pool in new Component[] { loot, throwables, buffs, hits })
+                pool.transform.SetParent(battle.transform, false);
+            battle.LootPool = loot;
+            battle.ThrowablePool = throwables;
+            battle.BuffParticlesPool = buffs;
+            battle.HitParticlesPool = hits;
             battle.LootPickupPool = Child(battle.gameObject, "LootPickupPool").transform;
         }
 

@@ -52,8 +52,12 @@ public class BattleHeroModule : NinjectModule
         Bind<BattleLocalHeroCamera>().ToSelf()
             .WithConstructorArgument("initialTransfomData", _dataLoader.GetTransformDataValue<BattleLocalHeroCamera>("initialTransfomData"));
 
-        // Dummy type is picked by character class id; id 4 and ids above 9 have no binding, so
-        // resolving HeroDummy fails for them.
+        // Dummy type is picked by character class id, the nexus structure's by its name (it takes
+        // the warrior's); other classes of id 4 or above 9 have no binding, so resolving HeroDummy
+        // fails for them.
+        Bind<HeroDummy>().To<WarriorDummy>().When(c => _characterClass.Name == "NexusStructure")
+            .WithConstructorArgument("throwDelayInSec", 0f);
+
         Bind<HeroDummy>().To<WarriorDummy>().When(c => _characterClass.Id == 1)
             .WithConstructorArgument("throwDelayInSec", 0);
 

@@ -304,6 +304,7 @@ public class MainEntryPoint : MonoBehaviour
             new BattleHeroModule(),
             new HeroAttackModule(),
             new CallbackModule(),
+            new MatchTutorialModule(),
             new UnityModule(),
             new Uniject.Impl.LateBoundModule());
         MenuViewModel.Instance.Kernel = _kernel;

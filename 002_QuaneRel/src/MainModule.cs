@@ -239,7 +239,6 @@ public class MainModule : NinjectModule
         Bind<TutorialManager>().ToSelf().InSingletonScope();
         Bind<TutorialContext>().ToSelf().InSingletonScope();
         Bind<TutorialTriggerChecker>().ToSelf().InSingletonScope();
-        Bind<Tutorial.TutorialDataHandler>().ToMethod(m => Tutorial.TutorialDataHandler.Instance);
 
         Bind<IGameCurrency>().To<GameCurrency>().InSingletonScope();
         // Passes the kernel itself so the adapter can resolve further services at runtime.
@@ -320,10 +319,12 @@ public class MainModule : NinjectModule
         // One joystick controller is shared by every input consumer.
         Bind<IInputController>().To<JoystickController>().InSingletonScope();
         Bind<ControlAreaHandler>().ToSelf().InSingletonScope();
+        Bind<UnityClient.Common.ITimer>().To<ControlAreaTimer>().WhenInjectedInto<ControlAreaHandler>();
         Bind<CaptureTheFlagHandler>().ToSelf().InSingletonScope();
         // Returns the existing CTFFlagTracker instance; no scope is given because the instance is
         // owned outside the kernel.
         Bind<ICTFFlagTracker>().ToMethod<CTFFlagTracker>(m => CTFFlagTracker.Instance);
         Bind<DestroyNexusHandler>().ToSelf().InSingletonScope();
+        Bind<UnityClient.Common.ITimer>().To<DestroyNexusTimer>().WhenInjectedInto<DestroyNexusHandler>();
     }
 }

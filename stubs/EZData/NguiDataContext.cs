@@ -30,7 +30,10 @@ public class NguiDataContext : MonoBehaviour
 
     public Property<T> FindProperty<T>(string path, IBinding binding)
     {
-        return Resolve(path, binding, "Property") as Property<T>;
+        // a variable context asked for as a property of its type gives its value; a new value binds again (OnContextChange)
+        var found = Resolve(path, binding, "Property");
+        var variable = found as VariableContext<T>;
+        return variable != null ? new Property<T>(variable.Value) : found as Property<T>;
     }
 
     public Collection FindCollection(string path, IBinding binding)
@@ -84,7 +87,7 @@ public class NguiDataContext : MonoBehaviour
             {
                 variable.OnChange -= binding.OnContextChange;
                 variable.OnChange += binding.OnContextChange;
-                node = variable.Value;
+                node = last && lastSuffix != null ? variable : variable.Value;
             }
         }
         return node;

@@ -429,5 +429,22 @@ namespace GameServer
             user.DbEntity.Chests.Add(chest);
             Push(user.Id, (byte)EventCode.ChestAdded, new ChestAddedEvent(new[] { chest }));
         }
+
+        /// <summary>
+        /// The chest a finished match gives, of a victorious type drawn by the user's rating; none (null) while the bonus
+        /// slots are all taken. It reaches the client with the match's results.
+        /// </summary>
+        private UserChest VictoryChest(UserService user)
+        {
+            var chests = user.DbEntity.Chests.Count(c => !StaticData.ChestTypes[c.ChestTypeId.Value].IsDaily);
+            var type = StaticData.ChestsSystemEnabled && chests < StaticData.ChestSlotsCountBonus
+                ? StaticData.GameBalance.Chest.GetRandomBattleChestType(user.DbEntity.Rating) : null;
+            if (type == null)
+                return null;
+            var chest = StaticData.GameBalance.Chest.ChestCreateFull(type, user.DbEntity);
+            AddChest(user, chest);
+            user.DbEntity.VictoryChestsCounter++;
+            return chest;
+        }
     }
 }

@@ -283,7 +283,9 @@ namespace GameServer
         private void Join(Guild guild, User user, GuildPromotion.Level level)
         {
             guild.AddUserThreaded(user);
-            guild.UserJoinCounter++;
+            // the admin founds the guild, which counts that join itself
+            if (level != GuildPromotion.Level.Admin)
+                guild.UserJoinCounter++;
             user.GuildId = guild.Id;
             user.GuildIdRequested = null;
             user.GuildPromotionLevel = level;

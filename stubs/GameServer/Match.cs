@@ -8,6 +8,8 @@ using Lite.Operations;
 using QuaneRel;
 using QuaneRel.Client;
 using QuaneRel.Common.GameBalance;
+using QuaneRel.Db.Model.AbilitySettings;
+using QuaneRel.Db.Model.EffectSettings;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Db.Model.Services;
@@ -58,6 +60,7 @@ namespace GameServer
         public StatsEntry Stats;
         public int FocusedOn;
         public int Kills;
+        public SlimMath.SlimVector3 Position;
     }
 
     public class Match
@@ -69,6 +72,13 @@ namespace GameServer
         public readonly Dictionary<long, int> AuthCodes = new Dictionary<long, int>();
         public bool IsMatchingDone;
         public DateTime? StartedAt;
+        // what the match's mode adds (its rules are set up in _modeRules when the match is made)
+        public Action Started;
+        public Action<Actor> Moved;
+        public Action<Actor, Actor> Killed;
+        public Action Ticked;
+        // the winning team as the mode's rules decide it (0: the one with the most kills)
+        public byte Winner;
     }
 
     public partial class Server
@@ -79,6 +89,7 @@ namespace GameServer
         private readonly Dictionary<int, int> _votesLeft = new Dictionary<int, int>();
         private System.Threading.Timer _tick;
         private Action _afterReply;
+        private readonly Dictionary<GameModeCommon, Action<Match>> _modeRules = new Dictionary<GameModeCommon, Action<Match>>();
 
         private void RegisterMatch()
         {
@@ -119,6 +130,8 @@ namespace GameServer
                 return Ok();
             };
 
+            RegisterRoundModes();
+            RegisterAreaModes();
             _gameHandlers[(byte)GameCode.Authenticate] = GameAuthenticate;
             _gameHandlers[(byte)GameCode.StartReady] = (s, r) =>
             {
@@ -132,6 +145,8 @@ namespace GameServer
             _gameHandlers[(byte)GameCode.Move] = (s, r) =>
             {
                 var q = Read<MoveRequest>(r);
+                ActorOf(s).Position = q.Position;
+                s.Match.Moved?.Invoke(ActorOf(s));
                 Broadcast(s.Match, s, (byte)GameEvent.Move, new MoveEvent { ActorNr = s.ActorNr, Position = q.Position, Velocity = q.Velocity, YAngle = q.YAngle, Timestamp = Environment.TickCount });
                 return null;
             };
@@ -158,8 +173,22 @@ namespace GameServer
             {
                 var q = Read<AbilityUseRequest>(r);
                 var ability = s.User.TryGetAbilityByInfo(q.AbilityId);
-                if (ability != null && ability.IsSelected && ActorOf(s).DeadSince == null)
-                    InMatch(s, null, GameEvent.AbilityUsed, new AbilityUsedEvent { AbilityId = q.AbilityId, TargetActorNr = q.TargetActorNr, UpgradeLevel = ability.UpgradeLevel });
+                if (ability == null || !ability.IsSelected || ActorOf(s).DeadSince != null)
+                    return null;
+                // without a named target a striking ability takes the nearest living enemy in the caster's reach, any other is the
+                // caster's own; its target effects strike as the balance says
+                var caster = ActorOf(s);
+                var settings = StaticData.Abilities[q.AbilityId].Normal as TargetingAbilitySettings;
+                var reach = StaticData.Classes[caster.Character.PublicInfo.ClassId].AttackDistance;
+                Func<Actor, float> distance = a => (a.Position.X - caster.Position.X) * (a.Position.X - caster.Position.X) + (a.Position.Z - caster.Position.Z) * (a.Position.Z - caster.Position.Z);
+                var target = q.TargetActorNr;
+                if (target == 0 && settings?.TargetEffects.Count > 0)
+                    target = s.Match.Actors.Where(a => a.Team != caster.Team && a.DeadSince == null && distance(a) <= reach * reach).OrderBy(distance).FirstOrDefault()?.Nr ?? 0;
+                if (target == 0)
+                    target = s.ActorNr;
+                InMatch(s, null, GameEvent.AbilityUsed, new AbilityUsedEvent { AbilityId = q.AbilityId, TargetActorNr = target, UpgradeLevel = ability.UpgradeLevel });
+                foreach (var effect in settings?.TargetEffects.OfType<HitPointsChangeEffectSettings>() ?? new HitPointsChangeEffectSettings[0])
+                    Hit(s.Match, caster, target, AttackType.Ability, effect.ChangeK.ExactValue.Base);
                 return null;
             };
             _gameHandlers[(byte)GameCode.SetFocusingTarget] = (s, r) =>
@@ -297,15 +326,18 @@ namespace GameServer
                 AddActor(match, FindUser(userId));
             while (match.Actors.Count < needed)
                 AddActor(match, null);
+            Action<Match> rules;
+            if (_modeRules.TryGetValue(mode.ToCommon(), out rules))
+                rules(match);
             _matches.Add(match);
             foreach (var code in match.AuthCodes)
                 Push(code.Value, (byte)MasterEvent.MatchingCompleted, new MatchingCompletedEvent(code.Key, GameAddress));
         }
 
         /// <summary>
-        /// A user's actor plays its selected character; a bot plays the first playable class under a bot name.
+        /// A user's actor plays its selected character; a bot plays the class asked for, else the first playable class, under a bot name.
         /// </summary>
-        private void AddActor(Match match, UserService user)
+        private void AddActor(Match match, UserService user, int classId = 0)
         {
             var nr = match.Actors.Count + 1;
             Character character;
@@ -320,7 +352,7 @@ namespace GameServer
             {
                 var bot = new User { Nickname = StaticData.BotNames.Length > 0 ? StaticData.BotNames[_random.Next(StaticData.BotNames.Length)].Name : "Bot" + nr };
                 bot.Configure(StaticData);
-                character = new Character { PublicInfo = new CharacterPublicInfoHolder(bot, StaticData.Classes.Values.First(c => c.Playable).Id) };
+                character = new Character { PublicInfo = new CharacterPublicInfoHolder(bot, classId != 0 ? classId : StaticData.Classes.Values.First(c => c.Playable).Id) };
                 published = new User.PublishedInfo { Nickname = bot.Nickname, Country = "XX" };
             }
             var stock = StaticData.GameBalance.Player.Class(character.PublicInfo.ClassId).GetCharacterCurrentStock(user ?? new UserService(new User()), character, Now);
@@ -398,7 +430,7 @@ namespace GameServer
                         { GameRoomPropertyKeys.GameType, (byte)match.Mode },
                         { GameRoomPropertyKeys.MapName, match.Map.Name },
                         { GameRoomPropertyKeys.MatchTime, match.Map.MatchTimeMax },
-                        { GameRoomPropertyKeys.IsRoundsMode, false },
+                        { GameRoomPropertyKeys.IsRoundsMode, match.Mode.ToCommon() == GameModeCommon.Ptk },
                         { GameRoomPropertyKeys.MatchingDecriminator, actor.Nr },
                         { (byte)GameParameter.IsOpen, true },
                     },
@@ -424,6 +456,7 @@ namespace GameServer
             Broadcast(match, null, (byte)GameEvent.GameStarted, new GameStartedEvent());
             foreach (var actor in match.Actors)
                 Spawn(match, actor);
+            match.Started?.Invoke();
         }
 
         private void Spawn(Match match, Actor actor)
@@ -432,20 +465,22 @@ namespace GameServer
             actor.HitPoints = actor.MaxHP;
             Broadcast(match, null, LiteEvent.PropertiesChanged, ActorProperties(actor, new Dictionary<object, object> { { (byte)ActorParameter.HitPoints, actor.HitPoints } }));
             Broadcast(match, null, (byte)GameEvent.SpawnStateChanged, new ActorSpawnStateChangedEvent { ActorNr = actor.Nr, State = ActorSpawnStateChangedEvent.SpawnStateType.Spawned });
+            // its speed from the balance, in the game's hundredths of a unit (the client's hero scales it by a hundred)
+            Broadcast(match, null, (byte)GameEvent.MaxSpeedChanged, new MaxSpeedChangedEvent { ActorNr = actor.Nr, MaxSpeed = actor.Stock.Speed / 100f });
             // the players appear at the origin and walk themselves; a bot stands 2 ahead of them
             if (actor.Session == null)
-                Broadcast(match, null, (byte)GameEvent.Move, new MoveEvent { ActorNr = actor.Nr, Position = new SlimMath.SlimVector3(0, 0, 2), Timestamp = Environment.TickCount });
+                Broadcast(match, null, (byte)GameEvent.Move, new MoveEvent { ActorNr = actor.Nr, Position = actor.Position = new SlimMath.SlimVector3(0, 0, 2), Timestamp = Environment.TickCount });
         }
 
         /// <summary>
         /// Damage from the balance's formula; a killed actor waits for its revive.
         /// </summary>
-        private void Hit(Match match, Actor attacker, int victimNr, AttackType type)
+        private void Hit(Match match, Actor attacker, int victimNr, AttackType type, float abilityK = 1)
         {
             var victim = match.Actors.FirstOrDefault(a => a.Nr == victimNr);
             if (match.StartedAt == null || victim == null || victim == attacker || victim.DeadSince != null || attacker.DeadSince != null)
                 return;
-            var damage = Math.Max(1, StaticData.GameBalance.Match.GetAttackDamage(attacker.Stock.Attack, victim.Stock.Armor, 1, 0, 0, 0));
+            var damage = Math.Max(1, StaticData.GameBalance.Match.GetAttackDamage(attacker.Stock.Attack, victim.Stock.Armor, abilityK, 0, 0, 0));
             victim.HitPoints = Math.Max(0, victim.HitPoints - damage);
             Broadcast(match, null, (byte)GameEvent.DamageApplied, new DamageAppliedEvent { ActorNr = attacker.Nr, ReceiverActorNr = victim.Nr, AttackTypeId = (byte)type, Damage = damage, ChargeK = 1 });
             Broadcast(match, null, LiteEvent.PropertiesChanged, ActorProperties(victim, new Dictionary<object, object> { { (byte)ActorParameter.HitPoints, victim.HitPoints } }));
@@ -457,8 +492,31 @@ namespace GameServer
                 attacker.Stats.AddReward(kill, (int)kill.XP);
             attacker.Kills++;
             victim.Stats.Deaths++;
+            victim.Stats.LastDestroyedByActorNr = attacker.Nr;
+            // the killed player's death screen: its stats so far and who killed it
+            if (victim.Session != null)
+                victim.Session.Send((byte)GameEvent.RoundResultsEvent, new RoundResultsEvent
+                {
+                    Results = new MatchResults { UserId = victim.User.Id, MapName = match.Map.Name, GameMode = match.Mode, Team = victim.Team, Stats = match.Actors.Select(a => a.Stats).ToArray() },
+                });
             Broadcast(match, null, (byte)GameEvent.Kill, new KillEvent { ActorNr = attacker.Nr, ReceiverActorNr = victim.Nr, KillAssisters = new int[0] });
             Broadcast(match, null, (byte)GameEvent.SpawnStateChanged, new ActorSpawnStateChangedEvent { ActorNr = victim.Nr, State = ActorSpawnStateChangedEvent.SpawnStateType.Killed });
+            match.Killed?.Invoke(attacker, victim);
+        }
+
+        /// <summary>
+        /// A bot of the user's match strikes the user until it dies (no bot here fights on its own; a test makes it).
+        /// </summary>
+        public void BotKills(int userId)
+        {
+            lock (_lock)
+            {
+                var match = _matches.First(m => m.Actors.Any(a => a.User?.Id == userId));
+                var victim = match.Actors.First(a => a.User?.Id == userId);
+                var bot = match.Actors.First(a => a.User == null && a.DeadSince == null);
+                while (victim.DeadSince == null && match.StartedAt != null)
+                    Hit(match, bot, victim.Nr, AttackType.Melee);
+            }
         }
 
         private void Tick()
@@ -469,6 +527,7 @@ namespace GameServer
             {
                 foreach (var actor in match.Actors.Where(a => a.DeadSince != null && (Now - a.DeadSince.Value).TotalMilliseconds >= StaticData.GameBalance.Match.GetReviveWaitingTime(false)))
                     Spawn(match, actor);
+                match.Ticked?.Invoke();
                 if ((Now - match.StartedAt.Value).TotalMilliseconds >= match.Map.MatchTimeMax)
                     EndMatch(match);
             }
@@ -496,12 +555,13 @@ namespace GameServer
         /// </summary>
         private void EndMatch(Match match)
         {
-            _matches.Remove(match);
+            if (!_matches.Remove(match))
+                return;
             var ranked = match.Actors.OrderByDescending(a => a.Kills).ThenBy(a => a.Stats.Deaths).ToList();
             var users = match.Actors.Where(a => a.User != null).Select(a => a.User.Id).ToArray();
             foreach (var actor in match.Actors.Where(a => a.Session != null).ToArray())
             {
-                Results(match, actor, true, ranked.IndexOf(actor) + 1, ranked[0].Team);
+                Results(match, actor, true, ranked.IndexOf(actor) + 1, match.Winner != 0 ? match.Winner : ranked[0].Team);
                 _lastMatchUsers[actor.User.Id] = users;
                 _votesLeft[actor.User.Id] = StaticData.MatchFinishedVotesPerUser;
                 var session = actor.Session;
@@ -534,6 +594,7 @@ namespace GameServer
                 CoinsGained = reward.Coins,
                 GoldGained = reward.Gold,
                 Reward = reward,
+                UserChest = finished ? VictoryChest(actor.User) : null,
                 StatisticsCumulativeUpdated = new[] { stat },
                 UserXPBeforeMatch = user.XP,
                 CharacterXPBeforeMatch = character.XP,

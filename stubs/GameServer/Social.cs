@@ -125,8 +125,9 @@ namespace GameServer
                 lobby.Slots[index] = s.User.Id;
                 foreach (var member in lobby.Members.Where(m => m != s.User.Id))
                 {
-                    Push(member, (byte)EventCode.LobbyUserInvitesListUpdated, new LobbyUserInvitesListUpdatedEvent { RemovedIds = new[] { s.User.Id }, Added = new User.PublishedInfo[0] });
+                    // placed first: the invite leaves the list as used by a player who joined
                     Push(member, (byte)EventCode.LobbyPlayerPlaced, new LobbyPlayerPlacedEvent { User = Published(s.User), SlotIndex = index });
+                    Push(member, (byte)EventCode.LobbyUserInvitesListUpdated, new LobbyUserInvitesListUpdatedEvent { RemovedIds = new[] { s.User.Id }, Added = new User.PublishedInfo[0] });
                 }
                 EnterLobby(lobby, s.User.Id);
                 return Ok();

@@ -4,9 +4,12 @@ using GameServer;
 using Ninject;
 using QuaneRel.Chests;
 using QuaneRel.Client;
+using QuaneRel.Talents;
 using QuaneRel.Tests.Client;
+using QuaneRel.UI.Menu.Heroes;
 using UnityClient.GameMatch;
 using UnityClient.Management;
+using UnityClient.Store;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +66,42 @@ namespace QuaneRel.Tests.Game
             _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
             using (var device = new Device())
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.AttackTheBot), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G12_AnArchersShotLowersTheBotsHealth()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.ShootTheBot), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G12_BashFromTheHudStrikesTheBotAndCoolsDown()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.BashTheBot), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G12_KilledThePlayerSeesItsDeathAndRevivesByTheTimer()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+                device.Start(typeof(MatchStarts), nameof(MatchStarts.DieAndWait), _f.Server.MasterAddress, device.DataPath, (Action<int>)_f.Server.BotKills);
+        }
+
+        [Fact]
+        public void G12_AnInstantReviveCostsGoldAndFailsWithoutIt()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(MatchStarts), nameof(MatchStarts.DieAndReviveForGold), _f.Server.MasterAddress, device.DataPath,
+                    (Action<int>)_f.Server.BotKills, (Action<int>)(user => _f.Server.GetUser(user).ChangeGold(-_f.Server.GetUser(user).Gold)));
+                Assert.Equal(0, _f.Server.GetUser(id).Gold);
+            }
         }
 
         [Fact]
@@ -124,6 +163,97 @@ namespace QuaneRel.Tests.Game
             EngineHost.Quit();
         }
 
+        // an archer, bought and picked in the menu, shoots the bot until a shot lands
+        public static void ShootTheBot(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath);
+            var kernel = MenuViewModel.Instance.Kernel;
+            var pick = kernel.Get<HeroesPickContext>();
+            Assert.True(EngineHost.RunUntil(() => pick.Initialized, 5));
+            var archer = kernel.Get<HeroesCreator>().Heroes[2];
+            kernel.Get<IHeroStore>().SetCurrentHero(archer);
+            var unlocker = kernel.Get<HeroUnlockerContext>();
+            unlocker.SelectHero(archer);
+            unlocker.Buy();
+            Assert.True(EngineHost.RunUntil(() => archer.Unlocked, 5));
+            pick.Configure();
+            pick.RangeItems.Items.First(i => i.ClassID == 2).Pick();
+            pick.ChoosePickedHero();
+            Assert.True(EngineHost.RunUntil(() => pick.HeroIdSelected == 2 && !pick.LoadingBar.Visible, 5));
+            var client = IntoBattle();
+            var hud = kernel.Get<MatchContext>().Hud;
+            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
+            var aim = kernel.Get<MatchManager>().LocalMediator.AimManager;
+            Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
+            var hp = bot.HitPoints;
+            Assert.True(EngineHost.RunUntil(() => { hud.Attack(); return bot.HitPoints < hp; }, 5));
+            EngineHost.Quit();
+        }
+
+        // Bash, equipped in the menu, from its HUD button at the bot in reach: the server's strike lowers its health, the button cools down
+        public static void BashTheBot(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath);
+            var screen = MenuViewModel.Instance.Kernel.Get<TalentScreen>();
+            Assert.Equal("Bash", screen.CollectionTalents.GetItem(0).Talent.Name);
+            screen.CollectionTalents.GetItem(0).StartEquip();
+            screen.DeckTalents.GetItem(0).Select();
+            Assert.True(EngineHost.RunUntil(() => NetworkManager.Instance.Client.User.TryGetAbilityByInfo(10).IsSelected, 5));
+            var client = IntoBattle();
+            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
+            var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
+            Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
+            var bash = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud.AbilityManager.ActiveTalents.GetItem(0);
+            Assert.Equal(10, bash.AbilityId);
+            var hp = bot.HitPoints;
+            bash.ClickOnAbility();
+            Assert.True(EngineHost.RunUntil(() => bot.HitPoints < hp && bash.IsInCooldown, 5));
+            Assert.False(bash.ReadyForUse);
+            Assert.True(EngineHost.RunUntil(() => bash.ReadyForUse, 5));
+            EngineHost.Quit();
+        }
+
+        // the bot strikes the player dead: the death screen names the killer; after the revive time the player is back, healthy
+        public static void DieAndWait(string master, string dataPath, Action<int> botKills)
+        {
+            var client = Battle(master, dataPath);
+            var match = MenuViewModel.Instance.Kernel.Get<MatchContext>();
+            var me = (QuaneRelRoomLocalActor)client.GameService.CurrentGame.LocalPlayer;
+            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
+            botKills(client.User.Id);
+            Assert.True(EngineHost.RunUntil(() => match.YouDied.Visible && me.IsDestroyed, 5));
+            Assert.False(match.Hud.Visible);
+            Assert.Equal(bot.Name, match.YouDied.Killer);
+            Assert.Equal(1, match.YouDied.Deaths);
+            Assert.True(EngineHost.RunUntil(() => !match.YouDied.Visible && !me.IsDestroyed, 10));
+            Assert.True(match.Hud.Visible);
+            Assert.Equal(me.MaxHP, me.HitPoints);
+            EngineHost.Quit();
+        }
+
+        // dead again and again: the instant revive brings the player back for gold; without the gold it stays dead
+        public static int DieAndReviveForGold(string master, string dataPath, Action<int> botKills, Action<int> takeGold)
+        {
+            var client = Battle(master, dataPath);
+            var match = MenuViewModel.Instance.Kernel.Get<MatchContext>();
+            var me = (QuaneRelRoomLocalActor)client.GameService.CurrentGame.LocalPlayer;
+            var gold = client.User.DbEntity.Gold;
+            foreach (var paid in new[] { true, false })
+            {
+                if (!paid)
+                    takeGold(client.User.Id);
+                botKills(client.User.Id);
+                Assert.True(EngineHost.RunUntil(() => match.YouDied.Visible, 5));
+                var revive = me.InstantRevive();
+                Assert.True(EngineHost.RunUntil(() => revive.HasResult, 5));
+                Assert.Equal(paid, revive.Result);
+                Assert.Equal(paid, EngineHost.RunUntil(() => !match.YouDied.Visible && !me.IsDestroyed, 1));
+            }
+            Assert.Equal(gold - 3, client.User.DbEntity.Gold);
+            EngineHost.Quit();
+            return client.User.Id;
+        }
+
         // the pause menu's leave: out of the game, back in the menu on the master, still authenticated
         public static void PauseAndLeave(string master, string dataPath)
         {
@@ -145,6 +275,11 @@ namespace QuaneRel.Tests.Game
         private static QuaneRelClient Battle(string master, string dataPath)
         {
             Starts.InMenu(master, dataPath);
+            return IntoBattle();
+        }
+
+        private static QuaneRelClient IntoBattle()
+        {
             var kernel = MenuViewModel.Instance.Kernel;
             var state = kernel.Get<IApplicationStateConteroller>();
             kernel.Get<MenuContext>().Lobby.Battle();

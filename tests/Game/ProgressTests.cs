@@ -104,6 +104,15 @@ namespace QuaneRel.Tests.Game
             }
             MenuViewModel.Instance.Kernel.Get<HeaderContext>().AnimatorProperty.SetValue(new GameObject("Header").AddComponent<Animator>());
             Assert.False(string.IsNullOrEmpty(stack.RemainTime));
+            // the menu's countdown (the timer the daily challenges popup and the store's offers are given) ticks down to its end
+            var timer = MenuViewModel.Instance.Kernel.Get<UnityClient.Common.ITimer>();
+            var elapsed = false;
+            timer.OnElapsed += () => elapsed = true;
+            timer.EnableStringReloading = true;
+            timer.Run(TimeSpan.FromSeconds(2));
+            Assert.True(EngineHost.RunUntil(() => timer.AsString == "1s ", 3));
+            Assert.True(EngineHost.RunUntil(() => elapsed, 3));
+            Assert.False(timer.Activated);
             var line = stack.Missions.GetItem(0);
             Assert.False(line.CanBeCollected);
             playMatch(client.User.Id);

@@ -8,6 +8,7 @@ using QuaneRel.Profiles.Orden;
 using QuaneRel.Client;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Tests.Client;
+using QuaneRel.UI.Menu.Tables;
 using UnityClient.UI;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,21 @@ namespace QuaneRel.Tests.Game
                 Assert.Equal(user.GuildId, other.User.DbEntity.GuildId);
                 Assert.Equal(_f.Server.NewUser.Gold - _f.Server.StaticData.GuildCreationGoldPrice, user.Gold);
                 Assert.Equal("we ride", other.MasterService.GuildService.Guild.Signature);
+            }
+        }
+
+        [Fact]
+        public void G15_AClanFoundByTheSearchIsJoinedFromItsRowAndLeftAgain()
+        {
+            var other = _f.Registered();
+            var clan = "Open" + other.User.Id;
+            Assert.True(ServerFixture.Await(other, other.MasterService.GuildService.Admin.CreateOrAlter("flag", "DE", "image", Guild.JoinStatus.Anyone, clan)).Success);
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(SocialStarts), nameof(SocialStarts.SearchJoinAndLeave), _f.Server.MasterAddress, device.DataPath, clan);
+                Assert.Null(_f.Server.GetUser(id).GuildId);
+                var info = ServerFixture.Await(other, other.MasterService.GuildService.RetrieveGuildInfo(other.User.DbEntity.GuildId.Value));
+                Assert.Equal(new[] { 1, 1 }, new[] { info.UserJoinCounter - info.UserLeaveCounter, info.UserLeaveCounter });
             }
         }
 
@@ -116,6 +132,44 @@ namespace QuaneRel.Tests.Game
             Assert.True(Until(() => guilds.Guild.Signature == "we ride", otherUpdate));
             // a second for the other player to hear of it
             Until(() => false, otherUpdate, 1);
+
+            var id = NetworkManager.Instance.Client.User.Id;
+            EngineHost.Quit();
+            return id;
+        }
+
+        // the menu's search window on its clan tab: the clan found, its row's button joins it, and once it is the player's own
+        // clan the same button leaves it after the confirmation
+        public static int SearchJoinAndLeave(string master, string dataPath, string clan)
+        {
+            Starts.InMenu(master, dataPath);
+            var kernel = MenuViewModel.Instance.Kernel;
+            var guilds = NetworkManager.Instance.Client.MasterService.GuildService;
+            var search = Starts.Menu().MenuContext.Search;
+            // the rows' member manager: nothing in the game hands it to the clan searcher (built with the menu before the log-in,
+            // it can't be injected: the manager's header reads static data not loaded yet)
+            search.OrdenSearcher.OrdenMemberManager = kernel.Get<OrdenMemberManager>();
+            kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Search);
+            Assert.True(EngineHost.RunUntil(() => search.Visible, 5));
+            search.SwitchClan();
+            search.SearchPattern = clan;
+            search.Search();
+            Assert.True(EngineHost.RunUntil(() => search.TableContext.Items.Count == 1, 5));
+            var row = (ClanCellContext)search.TableContext.Items.Items[0];
+            Assert.Equal(clan, row.Name);
+            Assert.True(EngineHost.RunUntil(() => row.ControlActive, 5));
+            Assert.StartsWith("1/", row.MembersCount);
+
+            row.ControlButton();
+            var dialog = kernel.Get<DialogPopup>();
+            Assert.True(EngineHost.RunUntil(() => guilds.InGuild && row.IsLocal && dialog.Visible, 5));
+            Assert.Equal(clan, guilds.Guild.Name);
+            Assert.StartsWith("2/", row.MembersCount);
+            dialog.FirstOptionClick();
+            row.ControlButton();
+            Assert.True(EngineHost.RunUntil(() => dialog.Visible, 5));
+            dialog.FirstOptionClick();
+            Assert.True(EngineHost.RunUntil(() => !guilds.InGuild && !row.IsLocal, 5));
 
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();

@@ -6,6 +6,8 @@ using QuaneRel.Store;
 using QuaneRel.Tests.Client;
 using QuaneRel.UserInfo;
 using UniRx;
+using UnityClient.GameMatch;
+using UnityClient.Management;
 using UnityClient.Store.IAP.Classes;
 using UnityEngine;
 using Xunit;
@@ -72,6 +74,46 @@ namespace QuaneRel.Tests.Game
                 Assert.Equal(new[] { 500, 50 }, header);
                 header = (int[])device.Start(typeof(StoreStarts), nameof(StoreStarts.Header), _f.Server.MasterAddress, device.DataPath, false);
                 Assert.Equal(new[] { 700, 45 }, header);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The chest a finished match gives, on a server of its own whose matches fill with bots at once.
+    /// </summary>
+    public class VictoryChestTests : IClassFixture<MatchServer>
+    {
+        private readonly MatchServer _f;
+
+        public VictoryChestTests(MatchServer f)
+        {
+            _f = f;
+        }
+
+        [Fact]
+        public void G8_AFinishedMatchGivesAVictoryChestShownInTheMenuAndKeptOnTheServer()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 3000;
+            _f.Server.StaticData.ChestSlotsCountBonus = 4;
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.VictoryChest), _f.Server.MasterAddress, device.DataPath, true);
+                var user = _f.Server.GetUser(id);
+                Assert.True(_f.Server.StaticData.ChestTypes[user.Chests.Single().ChestTypeId.Value].IsVictorious);
+                Assert.Equal(1, user.VictoryChestsCounter);
+            }
+        }
+
+        [Fact]
+        public void G8_WithNoChestSlotFreeThePopupShowsAStandInChestAndNoneIsGiven()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 3000;
+            _f.Server.StaticData.ChestSlotsCountBonus = 0;
+            using (var device = new Device())
+            {
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.VictoryChest), _f.Server.MasterAddress, device.DataPath, false);
+                Assert.Empty(_f.Server.GetUser(id).Chests);
+                Assert.Equal(0, _f.Server.GetUser(id).VictoryChestsCounter);
             }
         }
     }
@@ -153,6 +195,33 @@ namespace QuaneRel.Tests.Game
             EngineHost.RunUntil(() => granted, 1);
             Assert.False(granted);
             Assert.Equal(50, Kernel.Get<MenuContext>().UserCurrency.Gems);
+            var id = NetworkManager.Instance.Client.User.Id;
+            EngineHost.Quit();
+            return id;
+        }
+
+        /// <summary>
+        /// From the battle button through a match to its end and the results back to the menu, where the victory popup shows the
+        /// chest the match gave (collected, it waits locked in a slot), or with no slot free a stand-in of the kind a match gives.
+        /// </summary>
+        public static int VictoryChest(string master, string dataPath, bool slotFree)
+        {
+            Starts.InMenu(master, dataPath);
+            var state = Kernel.Get<IApplicationStateConteroller>();
+            Kernel.Get<MenuContext>().Lobby.Battle();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
+            var results = Kernel.Get<MatchContext>().MatchResults;
+            Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
+            results.Next();
+            var victory = Kernel.Get<VictoryChestPopup>();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu && victory.Visible, 30));
+            var chests = Kernel.Get<ChestManager>();
+            Assert.Equal(slotFree, victory.HasFreeSlot);
+            Assert.True(chests.GetChestTypeById(victory.ChestType).IsVictorious);
+            Assert.Equal(slotFree ? 1 : 0, chests.UserChests.Count());
+            victory.Collect();
+            Assert.False(victory.Visible);
+            Assert.All(chests.UserChests, chest => Assert.Equal(ChestLockStatusType.Locked, chests.GetChestStatus(chest)));
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();
             return id;

@@ -69,6 +69,9 @@ namespace QuaneRel.Context.Common
             _remainSeconds = _totalSeconds;
 
             Fiber.AddInvokeRepeatable(this);
+            // the fiber repeats once scheduled; the first timer run on it schedules it at the timers' interval
+            if (Fiber.Interval != INTERVAL)
+                Fiber.Schedule(INTERVAL, INTERVAL);
 
             Activated = true;
         }

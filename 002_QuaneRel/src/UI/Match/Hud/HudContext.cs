@@ -108,6 +108,10 @@ namespace UI.Match.Hud
             set { CTFPopupEzVariableContext.Value = value; }
         }
         [Inject]
+        public DestroyNexusHandler DestroyNexusHandler { get; set; }
+        [Inject]
+        public ControlAreaHandler ControlAreaHandler { get; set; }
+        [Inject]
         public WarningIndicatorsHandler WarningIndicatorsHandler { get; set; }
         [Inject]
         public HudTeamsContext HudTeamsContext { get; set; }
@@ -580,6 +584,14 @@ namespace UI.Match.Hud
             if(currentGameMode == GameModeCommon.Ptk)
             {
                 ProtectTheKingHandler.Configure();
+            }
+            if(currentGameMode == GameModeCommon.CastleDefense)
+            {
+                DestroyNexusHandler.Configure(this, _localMediator.Hero);
+            }
+            if(currentGameMode == GameModeCommon.ControlArea)
+            {
+                ControlAreaHandler.Configure(_localMediator.Hero);
             }
 
             // Scores reset to zero for each match, so the winner check at match end compares this

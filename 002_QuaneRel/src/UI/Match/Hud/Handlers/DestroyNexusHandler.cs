@@ -91,6 +91,25 @@ namespace UI.Match.Hud.Handlers
             // step with the countdown.
             _destroyNexusTimer.EnableStringReloading = true;
             _destroyNexusTimer.OnStringUpdated += OnTimerUpdated;
+            _networkManager.Client.GameService.CurrentGame.OnCastleDefenseRoundStarted += OnDestroyNexusRoundStarted;
+            _networkManager.Client.GameService.CurrentGame.OnCastleDefenseRoundEnded += OnDestroyNexusRoundEnded;
+            foreach (var mediator in _matchManager.RemoteMediators.Values)
+            {
+                if (_networkManager.Client.StaticData.Classes[mediator.Hero.CharacterClassId].Name != "NexusStructure")
+                    continue;
+                if (mediator.Hero.TeamId == 1)
+                {
+                    _nexus1 = mediator.Hero;
+                    _nexus1.OnRespawned += nexus1_OnRespawned;
+                    _nexus1.OnDestroyed += nexus1_OnDestroyed;
+                }
+                else
+                {
+                    _nexus2 = mediator.Hero;
+                    _nexus2.OnRespawned += nexus2_OnRespawned;
+                    _nexus2.OnDestroyed += nexus2_OnDestroyed;
+                }
+            }
         }
         /// <summary>
         /// The passed string is ignored; the value is read back from the timer's AsString instead.

@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using GameServer;
+using Ninject;
+using QuaneRel.InGame;
+using QuaneRel.Tests.Client;
+using UI.Match.Hud;
+using UnityClient.GameMatch;
+using UnityClient.GameMatch.FlagSystem;
+using UnityClient.Heroes.Models;
+using UnityClient.Management;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace QuaneRel.Tests.Game
+{
+    /// <summary>
+    /// The modes picked in the menu's match selector, played as the player goes.
+    /// </summary>
+    public class ModeTests : IClassFixture<MatchServer>
+    {
+        private readonly MatchServer _f;
+
+        public ModeTests(MatchServer f)
+        {
+            _f = f;
+            // a control area is held for 3 seconds
+            _f.Server.StaticData.ControlAreaSeconds = 3;
+        }
+
+        [Fact]
+        public void G13_CaptureTheFlagTheEnemyFlagTakenToTheBaseScores()
+        {
+            using (var device = new Device())
+                device.Start(typeof(ModeStarts), nameof(ModeStarts.CaptureTheFlag), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G13_ControlAreaTheTeamHoldingTheAreaToTheEndWins()
+        {
+            using (var device = new Device())
+                device.Start(typeof(ModeStarts), nameof(ModeStarts.ControlArea), _f.Server.MasterAddress, device.DataPath);
+        }
+    }
+
+    /// <summary>
+    /// Starts of the game for the mode tests, each in a load context of its own (Device.Start). The map's data puts the player's
+    /// base and flag at the spawn, the enemy's ten ahead and the control area six ahead.
+    /// </summary>
+    public static class ModeStarts
+    {
+        // forward onto the enemy's flag, which the hero then carries, and backward into the own base: a point for the team
+        public static void CaptureTheFlag(string master, string dataPath)
+        {
+            var hud = Battle(master, dataPath, GameMode.TeamFlag, s => s.CaptureFlagSelect());
+            var hero = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.Hero;
+            var flag = Object.FindObjectsOfType<Flag>().Single(f => f.Team != hero.TeamId);
+            Stick(1f);
+            Assert.True(EngineHost.RunUntil(() => hero.FlagHandler.HeroCarryFlag, 10));
+            Assert.Equal(hero.Transform.ToUnityTransform(), flag.transform.parent);
+            Assert.Equal("ENEMY FLAG HAS BEEN TAKEN", hud.CTFPopup.Caption);
+            Stick(-1f);
+            Assert.True(EngineHost.RunUntil(() => hud.FriendlyTeamScore == 1, 10));
+            Assert.Equal(0, hud.OpponentTeamScore);
+            Assert.Equal("ENEMY FLAG HAS BEEN CAPTURED!", hud.CTFPopup.Caption);
+            Assert.False(hero.FlagHandler.HeroCarryFlag);
+            Assert.Equal(10f, flag.Position.z);
+            EngineHost.Quit();
+        }
+
+        // into the area and standing there: the HUD's control area is the team's and its seconds run down; at zero the match ends with the team the winner
+        public static void ControlArea(string master, string dataPath)
+        {
+            var hud = Battle(master, dataPath, GameMode.TeamControlArea, s => s.ControlPointsSelect());
+            var kernel = MenuViewModel.Instance.Kernel;
+            var hero = kernel.Get<MatchManager>().LocalMediator.Hero;
+            var area = NetworkManager.Instance.Client.GameService.CurrentGame.ControlAreaService;
+            Stick(1f);
+            Assert.True(EngineHost.RunUntil(() => hero.Position.z >= 6f, 10));
+            Stick(0f);
+            Assert.True(EngineHost.RunUntil(() => area.ControlTeam == hero.TeamId, 5));
+            Assert.Contains(hero.TeamId == 1 ? "BLUE" : "RED", hud.ControlAreaHandler.TeamStr);
+            Assert.True(EngineHost.RunUntil(() => (hero.TeamId == 1 ? area.SecondsForTeam1 : area.SecondsForTeam2) < 3, 3));
+            Assert.Equal(3, hero.TeamId == 1 ? area.SecondsForTeam2 : area.SecondsForTeam1);
+            var results = kernel.Get<MatchContext>().MatchResults;
+            Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
+            Assert.Equal(hero.TeamId, MainEntryPoint.Instance.LastMatchResults.WinnerTeam);
+            EngineHost.Quit();
+        }
+
+        // the thumb stick held forward (1), backward (-1) or let go (0)
+        private static void Stick(float y)
+        {
+            var thumb = MainEntryPoint.Instance.Joystick;
+            thumb.OnPress(y != 0f, thumb.transform.parent.position + Vector3.up * (y * thumb.radius));
+        }
+
+        // the mode picked in the match selector, then the battle button, into the started match
+        private static HudContext Battle(string master, string dataPath, GameMode mode, Action<MatchSelectorContext> pick)
+        {
+            Starts.InMenu(master, dataPath);
+            var kernel = MenuViewModel.Instance.Kernel;
+            var selector = kernel.Get<MatchSelectorContext>();
+            selector.Visible = true;
+            pick(selector);
+            kernel.Get<MenuContext>().Lobby.Battle();
+            var state = kernel.Get<IApplicationStateConteroller>();
+            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
+            Assert.Equal(mode, NetworkManager.Instance.Client.GameService.CurrentGame.GameType);
+            return kernel.Get<MatchContext>().Hud;
+        }
+    }
+}
