@@ -224,7 +224,16 @@ namespace GameServer
             _tick = new System.Threading.Timer(_ =>
             {
                 lock (_lock)
-                    Tick();
+                {
+                    try
+                    {
+                        Tick();
+                    }
+                    catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException)
+                    {
+                        // a peer dropped while the match ended: its own thread ends its session
+                    }
+                }
             }, null, 200, 200);
         }
 

@@ -29,7 +29,14 @@ namespace GameServer
         public void Send(byte code, object contract)
         {
             var parameters = contract as Dictionary<byte, object> ?? (contract == null ? new Dictionary<byte, object>() : DataContract.Request(contract, contract.GetType()));
-            Peer.Send(new EventData { Code = code, Parameters = parameters }, false);
+            try
+            {
+                Peer.Send(new EventData { Code = code, Parameters = parameters }, false);
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException)
+            {
+                // the peer has dropped: its own thread ends its session
+            }
         }
     }
 

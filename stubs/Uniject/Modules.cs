@@ -47,7 +47,7 @@ public static class UnityInjector
 
 /// <summary>
 /// Serves TestableGameObject: with [Resource(path)] a new copy of that prefab from Resources, else the game object of
-/// the object being built (made, named after its type, by the first such request of that object).
+/// the object being built (made, named after its type, by the first such request of that object, kept across scene loads).
 /// </summary>
 public class UnityModule : NinjectModule
 {
@@ -73,6 +73,8 @@ public class UnityModule : NinjectModule
         obj = new UnityGameObject(resource != null
             ? Object.Instantiate(Resources.Load<GameObject>(resource.Path))
             : new GameObject(parent != null && parent.Implementation != null ? parent.Implementation.Name : context.Request.Service.Name));
+        // a service's own object lives as long as the kernel that made it; a prefab's copy belongs to its scene
+        obj.DontDestroyOnLoad = resource == null;
         if (parent != null && !Owned.TryGetValue(parent, out _))
         {
             Owned.Add(parent, obj);

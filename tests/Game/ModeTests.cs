@@ -82,6 +82,8 @@ namespace QuaneRel.Tests.Game
             Assert.True(EngineHost.RunUntil(() => area.ControlTeam == hero.TeamId, 5));
             Assert.Contains(hero.TeamId == 1 ? "BLUE" : "RED", hud.ControlAreaHandler.TeamStr);
             Assert.True(EngineHost.RunUntil(() => (hero.TeamId == 1 ? area.SecondsForTeam1 : area.SecondsForTeam2) < 3, 3));
+            // the HUD's countdown of the holding team runs
+            Assert.True(EngineHost.RunUntil(() => (hero.TeamId == 1 ? hud.ControlAreaHandler.TimeForTeam1 : hud.ControlAreaHandler.TimeForTeam2) != "60 sec", 3));
             Assert.Equal(3, hero.TeamId == 1 ? area.SecondsForTeam2 : area.SecondsForTeam1);
             var results = kernel.Get<MatchContext>().MatchResults;
             Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
