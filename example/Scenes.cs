@@ -7,6 +7,7 @@ using Match.TextCallbacks;
 using QuaneRel.Abilities;
 using QuaneRel.Databases.Base;
 using QuaneRel.Databases.TalentsEffects;
+using QuaneRel.InGame.Lootable;
 using QuaneRel.Pools;
 using UI.Match.Hud.Crosshair;
 using UI.Match.Hud.Crosshair.Sight;
@@ -75,6 +76,9 @@ namespace Example
             EngineHost.AddPrefab("Cameras/MatchHeroCamera", MatchHeroCamera);
             EngineHost.AddPrefab("BillboardAnchors", BillboardAnchors);
             EngineHost.AddPrefab("GameEntities/arrow", root => Child(root, "Circle"));
+            // the map's loot, each type under the name its pool loads it by
+            foreach (var loot in LootPrefabs)
+                EngineHost.AddPrefab(loot.Key, root => root.AddComponent<Loot>().Type = loot.Value);
             foreach (var hero in HeroNames)
             {
                 EngineHost.AddPrefab("GameEntities/Heroes/" + hero + "_matchNew", MatchHero);
@@ -98,6 +102,7 @@ namespace Example
             for (var i = 0; i < 3; i++)
                 Parts(Add<AttackCallbackContainer>(callbacks.AttackCallbackParent.gameObject, "AttackCallback"));
             Parts(callbacks.KillCallbackContainer);
+            Add<Text>(callbacks.LootPickupCallbackText.gameObject, "Text");
             var tracker = Parts(Add<CTFFlagTracker>(null, "CTFFlagTracker"));
             var entry = new GameObject("MainEntryPoint");
             entry.AddComponent<DoNotDestroyThis>();
@@ -254,7 +259,22 @@ namespace Example
             battle.BuffParticlesPool = buffs;
             battle.HitParticlesPool = hits;
             battle.LootPickupPool = Child(battle.gameObject, "LootPickupPool").transform;
+            // a pick-up effect of each loot type, its model the first child
+            foreach (var type in LootPrefabs.Values)
+            {
+                var effect = Child(battle.LootPickupPool.gameObject, type.ToString());
+                Child(effect, "Model");
+                effect.AddComponent<CollectedLoot>().Type = type;
+            }
         }
+
+        private static readonly Dictionary<string, LootableObjectType> LootPrefabs = new Dictionary<string, LootableObjectType>
+        {
+            { "ArmorUp", LootableObjectType.ArmorUp }, { "DodgeUp", LootableObjectType.Dodge }, { "AttackUp", LootableObjectType.AttackUp },
+            { "SpeedUp", LootableObjectType.SpeedUp }, { "Coin", LootableObjectType.Coin }, { "Crystal", LootableObjectType.Gold },
+            { "Drop", LootableObjectType.Drop }, { "Life", LootableObjectType.Life }, { "Potion", LootableObjectType.Potion },
+            { "Trap", LootableObjectType.EarthTrap }, { "Xp", LootableObjectType.ExperiencePoint },
+        };
 
         // a chest in its slot: its animator, the waiting-to-open effect and the skins of each chest type
         private static void Chest(GameObject root)

@@ -160,6 +160,10 @@ public class MainEntryPoint : MonoBehaviour
         _networkManager.EnableUpdate = false;
        
         _matchManager.SetThrowablePool(BattleContainer.Instance.ThrowablePool);
+        // the match's loot shows in the battle's pool, for the game whose start was requested
+        var lootManager = _kernel.Get<UnityClient.GameMatch.Loot.LootManager>();
+        lootManager.Pool = BattleContainer.Instance.LootPool;
+        lootManager.OnGameStartRequested(CurrentGameArgs);
         _matchManager.Configure();
 
         _kernel.Get<IInputController>().Configure(Joystick);

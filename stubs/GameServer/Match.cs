@@ -79,6 +79,8 @@ namespace GameServer
         public Action Ticked;
         // the winning team as the mode's rules decide it (0: the one with the most kills)
         public byte Winner;
+        // the loot lying on the map by its index (Loot.cs)
+        public readonly Dictionary<int, SlimMath.SlimVector3> Loot = new Dictionary<int, SlimMath.SlimVector3>();
     }
 
     public partial class Server
@@ -147,6 +149,7 @@ namespace GameServer
                 var q = Read<MoveRequest>(r);
                 ActorOf(s).Position = q.Position;
                 s.Match.Moved?.Invoke(ActorOf(s));
+                PickUpLoot(s.Match, ActorOf(s));
                 Broadcast(s.Match, s, (byte)GameEvent.Move, new MoveEvent { ActorNr = s.ActorNr, Position = q.Position, Velocity = q.Velocity, YAngle = q.YAngle, Timestamp = Environment.TickCount });
                 return null;
             };
@@ -510,6 +513,7 @@ namespace GameServer
                 });
             Broadcast(match, null, (byte)GameEvent.Kill, new KillEvent { ActorNr = attacker.Nr, ReceiverActorNr = victim.Nr, KillAssisters = new int[0] });
             Broadcast(match, null, (byte)GameEvent.SpawnStateChanged, new ActorSpawnStateChangedEvent { ActorNr = victim.Nr, State = ActorSpawnStateChangedEvent.SpawnStateType.Killed });
+            DropLoot(match, victim);
             match.Killed?.Invoke(attacker, victim);
         }
 

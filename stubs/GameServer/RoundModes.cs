@@ -95,6 +95,8 @@ namespace GameServer
                 if (rounds >= StaticData.CastleDefenseRounds)
                     TimeUp(match);
             };
+            // the first round from the match's start (its spawns), the next from each respawn the ticks see
+            match.Started = () => since = Now;
             match.Killed = (killer, victim) =>
             {
                 if (since == null || !nexuses.Contains(victim))

@@ -67,7 +67,8 @@ namespace QuaneRel.Tests.Client
                 me.MeleeAttack(bot);
                 return killed;
             });
-            Assert.True(bot.IsDespawned);
+            // its despawn may come in a later frame than the kill
+            ServerFixture.Until(client, () => bot.IsDespawned);
 
             MatchResults results = null;
             client.MasterService.OnMatchResultsReceived += r => results = r;

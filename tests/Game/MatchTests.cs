@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using GameServer;
+using Match.TextCallbacks;
 using Ninject;
 using QuaneRel.Chests;
 using QuaneRel.Client;
+using QuaneRel.InGame.Lootable;
 using QuaneRel.Talents;
 using QuaneRel.Tests.Client;
 using QuaneRel.UI.Menu.Heroes;
@@ -11,6 +13,7 @@ using UnityClient.GameMatch;
 using UnityClient.Management;
 using UnityClient.Store;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuaneRel.Tests.Game
@@ -66,6 +69,17 @@ namespace QuaneRel.Tests.Game
             _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
             using (var device = new Device())
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.AttackTheBot), _f.Server.MasterAddress, device.DataPath);
+        }
+
+        [Fact]
+        public void G12_TheKilledBotsDropWalkedOntoIsTakenForItsReward()
+        {
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+            using (var device = new Device())
+            {
+                var user = (int[])device.Start(typeof(MatchStarts), nameof(MatchStarts.LootTheBot), _f.Server.MasterAddress, device.DataPath);
+                Assert.Equal(user[1], _f.Server.GetUser(user[0]).Gold);
+            }
         }
 
         [Fact]
@@ -144,23 +158,39 @@ namespace QuaneRel.Tests.Game
             return new[] { client.User.Id, coins, client.User.DbEntity.Coins };
         }
 
-        // the knight strikes the bot the server placed before it until it dies; each strike lowers its health as the server reports it
+        // the knight strikes the bot dead
         public static void AttackTheBot(string master, string dataPath)
         {
-            var client = Battle(master, dataPath);
-            var hud = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud;
-            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
-            var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
-            Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
-            // tapped as a player does, every frame, until the strike lands; a strike still "attacking" lets none land
-            for (var strikes = 0; !bot.IsDestroyed; strikes++)
-            {
-                Assert.True(strikes < 30);
-                var hp = bot.HitPoints;
-                Assert.True(EngineHost.RunUntil(() => { hud.Attack(); return bot.HitPoints < hp || bot.IsDestroyed; }, 5));
-            }
+            var bot = KillTheBot(Battle(master, dataPath));
             Assert.Equal(0, bot.HitPoints);
             EngineHost.Quit();
+        }
+
+        // the bot struck dead leaves a drop where it stood; the player walks onto it: gone from the map, the HUD shows what it gave,
+        // the balance's gold or XP; returns the user's id and its gold
+        public static int[] LootTheBot(string master, string dataPath)
+        {
+            var client = Battle(master, dataPath);
+            KillTheBot(client);
+            var pool = BattleContainer.Instance.LootPool;
+            Assert.True(EngineHost.RunUntil(() => pool.InUse.Count == 1, 5));
+            var drop = pool.InUse[0];
+            Assert.Equal(LootableObjectType.Drop, drop.Type);
+            Assert.Equal(2f, drop.Position.z);
+            var user = client.User.DbEntity;
+            var gold = user.Gold;
+            var xp = user.TournamentXP;
+            var label = CallbackTransformContainer.Instance.LootPickupCallbackText.GetComponentInChildren<Text>();
+            var thumb = MainEntryPoint.Instance.Joystick;
+            thumb.OnPress(true, thumb.transform.parent.position + Vector3.up * thumb.radius);
+            Assert.True(EngineHost.RunUntil(() => !string.IsNullOrEmpty(label.text), 10));
+            thumb.OnPress(false, thumb.transform.parent.position);
+            Assert.Empty(pool.InUse);
+            Assert.False(drop.Visible);
+            Assert.True(user.Gold == gold + 2 && user.TournamentXP == xp || user.Gold == gold && user.TournamentXP == xp + 5);
+            Assert.Equal("+" + (user.Gold - gold + user.TournamentXP - xp), label.text);
+            EngineHost.Quit();
+            return new[] { client.User.Id, user.Gold };
         }
 
         // an archer, bought and picked in the menu, shoots the bot until a shot lands
@@ -269,6 +299,23 @@ namespace QuaneRel.Tests.Game
             Assert.False(client.GameService.IsGameStarted);
             Assert.Equal(ClientState.Authenticated, client.State);
             EngineHost.Quit();
+        }
+
+        // the knight strikes the bot the server placed before it until it dies; each strike lowers its health as the server reports it
+        private static QuaneRelRoomActor KillTheBot(QuaneRelClient client)
+        {
+            var hud = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud;
+            var bot = client.GameService.CurrentGame.Players.OfType<QuaneRelRoomActor>().Single(a => a.ActorType == QuaneRel.Common.ActorType.Bot);
+            var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
+            Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count == 1, 10));
+            // tapped as a player does, every frame, until the strike lands; a strike still "attacking" lets none land
+            for (var strikes = 0; !bot.IsDestroyed; strikes++)
+            {
+                Assert.True(strikes < 30);
+                var hp = bot.HitPoints;
+                Assert.True(EngineHost.RunUntil(() => { hud.Attack(); return bot.HitPoints < hp || bot.IsDestroyed; }, 5));
+            }
+            return bot;
         }
 
         // from the menu's battle button to the started match

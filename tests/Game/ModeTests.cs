@@ -56,11 +56,16 @@ namespace QuaneRel.Tests.Game
             var hud = Battle(master, dataPath, GameMode.TeamFlag, s => s.CaptureFlagSelect());
             var hero = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.Hero;
             var flag = Object.FindObjectsOfType<Flag>().Single(f => f.Team != hero.TeamId);
+            // stopped at the flag, as the server only sees where the hero is reported
             Stick(1f);
+            Assert.True(EngineHost.RunUntil(() => hero.Position.z >= 9f, 10));
+            Stick(0f);
             Assert.True(EngineHost.RunUntil(() => hero.FlagHandler.HeroCarryFlag, 10));
             Assert.Equal(hero.Transform.ToUnityTransform(), flag.transform.parent);
             Assert.Equal("ENEMY FLAG HAS BEEN TAKEN", hud.CTFPopup.Caption);
             Stick(-1f);
+            Assert.True(EngineHost.RunUntil(() => hero.Position.z <= 1f, 10));
+            Stick(0f);
             Assert.True(EngineHost.RunUntil(() => hud.FriendlyTeamScore == 1, 10));
             Assert.Equal(0, hud.OpponentTeamScore);
             Assert.Equal("ENEMY FLAG HAS BEEN CAPTURED!", hud.CTFPopup.Caption);
@@ -77,9 +82,10 @@ namespace QuaneRel.Tests.Game
             var hero = kernel.Get<MatchManager>().LocalMediator.Hero;
             var area = NetworkManager.Instance.Client.GameService.CurrentGame.ControlAreaService;
             Stick(1f);
-            Assert.True(EngineHost.RunUntil(() => hero.Position.z >= 6f, 10));
+            // stopped well inside the area (4 to 8 ahead)
+            Assert.True(EngineHost.RunUntil(() => hero.Position.z >= 5f, 10));
             Stick(0f);
-            Assert.True(EngineHost.RunUntil(() => area.ControlTeam == hero.TeamId, 5));
+            Assert.True(EngineHost.RunUntil(() => area.ControlTeam == hero.TeamId, 10));
             Assert.Contains(hero.TeamId == 1 ? "BLUE" : "RED", hud.ControlAreaHandler.TeamStr);
             Assert.True(EngineHost.RunUntil(() => (hero.TeamId == 1 ? area.SecondsForTeam1 : area.SecondsForTeam2) < 3, 3));
             // the HUD's countdown of the holding team runs

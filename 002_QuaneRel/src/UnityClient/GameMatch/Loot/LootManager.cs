@@ -26,7 +26,7 @@ namespace UnityClient.GameMatch.Loot
             _networkManager = networkManager;
         }
 
-        void OnGameStartRequested(OnGameStartRequestedArgs args)
+        public void OnGameStartRequested(OnGameStartRequestedArgs args)
         {
             Logger.Log("Loot manager: match started");
             // Handlers attach to the current game object, so a later game needs a fresh
