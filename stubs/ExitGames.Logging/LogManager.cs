@@ -2,6 +2,8 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
+[assembly: InternalsVisibleTo("QuaneRel.Client.Serialization")]
+
 namespace ExitGames.Logging
 {
     internal static class LogManager
