@@ -33,12 +33,25 @@ public class MatchKernelManager
         switch (gameMode)
         {
 
+            case QuaneRel.InGame.GameMode.ClansClashBlue:
+                UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
+                break;
+            case QuaneRel.InGame.GameMode.ClansClashRed:
+                UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
+                break;
+            case QuaneRel.InGame.GameMode.PvPBlue:
+                UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
+                break;
+            case QuaneRel.InGame.GameMode.PvPRed:
+                UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
+                break;
             // GuildTeamFlag is the only mode that swaps DeathmatchModule for OrdenCaptureFlagModule.
             // Every other mode, including unlisted ones, gets the deathmatch module set.
             case QuaneRel.InGame.GameMode.GuildTeamFlag:
                 UnityInjector.RecreateKernel(new OrdenCaptureFlagModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
                 break;
             case QuaneRel.InGame.GameMode.Deathmatch:
+            case QuaneRel.InGame.GameMode.RaidBoss:
             default:
                 UnityInjector.RecreateKernel(new DeathmatchModule(), new LootModule(), new MatchHeroModule(), new MatchGUIModule(), new HeroAttackModule(), new CallbackModule(), new MatchTutorialModule());
                 break;

@@ -320,45 +320,45 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
     public EZData.Property<bool> VisibleProperty { get { return _privateVisibleProperty; } }
     public bool Visible {
         get { return VisibleProperty.GetValue (); }
-        // With force false, setting a property from code to the value it already holds raises no
-        // change.
-        set { VisibleProperty.SetValue (value, force:false); }
+        // With rebroadcast false, setting a property from code does not push the value back to its
+        // source.
+        set { VisibleProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<string> _privateCurrentTabProperty = new EZData.Property<string>();
     public EZData.Property<string> CurrentTabProperty { get { return _privateCurrentTabProperty; } }
     public string CurrentTab {
         get { return CurrentTabProperty.GetValue (); }
-        set { CurrentTabProperty.SetValue (value, force:false); }
+        set { CurrentTabProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<string> _privateTitleProperty = new EZData.Property<string>();
     public EZData.Property<string> TitleProperty { get { return _privateTitleProperty; } }
     public string Title {
         get { return TitleProperty.GetValue (); }
-        set { TitleProperty.SetValue (value, force:false); }
+        set { TitleProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<int> _privatePotionPriceProperty = new EZData.Property<int>();
     public EZData.Property<int> PotionPriceProperty { get { return _privatePotionPriceProperty; } }
     public int PotionPrice {
         get { return PotionPriceProperty.GetValue (); }
-        set { PotionPriceProperty.SetValue (value, force:false); }
+        set { PotionPriceProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<string> _privateDescriptionProperty = new EZData.Property<string>();
     public EZData.Property<string> DescriptionProperty { get { return _privateDescriptionProperty; } }
     public string Description {
         get { return DescriptionProperty.GetValue (); }
-        set { DescriptionProperty.SetValue (value, force:false); }
+        set { DescriptionProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<string> _privateRequireLabelProperty = new EZData.Property<string>();
     public EZData.Property<string> RequireLabelProperty { get { return _privateRequireLabelProperty; } }
     public string RequireLabel {
         get { return RequireLabelProperty.GetValue (); }
-        set { RequireLabelProperty.SetValue (value, force:false); }
+        set { RequireLabelProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<bool> _privateFnKenabledProperty = new EZData.Property<bool>();
     public EZData.Property<bool> FnKenabledProperty { get { return _privateFnKenabledProperty; } }
     public bool FnKenabled {
         get { return FnKenabledProperty.GetValue (); }
-        set { FnKenabledProperty.SetValue (value, force:false); }
+        set { FnKenabledProperty.SetValue (value, rebroadcast:false); }
     }
     private readonly EZData.Property<bool> _privateFnKProperty = new EZData.Property<bool>();
     public EZData.Property<bool> FnKProperty { get { return _privateFnKProperty; } }
@@ -366,7 +366,7 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
         get { return FnKProperty.GetValue (); }
         // The setter has a side effect: every assignment, including a self-assignment, writes
         // IsFacebookBattle on MapManager.Current.
-        set { FnKProperty.SetValue (value, force:false);
+        set { FnKProperty.SetValue (value, rebroadcast:false);
             MapManager.Instance.Current.IsFacebookBattle = value;
         }
     }

@@ -75,7 +75,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
             return;
         }
         
-        // Only a Lord or a General sees pending join requests.
+        // Only an Admin or a Legend sees pending join requests.
         if (this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Admin ||
             this._networkManager.Client.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Legend)
         {
@@ -159,8 +159,8 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
                 int adminId = this._networkManager.Client.MasterService.GuildService.Guild.AdminId;
                 foreach (var member in this._networkManager.Client.MasterService.GuildService.Guild.Members)
                 {
-                    // Ranks are clamped between None and Member, and the admin is always Lord.
-                    // Zero or below is treated as Member. OnMemberEntered and OnMemberPromoted use
+                    // Ranks are clamped between None and Lowest, and the admin is always Admin.
+                    // Zero or below is treated as Lowest. OnMemberEntered and OnMemberPromoted use
                     // the same rule, so the values stay comparable.
                     var level = member.Id != adminId ? Mathf.Clamp((int)member.GuildPromotionLevel, (int)GuildPromotion.Level.None, (int)GuildPromotion.Level.Lowest) : (int)GuildPromotion.Level.Admin;
                     _promotions.Add(member.Id, level <= 0 ? (int)GuildPromotion.Level.Lowest : level);
@@ -172,7 +172,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
                     {
                         if (!data.Result.ContainsKey("LAST_LOGIN_CLAN_RANK"))
                         {
-                            // With no stored rank, the player is assumed to have been a Member.
+                            // With no stored rank, the player is assumed to have been Lowest.
                             // The comparison below then announces any higher rank they now hold.
                             _promotions[this._networkManager.Client.User.DbEntity.Id] = (int)GuildPromotion.Level.Lowest;
                         }
@@ -193,7 +193,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
             }
         }
 
-        // When not in a guild, the stored rank is reset to Member. The next session then starts
+        // When not in a guild, the stored rank is reset to Lowest. The next session then starts
         // from that baseline.
         SaveOwnPromotion((int)GuildPromotion.Level.Lowest);
     }
@@ -218,8 +218,8 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
     {
         var ordenInfo = this._networkManager.Client.MasterService.GuildService.Guild;
 
-        // Invite notes are shown only to the admin or to members ranked Officer or higher, which
-        // means a value no greater than Officer.
+        // Invite notes are shown only to the admin or to members ranked Promoter or higher, which
+        // means a value no greater than Promoter.
         if (ordenInfo.AdminId != this._networkManager.Client.User.DbEntity.Id &&
             (int)this._networkManager.Client.User.DbEntity.GuildPromotionLevel > (int)GuildPromotion.Level.Promoter)
         {
@@ -258,7 +258,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
 
     private void Admin_OnJoinRequested(UserInfo user)
     {
-        // Join requests are shown only to the admin or a General. The same rule applies when a
+        // Join requests are shown only to the admin or a Legend. The same rule applies when a
         // request is cancelled.
         if (this._networkManager.Client.MasterService.GuildService.Guild.AdminId !=
             this._networkManager.Client.User.DbEntity.Id &&
@@ -301,7 +301,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
 
         // OnMemberEntered skips users whose GuildId already equals this guild's id. Zeroing it
         // makes the accepted user get a "joined" note and a rank entry. The rank is forced to
-        // Member as the starting point for later promotion checks.
+        // Lowest as the starting point for later promotion checks.
         user.GuildId = 0;
         user.GuildPromotionLevel = GuildPromotion.Level.Lowest;
         OnMemberEntered(user);
@@ -340,7 +340,7 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
     /// <param name="guild"></param>
     private void OnGuildLeft(GuildInfo guild)
     {
-        // Any leave resets the stored rank. A later guild entry then starts from Member.
+        // Any leave resets the stored rank. A later guild entry then starts from Lowest.
         SaveOwnPromotion((int)GuildPromotion.Level.Lowest);
 
         // Only the admin leaving counts as disbanding the clan. An ordinary leave shows no note
@@ -427,8 +427,8 @@ public class OrdenAdminChatHandler : UnityClient.Unsorted.IDestoyable
 
                     if (diff != 0)
                     {
-                        // Higher level values mean lower ranks, because Member is the upper clamp
-                        // bound and the admin is pinned to Lord. A positive diff is therefore
+                        // Higher level values mean lower ranks, because Lowest is the upper clamp
+                        // bound and the admin is pinned to Admin. A positive diff is therefore
                         // reported as a demotion and a negative one as a promotion. The new rank
                         // is stored right after, so each change is announced only once.
                         _chatContext.OrdenNotes.Add(new OrdenNoteContext(member, string.Format(diff >= 0 ? Language.Get("ORDEN_DEMOTED_TO", "localization") : Language.Get("ORDEN_PROMOTED_TO", "localization"), $"{DialogPopup.WHITE}{((UserCellData.MemberStatus)level).ToString().Replace('_', ' ').Trim()}{DialogPopup.ENDCLR}"), true, _chatContext));

@@ -99,7 +99,7 @@ public class OrdenInfoContext : Context
     public string Number
     {
         get => NumberProperty.GetValue();
-        set => NumberProperty.SetValue(value, force: false);
+        set => NumberProperty.SetValue(value, rebroadcast: false);
     }
 
     private readonly Property<string> _privateNameProperty = new Property<string>();
@@ -109,7 +109,7 @@ public class OrdenInfoContext : Context
     public string Name
     {
         get => NameProperty.GetValue();
-        set => NameProperty.SetValue(value, force: false);
+        set => NameProperty.SetValue(value, rebroadcast: false);
     }
 
     private readonly Property<string> _privateIconProperty = new Property<string>();
@@ -119,7 +119,7 @@ public class OrdenInfoContext : Context
     public string Icon
     {
         get => IconProperty.GetValue();
-        set => IconProperty.SetValue(value, force: false);
+        set => IconProperty.SetValue(value, rebroadcast: false);
     }
 
     private readonly Property<Texture2D> _privateOrdenIconProperty = new Property<Texture2D>();
@@ -129,7 +129,7 @@ public class OrdenInfoContext : Context
     public Texture2D OrdenIcon
     {
         get => OrdenIconProperty.GetValue();
-        set => OrdenIconProperty.SetValue(value, force: false);
+        set => OrdenIconProperty.SetValue(value, rebroadcast: false);
     }
 
     private readonly Property<int> _privateXpProperty = new Property<int>();
@@ -139,7 +139,7 @@ public class OrdenInfoContext : Context
     public int Xp
     {
         get => XpProperty.GetValue();
-        set => XpProperty.SetValue(value, force: false);
+        set => XpProperty.SetValue(value, rebroadcast: false);
     }
 
     private readonly Property<string> _privateJoinStatusProperty = new Property<string>();
@@ -149,7 +149,7 @@ public class OrdenInfoContext : Context
     public string JoinStatus
     {
         get => JoinStatusProperty.GetValue();
-        set => JoinStatusProperty.SetValue(value, force: false);
+        set => JoinStatusProperty.SetValue(value, rebroadcast: false);
     }
 
     #endregion

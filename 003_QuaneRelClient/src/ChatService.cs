@@ -35,7 +35,7 @@ namespace QuaneRel.Client
                 case ChatMessageType.Global:
                 case ChatMessageType.Lobby:
                 case ChatMessageType.GuildOrFriends:
-                    // Clan messages go through the lobby service; team and lobby use the custom
+                    // GuildOrFriends messages go through the lobby service; global and lobby use the
                     // chat operation.
                     if (type == ChatMessageType.GuildOrFriends)
                     {
@@ -47,7 +47,7 @@ namespace QuaneRel.Client
                     }
                     break;
                 default:
-                    // Personal chat is rejected here; use the overload that takes a receiver id.
+                    // Private chat is rejected here; use the overload that takes a receiver id.
                     throw new ArgumentException("Wrong type " + type, "type");
             }
         }

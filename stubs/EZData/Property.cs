@@ -52,9 +52,12 @@ namespace EZData
 
         /// <summary>
         /// Listeners hear of a change of value; force makes them hear of an unchanged one too.
-        /// The source binding, when given, is not called back.
+        /// rebroadcast false keeps the value from going back to the binding it came from (source);
+        /// set from code, it has no source and every bound receiver hears it either way.
+        /// raiseLocalValueChanged false skips the local value-changed event (OnValueChange) while
+        /// the bound receivers (OnChange) still hear of the change.
         /// </summary>
-        public void SetValue(T value, bool force = false, IBinding source = null)
+        public void SetValue(T value, bool force = false, IBinding source = null, bool rebroadcast = true, bool raiseLocalValueChanged = true)
         {
             var changed = !EqualityComparer<T>.Default.Equals(_value, value);
             _value = value;
@@ -62,11 +65,11 @@ namespace EZData
             {
                 return;
             }
-            if (OnValueChange != null)
+            if (raiseLocalValueChanged && OnValueChange != null)
             {
                 OnValueChange(value);
             }
-            RaiseChange(source);
+            RaiseChange(rebroadcast ? null : source);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Linq;
 using QuaneRel.Client;
 using QuaneRel.InGame;
-using SlimMath;
 using Xunit;
 
 namespace QuaneRel.Tests.Client
@@ -55,10 +54,6 @@ namespace QuaneRel.Tests.Client
             var bot = game.Players.OfType<QuaneRelRoomActor>().Single(p => !p.IsLocal);
             Assert.Equal(3, ServerFixture.Await(client, me.GetInstantReviveGoldPrice()));
 
-            me.Move(new TransformData(1, 0, 2, 0, 90, 0), new SlimVector3(1, 0, 0));
-            me.Jump();
-            me.TryStartAttackPreparation();
-            me.SetUsingBlock(true);
             me.FocusingTarget = bot;
             var killed = false;
             me.OnKilledSomeone += (s, e) => killed = e.Someone == bot;

@@ -90,6 +90,9 @@ namespace QuaneRel.Tests.Client
             ServerFixture.Until(b, () => b.User.DbEntity.GuildPromotionLevel == GuildPromotion.Level.Veteran, a);
             Assert.Equal(GuildSetNameResponse.ResponseType.Ok, ServerFixture.Await(a, a.MasterService.GuildService.Admin.ChangeGuildName(name + "s")).Response);
             Assert.True(ServerFixture.Await(b, b.MasterService.GuildService.RetrieveFirstJoinReward()));
+            var gold = b.User.DbEntity.Gold;
+            Assert.False(ServerFixture.Await(b, b.MasterService.GuildService.RetrieveFirstJoinReward()));
+            Assert.Equal(gold, b.User.DbEntity.Gold);
 
             Assert.True(ServerFixture.Await(b, b.MasterService.GuildService.Leave(), a));
             ServerFixture.Until(a, () => a.MasterService.GuildService.Members.Count == 1, b);

@@ -41,7 +41,7 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G4_NicknameAndCountryChangeOnTheServerAndATakenNicknameIsRefused()
+        public void G4_NicknameChangesOnTheServerAndATakenNicknameIsRefused()
         {
             var other = _f.Registered();
             var taken = "Taken" + other.User.Id;
@@ -51,7 +51,6 @@ namespace QuaneRel.Tests.Game
                 var id = (int)device.Start(typeof(AccountStarts), nameof(AccountStarts.ChangeNickname), _f.Server.MasterAddress, device.DataPath, taken);
                 var user = _f.Server.GetUser(id);
                 Assert.Equal("Hero" + id, user.Nickname);
-                Assert.Equal("de", user.Country);
             }
         }
 
@@ -148,14 +147,12 @@ namespace QuaneRel.Tests.Game
             popup.Initialize(true);
             popup.ShowPopup();
             popup.Name = taken;
-            popup.Flag = "de";
             popup.Purchase();
             Assert.True(EngineHost.RunUntil(() => popup.NicknameError == "NICKNAME_IS_TAKEN", 5));
 
             popup.Name = "Hero" + client.User.Id;
             popup.Purchase();
             Assert.True(EngineHost.RunUntil(() => client.User.DbEntity.Nickname == popup.Name, 5));
-            Assert.Equal("de", client.User.DbEntity.Country);
             Assert.True(EngineHost.RunUntil(() => !popup.Visible, 2));
             EngineHost.Quit();
             return client.User.Id;

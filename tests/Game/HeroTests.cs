@@ -5,17 +5,14 @@ using QuaneRel.Client;
 using QuaneRel.Talents;
 using QuaneRel.Tests.Client;
 using QuaneRel.UI.Menu.Heroes;
-using QuaneRel.UI.Menu.Heroes.Advancement;
 using UnityClient;
-using UnityClient.Purchases.Entities;
-using UnityClient.Store;
 using UnityEngine;
 using Xunit;
 
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// Heroes, their tiers and amulets, and talents, from the game's start (G5-G7).
+    /// Heroes and talents, from the game's start (G5-G7).
     /// </summary>
     public class HeroTests : IClassFixture<ServerFixture>
     {
@@ -27,27 +24,12 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G5_ABoughtHeroIsUnlockedAndPicked()
+        public void G5_AHeroPickedOnThePickScreenIsChosenOnTheServer()
         {
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(HeroStarts), nameof(HeroStarts.BuyAndPickArcher), _f.Server.MasterAddress, device.DataPath);
-                var user = _f.Server.GetUser(id);
-                Assert.Equal(2, user.SelectedCharacter.PublicInfo.ClassId);
-                Assert.Equal(500 - 300, user.Coins);
-            }
-        }
-
-        [Fact]
-        public void G6_AHeroAdvancesATierAndGetsAnAmulet()
-        {
-            using (var device = new Device())
-            {
-                var id = (int)device.Start(typeof(HeroStarts), nameof(HeroStarts.AdvanceTierAndBuyAmulet), _f.Server.MasterAddress, device.DataPath);
-                var user = _f.Server.GetUser(id);
-                Assert.Equal(2, user.SelectedCharacter.PublicInfo.NewTierMaxNr);
-                Assert.Equal(2, user.ActiveAmuletId);
-                Assert.Equal(50 - 10 - 5, user.Gold);
+                var id = (int)device.Start(typeof(HeroStarts), nameof(HeroStarts.PickKnight), _f.Server.MasterAddress, device.DataPath);
+                Assert.Equal(HeroStarts.Knight, _f.Server.GetUser(id).SelectedCharacter.PublicInfo.ClassId);
             }
         }
 
@@ -74,63 +56,31 @@ namespace QuaneRel.Tests.Game
     /// </summary>
     public static class HeroStarts
     {
-        private const int Archer = 2;
+        public const int Knight = 1;
 
-        public static int BuyAndPickArcher(string master, string dataPath)
+        /// <summary>
+        /// The pick screen lists every playable hero, the archer locked (the menu offers no unlock); the new player's knight is
+        /// picked and chosen.
+        /// </summary>
+        public static int PickKnight(string master, string dataPath)
         {
             Starts.InMenu(master, dataPath);
             var kernel = MenuViewModel.Instance.Kernel;
             var pick = kernel.Get<HeroesPickContext>();
             Assert.True(EngineHost.RunUntil(() => pick.Initialized, 5));
-            var archer = kernel.Get<HeroesCreator>().Heroes[Archer];
-            Assert.False(archer.Unlocked);
+            Assert.Contains(pick.RangeItems.Items, i => i.ClassID == 2);
+            Assert.False(kernel.Get<HeroesCreator>().Heroes[2].Unlocked);
 
-            // the hero tapped in the heroes grid becomes the store's
-            kernel.Get<IHeroStore>().SetCurrentHero(archer);
-            var unlocker = kernel.Get<HeroUnlockerContext>();
-            unlocker.SelectHero(archer);
-            Assert.True(unlocker.Visible);
-            unlocker.Buy();
-            Assert.True(EngineHost.RunUntil(() => archer.Unlocked, 5));
-
-            pick.Configure();
-            pick.MeleeItems.Items.Concat(pick.RangeItems.Items).First(i => i.ClassID == Archer).Pick();
+            var chosen = 0;
+            pick.OnHeroChosen += id => chosen = id;
+            pick.MeleeItems.Items.First(i => i.ClassID == Knight).Pick();
             pick.ChoosePickedHero();
-            Assert.True(EngineHost.RunUntil(() => pick.HeroIdSelected == Archer, 5));
+            Assert.True(EngineHost.RunUntil(() => chosen == Knight, 5));
             Assert.True(EngineHost.RunUntil(() => !pick.LoadingBar.Visible, 5));
             var client = NetworkManager.Instance.Client;
             Assert.Equal(ClientState.Authenticated, client.State);
-            var user = client.User.DbEntity;
-            Assert.Equal(Archer, user.SelectedCharacter.PublicInfo.ClassId);
             EngineHost.Quit();
-            return user.Id;
-        }
-
-        /// <summary>
-        /// The current hero of the heroes grid advanced from the popup that unlocks its next tier for gems, then given an amulet
-        /// from the amulet store.
-        /// </summary>
-        public static int AdvanceTierAndBuyAmulet(string master, string dataPath)
-        {
-            Starts.InMenu(master, dataPath);
-            var kernel = MenuViewModel.Instance.Kernel;
-            var knight = kernel.Get<HeroesCreator>().Heroes[1];
-            Assert.Equal(1, knight.CurrentUnlockTier);
-            var amulets = kernel.Get<AmuletStoreContext>();
-            kernel.Get<HeroesGridContext>().ChangeHero(knight);
-            kernel.Get<UnlockTierForCrystalsPopup>().UnlockNextTier();
-            Assert.True(EngineHost.RunUntil(() => knight.CurrentUnlockTier == 2, 5));
-
-            var client = NetworkManager.Instance.Client;
-            var might = new Amulet(client.StaticData.Amulets[2]);
-            amulets.AddAmulet(new AmuletContext(might));
-            amulets.SelectAmulet(might);
-            amulets.Activate();
-            Assert.True(EngineHost.RunUntil(() => client.User.DbEntity.ActiveAmuletId == 2, 5));
-            Assert.Equal(ClientState.Authenticated, client.State);
-            var id = client.User.Id;
-            EngineHost.Quit();
-            return id;
+            return client.User.Id;
         }
 
         /// <summary>

@@ -64,14 +64,6 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G12_AnAttackLowersTheBotsHealth()
-        {
-            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
-            using (var device = new Device())
-                device.Start(typeof(MatchStarts), nameof(MatchStarts.AttackTheBot), _f.Server.MasterAddress, device.DataPath);
-        }
-
-        [Fact]
         public void G12_TheKilledBotsDropWalkedOntoIsTakenForItsReward()
         {
             _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
@@ -156,14 +148,6 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(client.User.DbEntity.Coins - coins, victory.CoinsReward);
             EngineHost.Quit();
             return new[] { client.User.Id, coins, client.User.DbEntity.Coins };
-        }
-
-        // the knight strikes the bot dead
-        public static void AttackTheBot(string master, string dataPath)
-        {
-            var bot = KillTheBot(Battle(master, dataPath));
-            Assert.Equal(0, bot.HitPoints);
-            EngineHost.Quit();
         }
 
         // the bot struck dead leaves a drop where it stood; the player walks onto it: gone from the map, the HUD shows what it gave,

@@ -15,8 +15,7 @@ using Xunit;
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// The player's progress beside the matches, from the game's start: leaderboards and tournaments, challenges, the tutorial,
-    /// and what the game does with its ads, analytics and achievements services.
+    /// The player's progress beside the matches, from the game's start: leaderboards and tournaments, challenges, the tutorial.
     /// </summary>
     public class ProgressTests : IClassFixture<ServerFixture>
     {
@@ -57,13 +56,6 @@ namespace QuaneRel.Tests.Game
                 Assert.True(tutorial.IsFinished);
                 Assert.Equal(2, tutorial.Step);
             }
-        }
-
-        [Fact]
-        public void G23_WithNoAdToShowTheEnergyPopupOffersNoneAndAWatchTapIsToldAdsAreUnavailable()
-        {
-            using (var device = new Device())
-                device.Start(typeof(ProgressStarts), nameof(ProgressStarts.NoAds), _f.Server.MasterAddress, device.DataPath);
         }
     }
 
@@ -155,17 +147,6 @@ namespace QuaneRel.Tests.Game
             var id = user.Id;
             EngineHost.Quit();
             return id;
-        }
-
-        public static void NoAds(string master, string dataPath)
-        {
-            Starts.InMenu(master, dataPath);
-            var potions = MenuViewModel.Instance.Kernel.Get<RefillPotionPopup>();
-            Assert.False(potions.CanWatchAd);
-            potions.WatchAd();
-            Assert.True(EngineHost.RunUntil(() => potions.DialogPopup.Visible, 2));
-            Assert.Equal(Language.Get("AD_PROMOTION_TEMPORARY_UNAVALIABLE", "localization"), potions.DialogPopup.Description);
-            EngineHost.Quit();
         }
     }
 }

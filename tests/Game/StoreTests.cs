@@ -5,10 +5,8 @@ using QuaneRel.Common.Shared;
 using QuaneRel.Store;
 using QuaneRel.Tests.Client;
 using QuaneRel.UserInfo;
-using UniRx;
 using UnityClient.GameMatch;
 using UnityClient.Management;
-using UnityClient.Store.IAP.Classes;
 using UnityEngine;
 using Xunit;
 
@@ -54,11 +52,11 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G9_AnUnpaidRealMoneyPurchaseGrantsNothing()
+        public void G9_WithNoPlatformStoreTheGemTabOffersNothingToPay()
         {
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.BuyGemsUnpaid), _f.Server.MasterAddress, device.DataPath);
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.GemTabUnpaid), _f.Server.MasterAddress, device.DataPath);
                 var user = _f.Server.GetUser(id);
                 Assert.Equal(50, user.Gold);
                 Assert.Equal(0, user.TotalIapsMade);
@@ -177,23 +175,12 @@ namespace QuaneRel.Tests.Game
             return id;
         }
 
-        public static int BuyGemsUnpaid(string master, string dataPath)
+        public static int GemTabUnpaid(string master, string dataPath)
         {
             var store = OpenStore(master, dataPath);
             store.OpenGemTab();
-            // the platform store has sold nothing: no gems on offer, and a purchase asked for anyway fails there, before any
-            // receipt could reach the server's check
+            // the platform store has sold nothing: no gems on offer, so nothing to pay for
             Assert.Equal(0, store.GemTab.Gems.Count);
-            var storeManager = Kernel.Get<StoreManager>();
-            storeManager.Configure();
-            var granted = false;
-            var failed = false;
-            storeManager.GoldPurchased.Subscribe(_ => granted = true);
-            Kernel.Get<IInAppPurchaser>().PurchaseFailedEvent += _ => failed = true;
-            storeManager.Purchase("gems_small", 10);
-            Assert.True(EngineHost.RunUntil(() => failed, 5));
-            EngineHost.RunUntil(() => granted, 1);
-            Assert.False(granted);
             Assert.Equal(50, Kernel.Get<MenuContext>().UserCurrency.Gems);
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();

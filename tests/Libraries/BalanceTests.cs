@@ -49,6 +49,8 @@ namespace QuaneRel.Tests.Libraries
             data.MatchPlaceCustomRewards[1] = new MatchPlaceCustomReward { Place = 1, CoinsBase = 50, GoldBase = 5 };
             data.TournamentLeagueRewards[TournamentLeagueReward.RewardCondition.UserPromotionBonus] =
                 new Dictionary<int, TournamentLeagueReward> { { 2, new TournamentLeagueReward { League = 2, Value = 300 } } };
+            data.TournamentLeagueRewards[TournamentLeagueReward.RewardCondition.UserMatchBonus] =
+                new Dictionary<int, TournamentLeagueReward> { { 2, new TournamentLeagueReward { League = 2, Value = 7 } } };
             var ability = new Ability { Id = 8, Class = knight, Rarity = new AbilityRarity { Id = 1, Name = "common" }, OnePricePotions = 1, OnePriceCoins = 40 };
             data.Abilities[8] = new ComplexAbilitySettings(ability, new BasicAbilitySettings(ability));
             return data;
@@ -101,6 +103,7 @@ namespace QuaneRel.Tests.Libraries
             Assert.Equal((2, 40, 0), (potions, coins, gold));
             Assert.Equal(50, Balance.Match.GetDeathmatchPlaceRewards(1, 1).Coins);
             Assert.Equal(20, Balance.Match.GetMatchTeamPlayerReward(1500, true).Coins);
+            Assert.Equal(7, Balance.Match.GetMatchPlayerLeagueReward(2).Coins);
             Assert.Equal(16, Balance.Match.GetMatchingPlayerRatingDelta(1000, 1000, true, 400, 32));
             Assert.Equal(50, _data.BalanceCalculator.Match.GetAttackDamage(50, 0, 1, 0, 0, 0));
             Assert.Equal(15, _data.BalanceCalculator.Match.GetManaCost(10, 5, 0));

@@ -196,8 +196,8 @@ namespace QuaneRel.Client.Friends
 				break;
 				case UserFriendEventType.UserAddedBySystem:
 				case UserFriendEventType.UserAddedBySystemOffline:
-                    // A playing-status event adds the user through AddFriend before the online
-                    // status is updated.
+                    // A user added by the system, online or offline, goes through AddFriend before its
+                    // online status is updated.
                     AddFriend(info);
 				    FriendWatcher.UpdateFriendOnlineStatus(info);
 				break;

@@ -240,6 +240,8 @@ namespace QuaneRel.Client.Guild
         {
             return _client.RequestAsync(OperationCode.GuildRetrieveFirstJoinReward).Chain(x =>
             {
+                if (x?.ReturnCode != 0)
+                    return false;
                 _client.MasterService.CurrenciesService.ChangeCurrencies(0, goldDiff: _client.StaticData.GuildFirstJoinRewardGold);
                 _client.User.DbEntity.GuildFirstJoinRewardReceived = true;
                 return x?.ReturnCode == 0;

@@ -53,6 +53,11 @@ namespace QuaneRel.InGame
         Coop2v2,
         Coop3v3,
         HighScore,
+        ClansClashBlue,
+        ClansClashRed,
+        PvPBlue,
+        PvPRed,
+        RaidBoss,
     }
 
     /// <summary>

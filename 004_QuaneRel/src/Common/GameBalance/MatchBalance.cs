@@ -84,7 +84,7 @@ namespace QuaneRel.Common.GameBalance
             try
             {
                 var coins = _balanceData.TournamentLeagueRewards[TournamentLeagueReward.RewardCondition.UserMatchBonus][league].Value;
-                return new MatchRewardValue { Coins = 0 };
+                return new MatchRewardValue { Coins = coins };
             }
             catch
             {

@@ -89,18 +89,5 @@ namespace QuaneRel.Management.FakeStore
                 ReceiptValidationFailedEvent(NoStore);
             }
         }
-
-        /// <summary>
-        /// For tests only: reports a payment as the platform store would. The purchase is still
-        /// granted only after the master server has checked the transaction's receipt.
-        /// </summary>
-        public void CompletePurchase(IStoreKitTransaction transaction)
-        {
-            _transactions.Add(transaction);
-            if (PurchaseSuccessfulEvent != null)
-            {
-                PurchaseSuccessfulEvent(transaction);
-            }
-        }
     }
 }

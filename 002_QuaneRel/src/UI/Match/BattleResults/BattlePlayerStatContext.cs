@@ -28,7 +28,7 @@ namespace UI.Match.BattleResults
 			get { return LocalPlayerKillerProperty.GetValue(); }
 			// Setting the value notifies bound receivers but skips the local value-changed event,
 			// so no extra work runs inside this context.
-			set { LocalPlayerKillerProperty.SetValue(value, force: false); }
+			set { LocalPlayerKillerProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 		/// This Property holds the King property value; when its value changes, the PropertyBoundContext's King property will be changed.
@@ -42,7 +42,7 @@ namespace UI.Match.BattleResults
 			get { return KingProperty.GetValue(); }
 			// Same rule as LocalPlayerKiller: receivers see the change, the local value-changed
 			// event is not raised.
-			set { KingProperty.SetValue(value, force: false); }
+			set { KingProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 	}
 }

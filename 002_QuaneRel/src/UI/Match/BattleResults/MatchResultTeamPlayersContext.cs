@@ -99,7 +99,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsLocalPlayer
 		{
 			get { return IsLocalPlayerProperty.GetValue(); }
-			set { IsLocalPlayerProperty.SetValue(value, force: false); }
+			set { IsLocalPlayerProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -112,7 +112,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsFriendWithLocalPlayer
 		{
 			get { return IsFriendWithLocalPlayerProperty.GetValue(); }
-			set { IsFriendWithLocalPlayerProperty.SetValue(value, force: false); }
+			set { IsFriendWithLocalPlayerProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 		/// This Property holds the Adult property value; when its value changes, the PropertyBoundContext's Adult property will be changed.
@@ -124,7 +124,7 @@ namespace UI.Match.BattleResults
 		public Boolean Adult
 		{
 			get { return AdultProperty.GetValue(); }
-			set { AdultProperty.SetValue(value, force: false); }
+			set { AdultProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -147,7 +147,7 @@ namespace UI.Match.BattleResults
 		public UnityEngine.Animator Animator
 		{
 			get { return AnimatorProperty.GetValue(); }
-			set { AnimatorProperty.SetValue(value, force: false); }
+			set { AnimatorProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 		
 		public Property<Boolean> IsRequestSentProperty
@@ -158,7 +158,7 @@ namespace UI.Match.BattleResults
 		public Boolean IsRequestSent
 		{
 			get { return IsRequestSentProperty.GetValue(); }
-			set { IsRequestSentProperty.SetValue(value, force: false); }
+			set { IsRequestSentProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 	}
 }

@@ -339,7 +339,7 @@ namespace UI.Match.BattleResults
 		public Int32 FriendlyTeamScore
 		{
 			get { return FriendlyTeamScoreProperty.GetValue(); }
-			set { FriendlyTeamScoreProperty.SetValue(value, force: false); }
+			set { FriendlyTeamScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -352,7 +352,7 @@ namespace UI.Match.BattleResults
 		public Int32 OpponentTeamScore
 		{
 			get { return OpponentTeamScoreProperty.GetValue(); }
-			set { OpponentTeamScoreProperty.SetValue(value, force: false); }
+			set { OpponentTeamScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -365,7 +365,7 @@ namespace UI.Match.BattleResults
 		public Color FriendlyTeamScoreColor
 		{
 			get { return FriendlyTeamScoreColorProperty.GetValue(); }
-			set { FriendlyTeamScoreColorProperty.SetValue(value, force: false); }
+			set { FriendlyTeamScoreColorProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -378,7 +378,7 @@ namespace UI.Match.BattleResults
 		public Color OpponentTeamScoreColor
 		{
 			get { return OpponentTeamScoreColorProperty.GetValue(); }
-			set { OpponentTeamScoreColorProperty.SetValue(value, force: false); }
+			set { OpponentTeamScoreColorProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -403,7 +403,7 @@ namespace UI.Match.BattleResults
 		public String Caption
 		{
 			get { return CaptionProperty.GetValue(); }
-			set { CaptionProperty.SetValue(value, force: false); }
+			set { CaptionProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -416,7 +416,7 @@ namespace UI.Match.BattleResults
 		public Int32 YourAdvantage
 		{
 			get { return YourAdvantageProperty.GetValue(); }
-			set { YourAdvantageProperty.SetValue(value, force: false); }
+			set { YourAdvantageProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -431,7 +431,7 @@ namespace UI.Match.BattleResults
 			get { return VisibleProperty.GetValue(); }
 			set
 			{
-				VisibleProperty.SetValue(value, force: false);
+				VisibleProperty.SetValue(value, raiseLocalValueChanged: false);
 				// Showing the screen also blurs the game camera, and hiding it removes the blur.
 				RPGCamera.singleton.Blur = value;
 			}
@@ -446,7 +446,7 @@ namespace UI.Match.BattleResults
 		public Boolean ShareButtonVisible
 		{
 			get { return ShareButtonVisibleProperty.GetValue(); }
-			set { ShareButtonVisibleProperty.SetValue(value, force: false); }
+			set { ShareButtonVisibleProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -459,7 +459,7 @@ namespace UI.Match.BattleResults
 		public Animator Animator
 		{
 			get { return AnimatorProperty.GetValue(); }
-			set { AnimatorProperty.SetValue(value, force: false); }
+			set { AnimatorProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -472,7 +472,7 @@ namespace UI.Match.BattleResults
 		public Boolean PlayWinnerScore
 		{
 			get { return PlayWinnerScoreProperty.GetValue(); }
-			set { PlayWinnerScoreProperty.SetValue(value, force: false); }
+			set { PlayWinnerScoreProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 

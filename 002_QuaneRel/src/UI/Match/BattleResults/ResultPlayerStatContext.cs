@@ -27,7 +27,7 @@ namespace UI.Match.BattleResults
 			get { return RatingDeltaProperty.GetValue(); }
 			// MatchResultsContext.SetPlayerStat writes this twice, first the stored battle rating
 			// and then adding the entry's own delta, so the shown value is the sum of both.
-			set { RatingDeltaProperty.SetValue(value, force: false); }
+			set { RatingDeltaProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -43,7 +43,7 @@ namespace UI.Match.BattleResults
 			get { return HasBattleAchievementProperty.GetValue(); }
 			// Kept as its own flag so the view can hide the achievement slot without testing the
 			// string for null or empty.
-			set { HasBattleAchievementProperty.SetValue(value, force: false); }
+			set { HasBattleAchievementProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 
 
@@ -56,7 +56,7 @@ namespace UI.Match.BattleResults
 		public String BattleAchievement
 		{
 			get { return BattleAchievementProperty.GetValue(); }
-			set { BattleAchievementProperty.SetValue(value, force: false); }
+			set { BattleAchievementProperty.SetValue(value, raiseLocalValueChanged: false); }
 		}
 	}
 }

@@ -116,7 +116,7 @@ namespace QuaneRel.Context.Menu.Orden
         public EditOrdenContext EditOrden
         {
             get => EditOrdenProperty.GetValue();
-            set => EditOrdenProperty.SetValue(value, force: false);
+            set => EditOrdenProperty.SetValue(value, rebroadcast: false);
         }
 
         public readonly VariableContext<OrdenLeaderbord> LeaderbordEzVariableContext =
@@ -394,7 +394,7 @@ namespace QuaneRel.Context.Menu.Orden
         public bool Visible
         {
             get => VisibleProperty.GetValue();
-            set => VisibleProperty.SetValue(value, force: false);
+            set => VisibleProperty.SetValue(value, rebroadcast: false);
         }
 
         public Property<bool> ActiveProperty => _privateActiveProperty;
@@ -406,7 +406,7 @@ namespace QuaneRel.Context.Menu.Orden
         private bool Active
         {
             get => ActiveProperty.GetValue();
-            set => ActiveProperty.SetValue(value, force: false);
+            set => ActiveProperty.SetValue(value, rebroadcast: false);
         }
 
         public Property<Vector3> PositionProperty => _privatePositionProperty;
@@ -414,7 +414,7 @@ namespace QuaneRel.Context.Menu.Orden
         public Vector3 Position
         {
             get => PositionProperty.GetValue();
-            set => PositionProperty.SetValue(value, force: false);
+            set => PositionProperty.SetValue(value, rebroadcast: false);
         }
 
         #endregion
