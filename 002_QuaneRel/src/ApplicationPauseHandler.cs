@@ -131,12 +131,12 @@ public class ApplicationPauseHandler : IInitializable, IDisposable
         _finishMatchHandler.Finish();
 
         // Subscribes before disconnecting or leaving, so the Disconnected transition caused below
-        // is not missed.
+        // (after leaving, ConnectingToMasterserver) is not missed.
         Observable.FromEvent<EventHandler<ValueChangedEventArgs<ClientState>>, ValueChangedEventArgs<ClientState>>(
                 h => (sender, e) => h(e), h => _networkManager.Client.OnStateChangedHandler += h,
                 h => _networkManager.Client.OnStateChangedHandler -= h)
             .Select(e => e.Value)
-            .Where(state => state == ClientState.Disconnected)
+            .Where(state => state == ClientState.Disconnected || state == ClientState.ConnectingToMasterserver)
             .Subscribe(_ => ReloadScene())
             .AddTo(_disposable);
 

@@ -28,11 +28,17 @@ public class MapManager : IMapManager
     }
 
     /// <summary>
-    /// Setting a map other than a tutorial one also makes it the selected map.
+    /// Setting a map other than a tutorial one also makes it the selected map. Read before any
+    /// Configure, it configures the maps first.
     /// </summary>
     public Map Current
     {
-        get { return _current; }
+        get
+        {
+            if (_maps.Count == 0)
+                Configure();
+            return _current;
+        }
         set
         {
             _current = value;

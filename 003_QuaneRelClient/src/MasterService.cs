@@ -520,6 +520,11 @@ namespace QuaneRel.Client
 			return r;
 		}
 
+		public IOperationResult<bool> GetStartGame(GameMode mode, bool debugFast)
+		{
+			return StartGame(new[] { mode }, null, debugFast);
+		}
+
 		internal void SetInMatching()
 		{
 			IsInMatching = true;
@@ -564,8 +569,9 @@ namespace QuaneRel.Client
 
 			if (_client.OpCustom(OperationCode.CancelMatching, true))
 			{
-				// The cancel result is read from the response to the cancel request.
-				_client.ResponsesHandlingQueue[OperationCode.CancelMatching] += rr =>
+				// The cancel result is read from a response under the JoinRandomGame code, not
+				// from one under CancelMatching.
+				_client.ResponsesHandlingQueue[OperationCode.JoinRandomGame] += rr =>
 				{
 					if (rr.ReturnCode == ErrorCode.Ok)
 					{

@@ -29,7 +29,7 @@ namespace GameServer
             var at = info.Flags.ToDictionary(f => f.Team, f => f.Transform.Position);
             var carriers = new Dictionary<byte, Actor>();
             var dropped = new HashSet<byte>();
-            var score = new int[3];
+            var score = match.Scores = new int[3];
             Action<byte, FlagType, Actor, SlimVector3> flagEvent = (team, type, actor, position) =>
             {
                 at[team] = position;
@@ -84,6 +84,7 @@ namespace GameServer
         {
             var area = match.Map.PublicInfo.ControlAreaCenter;
             var left = new[] { 0, StaticData.ControlAreaSeconds * 1000, StaticData.ControlAreaSeconds * 1000 };
+            var held = match.Scores = new int[3];
             byte holder = 0;
             var since = Now;
             match.Ticked = () =>
@@ -91,6 +92,8 @@ namespace GameServer
                 if (holder != 0)
                     left[holder] -= (int)(Now - since).TotalMilliseconds;
                 since = Now;
+                // the teams' scores: the seconds each held the area
+                held[holder] = StaticData.ControlAreaSeconds - left[holder] / 1000;
                 var teams = match.Actors.Where(a => a.DeadSince == null && Near(a.Position, area.Transform.Position, area.Range * area.Range)).Select(a => a.Team).Distinct().ToArray();
                 if (teams.Length == 1 && teams[0] != holder)
                 {

@@ -79,6 +79,8 @@ namespace GameServer
         public Action Ticked;
         // the winning team as the mode's rules decide it (0: the one with the most kills)
         public byte Winner;
+        // the teams' scores as the mode's rules count them (null: the teams' kills)
+        public int[] Scores;
         // the loot lying on the map by its index (Loot.cs)
         public readonly Dictionary<int, SlimMath.SlimVector3> Loot = new Dictionary<int, SlimMath.SlimVector3>();
     }
@@ -92,6 +94,8 @@ namespace GameServer
         private System.Threading.Timer _tick;
         private Action _afterReply;
         private readonly Dictionary<GameModeCommon, Action<Match>> _modeRules = new Dictionary<GameModeCommon, Action<Match>>();
+        private static readonly GameMode[] PvpModes = { GameMode.Deathmatch, GameMode.Team, GameMode.TeamFlag, GameMode.TeamControlArea, GameMode.TeamPtk, GameMode.CastleDefense };
+        private readonly Dictionary<int, int> _pvpBattles = new Dictionary<int, int>();
 
         private void RegisterMatch()
         {
@@ -102,6 +106,13 @@ namespace GameServer
                 Map map = null;
                 if (modes.Length == 0 || IsMatching(s) || q.MapName != null && !StaticData.Maps.TryGetValue(q.MapName, out map))
                     return Fail(-3, "Can't match");
+                // a PvP battle plays the modes played here, in turn for each user
+                if (modes[0] == GameMode.PVP)
+                {
+                    _pvpBattles.TryGetValue(s.User.Id, out var battles);
+                    _pvpBattles[s.User.Id] = battles + 1;
+                    modes[0] = PvpModes[battles % PvpModes.Length];
+                }
                 var lobby = LobbyOf(s.User.Id);
                 if (lobby != null)
                 {
@@ -116,7 +127,14 @@ namespace GameServer
                 _afterReply = () => AddTicket(ticket);
                 return Ok();
             };
-            _masterHandlers[(byte)MasterCode.CancelMatching] = (s, r) => Check(CancelMatching(new[] { s.User.Id }), "Not matching");
+            // the client reads the cancel's answer under the join's code
+            _masterHandlers[(byte)MasterCode.CancelMatching] = (s, r) =>
+            {
+                var answer = Check(CancelMatching(new[] { s.User.Id }), "Not matching");
+                answer.OperationCode = (byte)MasterCode.JoinRandomGame;
+                s.Peer.Send(answer, s.Peer.IsEncryptionAvailable);
+                return null;
+            };
             _masterHandlers[(byte)MasterCode.MatchFinishedSubmitVote] = (s, r) =>
             {
                 var q = Read<MatchFinishedSubmitVoteRequest>(r);
@@ -594,6 +612,7 @@ namespace GameServer
             if (stat == null)
                 actor.Character.StatisticsCumulative.Add(stat = new CharacterStatisticsCumulative { Id = _nextId++, CharacterId = actor.Character.Id, GameMode = match.Mode, CounterTypeId = 1 });
             stat.Value += actor.Kills;
+            var scores = match.Scores ?? new[] { 0, 1, 2 }.Select(team => match.Actors.Where(a => a.Team == team).Sum(a => a.Kills)).ToArray();
             var results = new MatchResults
             {
                 UserId = user.Id,
@@ -602,6 +621,8 @@ namespace GameServer
                 IsMatchFinished = finished,
                 Team = actor.Team,
                 WinnerTeam = winnerTeam,
+                Team1Score = scores[1],
+                Team2Score = scores[2],
                 Stats = match.Actors.Select(a => a.Stats).ToArray(),
                 TeamToOppositeNexusesDestroyed = new int[3],
                 CoinsGained = reward.Coins,

@@ -23,7 +23,7 @@ namespace GameServer
         /// </summary>
         private void KingRounds(Match match)
         {
-            var wins = new int[3];
+            var wins = match.Scores = new int[3];
             var round = 0;
             Actor king = null;
             DateTime? since = null, pause = null;
@@ -81,7 +81,7 @@ namespace GameServer
             var nexuses = match.Actors.Skip(match.Actors.Count - 2).ToList();
             // the match's start spawns both; the client takes the last spawned for the round's nexus
             var nexus = nexuses[1];
-            var destroyed = new int[3];
+            var destroyed = match.Scores = new int[3];
             var rounds = 0;
             DateTime? since = null;
             Action<byte> end = winner =>

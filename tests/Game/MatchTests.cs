@@ -284,7 +284,8 @@ namespace QuaneRel.Tests.Game
             return client.User.Id;
         }
 
-        // the pause menu's leave: out of the game, back in the menu on the master, still authenticated
+        // the pause menu's leave, then in the next battle the app paused a while: each out of the game, back in the menu on the
+        // master, still authenticated
         public static void PauseAndLeave(string master, string dataPath)
         {
             var client = Battle(master, dataPath);
@@ -294,10 +295,20 @@ namespace QuaneRel.Tests.Game
             Assert.True(hud.PauseHandler.Visible);
             hud.PauseHandler.Quit();
             var state = kernel.Get<IApplicationStateConteroller>();
-            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
-            Assert.Equal("main", EngineHost.ActiveScene);
-            Assert.False(client.GameService.IsGameStarted);
-            Assert.Equal(ClientState.Authenticated, client.State);
+            foreach (var appPause in new[] { false, true })
+            {
+                if (appPause)
+                {
+                    kernel.Get<MenuContext>().Lobby.Battle();
+                    Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
+                    EngineHost.Pause(true);
+                    System.Threading.Thread.Sleep(300);
+                    EngineHost.Pause(false);
+                }
+                Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu && client.State == ClientState.Authenticated, 30));
+                Assert.Equal("main", EngineHost.ActiveScene);
+                Assert.False(client.GameService.IsGameStarted);
+            }
             EngineHost.Quit();
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using GameServer;
 using Ninject;
+using QuaneRel.Chests;
+using QuaneRel.Client;
 using QuaneRel.InGame;
 using QuaneRel.Tests.Client;
 using UI.Match.Hud;
@@ -16,7 +18,7 @@ using Object = UnityEngine.Object;
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// The modes picked in the menu's match selector, played as the player goes.
+    /// The modes the server gives the battle button's battles in turn, played as the player goes.
     /// </summary>
     public class ModeTests : IClassFixture<MatchServer>
     {
@@ -27,6 +29,15 @@ namespace QuaneRel.Tests.Game
             _f = f;
             // a control area is held for 3 seconds
             _f.Server.StaticData.ControlAreaSeconds = 3;
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
+        }
+
+        [Fact]
+        public void G13_ATeamBattleWonOnKillsSaysVictory()
+        {
+            using (var device = new Device())
+                device.Start(typeof(ModeStarts), nameof(ModeStarts.TeamBattle), _f.Server.MasterAddress, device.DataPath,
+                    (Action)(() => _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 0));
         }
 
         [Fact]
@@ -50,10 +61,27 @@ namespace QuaneRel.Tests.Game
     /// </summary>
     public static class ModeStarts
     {
+        // an enemy struck down and the time up: the team ahead on kills wins, and the menu's victory popup says so
+        public static void TeamBattle(string master, string dataPath, Action timeUp)
+        {
+            Battle(master, dataPath, GameMode.Team);
+            var game = NetworkManager.Instance.Client.GameService.CurrentGame;
+            RoundModeStarts.Strike(game.Players.OfType<QuaneRelRoomActor>().First(a => a.TeamId != ((QuaneRelRoomActor)game.LocalPlayer).TeamId));
+            timeUp();
+            var kernel = MenuViewModel.Instance.Kernel;
+            var results = kernel.Get<MatchContext>().MatchResults;
+            Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
+            results.Next();
+            var victory = kernel.Get<VictoryChestPopup>();
+            Assert.True(EngineHost.RunUntil(() => victory.Visible, 30));
+            Assert.Equal((int)VictoryChestPopup.MatchResultType.Victory, victory.MatchRewardType);
+            EngineHost.Quit();
+        }
+
         // forward onto the enemy's flag, which the hero then carries, and backward into the own base: a point for the team
         public static void CaptureTheFlag(string master, string dataPath)
         {
-            var hud = Battle(master, dataPath, GameMode.TeamFlag, s => s.CaptureFlagSelect());
+            var hud = Battle(master, dataPath, GameMode.TeamFlag);
             var hero = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.Hero;
             var flag = Object.FindObjectsOfType<Flag>().Single(f => f.Team != hero.TeamId);
             // stopped at the flag, as the server only sees where the hero is reported
@@ -77,7 +105,7 @@ namespace QuaneRel.Tests.Game
         // into the area and standing there: the HUD's control area is the team's and its seconds run down; at zero the match ends with the team the winner
         public static void ControlArea(string master, string dataPath)
         {
-            var hud = Battle(master, dataPath, GameMode.TeamControlArea, s => s.ControlPointsSelect());
+            var hud = Battle(master, dataPath, GameMode.TeamControlArea);
             var kernel = MenuViewModel.Instance.Kernel;
             var hero = kernel.Get<MatchManager>().LocalMediator.Hero;
             var area = NetworkManager.Instance.Client.GameService.CurrentGame.ControlAreaService;
@@ -104,19 +132,25 @@ namespace QuaneRel.Tests.Game
             thumb.OnPress(y != 0f, thumb.transform.parent.position + Vector3.up * (y * thumb.radius));
         }
 
-        // the mode picked in the match selector, then the battle button, into the started match
-        private static HudContext Battle(string master, string dataPath, GameMode mode, Action<MatchSelectorContext> pick)
+        // from the menu, battles from the battle button until one is of the mode (the server gives the modes in turn), each other left
+        // from the pause menu
+        public static HudContext Battle(string master, string dataPath, GameMode mode)
         {
             Starts.InMenu(master, dataPath);
             var kernel = MenuViewModel.Instance.Kernel;
-            var selector = kernel.Get<MatchSelectorContext>();
-            selector.Visible = true;
-            pick(selector);
-            kernel.Get<MenuContext>().Lobby.Battle();
             var state = kernel.Get<IApplicationStateConteroller>();
-            Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
-            Assert.Equal(mode, NetworkManager.Instance.Client.GameService.CurrentGame.GameType);
-            return kernel.Get<MatchContext>().Hud;
+            for (var battles = 1; ; battles++)
+            {
+                kernel.Get<MenuContext>().Lobby.Battle();
+                Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
+                var hud = kernel.Get<MatchContext>().Hud;
+                if (NetworkManager.Instance.Client.GameService.CurrentGame.GameType == mode)
+                    return hud;
+                Assert.True(battles < 6);
+                hud.Pause();
+                hud.PauseHandler.Quit();
+                Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
+            }
         }
     }
 }

@@ -22,8 +22,7 @@ namespace QuaneRel.Tests.Game
         public RoundModeTests(MatchServer f)
         {
             _f = f;
-            // three a team, as the HUD's team panels are made for
-            _f.Server.StaticData.MatchingTeamFightTeamSize = 3;
+            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
         }
 
         [Fact]
@@ -39,7 +38,8 @@ namespace QuaneRel.Tests.Game
         public void G13_NexusDestroyedWinsTheRoundItsRespawnStartsTheNext()
         {
             using (var device = new Device())
-                device.Start(typeof(RoundModeStarts), nameof(RoundModeStarts.DestroyTheNexus), _f.Server.MasterAddress, device.DataPath);
+                device.Start(typeof(RoundModeStarts), nameof(RoundModeStarts.DestroyTheNexus), _f.Server.MasterAddress, device.DataPath,
+                    (Action)(() => _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 0));
         }
     }
 
@@ -52,8 +52,8 @@ namespace QuaneRel.Tests.Game
         // which wins the match
         public static void KillTheKing(string master, string dataPath, Action shortRounds)
         {
-            // the selector has no king tab: the mode is kept where the selector keeps the player's pick
-            var client = Battle(master, dataPath, () => PlayerPrefs.SetInt("MatchGameMode", (int)GameMode.TeamPtk));
+            ModeStarts.Battle(master, dataPath, GameMode.TeamPtk);
+            var client = NetworkManager.Instance.Client;
             var kernel = MenuViewModel.Instance.Kernel;
             var match = kernel.Get<MatchContext>();
             var game = client.GameService.CurrentGame;
@@ -74,11 +74,12 @@ namespace QuaneRel.Tests.Game
             EngineHost.Quit();
         }
 
-        // the enemy nexus struck down: its round is the player's team's, then its respawn starts the next round
-        public static void DestroyTheNexus(string master, string dataPath)
+        // the enemy nexus struck down: its round is the player's team's, then its respawn starts the next round; the time up, the
+        // results give the player's team the match on its nexuses destroyed
+        public static void DestroyTheNexus(string master, string dataPath, Action timeUp)
         {
-            var client = Battle(master, dataPath, () => MenuViewModel.Instance.Kernel.Get<MatchSelectorContext>().DestroyNexusSelect());
-            var nexuses = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud.DestroyNexusHandler;
+            var nexuses = ModeStarts.Battle(master, dataPath, GameMode.CastleDefense).DestroyNexusHandler;
+            var client = NetworkManager.Instance.Client;
             Assert.True(EngineHost.RunUntil(() => nexuses.TimerVisible, 10));
             var game = client.GameService.CurrentGame;
             Strike(game.Players.OfType<QuaneRelRoomActor>().Single(a => a.TeamId != ((QuaneRelRoomActor)game.LocalPlayer).TeamId &&
@@ -87,27 +88,21 @@ namespace QuaneRel.Tests.Game
             Assert.True(nexuses.YouWin);
             Assert.Equal(new[] { 0, 1 }, new[] { nexuses.FirstTeamScore, nexuses.SecondTeamScore });
             Assert.True(EngineHost.RunUntil(() => nexuses.TimerVisible, 10));
+            timeUp();
+            var results = MenuViewModel.Instance.Kernel.Get<MatchContext>().MatchResults;
+            Assert.True(EngineHost.RunUntil(() => results.Visible, 10));
+            Assert.Equal(new[] { 1, 0 }, new[] { results.FriendlyTeamScore, results.OpponentTeamScore });
+            Assert.Equal("VICTORY", results.Caption);
             EngineHost.Quit();
         }
 
         // tapped as a player does, every frame, until the actor dies
-        private static void Strike(QuaneRelRoomActor target)
+        internal static void Strike(QuaneRelRoomActor target)
         {
             var hud = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud;
             var aim = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.AimManager;
             Assert.True(EngineHost.RunUntil(() => aim.CurrentTargets.Count > 0, 10));
             Assert.True(EngineHost.RunUntil(() => { hud.Attack(); return target.IsDestroyed; }, 30));
-        }
-
-        // from the menu: the mode picked, then the battle button, into the started match
-        private static QuaneRelClient Battle(string master, string dataPath, Action pick)
-        {
-            Starts.InMenu(master, dataPath);
-            var kernel = MenuViewModel.Instance.Kernel;
-            pick();
-            kernel.Get<MenuContext>().Lobby.Battle();
-            Assert.True(EngineHost.RunUntil(() => kernel.Get<IApplicationStateConteroller>().Value == ApplicationState.Match, 30));
-            return NetworkManager.Instance.Client;
         }
     }
 }

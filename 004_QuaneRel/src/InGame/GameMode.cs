@@ -53,6 +53,7 @@ namespace QuaneRel.InGame
         Coop2v2,
         Coop3v3,
         HighScore,
+        PVP,
     }
 
     /// <summary>

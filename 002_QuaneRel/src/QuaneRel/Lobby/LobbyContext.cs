@@ -443,8 +443,7 @@ namespace QuaneRel.Lobby
             {
                 if (res.HasResult && res.Result)
                 {
-                    // the mode the match selector keeps for the battle
-                    _networkManager.Client.MasterService.StartGame(new[] { (GameMode)(byte)PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Team) }, null, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
+                    _networkManager.Client.MasterService.GetStartGame(GameMode.PVP, false).OnReceived += res1 => { StartMatchmaingHandler(res1.HasResult && res1.Result); };
                 }
                 else
                 {
