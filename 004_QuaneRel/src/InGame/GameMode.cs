@@ -58,6 +58,7 @@ namespace QuaneRel.InGame
         PvPBlue,
         PvPRed,
         RaidBoss,
+        PVP,
     }
 
     /// <summary>
