@@ -125,6 +125,15 @@ namespace Example
             View(main.RootContext.gameObject, "ConnectionLost", "MenuContext.ConnectionLost.Animator");
             View(main.RootContext.gameObject, "CollectChestContent", "MenuContext.ChestScreen.CollectChestContent.ChestAnimator");
             View(main.RootContext.gameObject, "CollectChestCard", "MenuContext.ChestScreen.CollectChestContent.CardAnimator");
+            // the clans' badges window, and the league's grid that the league looks up by its panel's name
+            View(main.RootContext.gameObject, "BadgeScreen", "MenuContext.BadgeScreen.Animator");
+            Add<QuaneRel.UI.Menu.Tables.LeaderboardsGridController>(main.RootContext.gameObject, "Panel - League");
+            // the armory: its animator and each armor cell's
+            View(main.RootContext.gameObject, "HeroesScreen", "MenuContext.HeroesScreen.Animator");
+            var armors = Child(main.RootContext.gameObject, "Armors");
+            View(armors, "Armor", "Animator");
+            armors.transform.GetChild(0).gameObject.AddComponent<NguiListItemTemplate>().gameObject.SetActive(false);
+            armors.AddComponent<NguiItemsSourceBinding>().Path = "MenuContext.HeroesScreen.ArmorsGrid.Armors";
             Add<InputField>(main.RootContext.gameObject, "SearchInput").gameObject.AddComponent<TransformBinding>().Path = "MenuContext.Search.InputTransform";
             var matching = main.Screens[9].gameObject;
             View(matching, "MatchingScreen", "Animator");

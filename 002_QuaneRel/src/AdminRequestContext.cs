@@ -80,9 +80,23 @@ public class AdminRequestContext : ChatCardContext
 
     public void LeftBtnClick()
     {
+        _networkManager.Client.MasterService.GuildService.Admin.RejectUser(user.Id).OnReceived += (res) =>
+        {
+            if (res.HasResult && res.Result)
+            {
+                _chatContext.OrdenAdminRequests.Remove(this);
+            }
+        };
     }
 
     public void RightBtnClick()
     {
+        _networkManager.Client.MasterService.GuildService.Admin.InviteOrAcceptJoin(user.Id).OnReceived += (res) =>
+        {
+            if (res.HasResult && res.Result.Success)
+            {
+                _chatContext.OrdenAdminRequests.Remove(this);
+            }
+        };
     }
 }

@@ -488,6 +488,21 @@ public class MainEntryPoint : MonoBehaviour
         _mainContext.MenuContext = _menuContext;
         _mainContext.MatchContext = _matchContext;
         _menuContext.BlurCameraEffect = _blurCameraEffect;
+        // The profile is made at the start; its clan panels, league and the clans' member manager read the static data
+        // and the guild, so they are joined here, after the log-in.
+        var stat = _menuContext.StatPanel;
+        stat.OrdenLeaderboards = _kernel.Get<QuaneRel.Profiles.Orden.OrdenProfileContext>();
+        stat.EditOrden = _kernel.Get<QuaneRel.Context.Menu.Orden.EditOrdenContext>();
+        stat.SearchContext = _menuContext.Search;
+        var profile = stat.UserProfileContext;
+        profile.OrdenMemberManager = _menuContext.Search.OrdenSearcher.OrdenMemberManager = _kernel.Get<OrdenMemberManager>();
+        profile.StatContext = stat;
+        profile.WindowsHandler = _windowsHandler;
+        profile.LeagueBoard = _menuContext.League;
+        profile.OrdenMemberManager.Configure();
+        profile.Configure();
+        _menuContext.Search.OrdenSearcher.TableCellPopup = _kernel.Get<QuaneRel.UI.Menu.Tables.TableCellPopup>();
+        _menuContext.BadgeScreen = stat.EditOrden.BadgeScreen;
         _mainContext.ReconnectManager.Configure();
         _kernel.Get<ISocialAchievementManager>().Configure();
         CustomAnalyticsHandler.Instance.Configure(_networkManager);

@@ -199,6 +199,7 @@ public class MainModule : NinjectModule
         Bind<UserProfileContext>().ToSelf().InSingletonScope();
         Bind<TopScreenContext>().ToSelf().InSingletonScope();
         Bind<QuaneRel.UI.Menu.Leagues.LeagueContext>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.Leaderboards.Loaders.TournamentTopLoader>().ToSelf().InSingletonScope();
         Bind<SearchContext>().ToSelf().InSingletonScope();
         Bind<AboutContext>().ToSelf().InSingletonScope();
         Bind<OptionsContext>().ToSelf().InSingletonScope();
@@ -214,6 +215,7 @@ public class MainModule : NinjectModule
         // clans: the profile's clan panels, their badge screens, the members' manager and the clans' events
         Bind<QuaneRel.Profiles.Orden.OrdenEventManager>().ToSelf().InSingletonScope();
         Bind<OrdenMemberManager>().ToSelf().InSingletonScope();
+        Bind<QuaneRel.UI.Menu.Tables.TableCellPopup>().ToSelf().InSingletonScope();
         Bind<QuaneRel.Profiles.Orden.OrdenProfileContext>().ToSelf().InSingletonScope();
         Bind<QuaneRel.Context.Menu.Orden.EditOrdenContext>().ToSelf().InSingletonScope();
         Bind<QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeScreenContext>().ToSelf().InSingletonScope();

@@ -772,6 +772,7 @@ public class MenuContext : EZData.Context, Ninject.IInitializable, System.IDispo
         {
             ArmoryPressedEvent();
         }
+        WindowsHandler.ShowWindowByName(UnityClient.UI.WindowType.Armory);
     }
     public void AbilityBtnPressed()
     {
@@ -896,6 +897,53 @@ public class MenuContext : EZData.Context, Ninject.IInitializable, System.IDispo
     	}
     }
     public readonly VariableContext<QuaneRel.Contexts.UserProfile.Search.SearchContext> SearchEzVariableContext = new VariableContext<QuaneRel.Contexts.UserProfile.Search.SearchContext>(null);
+    
+    [Ninject.Inject]
+    public QuaneRel.UI.Menu.Leagues.LeagueContext League
+    {
+    	get
+    	{
+    		return LeagueEzVariableContext.Value;
+    	}
+    	set
+    	{
+            LeagueEzVariableContext.Value = value;
+            _properties.Add(UnityClient.UI.WindowType.League, League.ActiveProperty);
+    	}
+    }
+    public readonly VariableContext<QuaneRel.UI.Menu.Leagues.LeagueContext> LeagueEzVariableContext = new VariableContext<QuaneRel.UI.Menu.Leagues.LeagueContext>(null);
+    
+    /// <summary>
+    /// Set after the log-in: its preset list reads the player's guild when made.
+    /// </summary>
+    public QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeScreenContext BadgeScreen
+    {
+    	get
+    	{
+    		return BadgeScreenEzVariableContext.Value;
+    	}
+    	set
+    	{
+            BadgeScreenEzVariableContext.Value = value;
+            _properties.Add(UnityClient.UI.WindowType.CreateEmblem, BadgeScreen.VisibleProperty);
+    	}
+    }
+    public readonly VariableContext<QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeScreenContext> BadgeScreenEzVariableContext = new VariableContext<QuaneRel.Context.Menu.Orden.BadgeCustomizer.BadgeScreenContext>(null);
+    
+    [Ninject.Inject]
+    public QuaneRel.UI.Menu.Heroes.HeroesScreenContext HeroesScreen
+    {
+    	get
+    	{
+    		return HeroesScreenEzVariableContext.Value;
+    	}
+    	set
+    	{
+            HeroesScreenEzVariableContext.Value = value;
+            _properties.Add(UnityClient.UI.WindowType.Armory, HeroesScreen.VisibleProperty);
+    	}
+    }
+    public readonly VariableContext<QuaneRel.UI.Menu.Heroes.HeroesScreenContext> HeroesScreenEzVariableContext = new VariableContext<QuaneRel.UI.Menu.Heroes.HeroesScreenContext>(null);
     
     [Ninject.Inject]
     public FriendRequestPopup FriendRequestPopup

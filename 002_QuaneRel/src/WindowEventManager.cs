@@ -29,8 +29,8 @@ public class WindowEventManager : IDisposable
 
     private void ShowStat()
     {
-        // While the Search window is current, the stat panel is not opened.
-        if(_windowsHandler.Current.Type != WindowType.Search) _windowsHandler.ShowWindowByName(WindowType.StatPanel);
+        // While the GuildResearch window is current, the stat panel is not opened.
+        if(_windowsHandler.Current.Type != WindowType.GuildResearch) _windowsHandler.ShowWindowByName(WindowType.StatPanel);
     }
 
     public void Dispose()

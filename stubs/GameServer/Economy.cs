@@ -134,10 +134,10 @@ namespace GameServer
                 var character = s.User.TryGetCharacterByClass(info.Class);
                 if (item.UpgradeEndAt != null)
                 {
-                    // quick delivery of an upgrade under way
+                    // quick delivery of an upgrade under way: delivered, the upgrade waits to be fitted (FinishUpgrade)
                     var balance = StaticData.GameBalance.Player.Class(info.Class).Items.CalculateUpgrade(user, character, item.UpgradeStage + 1, info, user.IsVip, Now);
                     var gold = balance.Value.GetInstantDeliveryGoldCost((int)(item.UpgradeEndAt.Value - Now).TotalMilliseconds);
-                    return Pay(s, 0, q.Quick ? gold : 0, () => DeliverUpgrade(s.User, item));
+                    return Pay(s, 0, q.Quick ? gold : 0, () => item.IsUpgradeQuickDeliveryDone = true);
                 }
                 var upgrade = character == null ? null : StaticData.GameBalance.Player.Class(info.Class).Items.CalculateUpgrade(user, character, item.UpgradeStage + 1, info, user.IsVip, Now);
                 if (upgrade == null || character.PublicInfo.Level < upgrade.Value.MinClassLevel)

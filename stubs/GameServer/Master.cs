@@ -290,7 +290,7 @@ namespace GameServer
             _masterHandlers[(byte)OperationCode.FinishUpgrade] = (s, r) =>
             {
                 var item = s.User.TryGetUserItemByUniqueId(Read<FinishUpgradeRequest>(r).UserItemId);
-                if (item != null && item.UpgradeEndAt != null && item.UpgradeEndAt <= Now)
+                if (item != null && item.UpgradeEndAt != null && (item.IsUpgradeQuickDeliveryDone || item.UpgradeEndAt <= Now))
                     DeliverUpgrade(s.User, item);
                 return null;
             };

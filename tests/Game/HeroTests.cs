@@ -52,6 +52,18 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
+        public void G6_AnArmorIsUpgradedInTheArmoryAndDeliveredAtOnce()
+        {
+            using (var device = new Device())
+            {
+                var idAndPurse = (int[])device.Start(typeof(HeroStarts), nameof(HeroStarts.UpgradeAndDeliverArmor), _f.Server.MasterAddress, device.DataPath);
+                var user = _f.Server.GetUser(idAndPurse[0]);
+                Assert.Equal(1, user.Items.Single(i => i.ItemInfoId == 2).UpgradeStage);
+                Assert.Equal(new[] { idAndPurse[1] - 30, idAndPurse[2] - 1 }, new[] { user.Coins, user.Gold });
+            }
+        }
+
+        [Fact]
         public void G7_TalentsAreEquippedSwappedAndUpgraded()
         {
             using (var device = new Device())
@@ -131,6 +143,32 @@ namespace QuaneRel.Tests.Game
             var id = client.User.Id;
             EngineHost.Quit();
             return id;
+        }
+
+        /// <summary>
+        /// The armory opened from the menu's button shows the knight's armors; the mail is upgraded for coins, its delivery, under
+        /// way, is made at once for gold, and the delivered upgrade fitted. Returns the user's id, coins and gold before.
+        /// </summary>
+        public static int[] UpgradeAndDeliverArmor(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath);
+            var menu = Starts.Menu().MenuContext;
+            var user = NetworkManager.Instance.Client.User.DbEntity;
+            var purse = new[] { user.Id, user.Coins, user.Gold };
+            menu.ArmoryBtnPressed();
+            var armors = menu.HeroesScreen.ArmorsGrid.Armors;
+            Assert.True(EngineHost.RunUntil(() => armors.Count == 4, 5));
+            var mail = armors.Items.Single(a => a.Armor.Title == "Mail");
+            mail.Select();
+            Assert.True(EngineHost.RunUntil(() => mail.UpgradeVisible, 5));
+            mail.UpgradeForCoins();
+            Assert.True(EngineHost.RunUntil(() => mail.Delivery.Visible, 5));
+            mail.QuickDelivery();
+            Assert.True(EngineHost.RunUntil(() => mail.FitVisible, 5));
+            mail.FitArmor();
+            Assert.True(EngineHost.RunUntil(() => mail.UpgradeStage == 2 && menu.HeroesScreen.ActiveArmor.Value == null, 5));
+            EngineHost.Quit();
+            return purse;
         }
 
         /// <summary>

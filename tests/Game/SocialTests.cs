@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ninject;
-using QuaneRel.Context.Menu.Orden;
-using QuaneRel.Contexts.UserProfile.Search;
-using QuaneRel.Profiles.Orden;
 using QuaneRel.Client;
 using QuaneRel.Db.Model.Entities;
 using QuaneRel.Tests.Client;
@@ -16,7 +13,8 @@ using Xunit;
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// The game's social jobs from its start: guilds, friends and chat, with a second player driven from the test.
+    /// The game's social jobs from its start: guilds, friends, the top's search and leagues, and chat, with a second player driven
+    /// from the test.
     /// </summary>
     public class SocialTests : IClassFixture<ServerFixture>
     {
@@ -78,6 +76,15 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
+        public void G19_TheTopsWorldTabFindsAPlayerOfAnotherCountryWhoseProfilesLeagueButtonOpensTheLeague()
+        {
+            var other = _f.Registered();
+            _f.Server.GetUser(other.User.Id).Country = "ZZ";
+            using (var device = new Device())
+                device.Start(typeof(SocialStarts), nameof(SocialStarts.TopSearchAndLeague), _f.Server.MasterAddress, device.DataPath, other.User.DbEntity.Nickname);
+        }
+
+        [Fact]
         public void G17_GlobalChatBothWaysAndAClanInviteInTheChatOpensTheClanChat()
         {
             var other = _f.Registered();
@@ -87,7 +94,7 @@ namespace QuaneRel.Tests.Game
             Assert.True(ServerFixture.Await(other, other.MasterService.GuildService.Admin.CreateOrAlter("flag", "DE", "image", Guild.JoinStatus.WithInvite, clan)).Success);
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(SocialStarts), nameof(SocialStarts.Chat), _f.Server.MasterAddress, device.DataPath, (Action)other.Update,
+                var id = (int)device.Start(typeof(SocialStarts), nameof(SocialStarts.Chat), _f.Server.MasterAddress, device.DataPath, clan, (Action)other.Update,
                     (Action<string>)(m => other.Chat.SendChatMessage(m, ChatMessageType.Global)),
                     (Action<int>)(userId => other.MasterService.GuildService.Admin.InviteOrAcceptJoin(userId)),
                     (Action<string>)(m => other.Chat.SendChatMessage(m, ChatMessageType.GuildOrFriends)),
@@ -107,26 +114,37 @@ namespace QuaneRel.Tests.Game
         {
             Starts.InMenu(master, dataPath);
             var kernel = MenuViewModel.Instance.Kernel;
+            var menu = kernel.Get<MenuContext>();
             var guilds = NetworkManager.Instance.Client.MasterService.GuildService;
-            var profile = ClanPanels(kernel);
+            var profile = menu.StatPanel;
 
+            menu.OpenProfile();
             profile.ClanTabClick();
             var editor = profile.EditOrden;
             Assert.True(EngineHost.RunUntil(() => editor.Visible, 2));
             Assert.True(editor.NewOrden && editor.EditAllowed);
+            // the badge button opens the badges window; choosing the custom badge goes back
+            editor.ChooseBadge();
+            var badges = menu.BadgeScreen.SelectBadge;
+            Assert.True(EngineHost.RunUntil(() => badges.Visible, 2));
+            badges.ChooseBadge(badges.CustomBadge, true);
+            Assert.Equal(WindowType.StatPanel, kernel.Get<IWindowsHandler>().Current.Type);
             editor.Name = " ab ";
             editor.Confirm();
             Assert.False(string.IsNullOrEmpty(editor.NameError));
             editor.Name = "  " + clan + " ";
-            editor.OnAnyone();
+            editor.OnWithApproval();
             editor.Confirm();
             var panel = profile.OrdenLeaderboards;
             Assert.True(EngineHost.RunUntil(() => guilds.InGuild && panel.Visible && panel.IsAdmin, 10));
             Assert.Equal(clan, panel.Title);
             Assert.False(string.IsNullOrEmpty(guilds.Guild.BadgeCustomData));
 
+            // the other's join is a request, approved from its card in the chat
             otherJoins();
-            Assert.True(Until(() => guilds.Guild.Members.Length == 2, otherUpdate));
+            Assert.True(Until(() => menu.Chat.OrdenAdminRequests.Count == 1, otherUpdate));
+            menu.Chat.OrdenAdminRequests.GetItem(0).RightBtnClick();
+            Assert.True(Until(() => guilds.Guild.Members.Length == 2 && menu.Chat.OrdenAdminRequests.Count == 0, otherUpdate));
             panel.Signature = " we ride ";
             panel.ChangeSignature();
             Assert.True(Until(() => guilds.Guild.Signature == "we ride", otherUpdate));
@@ -146,9 +164,6 @@ namespace QuaneRel.Tests.Game
             var kernel = MenuViewModel.Instance.Kernel;
             var guilds = NetworkManager.Instance.Client.MasterService.GuildService;
             var search = Starts.Menu().MenuContext.Search;
-            // the rows' member manager: nothing in the game hands it to the clan searcher (built with the menu before the log-in,
-            // it can't be injected: the manager's header reads static data not loaded yet)
-            search.OrdenSearcher.OrdenMemberManager = kernel.Get<OrdenMemberManager>();
             kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Search);
             Assert.True(EngineHost.RunUntil(() => search.Visible, 5));
             search.SwitchClan();
@@ -159,6 +174,10 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(clan, row.Name);
             Assert.True(EngineHost.RunUntil(() => row.ControlActive, 5));
             Assert.StartsWith("1/", row.MembersCount);
+            row.ShowPopup();
+            var info = kernel.Get<TableCellPopup>();
+            Assert.True(info.Visible && info.Cell == row);
+            info.ClosePopup();
 
             row.ControlButton();
             var dialog = kernel.Get<DialogPopup>();
@@ -185,8 +204,17 @@ namespace QuaneRel.Tests.Game
             var friends = NetworkManager.Instance.Client.MasterService.FriendService;
             var id = NetworkManager.Instance.Client.User.Id;
 
+            // the friend found by the search window: its row opens its profile, whose friend button follows the friend's invite
+            menu.OpenSearch();
+            var profile = menu.StatPanel.UserProfileContext;
+            Tap(menu.Search.TableContext, friendName, () => { menu.Search.SearchPattern = friendName; menu.Search.Search(); });
+            Assert.True(EngineHost.RunUntil(() => profile.Visible && profile.Name == friendName, 5));
+            Assert.Equal(WindowType.StatPanel, MenuViewModel.Instance.Kernel.Get<IWindowsHandler>().Current.Type);
+            Assert.Equal("Add to friends", profile.FriendBtnText);
+
             friendInvites(id);
             Assert.True(Until(() => popup.Visible && popup.UserName == friendName, othersUpdate));
+            Assert.Equal("Accept request", profile.FriendBtnText);
             popup.Accept();
             Assert.True(Until(() => !popup.Visible && friends.Friends.Any(f => f.User.Nickname == friendName), othersUpdate));
 
@@ -200,7 +228,7 @@ namespace QuaneRel.Tests.Game
             return id;
         }
 
-        public static int Chat(string master, string dataPath, Action otherUpdate, Action<string> otherSays, Action<int> otherInvites,
+        public static int Chat(string master, string dataPath, string clan, Action otherUpdate, Action<string> otherSays, Action<int> otherInvites,
             Action<string> otherSaysInClan, Func<string, bool> otherHeard)
         {
             Starts.InMenu(master, dataPath);
@@ -223,8 +251,12 @@ namespace QuaneRel.Tests.Game
 
             otherInvites(NetworkManager.Instance.Client.User.Id);
             Assert.True(Until(() => chat.OrdenInvites.Count == 1, otherUpdate));
-            var profile = ClanPanels(kernel);
-            ((OrdenInviteContext)chat.OrdenInvites.Items[0]).RightBtnClick();
+            var profile = menu.StatPanel;
+            var invite = (OrdenInviteContext)chat.OrdenInvites.Items[0];
+            invite.InfoClick();
+            Assert.True(Until(() => profile.OrdenLeaderboards.Visible && profile.OrdenLeaderboards.Title == clan, otherUpdate));
+            Assert.Equal(WindowType.StatPanel, kernel.Get<IWindowsHandler>().Current.Type);
+            invite.RightBtnClick();
             Assert.True(Until(() => guilds.InGuild, otherUpdate));
             Assert.True(Until(() => profile.OrdenLeaderboards.Visible, otherUpdate));
             chat.ShowOrdenChat();
@@ -241,15 +273,32 @@ namespace QuaneRel.Tests.Game
             return id;
         }
 
-        // the profile's clan panels and with them the clans' member manager (OrdenMemberManager.Singleton): nothing in the game
-        // sets them yet (built with the profile at the start, before the log-in, they would read static data not loaded yet)
-        private static StatContext ClanPanels(IKernel kernel)
+        // the top's world tab finds the other player, of another country; its row opens the profile, whose league button opens
+        // the league filled from the tournament's top
+        public static void TopSearchAndLeague(string master, string dataPath, string name)
         {
-            var profile = kernel.Get<StatContext>();
-            profile.OrdenLeaderboards = kernel.Get<OrdenProfileContext>();
-            profile.EditOrden = kernel.Get<EditOrdenContext>();
-            profile.SearchContext = kernel.Get<SearchContext>();
-            return profile;
+            Starts.InMenu(master, dataPath);
+            var menu = Starts.Menu().MenuContext;
+            var top = menu.TopScreen;
+            menu.OpenTop100();
+            Assert.True(EngineHost.RunUntil(() => !top.UserTable.IsEmpty, 5));
+            Tap(top.UserTable, name, () => { top.InputPattern = name; top.Search(); });
+            var profile = menu.StatPanel.UserProfileContext;
+            Assert.True(EngineHost.RunUntil(() => profile.Visible && profile.Name == name, 5));
+
+            profile.ShowUserLeague();
+            Assert.Equal(WindowType.League, MenuViewModel.Instance.Kernel.Get<IWindowsHandler>().Current.Type);
+            Assert.True(EngineHost.RunUntil(() => menu.League.Items.Count > 0, 5));
+            EngineHost.Quit();
+        }
+
+        // searches, then taps the row of the player named
+        private static void Tap(LineListTableContext table, string name, Action search)
+        {
+            search();
+            Func<UserCellContext> row = () => table.Items.Items.Cast<UserCellContext>().FirstOrDefault(r => r.Data.rawData.Nickname == name);
+            Assert.True(EngineHost.RunUntil(() => row() != null, 5));
+            row().ControlButton();
         }
 
         // runs the game's frames and the other player's updates until the condition holds, for a few seconds at most

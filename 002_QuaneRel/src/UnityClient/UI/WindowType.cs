@@ -23,6 +23,7 @@ namespace UnityClient.UI
         Tiers,
         Search,
         BlackList,
+        GuildResearch,
         /// <summary>
         /// No window.
         /// </summary>

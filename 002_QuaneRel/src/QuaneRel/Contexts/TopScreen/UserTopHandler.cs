@@ -77,7 +77,7 @@ namespace QuaneRel.Contexts.TopScreen {
 
 				if (res.HasResult) {
 					PublishedInfo[] result;
-					if (!LocalCountryFilter) {
+					if (LocalCountryFilter) {
 						string locCountry = _networkManager.Client.User.DbEntity.Country;
 						result = Array.FindAll(res.Result, (PublishedInfo x) => x.Country == locCountry);
 					} else {

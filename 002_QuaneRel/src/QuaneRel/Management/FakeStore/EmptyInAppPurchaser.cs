@@ -65,7 +65,7 @@ namespace QuaneRel.Management.FakeStore
         {
             if (PurchaseFailedEvent != null)
             {
-                PurchaseFailedEvent(new InAppTransactionAdapter(product == null ? null : product.Id, null, null, quantity));
+                PurchaseFailedEvent(new InAppTransactionAdapter(product == null ? string.Empty : product.Id, null, null, quantity));
             }
         }
 
