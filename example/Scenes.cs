@@ -1,6 +1,7 @@
 // What the game's scenes and Resources prefabs hold that its code reads, registered with the engine stand-in; art stays blank.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Match.TextCallbacks;
@@ -9,6 +10,7 @@ using QuaneRel.Databases.Base;
 using QuaneRel.Databases.TalentsEffects;
 using QuaneRel.InGame.Lootable;
 using QuaneRel.Pools;
+using Tutorial.Match;
 using UI.Match.Hud.Crosshair;
 using UI.Match.Hud.Crosshair.Sight;
 using UI.Match.Hud.Trackers;
@@ -55,9 +57,16 @@ namespace Example
             var badges = ScriptableObject.CreateInstance<BadgesRepository>();
             badges.Colors = new List<Color> { Color.white, Color.red };
             EngineHost.AddResource("UI/OrdenBadges/BadgesRepo", badges);
-            foreach (var data in TutorialData.Resources)
+            // the game's data files, shipped in its Resources folder: each a text asset under its path there
+            var resources = GameResources();
+            foreach (var file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
             {
-                EngineHost.AddResource(data.Key, new TextAsset(data.Value));
+                EngineHost.AddResource(Path.ChangeExtension(Path.GetRelativePath(resources, file), null).Replace('\\', '/'), new TextAsset(File.ReadAllText(file)));
+            }
+            // the flags sheet: a blank flag for each country the game lists
+            foreach (var country in Language.GetCountries())
+            {
+                EngineHost.AddResource("flags2.0/" + country.code.ToLower(), new Sprite { name = country.code.ToLower() });
             }
             foreach (var hero in HeroNames)
             {
@@ -136,10 +145,7 @@ namespace Example
             View(top, "TopScreen", "Animator");
             foreach (var list in new[] { "GlobalScrollRectTransform", "LocalScrollRectTransform" })
             {
-                var scroll = Add<ScrollRectAdvanced>(top, list);
-                scroll.gameObject.AddComponent<TransformBinding>().Path = list;
-                scroll.content = Add<RectTransform>(scroll.gameObject, "Content");
-                scroll.cellPrefab = Add<RectTransform>(scroll.gameObject, "Cell").gameObject;
+                ScrollView(top, list, list);
             }
             var talents = main.Screens[3].gameObject;
             foreach (var list in new[] { "DeckTalents", "CollectionTalents" })
@@ -179,6 +185,20 @@ namespace Example
                 particles.gameObject.AddComponent<ParticleSystemRenderer>().sharedMaterial = new Material((Shader)null);
                 particles.gameObject.AddComponent<TransformBinding>().Path = "MatchContext.MatchResults." + vfx;
             }
+
+            // the name popup's country list (a scroll view of country cells); the chest reward's flight: the coins' from the chest
+            // (short or long) to the coins counter and the talent cards' to the talents counter; the clan profile's members grid
+            ScrollView(main.RootContext.gameObject, "CountryList", "MenuContext.CycleCountyLanguagePopup.ScrollRectTransform");
+            const string reward = "MenuContext.ChestScreen.ChestRewardAnimationHandler.";
+            var coinFly = Add<RectTransform>(main.RootContext.gameObject, "CoinFly").gameObject;
+            coinFly.AddComponent<TransformBinding>().Path = reward + "CoinFlyTransform";
+            View(coinFly, "Short", reward + "CoinFlyAnimator");
+            View(coinFly, "Long", reward + "CoinLongFlyAnimator");
+            foreach (var target in new[] { "CoinTarget", "TalentTarget" })
+            {
+                View(Child(main.RootContext.gameObject, target + "Counter"), target, reward + target + "Animator").AddComponent<TransformBinding>().Path = reward + target;
+            }
+            Add<RectTransform>(Add<RectTransform>(main.RootContext.gameObject, "OrdenProfile").gameObject, "#OrdenProfileGrid").gameObject.AddComponent<FooterGridLayoutGroup>();
 
             Add<AudioManager>(null, "AudioManager");
             var assistants = Parts(Add<AssistantHelper>(null, "AssistantHelper")).GetComponentInChildren<AssistantDataBase>();
@@ -355,10 +375,34 @@ namespace Example
         }
 
         // a view whose animator the context plays
-        private static void View(GameObject parent, string name, string animatorPath)
+        private static GameObject View(GameObject parent, string name, string animatorPath)
         {
             var view = Add<Animator>(parent, name);
             view.gameObject.AddComponent<AnimatorBinding>().Path = animatorPath;
+            return view.gameObject;
+        }
+
+        // a scroll view of cells whose transform the context's list reads
+        private static void ScrollView(GameObject parent, string name, string path)
+        {
+            var scroll = Add<ScrollRectAdvanced>(parent, name);
+            scroll.gameObject.AddComponent<TransformBinding>().Path = path;
+            scroll.content = Add<RectTransform>(scroll.gameObject, "Content");
+            scroll.cellPrefab = Add<RectTransform>(scroll.gameObject, "Cell").gameObject;
+        }
+
+        // 002's Resources folder, in the source tree the program runs from
+        private static string GameResources()
+        {
+            for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder != null; folder = folder.Parent)
+            {
+                var resources = Path.Combine(folder.FullName, "002_QuaneRel", "Resources");
+                if (Directory.Exists(resources))
+                {
+                    return resources;
+                }
+            }
+            throw new DirectoryNotFoundException("002_QuaneRel/Resources");
         }
 
         private static GameObject Child(GameObject parent, string name)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Example;
 using Ninject;
 using QuaneRel.Client;
@@ -148,7 +149,13 @@ namespace QuaneRel.Tests.Game
             popup.Initialize(true);
             popup.ShowPopup();
             popup.Name = taken;
-            popup.Flag = "de";
+            // the flag button: the country list, Germany picked from it
+            popup.ChangeFlag();
+            var countries = popup.CountryLanguagePopup;
+            Assert.True(EngineHost.RunUntil(() => countries.Visible && countries.TableContext.Items.Count > 0, 5));
+            ((CycleCountyLanguagePopup.CountryLanguageCell)countries.TableContext.Items.Items.Single(c => ((CycleCountyLanguagePopup.CountryLanguageCell)c).Flag == "de")).Select();
+            countries.UseClick();
+            Assert.Equal("de", popup.Flag);
             popup.Purchase();
             Assert.True(EngineHost.RunUntil(() => popup.NicknameError == "NICKNAME_IS_TAKEN", 5));
 

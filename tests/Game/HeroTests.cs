@@ -141,6 +141,7 @@ namespace QuaneRel.Tests.Game
         public static int EquipSwapAndUpgradeTalents(string master, string dataPath, Action<int, int> giveCards)
         {
             Starts.InMenu(master, dataPath);
+            var tutorial = Starts.PassChestsTutorial();
             var kernel = MenuViewModel.Instance.Kernel;
             var screen = kernel.Get<TalentScreen>();
             var deck = screen.DeckTalents;
@@ -163,9 +164,18 @@ namespace QuaneRel.Tests.Game
             deck.GetItem(1).Select();
             Assert.True(EngineHost.RunUntil(() => deck.GetItem(0).Talent.Name == "Bulwark" && deck.GetItem(1).Talent.Name == "Bash", 5));
 
+            // the hero chosen again: Bash in the deck can be upgraded, the upgrade tutorial starts; the talents button and the
+            // upgrade pass its steps
+            var pick = kernel.Get<HeroesPickContext>();
+            pick.Configure();
+            pick.MeleeItems.Items.First(i => i.ClassID == 1).Pick();
+            pick.ChoosePickedHero();
+            Assert.True(EngineHost.RunUntil(() => tutorial.CurrentName == "UpgradeTalent" && tutorial.IsTutorialInProgress, 5));
+            kernel.Get<MenuContext>().OpenTalents();
             deck.GetItem(1).ShowUpgradeInfo();
             Assert.True(screen.UpgradeTalentPopup.Visible);
             screen.UpgradeTalentPopup.Upgrade();
+            Assert.False(tutorial.IsTutorialInProgress);
             Assert.True(EngineHost.RunUntil(() => user.TryGetAbilityByInfo(10).UpgradeLevel == 2, 5));
             Assert.Equal(ClientState.Authenticated, NetworkManager.Instance.Client.State);
             EngineHost.Quit();

@@ -135,6 +135,9 @@ namespace QuaneRel.Tests.Game
         public static void IntoMatch(string master, string dataPath)
         {
             Battle(master, dataPath);
+            // the HUD's match clock counts the match's minute down
+            var clock = MenuViewModel.Instance.Kernel.Get<MatchContext>().Hud.MatchTimer;
+            Assert.True(EngineHost.RunUntil(() => clock.Timer != null && string.CompareOrdinal(clock.Timer, "01:00") < 0, 3));
             EngineHost.Quit();
         }
 

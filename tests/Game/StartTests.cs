@@ -5,6 +5,7 @@ using QuaneRel.Client;
 using QuaneRel.Tests.Client;
 using UnityClient.Connection.Reconnect;
 using UnityClient.Management;
+using UnityClient.TutorialSystem.Tutorial;
 using UnityClient.UI;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -136,6 +137,20 @@ namespace QuaneRel.Tests.Game
         public static MainContext Menu()
         {
             return (MainContext)MainEntryPoint.Instance.RootContext.GetContext();
+        }
+
+        /// <summary>
+        /// The chests tutorial, running since the menu opened, passed by its two taps, so that a tutorial triggered later starts at
+        /// once; returns the tutorials' manager.
+        /// </summary>
+        public static TutorialManager PassChestsTutorial()
+        {
+            var tutorial = MenuViewModel.Instance.Kernel.Get<TutorialManager>();
+            Assert.True(EngineHost.RunUntil(() => tutorial.CurrentName == "FirstChest", 5));
+            MenuViewModel.Instance.Kernel.Get<TutorialContext>().OnFreeTap();
+            MenuViewModel.Instance.Kernel.Get<TutorialContext>().OnFreeTap();
+            Assert.False(tutorial.IsTutorialInProgress);
+            return tutorial;
         }
     }
 }

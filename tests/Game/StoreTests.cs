@@ -126,6 +126,7 @@ namespace QuaneRel.Tests.Game
         public static int UnlockAndOpenChest(string master, string dataPath)
         {
             var store = OpenStore(master, dataPath);
+            var tutorial = Starts.PassChestsTutorial();
             var chests = Kernel.Get<ChestManager>();
             store.OpenChestTab();
             store.ChestTab.Chests.GetItem(0).Purchase();
@@ -146,6 +147,16 @@ namespace QuaneRel.Tests.Game
             Assert.Empty(chests.UserChests);
             Assert.Equal(50 - 4 - 3, Kernel.Get<MenuContext>().UserCurrency.Gems);
             Assert.Equal(500 + chest.Coins, Kernel.Get<MenuContext>().UserCurrency.Coins);
+
+            // "collect all": the coins fly from the chest to their counter; the chest screen closed, the player's talents not yet
+            // seen start the new talent tutorial, whose first step the talents button passes
+            screen.CollectChestContent.CollectAll();
+            Assert.True(screen.ChestRewardAnimationHandler.Visible);
+            Assert.True(EngineHost.RunUntil(() => !screen.ChestRewardAnimationHandler.Visible, 5));
+            Assert.False(screen.CollectChestContent.Visible);
+            Assert.True(EngineHost.RunUntil(() => tutorial.CurrentName == "NewTalent" && tutorial.IsTutorialInProgress, 5));
+            Kernel.Get<MenuContext>().OpenTalents();
+            Assert.Equal(1, tutorial.CurrentStep);
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();
             return id;
@@ -207,6 +218,7 @@ namespace QuaneRel.Tests.Game
         public static int VictoryChest(string master, string dataPath, bool slotFree)
         {
             Starts.InMenu(master, dataPath);
+            var tutorial = Starts.PassChestsTutorial();
             var state = Kernel.Get<IApplicationStateConteroller>();
             Kernel.Get<MenuContext>().Lobby.Battle();
             Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Match, 30));
@@ -222,6 +234,10 @@ namespace QuaneRel.Tests.Game
             victory.Collect();
             Assert.False(victory.Visible);
             Assert.All(chests.UserChests, chest => Assert.Equal(ChestLockStatusType.Locked, chests.GetChestStatus(chest)));
+            // back in the menu after the first battle, the first time user's tutorial starts; the heroes button passes its first step
+            Assert.True(tutorial.CurrentName == "Ftue" && tutorial.IsTutorialInProgress);
+            Kernel.Get<MenuContext>().OpenHeroes();
+            Assert.Equal(1, tutorial.CurrentStep);
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();
             return id;

@@ -21,6 +21,7 @@ using QuaneRel.Events.Game;
 using QuaneRel.Socials;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UniRx;
 using UI.Match.Hud.WarningIndicators;
 using QuaneRel.Utils;
 
@@ -549,8 +550,8 @@ namespace UI.Match.Hud
         }
 
         /// <summary>
-        /// Subscribes to game start and match end once. Nothing in this class unsubscribes, so
-        /// calling this twice would double the handlers.
+        /// Subscribes to game start and match end once and runs Update every frame. Nothing in this
+        /// class unsubscribes, so calling this twice would double the handlers.
         /// </summary>
         public void InitialConfigure()
         {
@@ -558,6 +559,7 @@ namespace UI.Match.Hud
             AbilityManager.Configure();
             _networkManager.Client.GameService.OnGameStarted += OnGameStarted;
             _networkManager.Client.GameService.OnMatchFinished += OnMatchFinished;
+            Observable.EveryUpdate().Subscribe(_ => Update());
 		}
 
 		/// <summary>
@@ -614,11 +616,12 @@ namespace UI.Match.Hud
 
         /// <summary>
         /// The respawn hook is added on game start and removed on match finish, so each match adds
-        /// it once.
+        /// it once. The match clock starts with the match.
         /// </summary>
         private void OnGameStarted()
         {          
             _localMediator.Hero.OnRespawned += localHero_OnRespawned;
+            MatchTimer.StartMatchTimerUsingNetworkManager();
         }
 
         /// <summary>

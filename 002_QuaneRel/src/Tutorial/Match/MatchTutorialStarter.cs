@@ -1,16 +1,15 @@
-// The match scene's script that starts the tutorial match's steps and runs them each frame, as a scene of the game would.
 using Ninject;
-using Tutorial.Match;
 using QuaneRel.InGame;
 using UnityClient.GameMatch;
 using UnityClient.Messaging;
 using UnityEngine;
 
-namespace Example
+namespace Tutorial.Match
 {
     /// <summary>
-    /// Phase 1 of the tutorial, on the match's scene: when the tutorial match (GameMode.Tutorial) starts it chains the match
-    /// steps (welcome, movement, approach the totem), shows the first and runs the steps that watch the hero each frame.
+    /// Phase 1 of the tutorial, a script of the match scene: when the tutorial match
+    /// (GameMode.Tutorial) starts it chains the match steps (welcome, movement, approach the
+    /// totem), shows the first and runs the steps that watch the hero each frame.
     /// </summary>
     public class MatchTutorialStarter : MonoBehaviour, IHandleMessage<BattleStartMessage>
     {
