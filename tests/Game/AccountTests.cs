@@ -42,7 +42,7 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G4_NicknameChangesOnTheServerAndATakenNicknameIsRefused()
+        public void G4_NicknameAndCountryChangeOnTheServerAndATakenNicknameIsRefused()
         {
             var other = _f.Registered();
             var taken = "Taken" + other.User.Id;
@@ -52,6 +52,7 @@ namespace QuaneRel.Tests.Game
                 var id = (int)device.Start(typeof(AccountStarts), nameof(AccountStarts.ChangeNickname), _f.Server.MasterAddress, device.DataPath, taken);
                 var user = _f.Server.GetUser(id);
                 Assert.Equal("Hero" + id, user.Nickname);
+                Assert.Equal("de", user.Country);
             }
         }
 
