@@ -110,7 +110,8 @@ namespace GameServer
                 var missing = user.GetMaxPotions(Now) - user.GetPotions(Now);
                 if (missing <= 0)
                     return Fail(-3, "Potions are full");
-                return Pay(s, missing * StaticData.PotionCoinsPrice, 0, () => user.SetPotions(user.GetMaxPotions(Now), Now));
+                // the game's price of a full refill, in gold
+                return Pay(s, 0, StaticData.PotionGoldPrice, () => user.SetPotions(user.GetMaxPotions(Now), Now));
             };
             _masterHandlers[(byte)SharedOperationCodes.ConvertCurrency] = (s, r) =>
             {
@@ -304,6 +305,7 @@ namespace GameServer
                 {
                     rewards.GlobalRewardCollected = true;
                     Grant(s.User.DbEntity, rewards.GlobalReward);
+                    PushUserData(s.User);
                 }
                 return Ok();
             };
@@ -321,6 +323,7 @@ namespace GameServer
                 user.AddXP(balance.GetChallengeRewardXP(user.Level));
                 Grant(user, challenge.ChallengeSettings.DbEntity.Reward);
                 PushUserData(s.User);
+                Push(user.Id, (byte)EventCode.ChallengeFinished, new ChallengeFinishedEvent { Challenge = challenge, Success = true });
                 return Ok();
             };
             _masterHandlers[(byte)OperationCode.SmartChallengeCollect] = (s, r) =>
@@ -360,7 +363,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The code that cheats need besides an admin user.
+        /// The code that cheats need besides an admin user (the command line's --cheat-code; none known when it names none).
         /// </summary>
         public string CheatCode { get; set; } = Guid.NewGuid().ToString("N");
 

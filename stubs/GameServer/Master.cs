@@ -39,18 +39,11 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Bans the user until the given time (null: for good); an online user gets its user data and is cut off by its client.
+        /// The users that the command line names (by user id, given from 1 in the order of registration): admins, and the
+        /// banned ones with the end of their ban (null: for good).
         /// </summary>
-        public void Ban(int userId, DateTime? until)
-        {
-            lock (_lock)
-            {
-                var user = FindUser(userId).DbEntity;
-                user.BannedFromGame = true;
-                user.BannedFromGameExpirationAt = until;
-                PushUserData(FindUser(userId));
-            }
-        }
+        public readonly HashSet<int> AdminUsers = new HashSet<int>();
+        public readonly Dictionary<int, DateTime?> BannedUsers = new Dictionary<int, DateTime?>();
 
         public User GetUser(int userId)
         {
@@ -496,6 +489,7 @@ namespace GameServer
                 previous.Peer.Dispose();
             s.User = user;
             _online[user.Id] = s;
+            ComeBack(user.DbEntity);
             user.DbEntity.LastLoginAt = Now;
             var response = Ok(new AuthenticateResponse
             {
@@ -593,7 +587,13 @@ namespace GameServer
                 RegistrationDate = Now,
                 HasFreeNicknameChange = true,
                 LastDailyLogin = Now,
+                LastLoginAt = Now,
             };
+            if (AdminUsers.Contains(user.Id))
+                user.AdminLevel = 1;
+            DateTime? until;
+            user.BannedFromGame = BannedUsers.TryGetValue(user.Id, out until);
+            user.BannedFromGameExpirationAt = until;
             user.Nickname = "Knight" + user.Id;
             user.DeviceAuthKey = Convert.ToBase64String(DeviceAuthKeyHelper.GenerateNew(user.Id));
             var service = new UserService(user);
@@ -614,6 +614,7 @@ namespace GameServer
             user.SmartChallengeRestartWasViewed = true;
             StaticData.GameBalance.Vip.SetVipRank(user, StaticData.VipRanks[0], Now);
             user.SetPotions(user.GetMaxPotions(Now), Now);
+            Console.WriteLine("User " + user.Id + " registered");
             return service;
         }
 
@@ -666,6 +667,21 @@ namespace GameServer
                 XPGained = xp,
                 CurrentPlayerLevel = user.Level,
             });
+        }
+
+        /// <summary>
+        /// A user back after more than a day away is due a comeback bonus: the balance's share of the daily bonuses of the days
+        /// it was away.
+        /// </summary>
+        private void ComeBack(User user)
+        {
+            var days = (Now.Date - user.LastLoginAt.Date).Days;
+            if (days < 2 || StaticData.DailyBonuses.Length < 2)
+                return;
+            var missed = Enumerable.Range(user.LastDailyBonusDay, days).Select(d => StaticData.DailyBonuses[d % (StaticData.DailyBonuses.Length - 1) + 1]).ToArray();
+            user.HasComeBackBonus = true;
+            user.ComebackBonusCoins = StaticData.DailyBonusCalculator.CalculateComeBackBonus(missed.Sum(b => b.Coins), days);
+            user.ComebackBonusGold = StaticData.DailyBonusCalculator.CalculateComeBackBonus(missed.Sum(b => b.Gold), days);
         }
 
         /// <summary>

@@ -61,6 +61,8 @@ namespace GameServer
         public int FocusedOn;
         public int Kills;
         public SlimMath.SlimVector3 Position;
+        // since when its attack is prepared (charged)
+        public DateTime? PreparingSince;
     }
 
     public class Match
@@ -154,22 +156,28 @@ namespace GameServer
                 return null;
             };
             _gameHandlers[(byte)GameCode.Jump] = (s, r) => InMatch(s, s, GameEvent.Jump, new JumpEvent());
-            _gameHandlers[(byte)GameCode.PrepareAttack] = (s, r) => InMatch(s, null, GameEvent.AttackPreparingStarted, new AttackPreparingStartedEvent { AttackTypeCode = (byte)AttackType.Melee });
+            _gameHandlers[(byte)GameCode.PrepareAttack] = (s, r) =>
+            {
+                ActorOf(s).PreparingSince = Now;
+                return InMatch(s, null, GameEvent.AttackPreparingStarted, new AttackPreparingStartedEvent { AttackType = StaticData.Classes[ActorOf(s).Character.PublicInfo.ClassId].Melee ? AttackType.Melee : AttackType.Range });
+            };
             _gameHandlers[(byte)GameCode.ChangeIsBlockUsing] = (s, r) => InMatch(s, s, GameEvent.IsUsingBlockChanged, new IsUsingBlockChangedEvent { IsUsingBlock = Read<ChangeIsBlockUsingRequest>(r).IsUsingBlock });
             _gameHandlers[(byte)GameCode.MeleeAttack] = (s, r) =>
             {
                 var victims = r.Parameters[0] as int[] ?? new int[0]; // MeleeAttackRequest.Victims
-                InMatch(s, null, GameEvent.OutgoingAttackMelee, new OutgoingAttackMeleeEvent { ReceiverActorNrs = victims, ChargeK = 1 });
+                var charge = Charge(ActorOf(s));
+                InMatch(s, null, GameEvent.OutgoingAttackMelee, new OutgoingAttackMeleeEvent { ReceiverActorNrs = victims, ChargeK = charge });
                 foreach (var victim in victims)
-                    Hit(s.Match, ActorOf(s), victim, AttackType.Melee);
+                    Hit(s.Match, ActorOf(s), victim, AttackType.Melee, 1, charge);
                 return null;
             };
             _gameHandlers[(byte)GameCode.Shoot] = (s, r) =>
             {
                 var q = Read<ShootRequest>(r);
-                InMatch(s, null, GameEvent.OutgoingAttackRange, new OutgoingAttackRangeEvent { SenderActorNr = s.ActorNr, TargetActorNr = q.TargetActorNr, ChargeK = 1 });
+                var charge = Charge(ActorOf(s));
+                InMatch(s, null, GameEvent.OutgoingAttackRange, new OutgoingAttackRangeEvent { SenderActorNr = s.ActorNr, TargetActorNr = q.TargetActorNr, ChargeK = charge });
                 if (q.TargetActorNr != 0)
-                    Hit(s.Match, ActorOf(s), q.TargetActorNr, AttackType.Range);
+                    Hit(s.Match, ActorOf(s), q.TargetActorNr, AttackType.Range, 1, charge);
                 return null;
             };
             _gameHandlers[(byte)GameCode.AbilityUse] = (s, r) =>
@@ -248,6 +256,18 @@ namespace GameServer
         private Actor ActorOf(Session s)
         {
             return s.Match.Actors.First(a => a.Nr == s.ActorNr);
+        }
+
+        /// <summary>
+        /// How far the actor's attack is charged, as its client measures it: the share of its class's longest preparation
+        /// that it prepared for (0 unprepared). The attack ends the preparation.
+        /// </summary>
+        private float Charge(Actor actor)
+        {
+            var max = StaticData.Classes[actor.Character.PublicInfo.ClassId].AttackPreparationMaxTime;
+            var charge = actor.PreparingSince == null || max <= 0 ? 0 : Math.Min((float)(Now - actor.PreparingSince.Value).TotalMilliseconds / max, 1);
+            actor.PreparingSince = null;
+            return charge;
         }
 
         private OperationResponse InMatch(Session s, Session except, GameEvent code, LiteEventBase e)
@@ -368,6 +388,8 @@ namespace GameServer
                 published = new User.PublishedInfo { Nickname = bot.Nickname, Country = "XX" };
             }
             var stock = StaticData.GameBalance.Player.Class(character.PublicInfo.ClassId).GetCharacterCurrentStock(user ?? new UserService(new User()), character, Now);
+            // the stats' class tier: the tier of the character's level
+            var level = StaticData.GameBalance.Player.Class(character.PublicInfo.ClassId).GetCurrentLevelByXP(character.PublicInfo.XP);
             var actor = new Actor
             {
                 Nr = nr,
@@ -382,7 +404,7 @@ namespace GameServer
                     User = published,
                     SelectedAbilities = user == null ? new int[0] : user.DbEntity.Abilities.Where(a => a.IsSelected).Select(a => a.AbilityId.Value).ToArray(),
                 },
-                Stats = new StatsEntry(published.Nickname, user?.Id ?? 0, character.PublicInfo.ClassId, 1, published.Country, nr, nr),
+                Stats = new StatsEntry(published.Nickname, user?.Id ?? 0, character.PublicInfo.ClassId, StaticData.GameBalance.SharedCharacter.GetClassNewTierNr(level), published.Country, nr, nr),
             };
             actor.HitPoints = actor.MaxHP;
             actor.Stats.Team = actor.Team;
@@ -485,16 +507,18 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Damage from the balance's formula; a killed actor waits for its revive.
+        /// Damage from the balance's formulas (the attack charged by chargeK); a killed actor waits for its revive.
         /// </summary>
-        private void Hit(Match match, Actor attacker, int victimNr, AttackType type, float abilityK = 1)
+        private void Hit(Match match, Actor attacker, int victimNr, AttackType type, float abilityK = 1, float chargeK = 0)
         {
             var victim = match.Actors.FirstOrDefault(a => a.Nr == victimNr);
             if (match.StartedAt == null || victim == null || victim == attacker || victim.DeadSince != null || attacker.DeadSince != null)
                 return;
-            var damage = Math.Max(1, StaticData.GameBalance.Match.GetAttackDamage(attacker.Stock.Attack, victim.Stock.Armor, abilityK, 0, 0, 0));
+            var classId = attacker.Character.PublicInfo.ClassId;
+            var attack = StaticData.GameBalance.Player.Class(classId).GetChargeAttack(attacker.Stock.Attack, (int)(chargeK * StaticData.Classes[classId].AttackPreparationMaxTime));
+            var damage = Math.Max(1, StaticData.GameBalance.Match.GetAttackDamage(attack, victim.Stock.Armor, abilityK, 0, 0, 0));
             victim.HitPoints = Math.Max(0, victim.HitPoints - damage);
-            Broadcast(match, null, (byte)GameEvent.DamageApplied, new DamageAppliedEvent { ActorNr = attacker.Nr, ReceiverActorNr = victim.Nr, AttackTypeId = (byte)type, Damage = damage, ChargeK = 1 });
+            Broadcast(match, null, (byte)GameEvent.DamageApplied, new DamageAppliedEvent { ActorNr = attacker.Nr, ReceiverActorNr = victim.Nr, AttackTypeId = (byte)type, Damage = damage, ChargeK = chargeK });
             Broadcast(match, null, LiteEvent.PropertiesChanged, ActorProperties(victim, new Dictionary<object, object> { { (byte)ActorParameter.HitPoints, victim.HitPoints } }));
             if (victim.HitPoints > 0)
                 return;
@@ -614,6 +638,8 @@ namespace GameServer
             };
             user.AddXP(xp);
             user.TournamentXP += xp;
+            // the pot takes its share of the match's coins, for the user to claim
+            user.PotBonusCollectibleCoins += (int)(reward.Coins * StaticData.PotBonusIntakeK);
             foreach (var challenge in finished ? actor.User.Challenges : new UserChallengeData[0])
                 challenge.UserChallenge.Counter++;
             if (finished)

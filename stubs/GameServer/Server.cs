@@ -57,7 +57,7 @@ namespace GameServer
         public StaticDataService StaticData { get; }
 
         /// <summary>
-        /// The client version the master accepts.
+        /// The client version the master accepts (the command line's --client-version).
         /// </summary>
         public string RequiredClientVersion { get; set; } = QuaneRel.Properties.ServerVersion.V;
 

@@ -98,7 +98,7 @@ namespace QuaneRel.Tests.Client
         [Fact]
         public void AnotherClientVersionIsRefusedWithTheRequiredOne()
         {
-            using (var server = ServerFixture.StartServer(s => s.RequiredClientVersion = "2.0.0.0"))
+            using (var server = ServerFixture.StartServer("--client-version", "2.0.0.0"))
             {
                 var client = _f.NewClient(server.MasterAddress);
                 Assert.Null(ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests")));
@@ -110,16 +110,14 @@ namespace QuaneRel.Tests.Client
         [Fact]
         public void BannedUserIsRefusedUntilTheBanEnds()
         {
-            var client = _f.NewClient();
-            var restore = ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests"));
-            var until = DateTime.UtcNow.AddDays(1);
-            _f.Server.Ban(restore.Info.Id, until);
-            ServerFixture.Until(client, () => client.DisconnectedCause == DisconnectCause.Ban);
-
-            var again = _f.NewClient();
-            Assert.False(ServerFixture.Await(again, again.ConnectWithAuthenticate(restore.Token)));
-            Assert.Equal(DisconnectCause.Ban, again.DisconnectedCause);
-            Assert.Equal(until, again.BanExpiration.Value, TimeSpan.FromSeconds(1));
+            // the first user registered has id 1
+            using (var server = ServerFixture.StartServer("--ban", "1=2100-01-01T00:00:00Z"))
+            {
+                var client = _f.NewClient(server.MasterAddress);
+                Assert.Null(ServerFixture.Await(client, client.ConnectWithRegister("DE", "tests")));
+                Assert.Equal(DisconnectCause.Ban, client.DisconnectedCause);
+                Assert.Equal(new DateTime(2100, 1, 1, 0, 0, 0, DateTimeKind.Utc), client.BanExpiration.Value);
+            }
         }
     }
 }

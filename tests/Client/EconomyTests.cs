@@ -52,6 +52,15 @@ namespace QuaneRel.Tests.Client
             Assert.True(onServer.Abilities.Single(a => a.AbilityId == 9).IsSelected);
             Assert.True(wall.IsSelected);
             Assert.True(onServer.IsFuseRefillUsed);
+
+            // the mail's first upgrade for 10 coins, fitted once its second has passed
+            var mail = user.Items.First(i => i.ItemInfoId == 2);
+            Assert.True(Buy(client, new ItemUpgradeAdapter(mail, false)).Result);
+            Assert.Equal(490, user.Coins);
+            System.Threading.Thread.Sleep(1000);
+            client.MasterService.RequestFinishItemUpgrade(mail);
+            ServerFixture.Until(client, () => mail.UpgradeStage == 1);
+            Assert.Equal(5 * 1.05f, knight.PublicInfo.CurrentStock.S.Armor, 3);
         }
 
         [Fact]
@@ -87,9 +96,10 @@ namespace QuaneRel.Tests.Client
 
             var package = ServerFixture.Await(client, client.MasterService.StoreService.PurchasePackage(1));
             Assert.Equal(StorePackageOpenResponseType.Ok, package.Response);
-            Assert.Equal(20, client.User.DbEntity.Gold);
-            // 150 - 20 ability upgrade - 4 potions at 10 + 200 from the package
-            Assert.Equal(290, client.User.DbEntity.Coins);
+            // 25 - 4 for the refill (the game's gold price) - 5 for the package
+            Assert.Equal(16, client.User.DbEntity.Gold);
+            // 150 - 20 ability upgrade + 200 from the package
+            Assert.Equal(330, client.User.DbEntity.Coins);
         }
 
         [Fact]
@@ -180,26 +190,40 @@ namespace QuaneRel.Tests.Client
             client.User.DbEntity.SetPotions(0, client.ServerUtcNow);
             Assert.True(ServerFixture.Await(client, master.ExternalRewardService.RefillForVideo()));
             Assert.Equal(5, _f.Server.GetUser(client.User.Id).GetPotions(DateTime.UtcNow));
+
+            // back after three days away: the daily bonuses of days 2, 1, 2 (20 coins, 4 gold) over 3 days
+            var key = client.User.DbEntity.DeviceAuthKey;
+            client.Dispose();
+            _f.Server.GetUser(client.User.Id).LastLoginAt = DateTime.UtcNow.AddDays(-3);
+            var back = _f.NewClient();
+            Assert.True(ServerFixture.Await(back, back.ConnectWithLegacyAuthenticate(key)));
+            Assert.True(ServerFixture.Await(back, back.MasterService.CollectComeBackBonus()));
+            Assert.Equal(520 + 6, back.User.DbEntity.Coins);
+            Assert.Equal(50 + 1, back.User.DbEntity.Gold);
+            Assert.Equal(back.User.DbEntity.Coins, _f.Server.GetUser(back.User.Id).Coins);
         }
 
         [Fact]
         public void C13_TournamentTopRestartRewardAndChallenges()
         {
-            var client = _f.Registered();
-            _f.Server.GetUser(client.User.Id).TournamentXP = 100000;
-            _f.Server.GetUser(client.User.Id).AdminLevel = 1;
-            client.User.DbEntity.AdminLevel = 1;
-            var top = ServerFixture.Await(client, client.MasterService.TournamentService.RequestTop());
-            Assert.Equal(client.User.Id, top.GlobalUsers[0].Id);
-            Assert.False(ServerFixture.Await(client, client.MasterService.ChallengeService.CollectChallenge(client.User.Challenges.Single())));
+            // the first user registered (id 1) is the admin that the command line names
+            using (var server = ServerFixture.StartServer("--admin", "1"))
+            {
+                var client = _f.Registered(server);
+                server.GetUser(client.User.Id).TournamentXP = 100000;
+                var top = ServerFixture.Await(client, client.MasterService.TournamentService.RequestTop());
+                Assert.Equal(client.User.Id, top.GlobalUsers[0].Id);
+                Assert.False(ServerFixture.Await(client, client.MasterService.ChallengeService.CollectChallenge(client.User.Challenges.Single())));
 
-            var restarted = false;
-            client.MasterService.TournamentService.OnTournamentRestarted += (s, e) => restarted = e.Rewards.Length == 1;
-            client.MasterService.AdminRestartTournament();
-            ServerFixture.Until(client, () => restarted);
-            var rewards = client.MasterService.TournamentService.CollectableRewards.Single();
-            Assert.True(ServerFixture.Await(client, client.MasterService.TournamentService.Collect(rewards)));
-            Assert.Equal(57, _f.Server.GetUser(client.User.Id).Gold);
+                var restarted = false;
+                client.MasterService.TournamentService.OnTournamentRestarted += (s, e) => restarted = e.Rewards.Length == 1;
+                client.MasterService.AdminRestartTournament();
+                ServerFixture.Until(client, () => restarted);
+                var rewards = client.MasterService.TournamentService.CollectableRewards.Single();
+                Assert.True(ServerFixture.Await(client, client.MasterService.TournamentService.Collect(rewards)));
+                ServerFixture.Until(client, () => client.User.DbEntity.Gold == 57);
+                Assert.Equal(57, server.GetUser(client.User.Id).Gold);
+            }
         }
 
         [Fact]
@@ -220,19 +244,28 @@ namespace QuaneRel.Tests.Client
         [Fact]
         public void C17_AdminOperationsAndCheatsNeedRightsAndCode()
         {
-            var client = _f.Registered();
-            Assert.Throws<InvalidOperationException>(() => client.MasterService.AdminSetShutdownTimer(60, false));
-            Assert.False(ServerFixture.Await(client, client.Cheat(new ChangeMoneyCheat { Coins = 5 }, _f.Server.CheatCode)));
+            using (var server = ServerFixture.StartServer("--admin", "1", "--cheat-code", "code"))
+            {
+                var client = _f.Registered(server);
+                var other = _f.Registered(server);
+                Assert.Throws<InvalidOperationException>(() => other.MasterService.AdminSetShutdownTimer(60, false));
+                Assert.False(ServerFixture.Await(other, other.Cheat(new ChangeMoneyCheat { Coins = 5 }, "code")));
 
-            _f.Server.GetUser(client.User.Id).AdminLevel = 1;
-            client.User.DbEntity.AdminLevel = 1;
-            client.MasterService.AdminSetShutdownTimer(60, false);
-            var wrongCode = client.Cheat(new ChangeMoneyCheat { Coins = 5 }, "guess");
-            var cheat = client.Cheat(new ChangeMoneyCheat { Coins = 5, Gold = 1 }, _f.Server.CheatCode);
-            Assert.False(ServerFixture.Await(client, wrongCode));
-            Assert.True(ServerFixture.Await(client, cheat));
-            ServerFixture.Until(client, () => client.MasterService.ShutdownServerTime != null && client.User.DbEntity.Coins == 505);
-            Assert.Equal(51, client.User.DbEntity.Gold);
+                client.MasterService.AdminSetShutdownTimer(60, false);
+                var wrongCode = client.Cheat(new ChangeMoneyCheat { Coins = 5 }, "guess");
+                var cheat = client.Cheat(new ChangeMoneyCheat { Coins = 5, Gold = 1 }, "code");
+                Assert.False(ServerFixture.Await(client, wrongCode));
+                Assert.True(ServerFixture.Await(client, cheat));
+                ServerFixture.Until(client, () => client.MasterService.ShutdownServerTime != null && client.User.DbEntity.Coins == 505);
+                Assert.Equal(51, client.User.DbEntity.Gold);
+
+                // past the level rows' caps: the last level, its stats grown by 5% a level
+                Assert.True(ServerFixture.Await(client, client.Cheat(new AddUserXpCheat { Xp = 600 }, "code")));
+                ServerFixture.Until(client, () => client.User.DbEntity.XP == 600);
+                var knight = client.User.DbEntity.Characters.Single();
+                Assert.Equal(4, client.User.DbEntity.Level);
+                Assert.Equal(10 * 1.05f * 1.05f * 1.05f, client.Balance.Player.Class(1).GetCharacterCurrentStock(client.User, knight, client.ServerUtcNow).Attack, 3);
+            }
         }
     }
 }

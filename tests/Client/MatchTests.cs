@@ -78,7 +78,12 @@ namespace QuaneRel.Tests.Client
             Assert.Equal(30, results.CoinsGained);
             Assert.Equal(500 + 30, client.User.DbEntity.Coins);
             Assert.Equal(client.User.DbEntity.Coins, _f.Server.GetUser(client.User.Id).Coins);
+            // the pot took half the match's coins
+            Assert.True(ServerFixture.Await(client, client.MasterService.CollectPotBonus()));
+            Assert.Equal(530 + 15, client.User.DbEntity.Coins);
+            Assert.Equal(client.User.DbEntity.Coins, _f.Server.GetUser(client.User.Id).Coins);
             Assert.True(ServerFixture.Await(client, client.MasterService.ChallengeService.CollectChallenge(client.User.Challenges.Single())));
+            Assert.Empty(client.User.Challenges);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
+using System.Linq;
 using GameServer;
 using QuaneRel.Client;
 using QuaneRel.Configuration;
@@ -16,7 +15,7 @@ namespace QuaneRel.Tests.Client
     /// </summary>
     public class ServerFixture
     {
-        private static readonly Lazy<Server> Shared = new Lazy<Server>(() => StartServer(s => { }));
+        private static readonly Lazy<Server> Shared = new Lazy<Server>(() => StartServer());
 
         public Server Server => Shared.Value;
 
@@ -31,23 +30,19 @@ namespace QuaneRel.Tests.Client
         }
 
         /// <summary>
-        /// Another server on loopback, for tests that change its settings.
+        /// A server on loopback as the program starts it, with the command line's options (another one for tests that name some).
         /// </summary>
-        public static Server StartServer(Action<Server> configure)
+        public static Server StartServer(params string[] options)
         {
-            var data = DataFile.Load(Path.Combine(AppContext.BaseDirectory, "StaticData.json"));
-            var server = new Server(data.StaticData) { NewUser = data.NewUser };
-            configure(server);
-            server.Start(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(IPAddress.Loopback, 0));
-            return server;
+            return Program.Start(new[] { "127.0.0.1:0" }.Concat(options).ToArray());
         }
 
         /// <summary>
-        /// A new user, registered and authenticated on the master.
+        /// A new user, registered and authenticated on the master (of the given server, else the shared one).
         /// </summary>
-        public QuaneRelClient Registered()
+        public QuaneRelClient Registered(Server server = null)
         {
-            var client = NewClient();
+            var client = NewClient(server?.MasterAddress);
             var result = client.ConnectWithRegister("DE", "tests");
             Await(client, result);
             Until(client, () => client.State == ClientState.Authenticated);

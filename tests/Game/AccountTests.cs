@@ -63,11 +63,13 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(0, ServerFixture.Await(foe, foe.MasterService.ReserveChangeNickname(nickname, "FR")));
             using (var device = new Device())
             {
-                Action<int> ban = id => _f.Server.Ban(id, DateTime.UtcNow.AddHours(1));
-                var id = (int)device.Start(typeof(AccountStarts), nameof(AccountStarts.ProfileSearchReportAndBan), _f.Server.MasterAddress, device.DataPath,
-                    nickname, ban);
+                var id = (int)device.Start(typeof(AccountStarts), nameof(AccountStarts.ProfileSearchAndReport), _f.Server.MasterAddress, device.DataPath, nickname);
                 Assert.Equal("Hello there", _f.Server.GetUser(id).Signature);
             }
+            // a server whose command line bans the first user it registers
+            using (var server = ServerFixture.StartServer("--ban", "1"))
+            using (var device = new Device())
+                Assert.True((bool)device.Start(typeof(AccountStarts), nameof(AccountStarts.BannedAtFirstStart), server.MasterAddress, device.DataPath));
         }
 
         [Fact]
@@ -161,7 +163,7 @@ namespace QuaneRel.Tests.Game
             return client.User.Id;
         }
 
-        public static int ProfileSearchReportAndBan(string master, string dataPath, string foe, Action<int> ban)
+        public static int ProfileSearchAndReport(string master, string dataPath, string foe)
         {
             Starts.InMenu(master, dataPath);
             var client = NetworkManager.Instance.Client;
@@ -196,13 +198,22 @@ namespace QuaneRel.Tests.Game
             abuse.ReportOk();
             Assert.True(EngineHost.RunUntil(() => sent != null, 5));
             Assert.True(sent);
-
-            var banPopup = Starts.Menu().ConnectionContext.BanPopup;
-            ban(client.User.Id);
-            Assert.True(EngineHost.RunUntil(() => banPopup.Visible, 5));
-            Assert.Equal(DisconnectCause.Ban, client.DisconnectedCause);
             EngineHost.Quit();
             return client.User.Id;
+        }
+
+        /// <summary>
+        /// A first start whose new account the server refuses as banned: the ban popup shows.
+        /// </summary>
+        public static bool BannedAtFirstStart(string master, string dataPath)
+        {
+            Starts.Boot(master, dataPath);
+            Assert.True(EngineHost.RunUntil(() => MainEntryPoint.Instance, 5));
+            Starts.PassFirstStartGates(Starts.Menu().ConnectionContext);
+            var shown = EngineHost.RunUntil(() => Starts.Menu().ConnectionContext.BanPopup.Visible, 10);
+            Assert.Equal(DisconnectCause.Ban, NetworkManager.Instance.Client.DisconnectedCause);
+            EngineHost.Quit();
+            return shown;
         }
 
         public static int Options(string master, string dataPath)

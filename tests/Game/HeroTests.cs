@@ -39,7 +39,7 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G6_AHeroAdvancesATierAndGetsAnAmulet()
+        public void G6_AHeroAdvancesATierAndGetsAnAmuletAndTheTierMapListsTheTiersTalents()
         {
             using (var device = new Device())
             {
@@ -128,6 +128,11 @@ namespace QuaneRel.Tests.Game
             amulets.Activate();
             Assert.True(EngineHost.RunUntil(() => client.User.DbEntity.ActiveAmuletId == 2, 5));
             Assert.Equal(ClientState.Authenticated, client.State);
+
+            // the talents whose cards the tier's chests hold (of the data's five: three knight's, two archer's)
+            var menu = Starts.Menu().MenuContext;
+            menu.OpenTierMap();
+            Assert.Equal(5, menu.Tiers.Tiers.GetItem(0).Talents.Count);
             var id = client.User.Id;
             EngineHost.Quit();
             return id;

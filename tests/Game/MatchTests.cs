@@ -23,7 +23,12 @@ namespace QuaneRel.Tests.Game
     /// </summary>
     public sealed class MatchServer : IDisposable
     {
-        public readonly Server Server = ServerFixture.StartServer(s => s.StaticData.MatchingTimeout2 = 0);
+        public readonly Server Server = ServerFixture.StartServer();
+
+        public MatchServer()
+        {
+            Server.StaticData.MatchingTimeout2 = 0;
+        }
 
         public void Dispose()
         {

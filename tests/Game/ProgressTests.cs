@@ -60,10 +60,15 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G23_WithNoAdToShowTheEnergyPopupOffersNoneAndAWatchTapIsToldAdsAreUnavailable()
+        public void G23_WithNoAdToShowTheEnergyPopupOffersNoneAndAWatchTapIsToldAdsAreUnavailableButARefillIsSoldForItsGoldPrice()
         {
             using (var device = new Device())
-                device.Start(typeof(ProgressStarts), nameof(ProgressStarts.NoAds), _f.Server.MasterAddress, device.DataPath);
+            {
+                Action<int> drain = id => _f.Server.GetUser(id).SetPotions(1, DateTime.UtcNow);
+                var id = (int)device.Start(typeof(ProgressStarts), nameof(ProgressStarts.NoAds), _f.Server.MasterAddress, device.DataPath, drain);
+                Assert.Equal(5, _f.Server.GetUser(id).GetPotions(DateTime.UtcNow));
+                Assert.Equal(50 - 4, _f.Server.GetUser(id).Gold);
+            }
         }
     }
 
@@ -157,7 +162,7 @@ namespace QuaneRel.Tests.Game
             return id;
         }
 
-        public static void NoAds(string master, string dataPath)
+        public static int NoAds(string master, string dataPath, Action<int> drain)
         {
             Starts.InMenu(master, dataPath);
             var potions = MenuViewModel.Instance.Kernel.Get<RefillPotionPopup>();
@@ -165,7 +170,15 @@ namespace QuaneRel.Tests.Game
             potions.WatchAd();
             Assert.True(EngineHost.RunUntil(() => potions.DialogPopup.Visible, 2));
             Assert.Equal(Language.Get("AD_PROMOTION_TEMPORARY_UNAVALIABLE", "localization"), potions.DialogPopup.Description);
+
+            // the potions used up on the server: the popup's refill, for its price in gold
+            var user = NetworkManager.Instance.Client.User.DbEntity;
+            drain(user.Id);
+            Assert.Equal(4, potions.Price);
+            potions.Refill();
+            Assert.True(EngineHost.RunUntil(() => user.Gold == 50 - 4, 5));
             EngineHost.Quit();
+            return user.Id;
         }
     }
 }

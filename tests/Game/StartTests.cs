@@ -115,7 +115,7 @@ namespace QuaneRel.Tests.Game
             Assert.True(EngineHost.RunUntil(() => state.Value == ApplicationState.Menu, 30));
         }
 
-        private static void Boot(string master, string dataPath)
+        internal static void Boot(string master, string dataPath)
         {
             EngineHost.DataPath = dataPath;
             Scenes.Register(master);
@@ -124,7 +124,7 @@ namespace QuaneRel.Tests.Game
         }
 
         // an adult's age, then no restoring of progress from a social account: a new account
-        private static void PassFirstStartGates(ConnectionContext connection)
+        internal static void PassFirstStartGates(ConnectionContext connection)
         {
             Assert.True(EngineHost.RunUntil(() => connection.Underage.Visible, 5));
             connection.Underage.Age = 20;
