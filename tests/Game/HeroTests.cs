@@ -34,14 +34,14 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G6_AnArmorIsUpgradedInTheArmoryAndDeliveredAtOnce()
+        public void G6_AnArmorIsUpgradedInTheArmoryAndDeliveredAtOnceAndTheTierMapListsTheTiersTalents()
         {
             using (var device = new Device())
             {
                 var idAndPurse = (int[])device.Start(typeof(HeroStarts), nameof(HeroStarts.UpgradeAndDeliverArmor), _f.Server.MasterAddress, device.DataPath);
                 var user = _f.Server.GetUser(idAndPurse[0]);
                 Assert.Equal(1, user.Items.Single(i => i.ItemInfoId == 2).UpgradeStage);
-                Assert.Equal(new[] { idAndPurse[1] - 30, idAndPurse[2] - 1 }, new[] { user.Coins, user.Gold });
+                Assert.Equal(new[] { idAndPurse[1] - 10, idAndPurse[2] - 1 }, new[] { user.Coins, user.Gold });
             }
         }
 
@@ -117,6 +117,9 @@ namespace QuaneRel.Tests.Game
             Assert.True(EngineHost.RunUntil(() => mail.FitVisible, 5));
             mail.FitArmor();
             Assert.True(EngineHost.RunUntil(() => mail.UpgradeStage == 2 && menu.HeroesScreen.ActiveArmor.Value == null, 5));
+            // the tier map: the talents whose cards the tier's chests hold (of the data's five: three knight's, two archer's)
+            menu.OpenTierMap();
+            Assert.Equal(5, menu.Tiers.Tiers.GetItem(0).Talents.Count);
             EngineHost.Quit();
             return purse;
         }
