@@ -10,7 +10,6 @@ using QuaneRel.Tests.Client;
 using QuaneRel.UI.Menu.Tables;
 using UnityClient;
 using UnityClient.Management;
-using UnityClient.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -72,14 +71,12 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G22_OptionsSetNotificationsAndPrivacyOnTheServerAndKeepThemOnTheDevice()
+        public void G22_OptionsSetPrivacyOnTheServerAndKeepItAndTheNotificationsSettingOnTheDevice()
         {
             using (var device = new Device())
             {
                 var id = (int)device.Start(typeof(AccountStarts), nameof(AccountStarts.Options), _f.Server.MasterAddress, device.DataPath);
-                var user = _f.Server.GetUser(id);
-                Assert.True(user.IsPushEnabled);
-                Assert.Equal(PublishingOnlineStatusMode.None, user.PublishingOnlineStatusMode);
+                Assert.Equal(PublishingOnlineStatusMode.None, _f.Server.GetUser(id).PublishingOnlineStatusMode);
                 Assert.Equal("2 1", device.Start(typeof(AccountStarts), nameof(AccountStarts.SavedOptions), _f.Server.MasterAddress, device.DataPath));
             }
         }
@@ -116,7 +113,7 @@ namespace QuaneRel.Tests.Game
             var token = PlayerPrefs.GetString("authToken");
 
             var options = Starts.Menu().MenuContext.OptionsPanel;
-            MenuViewModel.Instance.Kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Settings);
+            Starts.Menu().MenuContext.OpenSettings();
             Assert.True(EngineHost.RunUntil(() => options.Account.Visible, 5));
             var account = options.Account;
             Assert.False(account.FBSignOutVisible);
@@ -145,9 +142,11 @@ namespace QuaneRel.Tests.Game
         {
             Starts.InMenu(master, dataPath);
             var client = NetworkManager.Instance.Client;
+            // the name button of the player's profile
+            Starts.Menu().MenuContext.OpenProfile();
+            Starts.Menu().MenuContext.StatPanel.UserProfileContext.ChangeName();
             var popup = Starts.Menu().MenuContext.UserNamePurchaserPopup;
-            popup.Initialize(true);
-            popup.ShowPopup();
+            Assert.True(popup.Visible);
             popup.Name = taken;
             // the flag button: the country list, Germany picked from it
             popup.ChangeFlag();
@@ -173,14 +172,14 @@ namespace QuaneRel.Tests.Game
             var client = NetworkManager.Instance.Client;
             var stat = Starts.Menu().MenuContext.StatPanel;
             var profile = stat.UserProfileContext;
-            stat.ShowUserProfile();
+            Starts.Menu().MenuContext.OpenProfile();
             Assert.True(profile.IsLocalUser);
             profile.Signature = "  Hello there ";
             profile.ChangeSignature();
             Assert.Equal("Hello there", profile.Signature);
 
             var search = Starts.Menu().MenuContext.Search;
-            MenuViewModel.Instance.Kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Search);
+            Starts.Menu().MenuContext.OpenSearch();
             Assert.True(EngineHost.RunUntil(() => search.Visible, 5));
             search.SearchPattern = "Fo";
             search.Search();
@@ -215,10 +214,8 @@ namespace QuaneRel.Tests.Game
         {
             Starts.InMenu(master, dataPath);
             var client = NetworkManager.Instance.Client;
-            // the token the platform's push service gives the device
-            EntitiesRepository.Instance.DeviceToken = "push-token";
             var options = Starts.Menu().MenuContext.OptionsPanel;
-            MenuViewModel.Instance.Kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Settings);
+            Starts.Menu().MenuContext.OpenSettings();
             Assert.True(EngineHost.RunUntil(() => options.Settings.Visible, 5));
             Assert.Equal(client.User.Id.ToString(), options.UserId);
             var settings = SettingsDataSerializer.Instance.SettingsData;

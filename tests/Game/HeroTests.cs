@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Ninject;
 using QuaneRel.Client;
@@ -50,15 +49,14 @@ namespace QuaneRel.Tests.Game
         {
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(HeroStarts), nameof(HeroStarts.EquipSwapAndUpgradeTalents), _f.Server.MasterAddress, device.DataPath,
-                    (Action<int, int>)((user, ability) => _f.Server.GetUser(user).Abilities.Single(a => a.AbilityId == ability).Cards = 2));
+                var id = (int)device.Start(typeof(HeroStarts), nameof(HeroStarts.EquipSwapAndUpgradeTalents), _f.Server.MasterAddress, device.DataPath);
                 var abilities = _f.Server.GetUser(id).Abilities;
                 var bash = abilities.Single(a => a.AbilityId == 10);
                 var bulwark = abilities.Single(a => a.AbilityId == 25);
                 Assert.True(bash.IsSelected && bulwark.IsSelected);
                 Assert.Equal(new[] { 1, 0 }, new[] { bash.ClientSortToken, bulwark.ClientSortToken });
                 Assert.Equal(2, bash.UpgradeLevel);
-                Assert.Equal(500 - 20, _f.Server.GetUser(id).Coins);
+                Assert.Equal(new[] { 500 - 20, 50 - 2 * 2 }, new[] { _f.Server.GetUser(id).Coins, _f.Server.GetUser(id).Gold });
             }
         }
     }
@@ -80,6 +78,7 @@ namespace QuaneRel.Tests.Game
             var kernel = MenuViewModel.Instance.Kernel;
             var pick = kernel.Get<HeroesPickContext>();
             Assert.True(EngineHost.RunUntil(() => pick.Initialized, 5));
+            kernel.Get<MenuContext>().OpenHeroes();
             Assert.Contains(pick.RangeItems.Items, i => i.ClassID == 2);
             Assert.False(kernel.Get<HeroesCreator>().Heroes[2].Unlocked);
 
@@ -122,20 +121,28 @@ namespace QuaneRel.Tests.Game
         }
 
         /// <summary>
-        /// On the talent screen: Bash and then Bulwark, the first two of the collection sorted by name, go into deck slots 0 and 1 (a
-        /// collection talent picked, then an empty slot tapped); the two are swapped (a deck talent picked, the other tapped); Bash,
-        /// given the cards for its next level, is upgraded from its info popup.
+        /// Two Bash cards, those its next level costs, bought on the store's talent tab; on the talent screen: Bash and then Bulwark,
+        /// the first two of the collection sorted by name, go into deck slots 0 and 1 (a collection talent picked, then an empty slot
+        /// tapped); the two are swapped (a deck talent picked, the other tapped); Bash is upgraded from its info popup.
         /// </summary>
-        public static int EquipSwapAndUpgradeTalents(string master, string dataPath, Action<int, int> giveCards)
+        public static int EquipSwapAndUpgradeTalents(string master, string dataPath)
         {
             Starts.InMenu(master, dataPath);
             var tutorial = Starts.PassChestsTutorial();
             var kernel = MenuViewModel.Instance.Kernel;
+            var menu = kernel.Get<MenuContext>();
+            var user = NetworkManager.Instance.Client.User;
+            menu.UserCurrency.OpenStore();
+            menu.IapStore.OpenTalentTab();
+            var cards = menu.IapStore.TalentTab.Talents.Items.Single(c => c.Pack.ItemId == 10);
+            foreach (var bought in new[] { 1, 2 })
+            {
+                cards.Purchase();
+                Assert.True(EngineHost.RunUntil(() => user.TryGetAbilityByInfo(10).Cards == bought, 5));
+            }
+            menu.OpenTalents();
             var screen = kernel.Get<TalentScreen>();
             var deck = screen.DeckTalents;
-            var user = NetworkManager.Instance.Client.User;
-            giveCards(user.Id, 10);
-            user.TryGetAbilityByInfo(10).Cards = 2;
             Assert.Equal(19, screen.CollectionTalents.ItemsCount);
             Assert.Equal("Bash", screen.CollectionTalents.GetItem(0).Talent.Name);
             foreach (var slot in new[] { 0, 1 })
@@ -155,11 +162,11 @@ namespace QuaneRel.Tests.Game
             // the hero chosen again: Bash in the deck can be upgraded, the upgrade tutorial starts; the talents button and the
             // upgrade pass its steps
             var pick = kernel.Get<HeroesPickContext>();
-            pick.Configure();
+            menu.OpenHeroes();
             pick.MeleeItems.Items.First(i => i.ClassID == 1).Pick();
             pick.ChoosePickedHero();
             Assert.True(EngineHost.RunUntil(() => tutorial.CurrentName == "UpgradeTalent" && tutorial.IsTutorialInProgress, 5));
-            kernel.Get<MenuContext>().OpenTalents();
+            menu.OpenTalents();
             deck.GetItem(1).ShowUpgradeInfo();
             Assert.True(screen.UpgradeTalentPopup.Visible);
             screen.UpgradeTalentPopup.Upgrade();

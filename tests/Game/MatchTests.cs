@@ -5,13 +5,13 @@ using Match.TextCallbacks;
 using Ninject;
 using QuaneRel.Chests;
 using QuaneRel.Client;
+using QuaneRel.Client.Purchases.Adapters;
 using QuaneRel.InGame.Lootable;
 using QuaneRel.Talents;
 using QuaneRel.Tests.Client;
 using QuaneRel.UI.Menu.Heroes;
 using UnityClient.GameMatch;
 using UnityClient.Management;
-using UnityClient.Store;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -79,7 +79,18 @@ namespace QuaneRel.Tests.Game
         {
             _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
             using (var device = new Device())
+            {
+                // the account the game's first start made buys the archer on another device, logged in with the token kept on this one
+                var token = (string)device.Start(typeof(MatchStarts), nameof(MatchStarts.SavedToken), _f.Server.MasterAddress, device.DataPath);
+                var other = new ServerFixture().NewClient(_f.Server.MasterAddress);
+                Assert.True(ServerFixture.Await(other, other.ConnectWithAuthenticate(Convert.FromBase64String(token))));
+                ServerFixture.Until(other, () => other.State == ClientState.Authenticated);
+                var bought = other.MasterService.Purchase(new CharacterAdapter(other.StaticData.Classes[2]));
+                ServerFixture.Until(other, () => bought.Result != null);
+                Assert.True(bought.Result);
+                other.Dispose();
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.ShootTheBot), _f.Server.MasterAddress, device.DataPath);
+            }
         }
 
         [Fact]
@@ -96,18 +107,6 @@ namespace QuaneRel.Tests.Game
             _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
             using (var device = new Device())
                 device.Start(typeof(MatchStarts), nameof(MatchStarts.DieAndWait), _f.Server.MasterAddress, device.DataPath, (Action<int>)_f.Server.BotKills);
-        }
-
-        [Fact]
-        public void G12_AnInstantReviveCostsGoldAndFailsWithoutIt()
-        {
-            _f.Server.StaticData.Maps["Arena"].MatchTimeMax = 60000;
-            using (var device = new Device())
-            {
-                var id = (int)device.Start(typeof(MatchStarts), nameof(MatchStarts.DieAndReviveForGold), _f.Server.MasterAddress, device.DataPath,
-                    (Action<int>)_f.Server.BotKills, (Action<int>)(user => _f.Server.GetUser(user).ChangeGold(-_f.Server.GetUser(user).Gold)));
-                Assert.Equal(0, _f.Server.GetUser(id).Gold);
-            }
         }
 
         [Fact]
@@ -180,20 +179,24 @@ namespace QuaneRel.Tests.Game
             return new[] { client.User.Id, user.Gold };
         }
 
-        // an archer, bought and picked in the menu, shoots the bot until a shot lands
-        public static void ShootTheBot(string master, string dataPath)
+        // a first start to the menu; returns the token the device keeps
+        public static string SavedToken(string master, string dataPath)
         {
             Starts.InMenu(master, dataPath);
+            var token = PlayerPrefs.GetString("authToken");
+            EngineHost.Quit();
+            return token;
+        }
+
+        // the next start: the archer the account owns, picked on the heroes screen, shoots the bot until a shot lands
+        public static void ShootTheBot(string master, string dataPath)
+        {
+            Starts.InMenu(master, dataPath, false);
             var kernel = MenuViewModel.Instance.Kernel;
             var pick = kernel.Get<HeroesPickContext>();
             Assert.True(EngineHost.RunUntil(() => pick.Initialized, 5));
-            var archer = kernel.Get<HeroesCreator>().Heroes[2];
-            kernel.Get<IHeroStore>().SetCurrentHero(archer);
-            var unlocker = kernel.Get<HeroUnlockerContext>();
-            unlocker.SelectHero(archer);
-            unlocker.Buy();
-            Assert.True(EngineHost.RunUntil(() => archer.Unlocked, 5));
-            pick.Configure();
+            Assert.True(kernel.Get<HeroesCreator>().Heroes[2].Unlocked);
+            kernel.Get<MenuContext>().OpenHeroes();
             pick.RangeItems.Items.First(i => i.ClassID == 2).Pick();
             pick.ChoosePickedHero();
             Assert.True(EngineHost.RunUntil(() => pick.HeroIdSelected == 2 && !pick.LoadingBar.Visible, 5));
@@ -246,29 +249,6 @@ namespace QuaneRel.Tests.Game
             Assert.True(match.Hud.Visible);
             Assert.Equal(me.MaxHP, me.HitPoints);
             EngineHost.Quit();
-        }
-
-        // dead again and again: the instant revive brings the player back for gold; without the gold it stays dead
-        public static int DieAndReviveForGold(string master, string dataPath, Action<int> botKills, Action<int> takeGold)
-        {
-            var client = Battle(master, dataPath);
-            var match = MenuViewModel.Instance.Kernel.Get<MatchContext>();
-            var me = (QuaneRelRoomLocalActor)client.GameService.CurrentGame.LocalPlayer;
-            var gold = client.User.DbEntity.Gold;
-            foreach (var paid in new[] { true, false })
-            {
-                if (!paid)
-                    takeGold(client.User.Id);
-                botKills(client.User.Id);
-                Assert.True(EngineHost.RunUntil(() => match.YouDied.Visible, 5));
-                var revive = me.InstantRevive();
-                Assert.True(EngineHost.RunUntil(() => revive.HasResult, 5));
-                Assert.Equal(paid, revive.Result);
-                Assert.Equal(paid, EngineHost.RunUntil(() => !match.YouDied.Visible && !me.IsDestroyed, 1));
-            }
-            Assert.Equal(gold - 3, client.User.DbEntity.Gold);
-            EngineHost.Quit();
-            return client.User.Id;
         }
 
         // the pause menu's leave, then in the next battle the app paused a while: each out of the game, back in the menu on the

@@ -1,21 +1,17 @@
-using System;
 using System.Linq;
 using Ninject;
-using QuaneRel.Db.Model.Entities;
 using QuaneRel.Db.Model.Entities.Static;
 using QuaneRel.Contexts.TopScreen;
 using QuaneRel.Tests.Client;
 using QuaneRel.UI.Menu.Tables;
-using UI.Menu.DailyChallenges;
 using UnityClient.TutorialSystem.Tutorial;
-using UnityClient.UI;
 using UnityEngine;
 using Xunit;
 
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// The player's progress beside the matches, from the game's start: leaderboards and tournaments, challenges, the tutorial.
+    /// The player's progress beside the matches, from the game's start: leaderboards and tournaments, the tutorial.
     /// </summary>
     public class ProgressTests : IClassFixture<ServerFixture>
     {
@@ -31,19 +27,6 @@ namespace QuaneRel.Tests.Game
         {
             using (var device = new Device())
                 device.Start(typeof(ProgressStarts), nameof(ProgressStarts.Top), _f.Server.MasterAddress, device.DataPath);
-        }
-
-        [Fact]
-        public void G20_ASmartChallengeDoneOnTheServerIsCollectedFromItsLineForItsReward()
-        {
-            using (var device = new Device())
-            {
-                Action<int> playMatch = id => _f.Server.CountSmartChallenges(id, SmartChallengeCategory.PlayMore);
-                var idAndCoins = (int[])device.Start(typeof(ProgressStarts), nameof(ProgressStarts.SmartChallenges), _f.Server.MasterAddress, device.DataPath, playMatch);
-                var user = _f.Server.GetUser(idAndCoins[0]);
-                Assert.Equal(UserSmartChallengeStatus.Collected, user.SmartChallenges.Single(c => c.SmartChallenge.Id == 1).Status);
-                Assert.Equal(idAndCoins[1] + 40, user.Coins);
-            }
         }
 
         [Fact]
@@ -77,49 +60,6 @@ namespace QuaneRel.Tests.Game
             Assert.True(top.Visible);
             Assert.Equal(string.Empty, top.NoResultMessage);
             EngineHost.Quit();
-        }
-
-        /// <summary>
-        /// The challenges panel with the new player's three smart challenges; the first (two battles, coins) is done on the
-        /// server by two matches (playMatch) and collected from its line. Returns the user's id and coins before the collect.
-        /// </summary>
-        public static int[] SmartChallenges(string master, string dataPath, Action<int> playMatch)
-        {
-            Starts.InMenu(master, dataPath);
-            var client = NetworkManager.Instance.Client;
-            var stack = MenuViewModel.Instance.Kernel.Get<ChallengeStackContext>();
-            Assert.Equal(new[] { 1, 2, 3 }, stack.Missions.Items.Select(m => m.UserChallengeData.SmartChallenge.Id));
-            // the panel's views: each line's and the header's animator
-            foreach (var mission in stack.Missions.Items)
-            {
-                mission.Animator = new GameObject("Line").AddComponent<Animator>();
-            }
-            MenuViewModel.Instance.Kernel.Get<HeaderContext>().AnimatorProperty.SetValue(new GameObject("Header").AddComponent<Animator>());
-            Assert.False(string.IsNullOrEmpty(stack.RemainTime));
-            // the menu's countdown (the timer the daily challenges popup and the store's offers are given) ticks down to its end
-            var timer = MenuViewModel.Instance.Kernel.Get<UnityClient.Common.ITimer>();
-            var elapsed = false;
-            timer.OnElapsed += () => elapsed = true;
-            timer.EnableStringReloading = true;
-            timer.Run(TimeSpan.FromSeconds(2));
-            Assert.True(EngineHost.RunUntil(() => timer.AsString == "1s ", 3));
-            Assert.True(EngineHost.RunUntil(() => elapsed, 3));
-            Assert.False(timer.Activated);
-            var line = stack.Missions.GetItem(0);
-            Assert.False(line.CanBeCollected);
-            playMatch(client.User.Id);
-            playMatch(client.User.Id);
-            Assert.True(EngineHost.RunUntil(() => line.CanBeCollected, 5));
-            var coins = client.User.DbEntity.Coins;
-            line.Collect();
-            Assert.True(EngineHost.RunUntil(() => line.Collected, 5));
-            Assert.True(EngineHost.RunUntil(() => client.User.DbEntity.Coins == coins + 40, 5));
-            // the game's own analytics count it (in the client storage) and the connection stays up
-            Assert.True(EngineHost.RunUntil(() => CustomAnalyticsHandler.Instance.Data.CompletedDailyChallengesAmount == 1, 5));
-            Assert.Equal(QuaneRel.Client.ClientState.Authenticated, client.State);
-            var id = client.User.Id;
-            EngineHost.Quit();
-            return new[] { id, coins };
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace QuaneRel.Tests.Game
         public void G19_TheTopsWorldTabFindsAPlayerOfAnotherCountryWhoseProfilesLeagueButtonOpensTheLeague()
         {
             var other = _f.Registered();
-            _f.Server.GetUser(other.User.Id).Country = "ZZ";
+            Assert.Equal(0, ServerFixture.Await(other, other.MasterService.ReserveChangeNickname(other.User.DbEntity.Nickname, "ZZ")));
             using (var device = new Device())
                 device.Start(typeof(SocialStarts), nameof(SocialStarts.TopSearchAndLeague), _f.Server.MasterAddress, device.DataPath, other.User.DbEntity.Nickname);
         }
@@ -164,7 +164,7 @@ namespace QuaneRel.Tests.Game
             var kernel = MenuViewModel.Instance.Kernel;
             var guilds = NetworkManager.Instance.Client.MasterService.GuildService;
             var search = Starts.Menu().MenuContext.Search;
-            kernel.Get<IWindowsHandler>().ShowWindowByName(WindowType.Search);
+            Starts.Menu().MenuContext.OpenSearch();
             Assert.True(EngineHost.RunUntil(() => search.Visible, 5));
             search.SwitchClan();
             search.SearchPattern = clan;

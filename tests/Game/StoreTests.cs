@@ -134,8 +134,8 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(ChestLockStatusType.Locked, chests.GetChestStatus(chest));
 
             // the chest tapped in its slot
-            chests.ChestDetailsOpened.OnNext(chest);
             var screen = Kernel.Get<MenuContext>().ChestScreen;
+            screen.GetChestFromSlot(chest).ShowDetails();
             Assert.True(screen.UnlockChestPopup.Visible);
             screen.UnlockChestPopup.StartUnlocking();
             Assert.True(EngineHost.RunUntil(() => chests.GetChestStatus(chest) == ChestLockStatusType.Unlocking, 5));
