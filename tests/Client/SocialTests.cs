@@ -49,10 +49,11 @@ namespace QuaneRel.Tests.Client
         {
             QuaneRelClient a = _f.Registered(), b = _f.Registered();
             ChatMessageEvent heard = null;
-            b.Chat.OnChatMessageReceived += e => heard = e;
+            // the global chat carries the other players' messages too: only a's are heard here
+            b.Chat.OnChatMessageReceived += e => heard = e.UserIdFrom == a.User.Id ? e : heard;
             a.Chat.SendChatMessage("hello all", ChatMessageType.Global);
             ServerFixture.Until(b, () => heard != null, a);
-            Assert.Equal(a.User.Id, heard.UserIdFrom);
+            Assert.Equal("hello all", heard.Message);
 
             heard = null;
             a.Chat.SendChatMessage("psst", b.User.Id);
