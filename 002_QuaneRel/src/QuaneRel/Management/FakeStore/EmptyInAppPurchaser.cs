@@ -15,7 +15,6 @@ namespace QuaneRel.Management.FakeStore
         private const string NoStore = "No platform store";
 
         private readonly List<IIapProduct> _products = new List<IIapProduct>();
-        private readonly List<IStoreKitTransaction> _transactions = new List<IStoreKitTransaction>();
 
         public event Action<List<IIapProduct>> ProductListReceivedEvent;
         public event Action<string> ProductListRequestFailedEvent;
@@ -79,7 +78,7 @@ namespace QuaneRel.Management.FakeStore
 
         public List<IStoreKitTransaction> GetAllSavedTransactions()
         {
-            return new List<IStoreKitTransaction>(_transactions);
+            return new List<IStoreKitTransaction>();
         }
 
         public void ValidateReceipt(string receipt, bool isTest = true)
