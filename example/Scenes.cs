@@ -116,6 +116,8 @@ namespace Example
             var entry = new GameObject("MainEntryPoint");
             entry.AddComponent<DoNotDestroyThis>();
             var main = entry.AddComponent<MainEntryPoint>();
+            // the store's billing: connects on the lobby entry and lists the gem products
+            entry.AddComponent<IAPTesting>();
             main.RootContext = Add<NguiDataContext>(entry, "RootContext");
             var windows = Child(main.RootContext.gameObject, "Windows");
             var popups = Child(main.RootContext.gameObject, "Popups");

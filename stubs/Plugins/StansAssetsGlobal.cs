@@ -1,5 +1,6 @@
 // Stand-in for Stan's Assets (iOS and Android Native), global part: Game Center answers not signed in,
-// Google Play billing has no service (every purchase fails), local notifications are kept as scheduled.
+// Google Play billing connects and lists the products the game added (no prices: it is no store) but every purchase
+// is answered unpaid, local notifications are kept as scheduled.
 using System;
 using System.Collections.Generic;
 using SA.Common.Models;
@@ -175,17 +176,18 @@ public class AndroidNativeSettings
 }
 
 /// <summary>
-/// There is no Google Play billing service here: setup fails, the inventory stays empty and every
-/// purchase fails.
+/// A billing service with no store behind it: setup succeeds, the inventory holds the products the game added
+/// (by SKU, titled by it, with no price), and every purchase is answered unpaid.
 /// </summary>
 public class AndroidInAppPurchaseManager
 {
-    private const string Unavailable = "Billing service unavailable";
+    private const string Unpaid = "The purchase was not paid";
 
     public static readonly AndroidInAppPurchaseManager Client = new AndroidInAppPurchaseManager();
 
     private readonly List<string> _productIds = new List<string>();
     private readonly AndroidInventory _inventory = new AndroidInventory();
+    private bool _connected;
 
     public event Action<BillingResult> ActionBillingSetupFinished;
     public event Action<BillingResult> ActionRetrieveProducsFinished;
@@ -194,12 +196,12 @@ public class AndroidInAppPurchaseManager
 
     public bool IsConnected
     {
-        get { return false; }
+        get { return _connected; }
     }
 
     public bool IsInventoryLoaded
     {
-        get { return false; }
+        get { return _connected; }
     }
 
     public AndroidInventory Inventory
@@ -215,11 +217,17 @@ public class AndroidInAppPurchaseManager
         }
     }
 
+    /// <summary>
+    /// The setup finishes at once, with the inventory loaded from the products added so far.
+    /// </summary>
     public void Connect()
     {
+        _connected = true;
+        _inventory.Products.Clear();
+        _inventory.Products.AddRange(_productIds.ConvertAll(sku => new GoogleProductTemplate { SKU = sku, Title = sku }));
         if (ActionBillingSetupFinished != null)
         {
-            ActionBillingSetupFinished(new BillingResult(false, Unavailable, null));
+            ActionBillingSetupFinished(new BillingResult(true, "Billing set up", null));
         }
     }
 
@@ -227,7 +235,7 @@ public class AndroidInAppPurchaseManager
     {
         if (ActionProductPurchased != null)
         {
-            ActionProductPurchased(new BillingResult(false, Unavailable, new GooglePurchaseTemplate { SKU = sku, State = GooglePurchaseState.Failed }));
+            ActionProductPurchased(new BillingResult(false, Unpaid, new GooglePurchaseTemplate { SKU = sku, State = GooglePurchaseState.Failed }));
         }
     }
 

@@ -52,13 +52,14 @@ namespace QuaneRel.Tests.Game
         }
 
         [Fact]
-        public void G9_WithNoPlatformStoreTheGemTabOffersNothingToPay()
+        public void G9_WithTooFewGemsACoinPackOffersTheSmallestGemPackWhosePaymentIsRefused()
         {
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.GemTabUnpaid), _f.Server.MasterAddress, device.DataPath);
+                var id = (int)device.Start(typeof(StoreStarts), nameof(StoreStarts.GemPackRefused), _f.Server.MasterAddress, device.DataPath);
                 var user = _f.Server.GetUser(id);
-                Assert.Equal(50, user.Gold);
+                Assert.Equal(50 - 9 * 5 - 2 * 2, user.Gold);
+                Assert.Equal(500 + 9 * 200, user.Coins);
                 Assert.Equal(0, user.TotalIapsMade);
             }
         }
@@ -186,13 +187,41 @@ namespace QuaneRel.Tests.Game
             return id;
         }
 
-        public static int GemTabUnpaid(string master, string dataPath)
+        public static int GemPackRefused(string master, string dataPath)
         {
             var store = OpenStore(master, dataPath);
+            var menu = Kernel.Get<MenuContext>();
             store.OpenGemTab();
-            // the platform store has sold nothing: no gems on offer, so nothing to pay for
-            Assert.Equal(0, store.GemTab.Gems.Count);
-            Assert.Equal(50, Kernel.Get<MenuContext>().UserCurrency.Gems);
+            Assert.Equal(new[] { 25, 120 }, Enumerable.Range(0, store.GemTab.Gems.Count).Select(i => store.GemTab.Gems.GetItem(i).Amount));
+            // 9 coin packs leave 5 gems, a talent card 3: too few for the next coin pack
+            store.OpenCoinTab();
+            for (var bought = 1; bought <= 9; bought++)
+            {
+                store.CoinTab.Coins.GetItem(0).Purchase();
+                Assert.True(EngineHost.RunUntil(() => menu.UserCurrency.Gems == 50 - bought * 5, 5));
+            }
+            store.OpenTalentTab();
+            store.TalentTab.Talents.GetItem(0).Purchase();
+            Assert.True(EngineHost.RunUntil(() => menu.UserCurrency.Gems == 3, 5));
+
+            store.OpenCoinTab();
+            store.CoinTab.Coins.GetItem(0).Purchase();
+            var popup = menu.FrictionlessPopupContext;
+            Assert.True(popup.Visible);
+            Assert.False(popup.Converting);
+            Assert.Equal(25, popup.CoinsContent.Price);
+            // the billing answers unpaid: the popup stays, nothing is bought, and it is cancelled
+            popup.Buy();
+            EngineHost.RunUntil(() => false, 1);
+            Assert.True(popup.Visible);
+            Assert.Equal(3, menu.UserCurrency.Gems);
+            Assert.Equal(500 + 9 * 200, menu.UserCurrency.Coins);
+            popup.Cancel();
+            Assert.False(popup.Visible);
+
+            store.OpenTalentTab();
+            store.TalentTab.Talents.GetItem(0).Purchase();
+            Assert.True(EngineHost.RunUntil(() => menu.UserCurrency.Gems == 1, 5));
             var id = NetworkManager.Instance.Client.User.Id;
             EngineHost.Quit();
             return id;
