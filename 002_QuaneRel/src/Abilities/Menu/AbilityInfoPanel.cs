@@ -59,7 +59,7 @@ namespace Abilities.Menu
         void cells_OnSelectionChange()
         {
             if (!_library.Slots.SelectedItem.Unlocked) return;
-            if (_library.Cells.SelectedItem.RequiredClassLevel != -1) return;
+            if (_library.Cells.SelectedItem != null && _library.Cells.SelectedItem.RequiredClassLevel != -1) return;
             ReloadAbilitySettings();
         }
         
@@ -153,11 +153,12 @@ namespace Abilities.Menu
             {
                 return;
             }
-            // An ability that already used its video boost returns early and leaves
-            // FreeBoostAvailable unchanged.
+            // An ability that already used its video boost returns early with
+            // FreeBoostAvailable cleared.
             if (_userAbility.HasRewardedVideoFreeBoost)
             {
                 UnityEngine.Debug.Log("userAbility " + _abilitySettings.DbEntity.Name + " HasRewardedVideoFreeBoost");
+                FreeBoostAvailable = false;
                 return;
             }
             if (!_networkManager.Client.MasterService.ExternalRewardService.CanCountRewardedVideo)
