@@ -60,9 +60,9 @@ namespace Abilities.Menu
             if(Visible == true)
             {
                 FuseboxxManager.Instance.EventHadnler.RegisterUIEvent("battle");
-                // The ability parameter is taken from the selected cell, but the check also
-                // requires the selected slot to hold an ability.
-                if(Cells.SelectedItem != null && Slots.SelectedItem.AbilitySettings != null)
+                // The ability parameter is taken from the selected cell, which must hold a user
+                // ability.
+                if(Cells.SelectedItem != null && Cells.SelectedItem.UserAbility != null)
                 {
                     FuseboxxManager.Instance.EventHadnler.SetCurrentBattleAbilityHeroParameter(GetAbilityById(Cells.SelectedItem.UserAbility.AbilityId.Value));
                 }
@@ -386,10 +386,9 @@ namespace Abilities.Menu
 
 		    Queue<UserAbility> uniqueItems = new Queue<UserAbility>(selectedAbilities);
 
-            // The first N unlocked slots are treated as already holding the N equipped abilities
-            // and keep their current settings. Only the slots after them are cleared. For example,
-            // two equipped abilities and three unlocked slots leave slots 0 and 1 as they are and
-            // set slot 2 to empty.
+            // The first N unlocked slots receive the N equipped abilities. Only the slots after
+            // them are cleared. For example, two equipped abilities and three unlocked slots fill
+            // slots 0 and 1 and set slot 2 to empty.
             int skipFirstAbilitiesCount = uniqueItems.Count;
 
 			for(int i=0;i<Slots.Count;i++)
@@ -415,12 +414,11 @@ namespace Abilities.Menu
 			    
 			    if(slot.Unlocked)
 			    {
-			        // The queue is only consumed to log which ability goes with each kept slot.
-			        // The slot itself is not assigned here.
+			        // Each of these slots receives the next equipped ability from the queue.
 			        if(i < skipFirstAbilitiesCount)
 			        {
 						Logger.Log("Set ability " + _abilitySettings[uniqueItems.Peek().AbilityId.Value].DbEntity.Name + " in slot " + i);
-						uniqueItems.Dequeue();
+						slot.SetAbilitySettings(_abilitySettings[uniqueItems.Dequeue().AbilityId.Value], false);
 			        }
 			        else
 			        {
@@ -459,6 +457,12 @@ namespace Abilities.Menu
                         var cell = Cells.GetItem(i);
 						cell.SetNewAbilityCell(abilityCell);
                     }
+				}
+				else if (Cells.ItemsCount > i)
+				{
+					AbilityCell emptyCell = Cells.GetItem(i);
+					emptyCell.Index = i;
+					emptyCell.SetNewAbilityCell(new AbilityCell(null, null, this));
 				}
 			}
 
@@ -584,7 +588,7 @@ namespace Abilities.Menu
             foreach (AbilityCell item in Cells.Items)
             {
                 // Only the first cell holding this ability is updated.
-                if (item.UserAbility.AbilityId.Value == abilityId)
+                if (item.UserAbility != null && item.UserAbility.AbilityId.Value == abilityId)
                 {
                     item.UserAbility.IsSelected = equipped;
                     item.CheckEquip();
