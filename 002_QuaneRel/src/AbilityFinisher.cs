@@ -10,9 +10,12 @@ public class AbilityFinisher : MonoBehaviour {
     // Use this for initialization
     void Start() {
         particles = new List<ParticleSystem>();
-        // Children without a ParticleSystem add a null entry to the list.
+        // Children without a ParticleSystem are skipped.
         for (int i = 0; i < transform.childCount; i++) {
-            particles.Add(transform.GetChild(i).GetComponent<ParticleSystem>());
+            ParticleSystem childParticle = transform.GetChild(i).GetComponent<ParticleSystem>();
+            if (childParticle != null) {
+                particles.Add(childParticle);
+            }
         }
     }
 
