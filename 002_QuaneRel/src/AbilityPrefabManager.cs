@@ -42,9 +42,8 @@ public class AbilityPrefabManager : MonoBehaviour {
 
     public void PlayAbility(string abilityName, Transform parent) {
         if (abilitiesPool.ContainsKey(abilityName)) {
-            // Dequeue throws once all Size copies of this ability are in use, because the pool
-            // does not grow.
-            GameObject ability = abilitiesPool[abilityName].Dequeue();
+            // Takes a pooled copy, or spawns another one when all copies of this ability are in use.
+            GameObject ability = TakeFromPool(abilityName);
             ability.transform.parent = parent;
             ability.transform.localPosition = Vector3.zero;
             // Reaches AbilityFinisher.Play by name, since that method is private.
@@ -56,7 +55,7 @@ public class AbilityPrefabManager : MonoBehaviour {
 
     public void PlayAbility(string abilityName, Vector3 position, Vector3 rotation) {
         if (abilitiesPool.ContainsKey(abilityName)) {
-            GameObject ability = abilitiesPool[abilityName].Dequeue();
+            GameObject ability = TakeFromPool(abilityName);
             // The object keeps its current parent, so after a parented play it follows that parent
             // until returned.
             ability.transform.position = position;
@@ -72,6 +71,17 @@ public class AbilityPrefabManager : MonoBehaviour {
         Queue<GameObject> pool = abilitiesPool[abilityName];
         pool.Enqueue(Ability);
         abilitiesPool[abilityName] = pool;
+    }
+
+    GameObject TakeFromPool(string abilityName) {
+        Queue<GameObject> pool = abilitiesPool[abilityName];
+        if (pool.Count > 0) {
+            return pool.Dequeue();
+        }
+        GameObject spawnedAnimation = Instantiate(AbilitiyPrefabs[System.Array.IndexOf(AbilityNames, abilityName)]);
+        spawnedAnimation.transform.parent = transform;
+        spawnedAnimation.name = abilityName;
+        return spawnedAnimation;
     }
 
     void OnDestroy() {
