@@ -19,8 +19,8 @@ public class AbilitySlotUnlockPopup : Context, IDisposable
 
     void slots_OnSelectionChanged()     
     {
-        // The check is on the cell selection although the next line reads the slot selection.
-        if (_library.Cells.SelectedItem == null) return;                                    
+        // The check covers the cell selection and the slot selection that the next line reads.
+        if (_library.Cells.SelectedItem == null || _library.Slots.SelectedItem == null) return;                                    
         Visible = !_library.Slots.SelectedItem.Unlocked;
     }
 
