@@ -122,7 +122,7 @@ public class AmuletStoreContext : Context, IUpdatable, IDisposable, IInitializab
 			Duration.Visible = false;
 		}
 
-		if (Visible && AmuletPool.Instance != null)
+		if (Visible && AmuletPool.Instance != null && _currentHero != null)
 		{
 			// _currentHero stays null until an unlocked hero has been selected.
 			AmuletPool.Instance.ShowAmulet(amulet.Title, _currentHero.Transform);
