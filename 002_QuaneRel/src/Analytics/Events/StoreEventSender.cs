@@ -34,9 +34,9 @@ namespace Analytics.Events
         }
 
         /// <summary>
-        /// Last seen coins, gems and rating, in slots 0, 1 and 2; zero means no value seen yet.
+        /// Last seen coins, gems and rating, in slots 0, 1 and 2; int.MinValue means no value seen yet.
         /// </summary>
-        private readonly int[] _currencyCache = new int[3];
+        private readonly int[] _currencyCache = {int.MinValue, int.MinValue, int.MinValue};
 
         public const string PIRACY_LEVEL = "piracyLevel";
 
@@ -118,15 +118,14 @@ namespace Analytics.Events
         }
 
         /// <summary>
-        /// The first nonzero value only primes the cache and is not sent. A value of 0 is never
-        /// stored, so while the balance stays at 0 every later value counts as a first value and is
-        /// swallowed. The cache is never updated after priming, so after 100 is cached, 120 and
-        /// then 100 again give one event for 120 and none for the return to 100.
+        /// The first value only primes the cache and is not sent. Every later value is stored, and
+        /// it is sent when it differs from the previously stored value.
         /// </summary>
         private bool CanBeSent(int value, int cacheIndex)
         {
-            if (_currencyCache[cacheIndex] == 0) _currencyCache[cacheIndex] = value;
-            return _currencyCache[cacheIndex] != value;
+            var previous = _currencyCache[cacheIndex];
+            _currencyCache[cacheIndex] = value;
+            return previous != int.MinValue && previous != value;
         }
 
         /// <summary>
