@@ -26,7 +26,6 @@ public class ArrowMover : MonoBehaviour {
 	void SetVictim(GameObject victim)
 	{
         startPos = transform.position;
-        victim = null;
 	    if (victim != null)
 	    {
 	        _victimTransform = victim.transform;
