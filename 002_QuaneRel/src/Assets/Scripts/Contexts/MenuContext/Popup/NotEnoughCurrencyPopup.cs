@@ -41,6 +41,7 @@ namespace Assets.Scripts.Contexts.MenuContext.Popup
         public void Cancel()
         {
             CloseNotEnoughCurrencyPopup();
+            ClosePopup();
         }
 
 
