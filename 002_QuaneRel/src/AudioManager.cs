@@ -22,8 +22,8 @@ public class AudioManager : MonoBehaviour
 
     public static AudioManager Instance
     {
-        // Lazy lookup lets callers reach the manager before its Awake has run, but then Initialize
-        // is skipped for that instance.
+        // Lazy lookup lets callers reach the manager before its Awake has run; Awake still
+        // initializes that instance.
         get { return _instance ?? (_instance = FindObjectOfType<AudioManager>()); }
     }
 
@@ -42,7 +42,7 @@ public class AudioManager : MonoBehaviour
     {
         // The first instance survives scene loads and later copies destroy themselves, so only one
         // listener and one source registry exist.
-        if (_instance == null)
+        if (_instance == null || _instance == this)
         {
             UnityEngine.Debug.LogError("AUDMAN: Awake");
             SimpleLogger.Logger.Log("AUDMAN: Awake");
