@@ -17,7 +17,10 @@ public class BackgroundSource : MonoBehaviour
         // component being enabled.
         audio.enabled = false;
         if (SettingsDataSerializer.Instance.SettingsData.MusicOn && enabled)
+        {
+            audio.enabled = true;
             PlaySound();
+        }
 
     }
 
