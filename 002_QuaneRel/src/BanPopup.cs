@@ -99,6 +99,8 @@ public class BanPopup : EZData.Context, IQueablePopup, IDisposable, IVisible
         // the remaining time.
         _description += "\n\n" + string.Format(Language.Get("ASK_SUPPORT"), PlayerPrefs.GetInt("userID", 0));
         Description = string.Format(_description, "...");
+        VisibleProperty.OnChange -= StartCloseTimer;
+        VisibleProperty.OnChange += StartCloseTimer;
         StartCountdown();
         ShowPopup();
         // Removing before adding keeps repeated Show calls from stacking pause handlers.
@@ -243,6 +245,8 @@ public class BanPopup : EZData.Context, IQueablePopup, IDisposable, IVisible
         {
             _closeDisposable.Dispose();
             _checkDisposable.Dispose();
+            VisibleProperty.OnChange -= StartCloseTimer;
+            NetworkManager.OnGamePause -= OnGamePause;
             PopupQueue.RemoveFromQueue(this);
             // The callback runs only when the ban actually ran out, not on a manual close.
             if (_timeoutCallback != null && _leftTime <= 0)
