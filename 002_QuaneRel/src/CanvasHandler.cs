@@ -45,7 +45,10 @@ public class CanvasHandler : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		// Clears main even when the object being destroyed is not the main canvas.
-		main = null;
+		// Clears main only when the object being destroyed is the main canvas.
+		if (main == this)
+		{
+			main = null;
+		}
 	}
 }
