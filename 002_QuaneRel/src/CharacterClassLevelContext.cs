@@ -65,6 +65,12 @@ public class CharacterClassLevelContext : EZData.Context, IInitializable, IDispo
         }
 
         ClassLevel = hero.Character.PublicInfo.Level;
+        IsMaxLevel = ClassLevel >= _networkManager.Client.Balance.SharedCharacter.MaxCharacterLevel;
+        if (IsMaxLevel)
+        {
+            ProgressLevel = 100;
+            return;
+        }
         var minClassXpForCurrentLevel = _networkManager.Client.Balance.Player.Class(hero.Character.PublicInfo.Class).GetMinXPForLevel(ClassLevel);
         // Subtracting 1 makes this the highest XP still within the current level. For example,
         // with level minimums 100 and 200 the range is 100..199.
