@@ -19,6 +19,8 @@ public class CharacterSound
         clipNamesByType.Add(typeof(Voice).Name, new List<string>(Enum.GetNames(typeof(Voice))));
         clipNamesByType.Add(typeof(CharacterEffect).Name, new List<string>(Enum.GetNames(typeof(CharacterEffect))));
         clipNamesByType.Add(typeof(MovementEffect).Name, new List<string>(Enum.GetNames(typeof(MovementEffect))));
+
+        characterTypes = new List<string>(clipNamesByType.Keys);
     }
 
     public enum Voice
