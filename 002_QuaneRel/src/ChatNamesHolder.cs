@@ -72,27 +72,25 @@ public class ChatNamesHolder : IDestoyable
         SimpleLogger.Logger.Log("GetUser: in cache: " + has + ", requested: " + go_require_data);
         if (go_require_data)
         {
-            // Only one user query is tracked: starting a new one cancels the timeout of the
-            // previous id.
-            _userQueryDisposable?.Dispose();
+            // Each user query keeps its own timeout; the field tracks the latest one for Destroy.
+            var timer = new SingleAssignmentDisposable();
+            _userQueryDisposable = timer;
             // After 4 seconds without a reply the request is given up and its listeners dropped.
-            _userQueryDisposable = Observable.Timer(TimeSpan.FromSeconds(4)).Subscribe(_ =>
+            timer.Disposable = Observable.Timer(TimeSpan.FromSeconds(4)).Subscribe(_ =>
             {
-                _userQueryDisposable.Dispose();
-                _userQueryDisposable = null;
+                timer.Dispose();
                 res.Listeners.Clear();
             });
             _networkManager.Client.MasterService.GetUser(userID)
                 .OnReceived += data =>
                 {
-                    // A null timer means the request timed out or was replaced, so a late reply is
-                    // ignored.
-                    if (_userQueryDisposable == null)
+                    // A disposed timer means the request timed out or was cancelled, so a late reply
+                    // is ignored.
+                    if (timer.IsDisposed)
                     {
                         return;
                     }
-                    _userQueryDisposable.Dispose();
-                    _userQueryDisposable = null;
+                    timer.Dispose();
                     if (data.HasResult)
                     {
                         var u = data.Result;
@@ -146,24 +144,23 @@ public class ChatNamesHolder : IDestoyable
         SimpleLogger.Logger.Log("GetGuild: in cache: " + has + ", requested: " + go_require_data);
         if (go_require_data)
         {
-            // One guild query at a time; a new request cancels the previous timeout.
-            _guildQueryDisposable?.Dispose();
-            _guildQueryDisposable = Observable.Timer(TimeSpan.FromSeconds(4)).Subscribe(_ =>
+            // Each guild query keeps its own timeout; the field tracks the latest one for Destroy.
+            var timer = new SingleAssignmentDisposable();
+            _guildQueryDisposable = timer;
+            timer.Disposable = Observable.Timer(TimeSpan.FromSeconds(4)).Subscribe(_ =>
             {
-                _guildQueryDisposable.Dispose();
-                _guildQueryDisposable = null;
+                timer.Dispose();
                 res.Listeners.Clear();
             });
             _networkManager.Client.MasterService.GuildService.RetrieveGuildInfo(guildID)
                 .OnReceived += data =>
                 {
-                    // Ignores replies that arrive after the timeout or after being replaced.
-                    if (_guildQueryDisposable == null)
+                    // Ignores replies that arrive after the timeout or after being cancelled.
+                    if (timer.IsDisposed)
                     {
                         return;
                     }
-                    _guildQueryDisposable.Dispose();
-                    _guildQueryDisposable = null;
+                    timer.Dispose();
                     if (data.HasResult)
                     {
                         var u = data.Result;

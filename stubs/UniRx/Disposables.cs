@@ -36,6 +36,30 @@ namespace UniRx
         }
     }
 
+    /// <summary>
+    /// Holds one disposable, set once; once disposed, a disposable set afterwards is disposed at once.
+    /// </summary>
+    public class SingleAssignmentDisposable : IDisposable
+    {
+        private readonly System.Reactive.Disposables.SingleAssignmentDisposable _disposable = new System.Reactive.Disposables.SingleAssignmentDisposable();
+
+        public bool IsDisposed
+        {
+            get { return _disposable.IsDisposed; }
+        }
+
+        public IDisposable Disposable
+        {
+            get { return _disposable.Disposable; }
+            set { _disposable.Disposable = value; }
+        }
+
+        public void Dispose()
+        {
+            _disposable.Dispose();
+        }
+    }
+
     public static class Disposable
     {
         public static IDisposable Empty
