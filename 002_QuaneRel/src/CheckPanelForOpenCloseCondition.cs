@@ -44,9 +44,9 @@ public class CheckPanelForOpenCloseCondition : BaseTriggerCondition, IHandleMess
 
 		IVisibleProperty visibleProperty;
         PanelOpenCloseChecker panelChecker =  _kernel.Get<PanelOpenCloseChecker>();
-        // PanelsChecker is dereferenced here even when the guard above found it null, so the list
-        // must be assigned before Check runs.
-        for (int i = 0; i < PanelsChecker.Count; i++)
+        // The loop is skipped when the guard above found PanelsChecker null or empty, so the
+        // result stays false.
+        for (int i = 0; result && i < PanelsChecker.Count; i++)
         {
             var curChecker = PanelsChecker[i];
             // Проверяем информацию о текущем состоянии "панели", запрашивая свойство "видимости"
