@@ -18,6 +18,7 @@ public class ColorPresetContext : Context, IDisposable
 		Preset = preset;
 		SelectColorContext = selectColorContext;
 		Color = dark;
+		Scale = Vector3.one;
 
         // Requires the selector to already have a current hero, or this throws.
         OnHeroSelected(selectColorContext.HeroSelector.CurrentHero.Name.ToLower());
