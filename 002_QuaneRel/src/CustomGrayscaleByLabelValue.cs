@@ -60,7 +60,12 @@ public class CustomGrayscaleByLabelValue : MonoBehaviour
             {
                 continue;
             }
-            sprites.Add(img, img.transform.GetChild(0).GetComponent<Text>());
+            Text label = img.transform.GetChild(0).GetComponent<Text>();
+            if (label == null)
+            {
+                continue;
+            }
+            sprites.Add(img, label);
         }
 
         Logger.Log("sprites.Count = " + sprites.Count);
