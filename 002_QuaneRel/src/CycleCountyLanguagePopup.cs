@@ -215,8 +215,8 @@ public class CycleCountyLanguagePopup : Context, IQueablePopup, IDisposable , IV
         this.ClosePopup();
         if (null != _okResult)
         {
-            // _selectedCell is null if no code ever matched, in which case this line throws.
-            _okResult(_selectedCell.Flag);
+            // _selectedCell is null if no code ever matched; the code given to Call is returned then.
+            _okResult(null == _selectedCell ? _langOnShow : _selectedCell.Flag);
         }
     }
 
@@ -227,6 +227,10 @@ public class CycleCountyLanguagePopup : Context, IQueablePopup, IDisposable , IV
             return;
         }
         this.ClosePopup();
+        if (null != _cancelResult)
+        {
+            _cancelResult();
+        }
     }
 
     private bool SelectCountry(string code)
