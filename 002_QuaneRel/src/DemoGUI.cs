@@ -133,9 +133,12 @@ public class DemoGUI : MonoBehaviour
                 }
                 try
                 {
-                    // Values are written back as displayed, so each component is stored with one
-                    // decimal once drawn, e.g. 0.123 becomes 0.1.
-                    _cameraInputs[n].SetValue(_rpgCamera, new Vector3(float.Parse(vInput[0]), float.Parse(vInput[1]), float.Parse(vInput[2])));
+                    // Only components whose text was edited are parsed; the others keep their
+                    // stored value, e.g. 0.123 stays 0.123 although 0.1 is displayed.
+                    for (int k = 0; k < 3; k++)
+                        if (vInput[k] != String.Format("{0:0.0}", v3[k]))
+                            v3[k] = float.Parse(vInput[k]);
+                    _cameraInputs[n].SetValue(_rpgCamera, new Vector3(v3[0], v3[1], v3[2]));
                 }
                 catch(FormatException) {}
             }
