@@ -71,8 +71,8 @@ namespace Effects{
 			}
 			else
 			{
-				// With nothing hit, the stop point is the unit direction scaled by 100.
-				_target = _vector * 100;
+				// With nothing hit, the stop point is 100 units from the start along the flight direction.
+				_target = _transform.Position + _vector * 100;
 			}
 		}
 
