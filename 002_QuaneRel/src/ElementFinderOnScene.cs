@@ -89,9 +89,8 @@ public class ElementFinderOnScene : MonoSingleton<ElementFinderOnScene>
 	}
 
 	/// <summary>
-	/// Removes only the entry with the highest index. With Slot_0 and Slot_1 registered, it removes
-	/// Slot_1, whichever element is being destroyed. Matching is by substring, so "Slot" also
-	/// matches "Slot2_0".
+	/// Removes the "Key_n" entry that holds the given element, whatever its n; entries of other
+	/// elements, such as "Slot2_0" for "Slot", are kept.
 	/// </summary>
 	public void RemoveDynamicElement(SearchingElement searchingElement)
 	{
@@ -109,9 +108,17 @@ public class ElementFinderOnScene : MonoSingleton<ElementFinderOnScene>
 		}
 		else 
 		{
-			int lastIndex = dynamicalElements.Count - 1;
-			string searchingKey = string.Format("{0}_{1}", dynamicalElements[lastIndex].Key, lastIndex);
-			_searchingElements.Remove(searchingKey);
+			string searchingKey = null;
+			foreach(KeyValuePair<string,SearchingElement> item in _searchingElements)
+			{
+				if(item.Value == searchingElement && item.Key.StartsWith(searchingElement.Key + "_"))
+				{
+					searchingKey = item.Key;
+					break;
+				}
+			}
+			if(searchingKey != null)
+				_searchingElements.Remove(searchingKey);
 		}
 	}
 
@@ -170,7 +177,7 @@ public class ElementFinderOnScene : MonoSingleton<ElementFinderOnScene>
 		{
 			return null;
 		}
-		else if(index > 0 && index < dynamicalElements.Count)
+		else if(index >= 0 && index < dynamicalElements.Count)
 		{
 			element = dynamicalElements[index];
 		}
