@@ -142,7 +142,7 @@ public class ExtraBlockContext : Context, IDisposable
     private void Init()
     {
         SimpleLogger.Logger.Log("ExtraBlockContext IS INITED");
-        if (!_inited)
+        if (!_inited || _networkManager.Client == null)
         {
             return;
         }
