@@ -118,15 +118,15 @@ public class FacebookFriendContext : CycleItemContext
     #region Methods
 
     /// <summary>
-    /// Name and IsSelected are set before FacebookId, so this IsSelected assignment toggles the
-    /// carousel with the id still held from the previously bound friend.
+    /// Name and IsSelected are set before FacebookId; IsSelected is bound straight from the data
+    /// without toggling the carousel.
     /// </summary>
     public override void SetData(ICycleItemData data)
     {
         base.SetData(data);
 
         Name = Data.Name;
-        IsSelected = Data.IsSelected;
+        IsSelectedProperty.SetValue(Data.IsSelected);
         FacebookId = Data.FacebookId;
 
         // The photo is applied only when a texture arrives; on failure HasPhoto keeps its previous
