@@ -21,6 +21,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
     private readonly EZData.Property<bool> _privateVisibleProperty = new EZData.Property<bool>();
     private readonly Dictionary<long, FacebookFriendData> _data = new Dictionary<long, FacebookFriendData>();
     private readonly List<long> _selectedFriends = new List<long>();
+    private int _loadVersion;
 
     public FacebookFriends(INetworkManager networkManager, FacebookService facebookService, ShadowPopup shadowPopup)
     {
@@ -111,6 +112,8 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
         // same keys twice.
         _data.Clear();
         Items.Clear();
+        _selectedFriends.Clear();
+        var loadVersion = ++_loadVersion;
 
         LoadingBar.SetLoading (true);
 
@@ -119,6 +122,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
             if (TestMode == 1) { 
                 Util.GetInvitableFacebookFriends (
                     delegate(IGraphResult result) {
+                        if (loadVersion != _loadVersion) return;
                         Logger.Log ("Got invitable friends: " + result.RawResult);
 
                         var friends = Util.DeserializeJSONFriends (result.RawResult);
@@ -146,6 +150,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
                         // arrive.
                         Util.GetCurrentGameFacebookFriends (
                     delegate(IGraphResult result2) {
+                                if (loadVersion != _loadVersion) return;
                                 Logger.Log ("Got current game friends: " + result2.RawResult);
                         
                                 var friends2 = Util.DeserializeJSONFriends (result2.RawResult);
@@ -182,6 +187,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
             else if(TestMode == 2){
                 Util.GetAllFacebookFriends (
                     delegate(IGraphResult result) {
+                        if (loadVersion != _loadVersion) return;
                         Logger.Log ("Got all facebook friends: " + result.RawResult);
 
                         var friends = Util.DeserializeJSONFriends (result.RawResult);
@@ -210,6 +216,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
             else if(TestMode == 3)
             {
                 _facebookService.InviteFriends(null, null, "the Heroes Rage");
+                LoadingBar.SetLoading (false);
             }
         }
         else {
@@ -250,7 +257,7 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
 
     public void SendInvites() {
         // Each selected id must still be a key in _data, or the lookup below throws; ClosePopup
-        // clears _data but not the selection list.
+        // clears both _data and the selection list.
         var plays = _selectedFriends.Count;
 
         Logger.Log ("Send invitations, count: " + plays);
@@ -279,14 +286,14 @@ public class FacebookFriends : CycleCollectionContext<FacebookFriendContext, Fac
     }
 
     /// <summary>
-    /// The popup leaves the queue before its data is cleared; the selection list is kept for the
-    /// next showing.
+    /// The popup leaves the queue before its data and the selection list are cleared.
     /// </summary>
     public void ClosePopup()
     {
         PopupQueue.RemoveFromQueue(this);
 
         Clear();
+        _selectedFriends.Clear();
     }
 
     /// <summary>
