@@ -165,7 +165,7 @@ public class FacebookPhotosRepository
 	public void Destroy()
 	{
 		_photos.Clear();
-		_photos = null;
+		_photos = new Dictionary<long?, Texture2D>();
 		// The next Instance call builds a new, empty repository.
 		_instance = null;
 	}
