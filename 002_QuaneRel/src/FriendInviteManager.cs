@@ -28,9 +28,9 @@ public class FriendInviteManager : IDisposable
     private readonly CompositeDisposable _disposables = new CompositeDisposable();
 
     /// <summary>
-    /// Holds only the target of the most recent CancelRequest or Unfriend. The confirm handlers and
-    /// their network responses read this field when they run, not when the dialog opened, so a
-    /// second call before a response arrives changes which user is logged, published and named.
+    /// Holds only the target of the most recent CancelRequest or Unfriend. The confirm handlers
+    /// read this field when they run, not when the dialog opened; their network responses use the
+    /// value read at confirm time.
     /// </summary>
     private User.PublishedInfo _transactUser;
 
@@ -152,22 +152,23 @@ public class FriendInviteManager : IDisposable
     {
         Logger.Log<FriendInviteManager>("query to cancel request to user " + _transactUser.Id);
 
-        _networkManager.Client.MasterService.FriendService.CancelInvite(_transactUser.Id).OnReceived += result =>
+        var user = _transactUser;
+        _networkManager.Client.MasterService.FriendService.CancelInvite(user.Id).OnReceived += result =>
         {
             if (result.HasResult && result.Result)
             {
-                Logger.Log<FriendInviteManager>("friend request is cancelled for user " + _transactUser.Id);
-                RequestCancelled.OnNext(_transactUser);
+                Logger.Log<FriendInviteManager>("friend request is cancelled for user " + user.Id);
+                RequestCancelled.OnNext(user);
 
                 DialogPopup.Init(null, DialogPopup.ButtonColor.GREEN);
                 DialogPopup.Show(
                     Language.Get("SUCCESS", "localization"),
                     string.Format("Your friend request to <color=lime>{0}</color> has been cancelled.",
-                        _transactUser.Nickname));
+                        user.Nickname));
             }
             else
             {
-                Logger.Log<FriendInviteManager>(Logger.Level.Error, "failed to cancel friend request for user " + _transactUser.Id);
+                Logger.Log<FriendInviteManager>(Logger.Level.Error, "failed to cancel friend request for user " + user.Id);
 
                 DialogPopup.Init(null, DialogPopup.ButtonColor.RED);
                 DialogPopup.Show(
@@ -188,22 +189,23 @@ public class FriendInviteManager : IDisposable
     {
         Logger.Log<FriendInviteManager>("query to unfriend user " + _transactUser.Id);
 
-        _networkManager.Client.MasterService.FriendService.Unfriend(_transactUser.Id).OnReceived += result =>
+        var user = _transactUser;
+        _networkManager.Client.MasterService.FriendService.Unfriend(user.Id).OnReceived += result =>
         {
             if (result.HasResult && result.Result)
             {
-                Logger.Log<FriendInviteManager>("user " + _transactUser.Id + " is unfriended");
-                YouUnfriendedUser.OnNext(_transactUser);
+                Logger.Log<FriendInviteManager>("user " + user.Id + " is unfriended");
+                YouUnfriendedUser.OnNext(user);
 
                 DialogPopup.Init(null, DialogPopup.ButtonColor.GREEN);
                 DialogPopup.Show(
                     Language.Get("SUCCESS", "localization"),
                     string.Format("You have successfully unfriended <color=lime>{0}</color>.",
-                        _transactUser.Nickname));
+                        user.Nickname));
             }
             else
             {
-                Logger.Log<FriendInviteManager>(Logger.Level.Error, "failed to unfriend user " + _transactUser.Id);
+                Logger.Log<FriendInviteManager>(Logger.Level.Error, "failed to unfriend user " + user.Id);
 
                 DialogPopup.Init(null, DialogPopup.ButtonColor.RED);
                 DialogPopup.Show(
