@@ -5,6 +5,7 @@ using UnityEngine;
 using UniRx;
 using UnityClient.Store;
 using System.IO;
+using System.Globalization;
 using QuaneRel.Configuration;
 using QuaneRel.Shared;
 
@@ -54,6 +55,8 @@ public class FuseboxxManager
             SimpleLogger.Logger.Log("StartSession cancelled: already connected");
             return;
         }
+        FuseSDK.SessionStartReceived -= fuse_SessionStarted;
+        FuseSDK.SessionLoginError -= fuse_SessionLoginError;
         FuseSDK.SessionStartReceived += fuse_SessionStarted;
         FuseSDK.SessionLoginError += fuse_SessionLoginError;
         FuseSDK.StartSession();
@@ -335,7 +338,7 @@ public class FuseboxxManager
         float result = 0.1f;
         if (Configurations.ContainsKey("focus_on_last_offender_hero_speed_threshold"))
         {
-            float.TryParse(Configurations["focus_on_last_offender_hero_speed_threshold"], out result);
+            float.TryParse(Configurations["focus_on_last_offender_hero_speed_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -345,7 +348,7 @@ public class FuseboxxManager
         float result = -5f;
         if (Configurations.ContainsKey("focus_on_last_offender_left_angle_threshold"))
         {
-            float.TryParse(Configurations["focus_on_last_offender_left_angle_threshold"], out result);
+            float.TryParse(Configurations["focus_on_last_offender_left_angle_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -355,7 +358,7 @@ public class FuseboxxManager
         float result = 5f;
         if (Configurations.ContainsKey("focus_on_last_offender_right_angle_threshold"))
         {
-            float.TryParse(Configurations["focus_on_last_offender_right_angle_threshold"], out result);
+            float.TryParse(Configurations["focus_on_last_offender_right_angle_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -365,7 +368,7 @@ public class FuseboxxManager
         float result = 0.1f;
         if (Configurations.ContainsKey("nearest_target_offender_hero_top_speed_threshold"))
         {
-            float.TryParse(Configurations["nearest_target_offender_hero_top_speed_threshold"], out result);
+            float.TryParse(Configurations["nearest_target_offender_hero_top_speed_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -375,7 +378,7 @@ public class FuseboxxManager
         float result = -0.1f;
         if (Configurations.ContainsKey("nearest_target_offender_hero_buttom_speed_threshold"))
         {
-            float.TryParse(Configurations["nearest_target_offender_hero_buttom_speed_threshold"], out result);
+            float.TryParse(Configurations["nearest_target_offender_hero_buttom_speed_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -385,7 +388,7 @@ public class FuseboxxManager
         float result = -5f;
         if (Configurations.ContainsKey("nearest_target_left_angle_threshold"))
         {
-            float.TryParse(Configurations["nearest_target_left_angle_threshold"], out result);
+            float.TryParse(Configurations["nearest_target_left_angle_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -395,7 +398,7 @@ public class FuseboxxManager
         float result = 5f;
         if (Configurations.ContainsKey("nearest_target_right_angle_threshold"))
         {
-            float.TryParse(Configurations["nearest_target_right_angle_threshold"], out result);
+            float.TryParse(Configurations["nearest_target_right_angle_threshold"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -406,7 +409,7 @@ public class FuseboxxManager
         float result = 4320f;
         if (Configurations.ContainsKey("first_comeback_notif_min"))
         {
-            float.TryParse(Configurations["first_comeback_notif_min"], out result);
+            float.TryParse(Configurations["first_comeback_notif_min"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -417,7 +420,7 @@ public class FuseboxxManager
         float result = 7200f;
         if (Configurations.ContainsKey("second_comeback_notif_min"))
         {
-            float.TryParse(Configurations["second_comeback_notif_min"], out result);
+            float.TryParse(Configurations["second_comeback_notif_min"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -428,7 +431,7 @@ public class FuseboxxManager
         float result = 10800f;
         if (Configurations.ContainsKey("third_comeback_notif_min"))
         {
-            float.TryParse(Configurations["third_comeback_notif_min"], out result);
+            float.TryParse(Configurations["third_comeback_notif_min"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -468,7 +471,7 @@ public class FuseboxxManager
         float result = 1;
         if (Configurations.ContainsKey("joystick_type_default"))
         {
-            float.TryParse(Configurations["joystick_type_default"], out result);
+            float.TryParse(Configurations["joystick_type_default"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         // Clamped to 0..2 before rounding, so "1.6" gives 2 and "7" gives 2.
         return Mathf.RoundToInt(Mathf.Clamp(result, 0, 2));
@@ -509,7 +512,7 @@ public class FuseboxxManager
         float result = 60;
         if (Configurations.ContainsKey("swipe_min_distance"))
         {
-            float.TryParse(Configurations["swipe_min_distance"], out result);
+            float.TryParse(Configurations["swipe_min_distance"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         // The value is rounded to a whole number but returned as float, so "60.4" gives 60.
         return Mathf.RoundToInt(result);
@@ -520,7 +523,7 @@ public class FuseboxxManager
         float result = 18;
         if (Configurations.ContainsKey("camera_default_angle"))
         {
-            float.TryParse(Configurations["camera_default_angle"], out result);
+            float.TryParse(Configurations["camera_default_angle"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         // Clamped to 0..25 before rounding.
         return Mathf.RoundToInt(Mathf.Clamp(result, 0, 25));
@@ -535,14 +538,14 @@ public class FuseboxxManager
         {
             if (Configurations.ContainsKey("control_turn_speed_ipads"))
             {
-                float.TryParse(Configurations["control_turn_speed_ipads"], out result);
+                float.TryParse(Configurations["control_turn_speed_ipads"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             }
         }
         else
         {
             if (Configurations.ContainsKey("control_turn_speed"))
             {
-                float.TryParse(Configurations["control_turn_speed"], out result);
+                float.TryParse(Configurations["control_turn_speed"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             }
         }
         // Clamped to 5..50, then rounded. An unparseable value becomes 0 and so returns 5. For
@@ -555,7 +558,7 @@ public class FuseboxxManager
         float result = 1;
         if (Configurations.ContainsKey("control_turn_speed_multiplier"))
         {
-            float.TryParse(Configurations["control_turn_speed_multiplier"], out result);
+            float.TryParse(Configurations["control_turn_speed_multiplier"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         // The floor of 0.01 keeps the multiplier positive. An unparseable value (0) or a negative
         // value returns 0.01.
@@ -569,14 +572,14 @@ public class FuseboxxManager
         {
             if (Configurations.ContainsKey("control_sensitivity_ipads"))
             {
-                float.TryParse(Configurations["control_sensitivity_ipads"], out result);
+                float.TryParse(Configurations["control_sensitivity_ipads"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             }
         }
         else
         {
             if (Configurations.ContainsKey("control_sensitivity"))
             {
-                float.TryParse(Configurations["control_sensitivity"], out result);
+                float.TryParse(Configurations["control_sensitivity"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             }
         }
         // Clamped to 1..10, then rounded. An unparseable value becomes 0 and so returns 1.
@@ -588,7 +591,7 @@ public class FuseboxxManager
         float result = 1;
         if (Configurations.ContainsKey("control_sensitivity_multiplier"))
         {
-            float.TryParse(Configurations["control_sensitivity_multiplier"], out result);
+            float.TryParse(Configurations["control_sensitivity_multiplier"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         // Same floor as the turn speed multiplier: never below 0.01.
         return result > 0.01f ? result : 0.01f;
@@ -599,7 +602,7 @@ public class FuseboxxManager
         float result = 3;
         if (Configurations.ContainsKey("joystick_moveX_threshold_min"))
         {
-            float.TryParse(Configurations["joystick_moveX_threshold_min"], out result);
+            float.TryParse(Configurations["joystick_moveX_threshold_min"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -609,7 +612,7 @@ public class FuseboxxManager
         float result = 10;
         if (Configurations.ContainsKey("joystick_moveX_threshold_max"))
         {
-            float.TryParse(Configurations["joystick_moveX_threshold_max"], out result);
+            float.TryParse(Configurations["joystick_moveX_threshold_max"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -619,7 +622,7 @@ public class FuseboxxManager
         float result = 3;
         if (Configurations.ContainsKey("joystick_moveY_threshold_min"))
         {
-            float.TryParse(Configurations["joystick_moveY_threshold_min"], out result);
+            float.TryParse(Configurations["joystick_moveY_threshold_min"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
@@ -629,7 +632,7 @@ public class FuseboxxManager
         float result = 10;
         if (Configurations.ContainsKey("joystick_moveY_threshold_max"))
         {
-            float.TryParse(Configurations["joystick_moveY_threshold_max"], out result);
+            float.TryParse(Configurations["joystick_moveY_threshold_max"], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
         return result;
     }
