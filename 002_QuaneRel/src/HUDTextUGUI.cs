@@ -115,6 +115,8 @@ public class HUDTextUGUI : MonoBehaviour
             var entry1 = mUnused[mUnused.Count - 1];
 
             mUnused.RemoveAt(mUnused.Count - 1);
+            _available.Remove(entry1.label);
+            _inUse.Add(entry1.label);
             entry1.time = Time.realtimeSinceStartup;
             entry1.label.enabled = true;
             entry1.offset = 0f;
