@@ -35,6 +35,7 @@ public class HeroSpin : MonoBehaviour
     {
         // A new press cancels the pending stop from the last release.
         _lerpDisposable.Dispose();
+        _disposable.Dispose();
         moving = true;
         _disposable = Observable.EveryUpdate().Subscribe(_ => { Rotate(); });
     }
