@@ -36,6 +36,7 @@ public class IconBuffManager
     public void RemoveBuff(ActorBuff buff)
     {
         _buffs.Remove(buff);
+        ClearBuffs();
         RecalculateBuffs();
     }
 
