@@ -140,12 +140,12 @@ public class LocalNotificationManager
     }
 
     /// <summary>
-    /// Whole seconds between 1970-01-01 00:00 and the given time, truncated. For example,
-    /// 1970-01-02 00:00 gives 86400.
+    /// Whole seconds between now and the given time, truncated. For example,
+    /// a time one day ahead gives 86400.
     /// </summary>
     private int SecondsFrom(DateTime time)
     {
-        return (int)(time.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
+        return (int)(time.Subtract(DateTime.Now)).TotalSeconds;
     }
 
     /// <summary>
