@@ -29,6 +29,7 @@ namespace Logic.AbilitySystem
 		private const string BUFF_PARAMETER = "Buff_activate";
 		private const float PROJECTILE_SPEED_FACTOR = 20f;
 		private readonly CompositeDisposable _disposables;
+		private readonly CompositeDisposable _animationDisposables;
 		private readonly Queue<UnityGameObject> _effects;
 		private readonly List<Renderer> _renderers;
 		/// <summary>
@@ -50,6 +51,7 @@ namespace Logic.AbilitySystem
 		public HeroTalentsViewController(DatabaseProvider provider, string databasePath)
 		{
 			_disposables = new CompositeDisposable();
+			_animationDisposables = new CompositeDisposable();
 			_activeBuffs = new Dictionary<int, List<UnityGameObject>>();
 			_materials = new Dictionary<int, Material>();
 			_effects = new Queue<UnityGameObject>();
@@ -87,7 +89,7 @@ namespace Logic.AbilitySystem
 			{
 				// On every re-enable, previous subscriptions are dropped and the animator's state
 				// machines are subscribed again.
-				_disposables.Clear();
+				_animationDisposables.Clear();
 				AnimationsSubscription(_dummy.Animator);
 			}).AddTo(_disposables);
 		}
@@ -101,7 +103,7 @@ namespace Logic.AbilitySystem
 				// goes back to idle.
 				machine.OnStateExitAsObservable().Subscribe(a => {
 					ChangeAnimationState(0, animator);
-				}).AddTo(_disposables);
+				}).AddTo(_animationDisposables);
 			}
 		}
 
@@ -127,6 +129,7 @@ namespace Logic.AbilitySystem
 		{
 			Reset();
 			_disposables.Clear();
+			_animationDisposables.Clear();
 			_dummy = null;
 		}
 
@@ -298,9 +301,9 @@ namespace Logic.AbilitySystem
 		private void PlayVisualFx(int taletId, IEnumerable<VFXLink> setups, ITransform container, bool asBuffs = false)
 		{
 			UnityGameObject vfx = null;
-			// OrderBy is stable, and false sorts before true, so entries with a Child keep their
+			// OrderBy is stable, and false sorts before true, so entries without a Child keep their
 			// order and come first.
-			var orderedSetups = setups.OrderBy(s => s.Child == null);
+			var orderedSetups = setups.OrderBy(s => !string.IsNullOrEmpty(s.Child));
 			foreach (var internalSetup in orderedSetups) {
 				if (internalSetup.Id == 0)
 				{
