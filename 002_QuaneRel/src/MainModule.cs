@@ -110,8 +110,8 @@ public class MainModule : NinjectModule
 
         Bind<LoadingBarContext>().ToSelf().InSingletonScope();
 
-        // Resolves to the scene-wide MapManager instance on every request; BindBattleUI adds a
-        // second identical binding.
+        // Resolves to the scene-wide MapManager instance on every request; BindBattleUI replaces
+        // it with an identical binding.
         Bind<IMapManager>().ToMethod(m => MapManager.Instance);
         Bind<StatisticContext>().ToSelf().InSingletonScope();
         Bind<ProfanityScript>().ToSelf().InSingletonScope();
@@ -307,9 +307,9 @@ public class MainModule : NinjectModule
 
         Bind<ScoreHandler>().ToSelf().InSingletonScope();
 
-        // Duplicates the IMapManager binding in Load; with two matching bindings Ninject cannot
-        // pick one when IMapManager is requested.
-        Bind<IMapManager>().ToMethod(m => MapManager.Instance);
+        // Replaces the IMapManager binding from Load, so only one binding matches when
+        // IMapManager is requested.
+        Rebind<IMapManager>().ToMethod(m => MapManager.Instance);
 
         Bind<HudContext>().ToSelf().InSingletonScope();
         Bind<UI.Match.Hud.MatchTimerContext>().ToSelf().InSingletonScope();

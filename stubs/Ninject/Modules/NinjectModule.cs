@@ -24,5 +24,11 @@ namespace Ninject.Modules
         {
             return Kernel.Bind<T>();
         }
+
+        protected IBindingToSyntax<T> Rebind<T>()
+        {
+            Kernel.Unbind<T>();
+            return Kernel.Bind<T>();
+        }
     }
 }
