@@ -45,6 +45,7 @@ public class MapPaginator : Context
 		        item.DeSelect();
 		    }
 		}
+		selected = true;
 		IconName = ACTIVE_SPRITE_TYPE;
 	}
 	
