@@ -125,8 +125,11 @@ namespace Match.TextCallbacks {
             _disposable = Observable.TimerFrame(40).Subscribe((_) =>
             {
                 Logger.Log("callback handle release");
-                _callbacks.Peek().HandleRelease();
-                _callbacks.Dequeue();
+                if (_callbacks.Count > 0)
+                {
+                    _callbacks.Peek().HandleRelease();
+                    _callbacks.Dequeue();
+                }
                 _disposable.Dispose();
             });
         }
