@@ -969,6 +969,7 @@ public class MenuContext : EZData.Context, Ninject.IInitializable, System.IDispo
     	set
     	{
             ChestScreenEzVariableContext.Value = value;
+            _properties.Add(UnityClient.UI.WindowType.Chest, ChestScreen.VisibleProperty);
     	}
     }
     public readonly VariableContext<QuaneRel.Chests.ChestScreen> ChestScreenEzVariableContext = new VariableContext<QuaneRel.Chests.ChestScreen>(null);

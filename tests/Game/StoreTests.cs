@@ -134,7 +134,8 @@ namespace QuaneRel.Tests.Game
             Assert.True(chest.ChestType.IsVictorious);
             Assert.Equal(ChestLockStatusType.Locked, chests.GetChestStatus(chest));
 
-            // the chest tapped in its slot
+            // the chests button, then the chest tapped in its slot
+            Kernel.Get<MenuContext>().OpenChest();
             var screen = Kernel.Get<MenuContext>().ChestScreen;
             screen.GetChestFromSlot(chest).ShowDetails();
             Assert.True(screen.UnlockChestPopup.Visible);

@@ -50,6 +50,9 @@ namespace QuaneRel.Chests
 
         private ChestBillboard _announceBillboard;
 
+		private readonly Property<bool> _privateVisibleProperty = new Property<bool>();
+		public Property<bool> VisibleProperty => _privateVisibleProperty;
+
 		[Inject]
 		public TalentService TalentService { get; set; }
 
