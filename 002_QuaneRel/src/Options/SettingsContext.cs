@@ -201,7 +201,7 @@ namespace Options
                         LocalNotificationManager.Instance.CancelAllNotifications();
                     // Local notifications are started again only for accounts not marked under
                     // age.
-                    if(enableNotifications && !Adult)
+                    if(enableNotifications && Adult)
                         LocalNotificationManager.Instance.Init();
 
 
