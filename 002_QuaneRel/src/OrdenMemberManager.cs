@@ -707,7 +707,7 @@ public class OrdenMemberManager : IDisposable
 	                        // Requests with a non-positive id, or from a user already in the
 	                        // member list, are skipped; only outsiders waiting on a full guild are
 	                        // rejected.
-	                        if (req.Id > 0 && !members.Any(x => x.Id == req.Id))
+	                        if (req.Id > 0 && (members == null || !members.Any(x => x.Id == req.Id)))
 	                        {
 	                            _networkManager.Client.MasterService.GuildService.Admin.RejectUser(req.Id).OnReceived += (rejectR) => {
 	                                SimpleLogger.Logger.Log(this, "reject request of user " + req.Id + ": " + ((rejectR.HasResult && rejectR.Result) ? "done" : "failed"));
@@ -727,7 +727,7 @@ public class OrdenMemberManager : IDisposable
 
 		                    // Same filter as for join requests: only invites to users who are not
 		                    // yet members are withdrawn.
-		                    if (inv.Id > 0 && !members.Any(x => x.Id == inv.Id))
+		                    if (inv.Id > 0 && (members == null || !members.Any(x => x.Id == inv.Id)))
 		                    {
 		                        _networkManager.Client.MasterService.GuildService.Admin.RejectUser(inv.Id).OnReceived += (rejectI) => {
 		                            SimpleLogger.Logger.Log(this, "reject invite of user " + inv.Id + ": " + ((rejectI.HasResult && rejectI.Result) ? "done" : "failed"));
