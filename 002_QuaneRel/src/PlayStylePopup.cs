@@ -62,10 +62,10 @@ public class PlayStylePopup : EZData.Context, IQueablePopup, IDisposable, IVisib
         // The cast truncates toward zero, so an average of 2.9 kills shows as 2.
         AverageBattleKills = (int)userPublishedInfo.AverageKillsPerBattle;
 
-        // Hours is only the hour component, not the total: 90000 seconds is 1 day 1 hour, so this
-        // shows 1, not 25.
+        // TotalHours includes whole days and the cast truncates: 90000 seconds is 1 day 1 hour, so
+        // this shows 25.
         TimeSpan t = TimeSpan.FromSeconds(userPublishedInfo.TotalPlayTimeS);
-        TotalPlaytime = t.Hours;
+        TotalPlaytime = (int)t.TotalHours;
 
         // Gems are taken from the gold field and gold from the coins field.
         TotalGemsEarned = userPublishedInfo.TotalEarnedGold;
