@@ -25,7 +25,7 @@ namespace QuaneRel.Chests
 
         public ChestGuaranteesContext(ChestType typedChest, int userTier)
         {
-            this.Name = typedChest == null ? "Chest_#" + typedChest.Id : typedChest.Name;
+            this.Name = typedChest == null ? this.Name : typedChest.Name;
             // The icon name is built from the lowercased type name, for example "Gold" gives
             // "chest_gold".
             this.ChestIcon = typedChest == null ? "chest_wooden" : ("chest_" + typedChest.Name.ToLower());
