@@ -96,7 +96,8 @@ namespace QuaneRel.Chests
             _stopDist = Vector3.SqrMagnitude(_body.position - _target) / 400;
             _xTotal = _body.position.x - _target.x;
 		    
-		    Observable.EveryUpdate()
+		    IDisposable flight = null;
+		    flight = Observable.EveryUpdate()
 		        .Subscribe(_ =>
 		        {
                     var smoothY = Mathf.SmoothDamp(_body.position.y, _target.y, ref this._ySpeed, 0.2f);
@@ -108,11 +109,11 @@ namespace QuaneRel.Chests
                     // and target share an x, _xTotal is 0 and the ratio is not finite.
                     _body.localScale = Vector3.one * (0.45f + 0.55f*(Mathf.Abs((_body.position.x - _target.x) / _xTotal)));
 
-                    // The per-frame subscription is not disposed here. OnPlayed fires on every
-                    // later frame that stays within _stopDist, so listeners can run more than
+                    // The per-frame subscription is disposed on arrival, so OnPlayed fires
                     // once.
                     if (Vector3.SqrMagnitude(_body.position - _target) < _stopDist)
                     {
+                        if (flight != null) flight.Dispose();
                         Visible = false;
                         if (OnPlayed != null) OnPlayed();
                     }
