@@ -208,8 +208,8 @@ namespace QuaneRel.Chests
             _networkManager.Client.MasterService.ChestsService.ChestOpen(chestId, instant).OnReceived += (IOperationResult<Client.Chests.ChestOpenResult> res) =>
             {
                 // Success needs a result, a valid result and a Success response type; anything
-                // else is logged as a failure. The failure log reads res.Result, so a missing
-                // result throws here before the blocker is hidden.
+                // else is logged as a failure. The failure log reads res.Result only when a
+                // result is present.
                 if (res.HasResult && res.Result.IsValid && res.Result.Response.Response == ChestOpenResponseType.Ok)
                 {
                     Logger.Log<ChestManager>("OpenChest -> Success, chest id = " + res.Result.ChestId);
@@ -225,7 +225,7 @@ namespace QuaneRel.Chests
                     MessageBus.Global.Post(this, new OpenChestMessage());
                 }
                 else
-                    Logger.Log<ChestManager>(Logger.Level.Error, "OpenChest -> Failed, chest id " + res.Result.ChestId + ", resp.type: " + res.Result.Response.Response + ", resp.code: " + res.Result.Response.ResponseCode);
+                    Logger.Log<ChestManager>(Logger.Level.Error, "OpenChest -> Failed, chest id " + chestId + (res.HasResult ? ", resp.type: " + res.Result.Response.Response + ", resp.code: " + res.Result.Response.ResponseCode : ""));
 
                 // The blocker is hidden on both success and failure; it is shown only for instant
                 // opens, so for normal opens this call just balances nothing.
@@ -251,7 +251,7 @@ namespace QuaneRel.Chests
                 }
                 else
                 {
-                    Logger.Log<ChestManager>(Logger.Level.Error, "StartUnlocking -> Start unlocking chest failed, chest id = " + res.Result.ChestId);
+                    Logger.Log<ChestManager>(Logger.Level.Error, "StartUnlocking -> Start unlocking chest failed, chest id = " + chestId);
                 }
             };
         }
