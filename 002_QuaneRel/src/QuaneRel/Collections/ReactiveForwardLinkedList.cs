@@ -29,9 +29,9 @@ namespace QuaneRel.Collections
         public T Value { get { return _states[_index]; } }
         public bool HasValue { get { return true; } }
         /// <summary>
-        /// _index is always clamped below Length, so this reads true after construction.
+        /// _index is always clamped below Length, so this reads true while a state follows the current one.
         /// </summary>
-        public bool HasNext { get { return _index < _states.Length; } }
+        public bool HasNext { get { return _index + 1 < _states.Length; } }
 
         public IDisposable Subscribe(System.IObserver<T> observer)
         {
