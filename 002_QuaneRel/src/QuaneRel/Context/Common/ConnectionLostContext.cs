@@ -110,7 +110,7 @@ namespace QuaneRel.Context.Common
             {
                 // A ban replaces this popup with the ban popup. The close flag is forced so the
                 // queued entry is really removed.
-                if (Visible)
+                if (Visible || !_canClose)
                 {
                     _canClose = true;
                     ClosePopup();
