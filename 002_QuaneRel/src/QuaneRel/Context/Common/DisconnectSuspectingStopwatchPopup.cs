@@ -82,8 +82,8 @@ namespace QuaneRel.Context.Common
             }
             else
             {
-                // Cancels the pending forced disconnect once communication recovers. The loading
-                // bar is not cleared here.
+                // Cancels the pending forced disconnect once communication recovers and clears
+                // the loading bar.
                 if (_activated)
                 {
                     if (_timerDisposable != null)
@@ -92,6 +92,7 @@ namespace QuaneRel.Context.Common
                         _timerDisposable = null;
                     }
 
+                    _loadingBar.SetLoading(false);
                     _activated = false;
                 }
             }
