@@ -28,6 +28,12 @@ namespace QuaneRel.Context.Common
 		{
 		}
 
+		[Inject]
+		public MenuDisconnectSuspectingStopwatchPopup(INetworkManager networkManager)
+		{
+			_networkManager = networkManager;
+		}
+
 		/// <summary>
 		/// Runs after injection, because Store, InAppPurchaser and FacebookService are
 		/// property-injected and still null in the constructor.
