@@ -44,9 +44,9 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
                 data = Convert.ToBase64String(ms.ToArray());
             }
 
-            // OpenOrCreate does not truncate, so if the file was longer, its old tail stays after
+            // Create truncates an existing file, so no old tail stays after
             // the new line.
-            using (var sourceStream = new FileStream(path, FileMode.OpenOrCreate))
+            using (var sourceStream = new FileStream(path, FileMode.Create))
             {
                 // Closing the writer flushes the data and also closes sourceStream.
                 var writer = new StreamWriter(sourceStream);
