@@ -124,8 +124,8 @@ namespace QuaneRel.Context.Menu.Orden
             {
                 foreach (QuaneRel.Db.Model.Entities.User.PublishedInfo member in _guild.Members)
                 {
-                    // The index is not bounded, so more than five entries in total would run past
-                    // the end of members.
+                    // Entries beyond the five slots are not shown.
+                    if (i >= GuildMemberMaxCount) break;
                     members[i].Configure(member, isAdmin);
                     i++;
                 }
@@ -135,12 +135,14 @@ namespace QuaneRel.Context.Menu.Orden
             {
                 foreach (QuaneRel.Db.Model.Entities.User.PublishedInfo member in _networkManager.Client.MasterService.GuildService.Admin.JoinRequests)
                 {
+                    if (i >= GuildMemberMaxCount) break;
                     members[i].Configure(member, isAdmin, true);
                     i++;
                 }
 
                 foreach (QuaneRel.Db.Model.Entities.User.PublishedInfo member in _networkManager.Client.MasterService.GuildService.Admin.Invites)
                 {
+                    if (i >= GuildMemberMaxCount) break;
                     members[i].Configure(member, isAdmin, false, true);
                     i++;
                 }
