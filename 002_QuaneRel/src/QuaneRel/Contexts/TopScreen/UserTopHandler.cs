@@ -10,6 +10,7 @@ namespace QuaneRel.Contexts.TopScreen {
 	public class UserTopHandler : AbstractTop,IDisposable {
 
 		bool _loading;
+		int _loadId;
 
 		readonly INetworkManager _networkManager;
 		readonly QuaneRel.Utils.LastLoadTimeHandler _lastLoadTimeHandler;
@@ -64,11 +65,12 @@ namespace QuaneRel.Contexts.TopScreen {
 			_loading = true;
 			LoadingBar.SetLoading (true);
 			ScheduleHalt ();
+			var loadId = _loadId;
 
 			_networkManager.Client.MasterService.FindMatchingUsers(pattern).OnReceived += res => {
 				// The constructor clears _loading when OnLoadingOver fires, so a reply arriving
 				// after the halt timer has ended loading is dropped.
-				if (!_loading)
+				if (!_loading || loadId != _loadId)
 					return;
 
 				// Cancels the pending halt so it cannot report a timeout error after a reply has
@@ -106,9 +108,10 @@ namespace QuaneRel.Contexts.TopScreen {
 			// not from the call.
 			Observable.Timer(TimeSpan.FromMilliseconds(850D)).Subscribe(_ => {
 				ScheduleHalt ();
+				var loadId = _loadId;
 			
 				_networkManager.Client.MasterService.GetUsersByXP(110, LocalCountryFilter).OnReceived += res => {
-					if (!_loading)
+					if (!_loading || loadId != _loadId)
 						return;
 
 					_haltDisposable.Dispose();
@@ -173,6 +176,7 @@ namespace QuaneRel.Contexts.TopScreen {
 			_haltDisposable.Dispose();
 			_haltDisposable = Observable.Timer (TimeSpan.FromSeconds (10d)).Subscribe (_ => {
 				SimpleLogger.Logger.Log<UserTopHandler>("Halt user top-retrieve/search: too long response");
+				_loadId++;
                 InvokeLoadingOver (Language.Get ("TOP_LOAD_SERVER_ERROR", "localization"));
 				LoadingBar.SetLoading (false);
 			});

@@ -15,6 +15,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
     public class OrdenSearcher : AbstractSearcher, IDisposable
     {
         private bool _searching;
+        private int _searchId;
         private readonly INetworkManager _networkManager;
         /// <summary>
         /// Holds the pending ten-second halt timer; disposing it when a reply arrives stops the
@@ -93,12 +94,13 @@ namespace QuaneRel.Contexts.UserProfile.Search
             LoadingManager.singleton.SetLoading(true);
 
             ScheduleHalt();
+            var searchId = _searchId;
 
             _networkManager.Client.MasterService.GuildService.FindMatchingGuilds(pattern).OnReceived += res =>
             {
                 // A reply arriving after the halt timer already ended the search is ignored, so a
                 // late answer cannot fill the table.
-                if (!_searching) return;
+                if (!_searching || searchId != _searchId) return;
                 _haltDisposable.Dispose();
 
                 if (res.HasResult)
@@ -127,6 +129,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
             LoadingManager.singleton.SetLoading(true);
 
             ScheduleHalt();
+            var searchId = _searchId;
 
             // The top list is requested after an 850 ms delay, yet the halt timer started before
             // it, so the server gets about 9.15 seconds of the ten.
@@ -134,7 +137,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
             {
                 _networkManager.Client.MasterService.GuildService.GetGuildsTop().OnReceived += res =>
                 {
-                    if (!_searching) return;
+                    if (!_searching || searchId != _searchId) return;
                     _haltDisposable.Dispose();
 
                     if (res.HasResult)
@@ -168,9 +171,10 @@ namespace QuaneRel.Contexts.UserProfile.Search
             Observable.Timer(TimeSpan.FromMilliseconds(850)).Subscribe(_ =>
             {
                 ScheduleHalt();
+                var searchId = _searchId;
                 _networkManager.Client.MasterService.GuildService.GetGuildJoinRecommendations().OnReceived += res =>
                 {
-                    if (!_searching) return;
+                    if (!_searching || searchId != _searchId) return;
                     _haltDisposable.Dispose();
 
                     if (res.HasResult)
@@ -248,6 +252,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
             _haltDisposable = Observable.Timer(TimeSpan.FromSeconds(10)).Subscribe(_ =>
             {
                 SimpleLogger.Logger.Log<OrdenSearcher>("Halt clan search: too long response");
+                _searchId++;
                 InvokeSearchOver(Language.Get("SEARCH_SERVER_ERROR"));
                 LoadingManager.singleton.SetLoading(false);
             });

@@ -39,6 +39,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
         }
 
         private bool    _searching;
+        private int     _searchId;
         private readonly INetworkManager _networkManager;
         private IDisposable _haltDisposable = Disposable.Empty;
 
@@ -66,11 +67,12 @@ namespace QuaneRel.Contexts.UserProfile.Search
             LoadingBar.SetLoading(true);
             
             ScheduleHalt();
+            var searchId = _searchId;
 
             _networkManager.Client.MasterService.FindMatchingUsers(pattern).OnReceived += res =>
             {
                 // Replies that come after the halt timer ended the search are ignored.
-                if (!_searching) return;
+                if (!_searching || searchId != _searchId) return;
                 _haltDisposable.Dispose();
                 
                 if (res.HasResult)
@@ -102,10 +104,11 @@ namespace QuaneRel.Contexts.UserProfile.Search
             Observable.Timer(TimeSpan.FromMilliseconds(850)).Subscribe(_ =>
             {
                 ScheduleHalt();
+                var searchId = _searchId;
                 // Requests 105 users but at most 50 rows are shown.
                 _networkManager.Client.MasterService.GetUsersByXP(105, false).OnReceived += res =>
                 {
-                    if (!_searching) return;
+                    if (!_searching || searchId != _searchId) return;
                     _haltDisposable.Dispose();
                 
                     if (res.HasResult)
@@ -134,12 +137,13 @@ namespace QuaneRel.Contexts.UserProfile.Search
             
             // Started before the 850 ms delay, so the server gets about 9.15 seconds to answer.
             ScheduleHalt();
+            var searchId = _searchId;
 
             Observable.Timer(TimeSpan.FromMilliseconds(850)).Subscribe(_ =>
             {
                 _networkManager.Client.MasterService.GetUsersByXP(105,true).OnReceived += res =>
                 {
-                    if (!_searching) return;
+                    if (!_searching || searchId != _searchId) return;
                     _haltDisposable.Dispose();
 
                     if (res.HasResult)
@@ -198,6 +202,7 @@ namespace QuaneRel.Contexts.UserProfile.Search
             _haltDisposable = Observable.Timer(TimeSpan.FromSeconds(10)).Subscribe(_ =>
             {
                 SimpleLogger.Logger.Log<UserSearcher>("Halt user search: too long response");
+                _searchId++;
                 InvokeSearchOver(Language.Get("SEARCH_SERVER_ERROR"));
                 LoadingBar.SetLoading(false);
             });
