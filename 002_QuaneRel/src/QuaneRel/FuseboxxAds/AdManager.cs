@@ -66,13 +66,14 @@ namespace QuaneRel.FuseboxxAds
             }
 
             // Reward zones are exempt from the cool-down and never start it. The cool-down applies
-            // only once a show time has been stored.
+            // only once a show time has been stored and can be read.
+            DateTime lastTime;
             if (adZone != AdZone.REWARDS_ABILITYBOOST && adZone != AdZone.REWARDS_ENERGY
-                && PlayerPrefs.HasKey("last_ad_show_time"))
+                && PlayerPrefs.HasKey("last_ad_show_time")
+                && DateTime.TryParse(PlayerPrefs.GetString("last_ad_show_time"), out lastTime))
             {
                 // The stored value is written by ShowAd from the server clock. Comparing it to the
                 // server clock keeps the device clock out of the cool-down.
-                var lastTime = DateTime.Parse(PlayerPrefs.GetString("last_ad_show_time"));
                 var totalSecondsSinceLastTime = (_networkManager.Client.ServerUtcNow - lastTime).TotalSeconds;
                 Debug.Log("AdMan: Check flood control: " + adZone + ", totalSecondsSinceLastTime = " + totalSecondsSinceLastTime);
                 if (totalSecondsSinceLastTime < FuseboxxManager.Instance.GetInterstitialAdFloodcontrol())
