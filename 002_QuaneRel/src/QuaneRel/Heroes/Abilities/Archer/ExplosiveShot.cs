@@ -46,7 +46,8 @@ namespace QuaneRel.Heroes.Abilities.Archer
             // out.
             if (Model.Owner.IsDead.Value && Particle != null)
             {
-                CastParticle.Release();
+                if (CastParticle != null)
+                    CastParticle.Release();
                 _castDisposable.Dispose();
                 _explosionDisposable.Dispose();
             }
