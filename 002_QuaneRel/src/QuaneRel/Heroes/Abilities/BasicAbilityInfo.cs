@@ -98,6 +98,15 @@ namespace QuaneRel.Heroes.Abilities
                 string effect = Language.Get(string.Format("{0}_EFFECT_DESC", Key), "localization");
                 // A literal NEWLINE token in the localized text becomes a line break.
                 effect = effect.Replace("NEWLINE", "\n");
+                if (_parameters.Count > 0)
+                {
+                    var args = new object[_parameters.Count];
+                    for (int i = 0; i < _parameters.Count; i++)
+                    {
+                        args[i] = string.Format("<color={0}>{1}</color>", _colors[i], _parameters[i]);
+                    }
+                    effect = string.Format(effect, args);
+                }
                 return effect;
             }
         }
