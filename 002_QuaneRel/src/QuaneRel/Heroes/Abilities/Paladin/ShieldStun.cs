@@ -10,7 +10,7 @@ namespace QuaneRel.Heroes.Abilities.Paladin
         public ShieldStun(BasicAbilityModel model, UnityParticle particle) : base(model, particle)
         {
             // The hit child is looked up once from the particle passed in.
-            _hitParticle = particle.GetComponentInChildren<HitParticle>();
+            _hitParticle = particle != null ? particle.GetComponentInChildren<HitParticle>() : null;
         }
 
         protected override void Model_Activate()
