@@ -77,7 +77,7 @@ namespace QuaneRel.Heroes.Controllers
             }
 
             // Use also requires that abilities are allowed and that no ability is already running.
-            return !_owner.Stunned && _owner.CastStunned && AllowUseAbilities.Value && !UsingAbility.Value;
+            return !_owner.Stunned && !_owner.CastStunned && AllowUseAbilities.Value && !UsingAbility.Value;
         }
 
         public void Destroy()
