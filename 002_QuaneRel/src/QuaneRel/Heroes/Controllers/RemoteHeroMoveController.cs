@@ -80,13 +80,12 @@ namespace QuaneRel.Heroes.Controllers
             var cross = Vector3.Cross(_heroTr.Rotation*Vector3.forward, _newRot*Vector3.forward);
             bool isRight = cross.y > 0;
 
-            // The angle is a raw difference of yaw values, so it is not wrapped into -180..180
-            // before the 20x scale.
-            var currentAngle = _heroTr.Rotation.eulerAngles.y - _newRot.eulerAngles.y;
+            // The angle is the difference of yaw values, wrapped into -180..180 before the 20x scale.
+            var currentAngle = Mathf.DeltaAngle(_newRot.eulerAngles.y, _heroTr.Rotation.eulerAngles.y);
 
             // The side of the turn comes from the sign of the cross product's y component, which
             // chooses the sign of the result.
-            CurrentRotationAngle = isRight ? -currentAngle*20 : +currentAngle*20;
+            CurrentRotationAngle = isRight ? Mathf.Abs(currentAngle)*20 : -Mathf.Abs(currentAngle)*20;
         }
 
         private Vector3 NullY(Vector3 v)
