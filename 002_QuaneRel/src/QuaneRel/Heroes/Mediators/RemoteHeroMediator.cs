@@ -84,13 +84,14 @@ namespace QuaneRel.Heroes.Mediators
             _dummy.Obj.name = _actor.Name + " / Remote hero";
 
             _dummy.StealthMode.Configure(_friendly);
-            // When stealth becomes active, HUD visibility follows it and the talents view marks
-            // the dummy as hidden. These are inverse flags.
+            // When stealth becomes active, the HUD and the talents view both mark the dummy as
+            // hidden. Both take the inverse of the stealth flag; the HUD is hidden before its
+            // visibility checks stop, since Visible is ignored while CalcVisibility is false.
             _dummy.StealthMode.IsActive.Subscribe(visible =>
             {
                 Debug.Log("StealthMode Active = " + visible);
-                _heroHudController.CalcVisibility = visible;
-                _heroHudController.Visible = visible;
+                _heroHudController.Visible = !visible;
+                _heroHudController.CalcVisibility = !visible;
                 _talentsViewController.DummyIsVisible = !visible;
             }).AddTo(_disposable);
 
