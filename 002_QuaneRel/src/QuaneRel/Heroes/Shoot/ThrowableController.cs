@@ -154,10 +154,10 @@ namespace QuaneRel.Heroes.Shoot
 
             float distSquare = (EndPosition - _throwable.Transform.Position).sqrMagnitude;
 
-            float maxDistFrame = (_velocity / Time.deltaTime) * (_velocity / Time.deltaTime);
+            float maxDistFrame = (_velocity / Time.deltaTime) * (_velocity / Time.deltaTime) * (EndPosition - _startPosition).sqrMagnitude;
             maxDistFrame *= 0.9f;
 
-            // Both sides are squared, so this compares the square root of frames with the ping in
+            // Both sides are squared, so this compares the remaining flight time with the ping in
             // seconds.
             float frames = distSquare / maxDistFrame;
 
