@@ -323,10 +323,10 @@ namespace QuaneRel.Leaderboards
                 // A condition such as "11-50 places" splits into at most three parts: "11", "50"
                 // and "places". data[Length-2] is the tier's upper place, 50.
                 String[] data = item.Condition.Split(new[] { '-', ' ' }, 3);
-                // Keeps the last tier whose upper place is at or below the player's place. With
-                // tiers 1-1, 2-10 and 11-50 and place 12, the upper places 1 and 10 match, so 2-10
-                // is chosen. With place 1, only 1-1 matches.
-                if (place >= Convert.ToInt32(data[data.Length - 2]))
+                // Keeps the tier whose lower and upper places enclose the player's place. With
+                // tiers 1-1, 2-10 and 11-50 and place 12, 11-50 is chosen. With place 1, only 1-1
+                // matches.
+                if (place >= Convert.ToInt32(data[0]) && place <= Convert.ToInt32(data[data.Length - 2]))
                 {
                     rewardItem = item;
                 }
