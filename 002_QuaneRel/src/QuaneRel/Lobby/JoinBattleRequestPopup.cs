@@ -94,22 +94,23 @@ namespace QuaneRel.Lobby
         }
 
         /// <summary>
-        /// Assumes CurrentLobby is non-null. Returns true at the first slot whose PlacedUser is
-        /// valid.
+        /// Assumes CurrentLobby is non-null. Returns true when at most one slot has a valid
+        /// PlacedUser.
         /// </summary>
         private bool OnlyMeInLobby
         {
             get
             {
+                var occupied = 0;
                 for (int i = 0; i < _networkManager.Client.MasterService.LobbyService.CurrentLobby.Slots.Slots.Count; i++)
                 {
                     if (_networkManager.Client.MasterService.LobbyService.CurrentLobby.Slots.Slots[i].PlacedUser.IsValid)
                     {
-                        return true;
+                        occupied++;
                     }
                 }
 
-                return false;
+                return occupied <= 1;
             }
         }
 
