@@ -92,6 +92,7 @@ namespace QuaneRel.Pools
             {
                 InUse.Add(p);
                 Available.Remove(p);
+                p.HandleGet();
                 return p;
             }
 
