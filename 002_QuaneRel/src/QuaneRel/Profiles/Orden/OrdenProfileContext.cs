@@ -441,10 +441,10 @@ namespace QuaneRel.Profiles.Orden
 				IsAdmin = _guild.AdminId == _networkManager.Client.User.DbEntity.Id;
 				IsMember = _guild.Id == _networkManager.Client.MasterService.GuildService.Guild.Id;
 				UpdateJoinButtons();
-				// Only members see Leave. An admin also sees it when the clan has exactly one
-				// member and no pending invites, where an invite list that is null counts as
-				// empty.
-				LeaveVisible = IsMember
+				// Only members other than the admin see Leave. An admin sees it only when the
+				// clan has exactly one member and no pending invites, where an invite list that
+				// is null counts as empty.
+				LeaveVisible = (IsMember && !IsAdmin)
 					|| (IsAdmin && _guild.Members.Length == 1 && (_networkManager.Client.MasterService.GuildService.Admin.Invites == null
 					|| _networkManager.Client.MasterService.GuildService.Admin.Invites.Count == 0));
 			}
