@@ -143,6 +143,11 @@ namespace QuaneRel.Profiles.Users
 		    SimpleLogger.Logger.Log("Init user " + user.Nickname + " " + (IsLocalUser ? "local" : string.Empty));
 
             ReloadUI();
+
+            if (retrieveGuild)
+            {
+                ReloadGuild();
+            }
 		}
 
 		protected virtual void ReloadUI()
@@ -362,8 +367,8 @@ namespace QuaneRel.Profiles.Users
                 // Every bar is scaled against the longest lifetime, which is first after the
                 // descending sort. That class fills 1/1.25 = 0.8 of its bar, so no bar is ever
                 // full; with lifetimes 100 and 50 the bars are 0.8 and 0.4. If the longest
-                // lifetime is 0, this divides zero by zero and gives NaN.
-                c.HoursBar = c.Lifetime / (list[0].Lifetime * 1.25f);
+                // lifetime is 0, every bar is empty.
+                c.HoursBar = list[0].Lifetime > 0 ? c.Lifetime / (list[0].Lifetime * 1.25f) : 0;
                 Classes.Add(c);
             }
         }
