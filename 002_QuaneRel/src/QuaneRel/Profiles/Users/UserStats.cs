@@ -86,10 +86,10 @@ namespace QuaneRel.Profiles.Users
             var heroClassId = 1;
             // The character with the largest lifetime wins, and on a tie the first one in the
             // array is taken; class 1 is the fallback when neither source is set.
-            if (user.Characters != null)
+            if (user.Characters != null && user.Characters.Length > 0)
             {
-                // Max throws on an empty array, so a non-null but empty Characters list is not
-                // handled here.
+                // Max throws on an empty array, so an empty Characters list falls through to the
+                // branches below.
                 var maxTotalLifeTime = user.Characters.Max(x => x.TotalLifeTime);
 
                 heroClassId = user.Characters.First(x => x.TotalLifeTime == maxTotalLifeTime).ClassId;
