@@ -69,7 +69,6 @@ namespace QuaneRel.Socials {
         public void Configure() {
             _networkManager.Client.GameService.OnGameStarted += GameConfigure;
             _networkManager.Client.GameService.OnMatchFinished += GameFinished;
-            _protectTheKingHandler.OnRoundStateOver += KillKing;
 
             _matchContext.OnMatchResults += FirstBattle;
             _matchContext.OnMatchResults += WinArcher;
@@ -620,8 +619,6 @@ namespace QuaneRel.Socials {
             _disposables.Clear();
             _networkManager.Client.GameService.OnGameStarted -= GameConfigure;
             _networkManager.Client.GameService.OnMatchFinished -= GameFinished;
-
-            _protectTheKingHandler.OnRoundStateOver -= KillKing;
 
             _matchContext.OnMatchResults -= FirstBattle;
             _matchContext.OnMatchResults -= WinArcher;
