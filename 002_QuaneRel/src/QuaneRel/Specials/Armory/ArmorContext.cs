@@ -148,7 +148,7 @@ namespace QuaneRel.Specials.Armory
         protected void Init()
         {
             Name = GetStringByTextAndColor(BtnName, TEXT_COLOR_NORMAL);
-            IconName = GetStringByTextAndColor(IconBaseName, NORMAL_SPRITE_TYPE);
+            IconName = IconBaseName + NORMAL_SPRITE_TYPE;
             ButtonColor = BUTTON_COLOR_NORMAL;
             // Moving a button in the scroll drives selection. The handler is removed in Dispose.
             PositionProperty.OnChange += positionProperty_OnChange;
@@ -239,7 +239,7 @@ namespace QuaneRel.Specials.Armory
             BtnName = Language.Get(IconBaseName.ToUpper());
 
             Name = GetName(BtnName, TEXT_COLOR_NORMAL);
-            IconName = GetStringByTextAndColor(IconBaseName, NORMAL_SPRITE_TYPE);
+            IconName = IconBaseName + NORMAL_SPRITE_TYPE;
             
             Icon = new KeyValuePair<string, string>(heroName.ToLower() + '_' + _armor.Title.ToLower(), "specs_" + heroName.ToLower());
 
