@@ -129,7 +129,7 @@ namespace QuaneRel.Specials.Armory
             {
                 // The selected item may not be bound to a GameObject yet. In that case
                 // re-selection and centering are skipped, but the panel is still shown.
-                if (Armors.SelectedItem.BindedGameObject != null)
+                if (Armors.SelectedItem != null && Armors.SelectedItem.BindedGameObject != null)
                 {
                     Armors.SelectedItem.Select();
                     CenterOnClick centerOnMovie = Armors.SelectedItem.BindedGameObject.GetComponent<CenterOnClick>();
@@ -288,9 +288,9 @@ namespace QuaneRel.Specials.Armory
 
             Logger.Log("Armor count = " + hero.Armors.Count);
             // Existing items are reused in place rather than recreated, so bound views are kept.
-            // This path assumes the list was first built for a hero with at least as many armors,
-            // because GetItem(i) must exist for every i.
-            if (Armors.Count > 0)
+            // This path is taken only when the list already holds one entry per armor plus the
+            // colour entry, so GetItem(i) exists for every i.
+            if (Armors.Count == hero.Armors.Count + 1)
             {
 
                 for (int i = 0; i < hero.Armors.Count; i++)
@@ -316,6 +316,7 @@ namespace QuaneRel.Specials.Armory
             }
             else
             {
+                Armors.Clear();
                 int i = 0;
                 foreach (Armor armor in hero.Armors)
                 {
