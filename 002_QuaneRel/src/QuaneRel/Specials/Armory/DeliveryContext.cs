@@ -23,12 +23,13 @@ namespace QuaneRel.Specials.Armory
 		public ArmorStore ArmorStore { private get; set; }
 
 		/// <summary>
-		/// Stores the animator in a private field only; the Visible setter reads the Animator
-		/// property, so this call alone does not make Visible start any animation.
+		/// Stores the animator in the private field and the Animator property, which the Visible
+		/// setter reads to start the animation.
 		/// </summary>
 		public void SetAnimator(Animator animator)            
 		{
 			_animator = animator;
+			Animator = animator;
 		}
 
 		private readonly Property<bool> _privateVisibleProperty = new Property<bool>();
