@@ -305,10 +305,11 @@ namespace QuaneRel.Specials.Colors
             if (when == null)
                 return;
             var span = when.Value - DateTime.Now;
-            // The span is formatted as a time of day, so it only reads correctly under 24 hours.
-            // For example, 26h30m shows as "02h 30m". A past end time gives a negative span, which
-            // DateTime rejects.
-            TimeRemains = new DateTime(span.Ticks).ToString("HH'h 'mm'm'");
+            if (span < TimeSpan.Zero)
+                span = TimeSpan.Zero;
+            // The span is formatted as total hours and minutes, so 26h30m shows as "26h 30m". A
+            // past end time is shown as zero.
+            TimeRemains = string.Format("{0:00}h {1:00}m", (int)span.TotalHours, span.Minutes);
 
             var maxMinutes = _networkManager.Client.StaticData.CharacterColorPresets[colorId].DurationHours;
             var leftHours = (int)span.TotalHours;
