@@ -28,10 +28,12 @@ namespace QuaneRel.Store
 			Tier = TierManager.TierToRoman(userTier);
 			Price = pack.Price;
 
-			// userChest is dereferenced here before the null check below, so a null chest already
-			// fails at this line.
-			MinCurrency = userChest.ChestType.Guaranteed(userTier).CoinsMin;
-			MaxCurrency = userChest.ChestType.Guaranteed(userTier).CoinsMax;
+			// The coin range is only set when there is a chest with a chest type.
+			if (userChest != null && userChest.ChestType != null)
+			{
+				MinCurrency = userChest.ChestType.Guaranteed(userTier).CoinsMin;
+				MaxCurrency = userChest.ChestType.Guaranteed(userTier).CoinsMax;
+			}
 			
 
 			if (userChest != null)
