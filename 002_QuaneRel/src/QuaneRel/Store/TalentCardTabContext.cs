@@ -94,6 +94,10 @@ namespace QuaneRel.Store
             // Any running countdown is stopped so only one interval ticks at a time.
             _disposable.Dispose();
             _time = startTime + timeTillRefresh - serverTime;
+            if (serverTime < startTime)
+            {
+                _time -= TimeSpan.FromDays(1);
+            }
 
             _disposable = Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => { UpdateTimer(); });
         }
