@@ -214,6 +214,7 @@ namespace QuaneRel.Talents
             else
             {
                 _dragDisposable.Dispose();
+                UnityEngine.Input.multiTouchEnabled = true;
                 // _target keeps the last slot found while the finger was down, so the drop uses
                 // the position before release.
                 var initiateSwap = _target != null;
