@@ -579,8 +579,8 @@ namespace QuaneRel.Talents
                 // The search runs before SetDataUnlocked below, so it finds the talent's old deck
                 // slot, not the slot it is moving into.
                 _clearSlotNum = DeckTalents.Items.IndexOf(c => ContextHasTalent(c, talent));
-                // ClearOldTalentData is added here and never removed in this class, so each
-                // deck-to-deck equip adds one more handler to OnTalentMoved.
+                // ClearOldTalentData is added here and never removed in this class; TalentMoveManager
+                // clears OnTalentMoved after it fires, so it runs once, when this move ends.
                 TalentMoveManager.OnTalentMoved += ClearOldTalentData;
             }
             equippedTalent.SetDataUnlocked(talent);
@@ -636,7 +636,8 @@ namespace QuaneRel.Talents
             for (int i = 0; i < talents.Count; i++)
             {
                 InteractableTalentContext interactableTalent = _kernel.Get<InteractableTalentContext>();
-                interactableTalent.SetDataUnlocked(DeckTalents.GetItem(i).Talent.UserAbility);
+                interactableTalent.SetDataUnlocked(talents[i]);
+                CollectionTalents.Add(interactableTalent);
             }
         }
 
