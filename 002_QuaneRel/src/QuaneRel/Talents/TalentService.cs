@@ -402,7 +402,7 @@ namespace QuaneRel.Talents
 
         public bool EnoughCoinsForUpgradeTalent(UserAbility talent)
         {
-            return _gameCurrency.HasEnough(Currency.Coin, GetTalentEntity(talent).OnePriceCoins);
+            return _gameCurrency.HasEnough(Currency.Coin, GetUpgradePrice(talent));
         }
 
         public Ability GetAbilityById(int abilityId)
