@@ -350,10 +350,12 @@ namespace QuaneRel.UI.Menu.Friends
                 if (!string.IsNullOrEmpty(resp.Error))
                 {
                     SimpleLogger.Logger.Log<FriendsBoardContext>("Error in retrieve friends", false);
+                    LoadingBar.SetLoading(false);
                 }
                 else if (resp.Cancelled)
                 {
                     SimpleLogger.Logger.Log<FriendsBoardContext>("Retrieve friends cancelled", false);
+                    LoadingBar.SetLoading(false);
                 }
                 else
                 {
