@@ -759,6 +759,7 @@ namespace QuaneRel.UI.Menu.Heroes
             
             // The timer is destroyed as well, so the element must not be used after this.
             TimerHandler.Destroy();
+            _deliveryPriceDisposable.Dispose();
         }
 
         private void Reload()
