@@ -77,9 +77,10 @@ namespace QuaneRel.UI.Menu.Heroes
         /// </summary>
         public void Configure()
         {
-            // The hero store's current hero is set before any field is read here, so loading a
-            // grid of elements leaves the store pointing at whichever element configured last.
-            _heroStore.SetCurrentHero(_hero);
+            // The hero store's current hero is refreshed here only for the selected element, so
+            // loading a grid of elements leaves the store pointing at the selected hero.
+            if (Selected)
+                _heroStore.SetCurrentHero(_hero);
             
             HeroUnlocked = _hero.Unlocked;
             // The icon key is the lower-cased class name, while ClassName keeps the original
