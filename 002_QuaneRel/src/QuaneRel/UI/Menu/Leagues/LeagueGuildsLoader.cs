@@ -95,11 +95,10 @@ namespace QuaneRel.UI.Menu.Leagues
                         0, 1000);
 
                     // The position is clamped to 0..1000, and 1000 shows as "999+". Any other
-                    // position is shown as one past the last listed entry, e.g. 1 after a 12-row
-                    // top and "0" when the top is empty.
+                    // position is shown as reported by the server.
                     MyData.Number = pos == 1000
                         ? "999+"
-                        : (itemIndex <= 0 ? 0 : itemIndex + 1).ToString(); 
+                        : pos.ToString(); 
 
                     MyData.Xp = 0;
                     if (itemIndex > 0)
