@@ -98,11 +98,11 @@ namespace QuaneRel.UI.Menu.Leagues
                     int pos = Mathf.Clamp(_networkManager.Client.MasterService.TournamentService.UserPosition.LeaguePosition.Position,
                         0, 1000);
 
-                    // 1000 or more shows "999+"; otherwise the shown number is one past the last
-                    // listed entry, or "0" when none were listed.
+                    // 1000 or more shows "999+"; otherwise the shown number is the player's league
+                    // position, or "0" when none were listed.
                     MyData.Number = pos == 1000
                         ? "999+"
-                        : (userCount <= 0 ? 0 : userCount + 1).ToString();
+                        : (userCount <= 0 ? 0 : pos).ToString();
 
                     MyData.Xp = 0;
                     if (userCount > 0)
