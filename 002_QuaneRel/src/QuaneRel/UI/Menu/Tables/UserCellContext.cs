@@ -18,6 +18,7 @@ namespace QuaneRel.UI.Menu.Tables
         public delegate void ActionDelegate(UserCellContext cell);
         
         private UserCellData _data;
+        private int _dataVersion;
         private ActionDelegate _action;
         private readonly ActionsPopup _actionsPopup;
         private readonly WindowEventManager _windowEventManager;
@@ -66,6 +67,7 @@ namespace QuaneRel.UI.Menu.Tables
             // Rebuilds every bound property from data; rawData must be non-null or the first read
             // throws.
             _data = data;
+            _dataVersion++;
            
             PublishedInfo userInfo = _data.rawData;
             ID = userInfo.Id;
@@ -141,14 +143,13 @@ namespace QuaneRel.UI.Menu.Tables
                     if (string.IsNullOrEmpty(userInfo.LoadedGuildName) || !OrdenBadgeVisible)
                     {
                         MemberStatus = string.Empty;
+                        var guildVersion = _dataVersion;
                         NetworkManager.Instance.Client.MasterService.GuildService
                             .RetrieveGuildInfo(_data.rawData.GuildId)
                             .OnReceived += guild =>
                         {
-                            // The callback writes to this context whenever the reply comes in; if
-                            // SetData has meanwhile loaded another player, the old clan's name and
-                            // badge can land on the new row.
-                            if (guild.HasResult)
+                            // The reply is ignored if SetData has meanwhile loaded another player.
+                            if (guild.HasResult && guildVersion == _dataVersion)
                             {
                                 MemberStatus = string.IsNullOrEmpty(guild.Result.Name) ? "??? clan" : guild.Result.Name;
                                 OrdenBadge = BadgeUtils.Instance.GetCustomBadgeContext(guild.Result, _networkManager);
@@ -187,8 +188,13 @@ namespace QuaneRel.UI.Menu.Tables
 
             // The callback may run later than SetData; a null texture leaves HasFbIcon false, so
             // the binder shows the default avatar.
+            var photoVersion = _dataVersion;
             FacebookPhotosRepository.Instance.TryGetPhoto(_data.rawData.FacebookId, tex1 =>
             {
+                if (photoVersion != _dataVersion)
+                {
+                    return;
+                }
                 var hasIcon = tex1 != null;
                 HasFbIcon = hasIcon;
                 if (hasIcon)
