@@ -48,8 +48,8 @@ namespace QuaneRel.UI.TrackingSystem
                 t.Mode = Mode;
 
                 // When the tracked object is destroyed, its tracker is dropped from the manager
-                // and the marker component is destroyed with it.
-                t.Tracker.Trackable.OnDestroyed += () => { _enemyTrackingManager.RemoveTracker(t.Tracker); Destroy(t); };
+                // and the marker's game object is destroyed with it.
+                t.Tracker.Trackable.OnDestroyed += () => { _enemyTrackingManager.RemoveTracker(t.Tracker); Destroy(t.gameObject); };
             }
 
             _configured = true;
