@@ -32,6 +32,8 @@ namespace QuaneRel.Utils
 
 		public void Start(Transform transform)
 		{
+			if (_updateDisposabe != null)
+				_updateDisposabe.Dispose();
 			_updateDisposabe = Observable.EveryUpdate().Subscribe(_ => { Execute(transform); });
 		}
 
@@ -52,6 +54,8 @@ namespace QuaneRel.Utils
 		
 		public void Start(Property<Vector3> positionProperty)
 		{
+			if (_updateDisposabe != null)
+				_updateDisposabe.Dispose();
 			_updateDisposabe = Observable.EveryUpdate().Subscribe(_ => { Execute(positionProperty); });
 		}
 
