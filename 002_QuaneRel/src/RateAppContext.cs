@@ -132,7 +132,7 @@ public class RateAppContext : EZData.Context, IInitializable, IDisposable, IQuea
 
 	private bool TryCoreIapRateApp()
 	{
-		if(!_iapCompleted)
+		if(!_iapCompleted || !FuseboxxManager.Instance.GetRateAppEnabled())
 			return false;
 		
 		if (DisplayAttempts >= FuseboxxManager.Instance.GetCoreRateAppMaxAttempts())
