@@ -276,6 +276,7 @@ public class RefillPotionPopup : Context, IVisible, IDisposable, UnityClient.Com
         }
         // The value is clamped so a server count above max never paints past the last slot.
         FullPotions = Mathf.Clamp(currentPotionAmount, 0, MaxPotions);
+        IsEmpty = currentPotionAmount == 0;
 
         // refill
         if (!_isFullBeforeReload && currentPotionAmount == MaxPotions)
@@ -351,7 +352,7 @@ public class RefillPotionPopup : Context, IVisible, IDisposable, UnityClient.Com
                     }
 
                     _dateTime = DateTime.MinValue.AddSeconds(remainAllPotionsRestorationTimeInSec - countSec);
-                    AllPotionsRestorationTimer = _dateTime.ToString("mm:ss");
+                    AllPotionsRestorationTimer = _dateTime.ToString("HH:mm:ss");
                 }
             );
 
