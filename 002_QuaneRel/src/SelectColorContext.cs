@@ -309,12 +309,14 @@ public class SelectColorContext : Context, IInitializable, IDisposable, IFlushab
         }
 
         TimeSpan span = endTime.Value - DateTime.Now;
+        if (span < TimeSpan.Zero)
+        {
+            span = TimeSpan.Zero;
+        }
 
-        // The span is put into a DateTime so it can be formatted, which means only the hour of the
-        // day is shown. For example, 26h 5m shows as "02h 05m". A negative span throws.
-        var dispSpan = new DateTime(span.Ticks);
-
-        TimeRemains = dispSpan.ToString("HH'h 'mm'm'");
+        // The span is shown as total hours and minutes. For example, 26h 5m shows as "26h 05m".
+        // A passed end time shows as zero.
+        TimeRemains = string.Format("{0:00}h {1:00}m", (int)span.TotalHours, span.Minutes);
 
         var maxMinutes = _networkManager.Client.StaticData.CharacterColorPresets[colorId].DurationHours;
 
@@ -330,13 +332,14 @@ public class SelectColorContext : Context, IInitializable, IDisposable, IFlushab
     public void Flush()
     {
         // Icons are cleared before the collection is emptied, so the preset cards drop their
-        // icons. Index is not cleared, so AddPreset throws for an Id that is already registered.
+        // icons. Index is cleared too, so presets can be added again.
         foreach (ColorPresetContext colorPreset in ColorPresets.Items)
         {
             colorPreset.Icon = null;
         }
 
         ColorPresets.Clear();
+        Index.Clear();
     }
 
     public void Dispose()
