@@ -27,16 +27,13 @@ public class Surface : MonoBehaviour {
 
     private void OnDisable()
     {
-        // Disabling any one surface clears the whole shared list, not just this entry.
-        if (surfaces.Count > 0)
-        {
-            surfaces.Clear();
-        }
+        // Disabling a surface removes only this entry from the shared list.
+        surfaces.Remove(this);
     }
 
     private void OnDestroy()
     {
-        surfaces.Clear();
+        surfaces.Remove(this);
     }
 
     public static void Dispose()
