@@ -52,8 +52,8 @@ namespace Tutorial.EventSystem
 
         private void ShowTutorialTip(TutorialEventInfo info)
         {
-            // Until the remote load finishes, _data is null, so a hint raised in that time throws.
-            if (TutorialTip.Instance.Visible || !TutorialDataHandler.AllTutorialCompleted)
+            // Until the remote load finishes, _data is null, so a hint raised in that time is skipped.
+            if (_data == null || TutorialTip.Instance.Visible || !TutorialDataHandler.AllTutorialCompleted)
             {
                 return;
             }
