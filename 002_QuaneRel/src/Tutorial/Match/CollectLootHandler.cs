@@ -58,9 +58,9 @@ namespace Tutorial.Match
                     SimpleLogger.Logger.Log("loot index = " + lootItem.Index +", type " + lootItem.Type + ", pos " + lootItem.Position);
 
                     lootItem.Visible = false;
-                    // Add throws if an index is already recorded, for example after a second
-                    // respawn before those items are removed.
-                    _types.Add(lootItem.Index, lootItem.Type);
+                    // An index already recorded, for example after a second respawn before
+                    // those items are removed, takes the current type.
+                    _types[lootItem.Index] = lootItem.Type;
                 }
             }
         }
