@@ -37,6 +37,7 @@ namespace Tutorial.Match
             // pick a damage clip per strike.
             strikeNr++;
             TutorialAnimationHandler.Instance.SetTotemStrikeNr(strikeNr);
+            ShowDestroyTip();
         }
 
         private void Door_OnDestroyed()
