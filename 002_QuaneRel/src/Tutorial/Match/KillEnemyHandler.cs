@@ -85,7 +85,7 @@ namespace Tutorial.Match
 
             // Squared distance: 16 means within 4 units. Runs once; _enabled is cleared when the
             // threshold is crossed.
-            float dist = (_localHero.Position - _me.TransformData.Position.ToUnityVector3()).sqrMagnitude;
+            float dist = (_localHero.Position - _arrowPosition).sqrMagnitude;
 
             if (dist < 16)
             {
