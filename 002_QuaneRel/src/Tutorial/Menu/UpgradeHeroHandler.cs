@@ -89,7 +89,8 @@ namespace Tutorial.Menu
         {
             SimpleLogger.Logger.Log();
             Header.TutorialManager.CommonGrayscale = false;
-            scrollRect.horizontal = true;
+            if (scrollRect != null)
+                scrollRect.horizontal = true;
 
             if (Successor != null)
             {
