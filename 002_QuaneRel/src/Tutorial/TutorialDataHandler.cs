@@ -121,6 +121,8 @@ namespace Tutorial
 							OnDataLoaded ();
 						}
 
+					} else if (!res.HasResult || res.Result == null) {
+						SimpleLogger.Logger.Log<TutorialDataHandler> (SimpleLogger.Logger.Level.Error, "TutorialDataHandler -> ClientStorageService.RetrieveAll failed");
 					} else {
 						// With no stored record, defaults are created and stored at once.
 						// OnDataLoaded is not raised here, only OnDataSaved if the store succeeds.

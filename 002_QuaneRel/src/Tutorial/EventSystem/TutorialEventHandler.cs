@@ -52,7 +52,7 @@ namespace Tutorial.EventSystem
 
         private void ShowTutorialTip(TutorialEventInfo info)
         {
-            // Until the remote load finishes, _data is null, so a hint raised in that time is skipped.
+            // Until the remote load finishes, or when it fails, _data is null, so a hint raised then is skipped.
             if (_data == null || TutorialTip.Instance.Visible || !TutorialDataHandler.AllTutorialCompleted)
             {
                 return;
@@ -163,9 +163,12 @@ namespace Tutorial.EventSystem
                             _data.Keys = new List<string>();
                         }
                     }
-                    else
+                    else if (!res.HasResult || res.Result == null)
                     {
                         Logger.Log<TutorialEventHandler>("ClientStorageService.RetrieveAll  failed (E4402)");
+                    }
+                    else
+                    {
                         _data = new TutorialEventData { Keys = new List<string>() };
                         Save();
                     }
