@@ -187,10 +187,11 @@ namespace UI.Match.Hud.Handlers
 
 
 		/// <summary>
-		/// Unsubscribes only if the game still exists; the GameStarted handler stays attached.
+		/// Detaches the GameStarted handler; the flag event is unsubscribed only if the game still exists.
 		/// </summary>
 		public void Destroy()
 		{
+			_networkManager.Client.GameService.OnGameStarted -= OnGameStarted;
 			_matchTimer.Clear();
 
 
