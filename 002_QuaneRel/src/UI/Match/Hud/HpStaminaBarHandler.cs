@@ -202,6 +202,7 @@ namespace UI.Match.Hud
                 _owner.OnRespawned -= owner_Respawned;
             }
             _disposables.Clear();
+            _hpDisposable.Dispose();
         }
     }
 }
