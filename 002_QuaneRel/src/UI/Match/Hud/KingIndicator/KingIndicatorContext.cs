@@ -73,6 +73,7 @@ namespace UI.Match.Hud.KingIndicator
 
             // The filter checks the king passed in, not the field, so after Release clears the
             // fields the subscription must already be disposed.
+            this._updateDisposable.Dispose();
             this._updateDisposable = UniRx.Observable.EveryUpdate().Where(x => king != null)
                 .Subscribe(_ =>
                 {
