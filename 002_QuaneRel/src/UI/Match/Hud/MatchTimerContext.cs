@@ -73,9 +73,11 @@ namespace UI.Match.Hud
                 .Where(v => _networkManager.Client.GameService.CurrentGame != null)
                 .Subscribe(t =>
                     {
-                        // Local countdown; nothing stops it at zero, and subtracting past
+                        // Local countdown; it holds at zero, since subtracting past
                         // DateTime.MinValue throws.
-                        _dateTime = _dateTime.Subtract(TimeSpan.FromSeconds(1));
+                        _dateTime = _dateTime - DateTime.MinValue >= TimeSpan.FromSeconds(1)
+                            ? _dateTime.Subtract(TimeSpan.FromSeconds(1))
+                            : DateTime.MinValue;
                         Timer = _dateTime.ToString("mm:ss");
 
                         CheckTimer((int)(_dateTime - DateTime.MinValue).TotalMilliseconds);
