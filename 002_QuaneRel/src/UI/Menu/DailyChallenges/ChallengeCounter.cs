@@ -93,7 +93,7 @@ namespace UI.Menu.DailyChallenges
             _prevValue = intValue;
 
             //This for fix missing last frame
-            if (_value >= _endValue*.9f)
+            if (_incrementPerFrame >= 0 ? _value >= _endValue : _value <= _endValue)
             {
                 _valueProperty.SetValue(_endValue, false);
                 _moveFinished.OnNext(true);
