@@ -24,7 +24,7 @@ namespace UI.Menu.DailyChallenges {
         private CompositeDisposable _timerDisposable = new CompositeDisposable();
         private IDisposable _applicationFocusDisposable = Disposable.Empty;
         private IDisposable _disposable = Disposable.Empty;
-        private IDisposable _reloadMissionsDisposable = Disposable.Empty;
+        private IDisposable _reloadMissionsDisposable = null;
 
         public readonly INetworkManager _networkManager;
         private readonly IKernel _kernel;
@@ -111,7 +111,9 @@ namespace UI.Menu.DailyChallenges {
             // Polls once a second until any window is current, then acts once and disposes itself.
             // Only the most recent subscription is kept in _disposable, so a second update
             // arriving before the first fires replaces the reference.
-            _disposable = Observable.Where(Observable.Interval(TimeSpan.FromSeconds(1)), v => WindowsHandler.Current != null).Subscribe(_ => {
+            var subscription = new SingleAssignmentDisposable();
+            _disposable = subscription;
+            subscription.Disposable = Observable.Where(Observable.Interval(TimeSpan.FromSeconds(1)), v => WindowsHandler.Current != null).Subscribe(_ => {
                 if(WindowsHandler.Current.Type == WindowType.Main) {
                     Logger.Log<ChallengeStackContext>("Update challenge on main screen" + challenge.SmartChallenge.Name);
                     UpdateChallenge();
@@ -119,7 +121,7 @@ namespace UI.Menu.DailyChallenges {
                     onWindowShowedActivated = true;
                     WindowsHandler.OnWindowShowed += WindowsHandler_OnWindowShowed;
                 }
-                _disposable.Dispose();
+                subscription.Dispose();
             });
         }
 
@@ -161,7 +163,7 @@ namespace UI.Menu.DailyChallenges {
 
             Debug.Log($"missions count = {missions.Count}");
 
-            if(missions.Count < 3) {
+            if(missions.Count > 0 && missions.Count < 3) {
                 Logger.Log<ChallengeStackContext>(Logger.Level.Error, $"ReloadMissions -> challenges count = {missions.Count} (E4102)");
                 return;
             }
@@ -254,6 +256,7 @@ namespace UI.Menu.DailyChallenges {
         public void Dispose() {
             _applicationFocusDisposable.Dispose();
             _timerDisposable.Clear();
+            _reloadMissionsDisposable?.Dispose();
             _networkManager.Client.MasterService.SmartChallengeService.AllRestarted -= AllChallengesRestarted;
             _networkManager.Client.MasterService.SmartChallengeService.ChallengeCounterUpdated -= OnChallengeCounterUpdated;
         }
