@@ -3,7 +3,7 @@ using UnityClient.Common;
 
 namespace UI.Menu.Score.Handlers {
 	/// <summary>
-	/// Each Start flips the bound flag instead of setting it, so two starts hide the control again.
+	/// Each Start sets the bound flag, so the continue control is shown.
 	/// </summary>
 	public class ContinueVisibilityHandler : ISuccessor, IUpdatable {
 		Property<bool> _continueVisible;
@@ -14,7 +14,7 @@ namespace UI.Menu.Score.Handlers {
 		}
 
 		public void Start () {
-			_continueVisible.SetValue (!_continueVisible.GetValue (), false);
+			_continueVisible.SetValue (true, false);
 		}
 
 		public void Update () {}
