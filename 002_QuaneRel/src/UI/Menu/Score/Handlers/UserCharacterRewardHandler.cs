@@ -132,9 +132,8 @@ namespace UI.Menu.Score.Handlers
             _characterInitialReward = ScoreContext.CharacterXpBeforeMatch;
 
             var userLevel = _playerBalance.GetCurrentLevelByXP(_userInitialReward);
-            var characterLevel = _networkManager.Client.User.DbEntity.SelectedCharacter.PublicInfo.Level;
-            // The lock handler gets the character level stored after the match, not a level worked
-            // out from the XP before it.
+            var characterLevel = _characterClassBalance.GetCurrentLevelByXP(_characterInitialReward);
+            // The lock handler gets the character level worked out from the XP before the match.
             Score.CharacterLockHandler.Configure(characterLevel);
 
             var currentClass = _networkManager.Client.Balance.Player.Class(_networkManager.Client.User.DbEntity.SelectedCharacter.PublicInfo.ClassId);
@@ -245,14 +244,10 @@ namespace UI.Menu.Score.Handlers
             // per-frame chain in InitUnirx runs the rest.
             _currentElement.Value = Place;
 
-            // The one-versus-one modes fall through to the team case, so they also show "Team
-            // position". Only modes not listed show "Round position".
+            // The one-versus-one modes share the default case, so they show "Round position"
+            // like any mode not listed.
             switch (MapManager.Instance.Current.GameMode)
             {
-                case GameMode.FFA1v1:
-                case GameMode.HR:
-                case GameMode.Ranked1v1:
-
                 case GameMode.FFA2v2:
                 case GameMode.FFA3v3:
                 case GameMode.Mob2v2:
@@ -262,6 +257,9 @@ namespace UI.Menu.Score.Handlers
                 case GameMode.HighScore:
                     PlaceText = "Team position";
                     break;
+                case GameMode.FFA1v1:
+                case GameMode.HR:
+                case GameMode.Ranked1v1:
                 default:
                     PlaceText = "Round position";
                     break;
