@@ -138,8 +138,7 @@ namespace UI.Menu.Score.Handlers
                 Crystals.Configure(MatchResults.GoldGained, MatchResults.GoldGained, null, true);
             }
 
-            // Finish hangs on Crystals when there is an XP bonus, otherwise on Place, so the
-            // successor starts once at the end of the sequence.
+            // Finish hangs on Crystals, so the successor starts once at the end of the sequence.
             if (_userXpRewardForPlace > 0)
             {
                 UserXp.Configure(GainedUserXp - _userXpRewardForPlace, GainedUserXp);
@@ -148,7 +147,8 @@ namespace UI.Menu.Score.Handlers
             }
             else 
 			{
-                Place.Configure(0, place, Finish, true);
+                UserXp.Configure(GainedUserXp, GainedUserXp, null, true);
+                Crystals.SetCountFinishedAction(Finish);
 			}
 
             Place.StartCounter();
