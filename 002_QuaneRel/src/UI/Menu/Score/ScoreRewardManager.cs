@@ -65,8 +65,8 @@ namespace UI.Menu.Score
         public void Start()
         {
             
-            // Only one mover is started, in priority order. When every gain is zero, nothing
-            // starts and the chain never runs.
+            // Only one mover is started, in priority order. When every gain is zero, the
+            // finish step is run directly.
             if (_results.CoinsGained > 0)
             {
                 CoinMover.Start();
@@ -82,6 +82,10 @@ namespace UI.Menu.Score
             else if (_results.MyStats.UserXP > 0)
             {
                 UserXpMover.Start();
+            }
+            else
+            {
+                ((ISuccessor)FinishSuccsess).Start();
             }
         }
 
