@@ -170,16 +170,6 @@ namespace UI.Menu.Score.Successors
                 {
                     _characterLevelUpCointroller.Successor.Start();
                 }
-
-                // This runs on every path, after the fiber's delay, whether or not the popup was
-                // shown.
-                _fiber.Schedule(() =>
-                {
-                    if (_characterLevelUpCointroller.Successor != null)
-                    {
-                        _characterLevelUpCointroller.Successor.Start();
-                    }
-                }, 1000);
             }
             public void Update()
             {
