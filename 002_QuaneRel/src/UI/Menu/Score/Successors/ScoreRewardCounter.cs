@@ -92,7 +92,7 @@ namespace UI.Menu.Score.Successors
                     _valueProperty.SetValue(_endValue);
                     if (_floatValueProperty != null)
                     {
-                        _floatValueProperty.SetValue(_value);
+                        _floatValueProperty.SetValue(_endValue);
                     }
                 }
 
