@@ -225,9 +225,9 @@ namespace UI.Menu.Score.Successors
                     {
                         var currentLevel = _userLevelUpCointroller.PlayerBalance.GetCurrentLevelByXP(_userLevelUpCointroller.CurrentPlayerXp);
                         var deltaLevel = _userLevelUpCointroller.PlayerBalance.GetXPDeltaToNextLevel(currentLevel);
-                        // This is the absolute XP total needed to reach the next level: current XP
-                        // plus the XP left to level up.
-                        var nextLevel = deltaLevel + _userLevelUpCointroller.CurrentPlayerXp;
+                        // This is the absolute XP total needed to reach the next level: the XP at
+                        // which the current level starts plus the XP span of that level.
+                        var nextLevel = deltaLevel + _userLevelUpCointroller.PlayerBalance.GetMinXPForLevel(currentLevel);
                         _userLevelUpCointroller.LevelUpPopup.ShowInfo(_userLevelUpCointroller.Reward, currentLevel, _userLevelUpCointroller.CurrentPlayerXp, nextLevel, _userLevelUpCointroller.OnCollect);
                     }, 1000);
                 }
