@@ -164,7 +164,7 @@ public class UIExtendedCycleGrid : UIWidgetContainer, ICycleGrid
                 }
                 else
                 {
-                    result = new Vector3(-cellWidth * 2, -cellHeight);
+                    result = new Vector3(-cellWidth * (columns - 1), -cellHeight);
                 }
             }
             else
@@ -175,7 +175,7 @@ public class UIExtendedCycleGrid : UIWidgetContainer, ICycleGrid
                 }
                 else
                 {
-                    result = new Vector3(cellWidth * 2, cellHeight);
+                    result = new Vector3(cellWidth * (columns - 1), cellHeight);
                 }
             }
         }
