@@ -42,7 +42,8 @@ namespace UnityClient.AbilitySystem.Buffs
                 var tagPattern = tag.Contains("all") ? tag.Split('_')[0] : tag;
                 // Numeric tags set the animator parameter; when several tags are numeric, the last
                 // one wins.
-                if (!int.TryParse(tagPattern, out buffActivateAnimatorParameter))
+                int parsedAnimatorParameter;
+                if (!int.TryParse(tagPattern, out parsedAnimatorParameter))
                 {
                     var particle = _buffParticlePool.GetParticleByName(tagPattern);
                     if (particle != null)
@@ -53,6 +54,10 @@ namespace UnityClient.AbilitySystem.Buffs
                     {
                         UnityEngine.Debug.LogError(actorBuff.SourceAbility.DbEntity.Name + ", particle = null");
                     }
+                }
+                else
+                {
+                    buffActivateAnimatorParameter = parsedAnimatorParameter;
                 }
             }
 
