@@ -36,9 +36,13 @@ namespace UnityClient.AbilitySystem.Buffs
             {
                 return;
             }
+            if (_activeBuffs.ContainsKey(buff))
+            {
+                DeactivateBuff(buff);
+            }
             m.Activate();
-            // Dictionary.Add throws when the same ActorBuff is activated twice without
-            // deactivation; the buff is already activated by then.
+            // Activating the same ActorBuff again first deactivates the earlier instance, which
+            // the new one then replaces.
             _activeBuffs.Add(buff, m);
             if (OnBuffActivated != null)
             {
