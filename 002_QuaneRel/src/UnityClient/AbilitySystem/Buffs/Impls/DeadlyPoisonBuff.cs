@@ -15,6 +15,7 @@ namespace UnityClient.AbilitySystem.Buffs.Impls
         /// </summary>
         internal override void Activate()
         {
+            IsActive = true;
             if(Particles != null)
             {
                 foreach(var p in Particles)
@@ -28,6 +29,7 @@ namespace UnityClient.AbilitySystem.Buffs.Impls
 
         internal override void Deactivate()
         {
+            IsActive = false;
             if(Particles != null)
             {
                 foreach(var p in Particles)
