@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using QuaneRel.Db.Model;
 using QuaneRel.Db.Model.BuffSettings;
 using QuaneRel.Db.Model.EffectSettings;
@@ -53,8 +54,11 @@ namespace UnityClient.AbilitySystem.Buffs.Impls
             SimpleLogger.Logger.Log(greenColorMaximum.ToString());
             var redColorMaximum = _gradualHpEffect.Elements[1].HP;
             SimpleLogger.Logger.Log(redColorMaximum.ToString());
-            // Reads a third element, so the effect must have at least three elements.
-            SimpleLogger.Logger.Log(_gradualHpEffect.Elements[2].HP.ToString());
+            // Logs a third element when the effect has one.
+            foreach (var element in _gradualHpEffect.Elements.Skip(2).Take(1))
+            {
+                SimpleLogger.Logger.Log(element.HP.ToString());
+            }
             if (hp >= _gradualHpEffect.Elements[0].HP * Owner.InitialHP)
             {
                 SetColorToParticles(GREEN_COLOR);
