@@ -30,6 +30,7 @@ namespace UnityClient.AbilitySystem.Buffs.Impls
 
 		internal override void Activate()
 		{
+			IsActive = true;
 			if (Particles != null && Particles.Length > 0)
 			{
 				Particles[0].SetOwnerOrTarget(Owner.Transform.ToUnityTransform());
