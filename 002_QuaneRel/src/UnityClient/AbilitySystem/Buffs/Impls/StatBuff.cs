@@ -44,8 +44,8 @@ namespace UnityClient.AbilitySystem.Buffs.Impls
 		internal override void Deactivate()
 		{
 			base.Deactivate();
-			// The value restored depends on the factor captured during Activate.
-			Owner.AttackPowerHandler.AdditionalChargeTimeAdd = 1f + _chargeTimeAddK;
+			// The factor is reset to 1, which leaves the charge time unchanged.
+			Owner.AttackPowerHandler.AdditionalChargeTimeAdd = 1f;
 		}
 	}
 }
