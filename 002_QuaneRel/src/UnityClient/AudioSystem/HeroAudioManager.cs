@@ -59,8 +59,8 @@ namespace UnityClient.AudioSystem
         public void Configure()
         {
             ConfigureAudioSource();
-            // Sets world position, which runs before or after parenting depending on call order.
-            Obj.transform.Position = Vector3.zero;
+            // Sets local position, so the object stays at its parent's origin whatever the call order.
+            Obj.transform.LocalPosition = Vector3.zero;
         }
 
         public void Destroy()
