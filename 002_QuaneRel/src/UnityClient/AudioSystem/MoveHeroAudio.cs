@@ -66,10 +66,11 @@ namespace UnityClient.AudioSystem
 
         private void owner_OnMoveTypeChanged(MoveType moveType)
         {
-            // Only stores the move type; the repeating timer changes only when StartPlaySound
-            // runs.
+            // Stores the move type; the repeating timer changes only when StartPlaySound
+            // runs, which happens right after.
             _moveType = moveType;
             Logger.Log("moveType = " + _moveType + ", surfaceType = " + _surfaceType);
+            StartPlaySound();
         }
 
         /// <summary>
@@ -104,6 +105,7 @@ namespace UnityClient.AudioSystem
 
         public void Destroy()
         {
+            _unityObj.CancelInvoke();
             _owner.OnSurfaceTypeChanged -= owner_OnSurfaceTypeChanged;
             _owner.OnMoveTypeChanged -= owner_OnMoveTypeChanged;
         }
