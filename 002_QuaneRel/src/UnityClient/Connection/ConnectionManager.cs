@@ -176,12 +176,13 @@ namespace UnityClient.Connection
 		}
 
         /// <summary>
-        /// Each call adds the handler again, so repeated connects on the same client log and raise
-        /// events more than once.
+        /// The handler is subscribed at most once per client, so repeated connects on the same
+        /// client log and raise events only once.
         /// </summary>
         private void InternalConnect()
         {
             _client = _networkManager.Client;
+            _client.OnStateChangedHandler -= client_OnStateChangedHandler;
             _client.OnStateChangedHandler += client_OnStateChangedHandler;
 
             _inAppPurchaser.RequestProductData();
