@@ -175,6 +175,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 		public void Destroy()
 		{
 			_networkManager.Client.OnStateChangedHandler -= client_OnStateChangedHandler;
+			_disposable.Dispose();
 		}
 
 	}
