@@ -129,9 +129,10 @@ namespace UnityClient.GameMatch
             // ignored.
             if (_remoteMediators.TryGetValue(player.ID, out mediator) && mediator != null)
             {
-                // The mediator entry stays in _remoteMediators, so teardown and death toggles
-                // still reach it later.
+                // The mediator entry is removed from _remoteMediators, so teardown and death
+                // toggles no longer reach it later.
                 _heroes.Remove(player.ID);
+                _remoteMediators.Remove(player.ID);
                 mediator.Destroy();
                 LocalMediator.AimManager.RemovePotentialTarget(mediator.Hero);
             }
