@@ -55,8 +55,8 @@ namespace UnityClient.GameMatch.ShootSystem
         public virtual IRegularThrowable Shoot(ThrowableObjectType type, float chargeProgress = 0)
         {
             bool attackSuccessful;
-            // CurrentTargets must hold at least one slot, which may be null, or indexing throws.
-            if (_aimManager.CurrentTargets[0] != null
+            // An empty CurrentTargets, or a null first slot, makes the shot untargeted.
+            if (_aimManager.CurrentTargets.Count > 0 && _aimManager.CurrentTargets[0] != null
                 && _aimManager.CurrentTargets[0].UnderSightAimZone.Value == AimZone.DamageZone)
             {
                 // A target counts as hit only while it sits in the damage zone; otherwise the shot

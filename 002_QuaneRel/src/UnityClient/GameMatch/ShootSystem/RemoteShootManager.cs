@@ -19,7 +19,7 @@ namespace UnityClient.GameMatch.ShootSystem
         public override IRegularThrowable Shoot(ThrowableObjectType type, float chargeProgress = 0)
         {
             // Only the first aimed target counts; without one the attack is untargeted.
-            var shot = AimManager.CurrentTargets[0] != null
+            var shot = AimManager.CurrentTargets.Count > 0 && AimManager.CurrentTargets[0] != null
                 ? Owner.AttackHandler.RangeAttackAtTarget((Hero)AimManager.CurrentTargets[0], chargeProgress)
                 : Owner.AttackHandler.RangeAttack(chargeProgress);
             // Spawns only on a successful attack, else returns null.
