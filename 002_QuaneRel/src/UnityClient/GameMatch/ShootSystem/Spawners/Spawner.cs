@@ -1,3 +1,4 @@
+using System.Linq;
 using QuaneRel.InGame;
 using QuaneRel.Utils;
 using SimpleLogger;
@@ -44,7 +45,7 @@ namespace UnityClient.GameMatch.ShootSystem.Spawners
                 return null;
             }
 
-            var target = Owner.ShootManager.AimManager.CurrentTargets[0];
+            var target = Owner.ShootManager.AimManager.CurrentTargets.FirstOrDefault();
             
             var configure = false;
             // Local shots lock on only to a target in the damage zone; remote shots take whatever

@@ -166,9 +166,9 @@ namespace UnityClient.Heroes.Views.Handlers
                 _hero.StartNewStrike(1, chargeProgress > 0.8f);
                 if (_ray != null)
                 {
-                    // Assumes CurrentTargets has at least one slot. A null entry fires the ray
-                    // straight ahead.
-                    IAimable target = _hero.AttackHandler.AimManager.CurrentTargets[0];
+                    // An empty CurrentTargets, or a null entry, fires the ray straight ahead.
+                    var targets = _hero.AttackHandler.AimManager.CurrentTargets;
+                    IAimable target = targets.Count > 0 ? targets[0] : null;
                     if (target == null)
                     {
                         _ray.transform.rotation = Quaternion.LookRotation(_hero.Transform.Forward);
