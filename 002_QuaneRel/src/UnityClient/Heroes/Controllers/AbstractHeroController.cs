@@ -211,12 +211,15 @@ namespace UnityClient.Heroes.Controllers
         }
 
         /// <summary>
-        /// _characterAudioManager is never assigned in the code shown, so this call and the ones in
-        /// Destroy depend on it being set elsewhere.
+        /// _characterAudioManager is never assigned in the code shown; while it is unset, this call
+        /// and the ones in Destroy are skipped.
         /// </summary>
         public virtual void ApplyIngameSettings()
         {
-            _characterAudioManager.Configure();
+            if (_characterAudioManager != null)
+            {
+                _characterAudioManager.Configure();
+            }
         }
 
         protected virtual void SetKing(bool isKing)
@@ -455,7 +458,10 @@ namespace UnityClient.Heroes.Controllers
 
         public virtual void Destroy()
         {
-            _characterAudioManager.RemoveAudioSources();
+            if (_characterAudioManager != null)
+            {
+                _characterAudioManager.RemoveAudioSources();
+            }
             _actor.OnIncomingDamage -= Actor_OnDamaged;
             _actor.OnRespawned -= Actor_OnRespawned;
 
@@ -491,7 +497,10 @@ namespace UnityClient.Heroes.Controllers
             _hero.OnHit -= hero_OnHit;
             _hero.OnDamaged -= hero_OnDamaged;
 
-            _characterAudioManager.Destroy();
+            if (_characterAudioManager != null)
+            {
+                _characterAudioManager.Destroy();
+            }
 
             _view.Destroy();
             _hero.Destroy();
