@@ -314,8 +314,9 @@ namespace UnityClient.Heroes.Controllers
                         {
                             Hero.AttackHandler.PrepareAttack();
                         };
-                        // This replaces the earlier subscription without disposing it; only the
-                        // newest one is tracked.
+                        // The earlier subscription is disposed before this one replaces it; only
+                        // the newest one is tracked.
+                        _attackingDisposable.Dispose();
                         _attackingDisposable = Hero.AttackHandler.Attacking.Where(val => !val).Subscribe(v =>
                         {
                             if (_prepareAttackAction != null) _prepareAttackAction();
