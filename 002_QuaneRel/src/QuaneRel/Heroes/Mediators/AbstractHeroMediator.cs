@@ -262,9 +262,10 @@ namespace QuaneRel.Heroes.Mediators
 
         protected virtual void Actor_OnDamaged(DamageAppliedEvent e)
         {
-            // If the damage source's Tag is not an IAttacker, attacker is null and is still passed
-            // to HandleDamage.
-            IAttacker attacker = e.ActorNr.GetPlayerByActorNr().Tag as IAttacker;
+            // If the damage source has left or its Tag is not an IAttacker, attacker is null and is
+            // still passed to HandleDamage.
+            var attackerActor = e.ActorNr.GetPlayerByActorNr();
+            IAttacker attacker = attackerActor != null ? attackerActor.Tag as IAttacker : null;
             _characterAudioManager.OnDamaged();
             // Ability damage needs an ability id to look up its name, so ability hits without an
             // id fall through to regular damage.

@@ -224,7 +224,7 @@ namespace QuaneRel.Heroes.Mediators
             }
 
             var attackerActor = MatchUtils.GetPlayerByActorNr(e.ActorNr);
-            var attacker = attackerActor.Tag as IAttacker;
+            var attacker = attackerActor != null ? attackerActor.Tag as IAttacker : null;
             // The hit counts as ability damage only when it is a damaging attack and also carries
             // an ability id. Any other hit shows regular damage.
             var isAbilityDamage = e.AttackType == AttackType.Ability && e.AbilityId != null;

@@ -500,12 +500,12 @@ namespace UI.Match.Hud
 
         /// <summary>
         /// Damage feedback is shown only for positive damage, while the local hero is alive, and
-        /// when the attacker still has a transform. A zero-damage hit or a hit on a dead hero shows
+        /// when there is an attacker that still has a transform. A zero-damage hit or a hit on a dead hero shows
         /// nothing.
         /// </summary>
         private void localHero_OnDamaged(IAttacker attacker, int damage, float chargeK, int abilityId = -1)
         {
-            if (damage > 0 && !_localMediator.Hero.IsDead.Value && attacker.Transform != null)
+            if (damage > 0 && !_localMediator.Hero.IsDead.Value && attacker != null && attacker.Transform != null)
             {
                 // Charge is clamped to 0.1–1, so a charge of 0 still gives a faint effect and
                 // values above 1 do not exaggerate it, e.g. 0.03 becomes 0.1 and 1.7 becomes 1.

@@ -339,12 +339,12 @@ namespace UnityClient.Heroes.Controllers
 
         /// <summary>
         /// The dot product is below 0.2 when the attacker is roughly in front of or beside this
-        /// hero rather than behind it, and that flag is passed to the damage animation.
+        /// hero rather than behind it, and that flag is passed to the damage animation; without an
+        /// attacker the flag is false.
         /// </summary>
         private void hero_OnDamaged(IAttacker attacker, int damage, float chargeK, int abilityId)
         {
-            float dot = GetDot(attacker.Transform);
-            _view.AttackHandler.HandleDamage(abilityId, dot < 0.2);
+            _view.AttackHandler.HandleDamage(abilityId, attacker != null && GetDot(attacker.Transform) < 0.2);
         }
 
         private void hero_OnDie()

@@ -209,7 +209,8 @@ namespace UnityClient.Heroes.Controllers
                 Hero.AttackHandler.Dodge.OnNext(true);
                 return;
             }
-            IAttacker attacker = GetPlayerByActorNr(e.ActorNr).Tag as IAttacker;
+            var attackerPlayer = GetPlayerByActorNr(e.ActorNr);
+            IAttacker attacker = attackerPlayer != null ? attackerPlayer.Tag as IAttacker : null;
             // A missing AbilityId is passed as -1.
             Hero.HandleDamage(attacker, e.Damage, e.ChargeK, e.AbilityId??-1);
             if (e.AttackType == AttackType.Ability && e.AbilityId != null)

@@ -222,9 +222,10 @@ namespace UnityClient.Heroes.Controllers
                 return;
             }
 
-            // The attacker is looked up by actor number with no null check, so a damage event from
-            // an actor that has left would throw.
-            var attacker = GetPlayerByActorNr(e.ActorNr).Tag as IAttacker;
+            // The attacker is looked up by actor number; an actor that has left, or one without an
+            // attacker tag, gives a null attacker.
+            var attackerPlayer = GetPlayerByActorNr(e.ActorNr);
+            var attacker = attackerPlayer != null ? attackerPlayer.Tag as IAttacker : null;
 
             if (e.AttackType == AttackType.Ability)
             {
@@ -234,7 +235,7 @@ namespace UnityClient.Heroes.Controllers
 
             // Hit feedback goes to the local hero only for its own melee and ranged hits; ability
             // hits were handled above.
-            if (attacker.ActorId == _localHero.ActorId)
+            if (attacker != null && attacker.ActorId == _localHero.ActorId)
             {
                 if ((e.AttackType == AttackType.Melee) || (e.AttackType == AttackType.Range))
                 {

@@ -236,7 +236,7 @@ namespace UnityClient.Heroes.Models
 
         public void HandleDamage(IAttacker attacker, int damage, float chargeK, int abilityId)
         {
-            Debug.LogFormat("<color=red>[AbstractHeroController] hero_OnDamaged : {0} has attack {3}, chargeK: {2},damage: {1}</color>", attacker.PlayerName, damage, chargeK, _playerName);
+            Debug.LogFormat("<color=red>[AbstractHeroController] hero_OnDamaged : {0} has attack {3}, chargeK: {2},damage: {1}</color>", attacker != null ? attacker.PlayerName : null, damage, chargeK, _playerName);
 
             if (OnDamaged != null)
             {

@@ -168,10 +168,13 @@ namespace UnityClient.Heroes.Views.Handlers
 		}
 
 		/// <summary>
-		/// Remembers the attacker for 90 update frames, or until it dies, whichever comes first.
+		/// Remembers the attacker for 90 update frames, or until it dies, whichever comes first. A hit
+		/// without a known attacker is ignored.
 		/// </summary>
 		private void owner_OnDamaged(IAttacker attacker, int damage, float chargeK, int abilityId)
 		{
+			if (attacker == null)
+				return;
 			_lastAttacker = attacker;
 
 			_attackerDieDisposable = _attackerDieDisposable = _lastAttacker.IsDead

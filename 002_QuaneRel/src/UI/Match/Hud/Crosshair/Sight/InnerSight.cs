@@ -51,7 +51,7 @@ namespace UI.Match.Hud.Crosshair.Sight
         private void target_OnDamaged(IAttacker attacker, int damage, float chargeK, int abilityId)
         {
             // Only hits dealt by the local hero trigger the animation.
-            if (attacker.ActorId == LocalMediator.Hero.ActorId)
+            if (attacker != null && attacker.ActorId == LocalMediator.Hero.ActorId)
             {
                 Animator.SetTrigger("damage");
             }
