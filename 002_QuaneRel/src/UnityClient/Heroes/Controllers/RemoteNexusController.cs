@@ -10,6 +10,7 @@ using UnityClient.Unsorted;
 using UnityEngine;
 using Uniject;
 using Uniject.Impl;
+using UniRx;
 using IUnityTransform = Uniject.ITransform;
 
 namespace UnityClient.Heroes.Controllers
@@ -22,6 +23,7 @@ namespace UnityClient.Heroes.Controllers
         protected QuaneRelRoomActor _actor;
         protected IRemoteHeroInfoBillboard _infoBillboard;
         protected UnityGameObject _underSight;
+        private System.IDisposable _underSightSubscription = Disposable.Empty;
 
         public RemoteNexusController(TestableGameObject obj,
                                    QuaneRelRoomActor actor,
@@ -94,6 +96,7 @@ namespace UnityClient.Heroes.Controllers
             _actor.OnRespawned += OnRespawned;
             _actor.OnDestroyed += OnDestroyed;
             _actor.OnHitPointsChanged += actor_OnHitPointsChanged;
+            _underSightSubscription = _hero.UnderSightAimZone.Subscribe(hero_OnUnderSight);
 
             _infoBillboard.SetHero(_hero);
             // The base stays invisible until the first respawn event makes it visible.
@@ -153,13 +156,14 @@ namespace UnityClient.Heroes.Controllers
         }
 
         /// <summary>
-        /// Only unsubscribes from actor events; the game objects are left in place.
+        /// Only unsubscribes from actor and hero events; the game objects are left in place.
         /// </summary>
         public void Destroy()
         {
             _actor.OnRespawned -= OnRespawned;
             _actor.OnDestroyed -= OnDestroyed;
             _actor.OnHitPointsChanged -= actor_OnHitPointsChanged;
+            _underSightSubscription.Dispose();
         }
 
         public void SetLocalHero(Hero localHero)
