@@ -146,13 +146,14 @@ namespace UnityClient.Heroes
         /// </summary>
         public void Initialize()
         {
-            // Abilities are appended without clearing, so a second call adds every class ability
-            // again.
+            // Abilities are cleared before being rebuilt, so a second call does not duplicate
+            // them.
             _settings = _networkManager.Client.StaticData.Abilities;
             IEnumerable<ComplexAbilitySettings> characterAbilities = from a in _settings.Values
                                                                      where a.DbEntity.Class.Id == _character.PublicInfo.ClassId
                                                                      select a;
             _characterAbilityBases = new List<ComplexAbilitySettings>();
+            _abilities.Clear();
             foreach (ComplexAbilitySettings ability in characterAbilities)
             {
                 SimpleLogger.Logger.Log("Add ability with id " + ability.DbEntity.Id, false);
