@@ -24,6 +24,8 @@ namespace UnityClient.Heroes
 
         private UnityParticle _appearParticle;
 
+        private IDisposable _revealSubscription;
+
         public event Action OnHeroLoaded;
 
         public void Configure(IdleHeroViewModule idleHeroViewModule)
@@ -37,6 +39,12 @@ namespace UnityClient.Heroes
             // the new class.
             _idleHeroViewModule.SetClassId(hero.ClassId);
             
+            if (_revealSubscription != null)
+            {
+                _revealSubscription.Dispose();
+                _revealSubscription = null;
+            }
+
             if (_currentHeroView != null)
             {
                 _currentHeroView.Destroy();
@@ -83,7 +91,7 @@ namespace UnityClient.Heroes
                 Debug.LogError("Start UnloadUnusedAssets");
                 // Waits for the unload, then 15 more frames, before showing the hero, launching
                 // the effect and playing the show-up animation.
-                Observable.FromCoroutine(UnloadUnusedAssets).DelayFrame(15).Subscribe(_ =>
+                _revealSubscription = Observable.FromCoroutine(UnloadUnusedAssets).DelayFrame(15).Subscribe(_ =>
                 {
                     hero.View.Visible = true;
                     _appearParticle.Launch();
