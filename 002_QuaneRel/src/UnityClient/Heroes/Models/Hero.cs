@@ -263,7 +263,7 @@ namespace UnityClient.Heroes.Models
             SetInitialActorSpeed(MaxSpeed);
 
             Velocity = 0f;
-            MaxSpeed = _normalMaxSpeed;
+            MaxSpeed = _normalMaxSpeed * _TO_UNITY_VALUE;
             AdditionalSpeedK = 1f;
             // This notifies even if IsDead is already false, so respawn listeners always fire.
             IsDead.SetValueAndForceNotify(false);
@@ -402,8 +402,8 @@ namespace UnityClient.Heroes.Models
             {
                 _blocking = value;
 
-                MaxSpeed = !_blocking ? _normalMaxSpeed : _blockingMaxSpeed;
-                MaxSpeedBack = !_blocking ? _normalMaxSpeedBack : _blockingMaxSpeedBack;
+                MaxSpeed = !_blocking ? _normalMaxSpeed * _TO_UNITY_VALUE : _blockingMaxSpeed;
+                MaxSpeedBack = !_blocking ? _normalMaxSpeedBack * _TO_UNITY_VALUE : _blockingMaxSpeedBack;
             } 
         }
         #endregion
@@ -458,15 +458,15 @@ namespace UnityClient.Heroes.Models
         #endregion
 
         /// <summary>
-        /// Worked example for maxSpeed 5: MaxSpeed 500, OrignMaxSpeed 5, normal speed 5, normal
+        /// Worked example for maxSpeed 5: MaxSpeed 500, OrignMaxSpeed 500, normal speed 5, normal
         /// back speed 2.5, MaxSpeedBack 250, and blocking speeds 1.25 forward and back.
         /// </summary>
         public void ConfigureSpeed(float maxSpeed, float initialJumpSpeed)
         {
-            // Only MaxSpeed and MaxSpeedBack are scaled by _TO_UNITY_VALUE. The stored normal and
-            // blocking speeds keep the unscaled value.
+            // Only MaxSpeed, OrignMaxSpeed and MaxSpeedBack are scaled by _TO_UNITY_VALUE. The
+            // stored normal and blocking speeds keep the unscaled value.
             MaxSpeed = maxSpeed * _TO_UNITY_VALUE;
-            OrignMaxSpeed = maxSpeed;
+            OrignMaxSpeed = MaxSpeed;
 
             _normalMaxSpeed = maxSpeed;
             _normalMaxSpeedBack = maxSpeed / 2;
