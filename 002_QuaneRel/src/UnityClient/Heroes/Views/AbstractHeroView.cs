@@ -149,7 +149,7 @@ namespace UnityClient.Heroes.Views
 
         /// <summary>
         /// Locks abilities and sets MaxSpeed to 0 for the length of the ability animation. An index
-        /// of 0 or less never unlocks through polling, because the Where filter blocks every frame.
+        /// of 0 or less starts no polling and leaves a running one in place.
         /// </summary>
         public void SetAbilityIndex(int abilityIndex)
         {
@@ -158,10 +158,11 @@ namespace UnityClient.Heroes.Views
             _hero.AbilityHandler.CanUseAbilities.Value = false;
             _hero.AbilityHandler.UsingAbility.Value = true;
             _hero.MaxSpeed = 0;
-            if (_finishAbilityStateMachines.Count > 0)
+            if (_finishAbilityStateMachines.Count > 0 || abilityIndex <= 0)
             {
                 return;
             }
+            _abilityDisposable.Dispose();
 
             // Fallback when the animator has no finish-ability behaviours. It waits for a
             // transition out of an Ability-tagged state on the base layer and then restores speed
@@ -200,6 +201,12 @@ namespace UnityClient.Heroes.Views
         public void SetBuffIndex(int buffIndex)
         {
             _animator.SetInteger("Buff_activate", buffIndex);
+
+            _buffDisposable.Dispose();
+            if (buffIndex <= 0)
+            {
+                return;
+            }
 
             _buffDisposable = Observable.EveryUpdate()
                 .Where(x => buffIndex > 0)
