@@ -177,7 +177,8 @@ namespace UnityClient.Heroes.Views.Handlers
 				return;
 			_lastAttacker = attacker;
 
-			_attackerDieDisposable = _attackerDieDisposable = _lastAttacker.IsDead
+			_attackerDieDisposable.Dispose();
+			_attackerDieDisposable = _lastAttacker.IsDead
 			                                                               .Where(v => v)
 			                                                               .Subscribe(_ =>
 			                                                               {
