@@ -30,13 +30,14 @@ namespace UnityClient.Marketing.DailyBonuses
             // no gaps.
             _bonuses = _client.StaticData.DailyBonuses.ToList();
             _bonuses.RemoveAt(0);
+            _client.MasterService.OnDailyBonusNotify += client_OnDailyBonusNotify;
 
             SimpleLogger.Logger.Log("Daily bonus created");
         }
 
         public List<DailyBonus> Bonuses { get { return _bonuses; } }
 
-        private void client_OnDailyBonusNotify(DailyBonus dailyBonus)
+        private void client_OnDailyBonusNotify(MasterService.DailyBonusRewardsNotification dailyBonus)
         {
             // Clusters are rebuilt before subscribers hear of the bonus, so handlers see the new
             // clusters.
@@ -51,7 +52,8 @@ namespace UnityClient.Marketing.DailyBonuses
             SimpleLogger.Logger.Log("Clusters create");
 
             // Exactly MaxMembers clusters are built; fewer than 5 bonuses, or a day missing from
-            // dict, throws here. _clusters is never cleared, so each call appends another 5.
+            // dict, throws here. _clusters is cleared first, so each call holds only the new 5.
+            _clusters.Clear();
             for (int i = 0; i < MaxMembers; i++)
             {
                 // Day i (zero-based) counts as passed when it lies before the current bonus day,
@@ -139,6 +141,7 @@ namespace UnityClient.Marketing.DailyBonuses
 
         public void Dispose()
         {
+            _client.MasterService.OnDailyBonusNotify -= client_OnDailyBonusNotify;
         }
     }
 }
