@@ -59,7 +59,11 @@ namespace UnityClient.MeleeSystem
 			for (var i = 0; i < availableTargets.Count; i++)
 			{
 				if (availableTargets[i] == null || availableTargets[i].IsDead.Value || !availableTargets[i].CanBeTargeted.Value)
+				{
+					if (availableTargets[i] != null && CurrentTargets.Contains(availableTargets[i]))
+						CurrentTargets.Remove(availableTargets[i]);
 					continue;
+				}
 
 				var distanceChecked = CheckDistanceForTargeting(availableTargets[i]);
 
