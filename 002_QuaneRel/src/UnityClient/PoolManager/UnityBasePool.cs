@@ -57,12 +57,12 @@ namespace UnityClient.PoolManager
             Logger.Log("Release poolable");
         }
         /// <summary>
-        /// Returns every in-use item to the pool. Release removes from _inUse while foreach walks
-        /// it, so this throws once _inUse holds anything.
+        /// Returns every in-use item to the pool. It walks a copy of _inUse, since Release
+        /// removes from _inUse.
         /// </summary>
         public virtual void Initialize()
         {
-            foreach (var poolable in _inUse)
+            foreach (var poolable in _inUse.ToArray())
             {
                 Release(poolable);
             }
