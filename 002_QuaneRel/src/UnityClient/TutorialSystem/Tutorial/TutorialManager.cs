@@ -49,6 +49,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private readonly TutorialController _controller = new TutorialController();
         private bool _isNeedToIgnoreVictoryPopup;
         private bool _isTutorialCheckersInitialized;
+        private readonly List<TutorialType> _silentlyCompletedTutorials = new List<TutorialType>();
 
         public TutorialManager(TutorialTriggerChecker _tutorialChecker)
         {
@@ -313,26 +314,27 @@ namespace UnityClient.TutorialSystem.Tutorial
                 || _networkManager.Client.State == QuaneRel.Client.ClientState.Disconnected
                 )
             {
-                // The next tutorial is checked only after the server confirms. A failed or false
-                // result calls this method again, which resends the request with no retry limit.
-                _networkManager.Client.MasterService.SetTutorialFinished(id).OnReceived += (res) =>
-                {
-                    if (res.HasResult && res.Result)
-                    {
-                        CheckTutorialStatus();
-                        SendAnalytics(id);
-                        MessageBus.Global.Post(this, new TutorialCompleteVithResponseMessage(id));
-                    }
-                    else
-                    {
-                        OnTutorialComplete(id);
-                    }
-                };
+                // The next tutorial is checked only after the server confirms. A refused request is
+                // not sent again.
+                SendTutorialFinished(id);
             }
 
             _managerStatus = TutorialManagerStatus.Waiting;
             SaveCurrentState();
             MessageBus.Global.Post(this, new TutorialCompleteMessage(id));
+        }
+
+        private void SendTutorialFinished(TutorialType id)
+        {
+            _networkManager.Client.MasterService.SetTutorialFinished(id).OnReceived += (res) =>
+            {
+                if (res.HasResult && res.Result)
+                {
+                    CheckTutorialStatus();
+                    SendAnalytics(id);
+                    MessageBus.Global.Post(this, new TutorialCompleteVithResponseMessage(id));
+                }
+            };
         }
 
         /// <summary>
@@ -342,6 +344,7 @@ namespace UnityClient.TutorialSystem.Tutorial
         private void CompleteTutorialSilent(TutorialType id)
         {
             _tutorialChecker.RemoveConditionChecker(id);
+            if (!_silentlyCompletedTutorials.Contains(id)) { _silentlyCompletedTutorials.Add(id); }
             if (_networkManager.Client.State == QuaneRel.Client.ClientState.Authenticated
                 || _networkManager.Client.State == QuaneRel.Client.ClientState.Disconnected
                 )
@@ -573,9 +576,10 @@ namespace UnityClient.TutorialSystem.Tutorial
                         continue;
                     }
                     // A server step at or past the last step means only the final step is left. If
-                    // that step is marked as skippable, the tutorial is finished silently while
-                    // its trigger is still registered.
+                    // that step is marked as skippable, the tutorial is finished silently and its
+                    // trigger is not registered.
                     if (userTutorial.Step > 1) { CheckForLastStep(userTutorial); }
+                    if (_silentlyCompletedTutorials.Contains(userTutorial.TutorialType)) { continue; }
                     Debug.LogFormat("[TutorialManager] PrepareTutorialCheckers: add Tutorial: {0}, step: {1}", userTutorial.TutorialType, userTutorial.Step);
                     _tutorialChecker.AddTutorialTriggerData(data);
                 }
