@@ -140,6 +140,11 @@ namespace UnityEngine.UI
             _dirty = true;
         }
 
+        protected void SetDirty()
+        {
+            _dirty = true;
+        }
+
         // run by the engine each frame: a group lays out again when a property or its number of children changed
         internal void Rebuild()
         {

@@ -620,6 +620,8 @@ namespace UnityEngine.UI
 			if (_justEnabled > 0)
 			{
 				_justEnabled--;
+				if (_justEnabled == 0)
+					SetDirty();
 			}
 			
 			if (_needSetLayoutHorizontal && _justEnabled == 0)
@@ -685,7 +687,7 @@ namespace UnityEngine.UI
 						}
 						if (top)
 						{
-							direction = new Vector3(0, yMax - moveToRect.position.y - moveToRect.rect.yMax / height, 0);
+							direction = new Vector3(0, yMax - moveToRect.position.y - (overlay ? moveToRect.rect.yMax : moveToRect.rect.yMax / height), 0);
 							if (direction.sqrMagnitude < 0.00001f)
 							{
 								top = false;
@@ -695,7 +697,7 @@ namespace UnityEngine.UI
 						else
 						if (bottom)
 						{
-							direction = new Vector3(0, yMin - moveToRect.position.y - moveToRect.rect.yMin / height, 0);
+							direction = new Vector3(0, yMin - moveToRect.position.y - (overlay ? moveToRect.rect.yMin : moveToRect.rect.yMin / height), 0);
 							if (direction.sqrMagnitude < 0.00001f)
 							{
 								bottom = false;
