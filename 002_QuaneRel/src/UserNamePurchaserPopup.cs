@@ -56,7 +56,8 @@ public class UserNamePurchaserPopup : Context, IDisposable, IQueablePopup, IVisi
         Name = _networkManager.Client.User.DbEntity.Nickname;
         PriceVisible = !_userNamePurchaser.HasFreeNickname;
         NicknameError = string.Empty;
-        _dbCountry = _networkManager.Client.User.DbEntity.Country.ToLower();
+        _dbCountry = _networkManager.Client.User.DbEntity.Country;
+        if (_dbCountry != null) { _dbCountry = _dbCountry.ToLower(); }
 
         // A missing country or "xx" falls back to "au", and "gb" maps to "uk". Any code without a
         // sprite in the "flags2.0" sheet also falls back to "au".
