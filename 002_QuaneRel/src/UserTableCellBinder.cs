@@ -103,9 +103,9 @@ public class UserTableCellBinder : MonoBehaviour, IDirectBinder, System.IDisposa
         // A cell with an empty name is hidden entirely; SetData puts "?????" in place of a missing
         // name, so this only affects contexts that never got data.
         main.SetActive(!string.IsNullOrEmpty(c.Name));
-        // Highlighting wins over the local styling: the outline shows only on plain rows and the
-        // local background only when the row is not highlighted.
-        spline.enabled = !c.HighLighted && !c.IsLocal;
+        // Highlighting wins over the local styling: the outline and the local background show only
+        // on the local player's row when it is not highlighted.
+        spline.enabled = !c.HighLighted && c.IsLocal;
         highlighted.enabled = c.HighLighted;
         myBG.enabled = !c.HighLighted && c.IsLocal;
         place.enabled = !c.Number.Equals("0");
