@@ -93,7 +93,7 @@ public class AdminRequestContext : ChatCardContext
     {
         _networkManager.Client.MasterService.GuildService.Admin.InviteOrAcceptJoin(user.Id).OnReceived += (res) =>
         {
-            if (res.HasResult && res.Result.Success)
+            if (res.HasResult && res.Result != null && res.Result.Success)
             {
                 _chatContext.OrdenAdminRequests.Remove(this);
             }

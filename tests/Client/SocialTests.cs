@@ -112,6 +112,15 @@ namespace QuaneRel.Tests.Client
         }
 
         [Fact]
+        public void InvitingAnUnknownPlayerIntoTheGuildFails()
+        {
+            var a = _f.Registered();
+            Assert.True(ServerFixture.Await(a, a.MasterService.GuildService.Admin.CreateOrAlter("flag", "DE", "image", Guild.JoinStatus.Anyone, "Guild" + a.User.Id)).Success);
+            Assert.Null(ServerFixture.Await(a, a.MasterService.GuildService.Admin.InviteOrAcceptJoin("No such player")));
+            Assert.Empty(a.MasterService.GuildService.Admin.Invites);
+        }
+
+        [Fact]
         public void C7_FriendsInviteAcceptStatusUnfriendAndBan()
         {
             QuaneRelClient a = _f.Registered(), b = _f.Registered();

@@ -233,7 +233,7 @@ namespace QuaneRel.Client.Guild
         }
         private void ProcessInviteOrAcceptJoinResponse(GuildInviteOrAcceptJoinResponse rr)
         {
-            if (rr.Success
+            if (rr != null && rr.Success
                 && rr.User.IsValid)
             {
                 // The user info is configured before it is compared, so the list lookups and

@@ -227,7 +227,7 @@ namespace UnityClient.Management.Orden
             _client.MasterService.GuildService.Admin.InviteOrAcceptJoin(nickname).OnReceived +=
                 result =>
                 {
-                        if(result.Result.Success)
+                        if(result.Result != null && result.Result.Success)
                     {
                         Logger.Log("User " + nickname + " invited");
                         return;
@@ -242,7 +242,7 @@ namespace UnityClient.Management.Orden
             _client.MasterService.GuildService.Admin.InviteOrAcceptJoin(nickname).OnReceived +=
                 (result) =>
                 {
-                        if(result.Result.Success)
+                        if(result.Result != null && result.Result.Success)
                     {
                         Logger.Log("User " + nickname + " invitation been accepted");
                         Configure();

@@ -371,7 +371,7 @@ namespace QuaneRel.Context.Menu.Orden
             // outcomes switch back to the guild profile view.
             _networkManager.Client.MasterService.GuildService.Admin.InviteOrAcceptJoin(username).OnReceived += res =>
             {
-                if (res.HasResult && res.Result.Success)
+                if (res.HasResult && res.Result != null && res.Result.Success)
                 {
                     MyOrdenProfile.UpdateGuild();
                 }
