@@ -50,7 +50,6 @@ namespace UniRx
 
         public IDisposable Disposable
         {
-            get { return _disposable.Disposable; }
             set { _disposable.Disposable = value; }
         }
 
