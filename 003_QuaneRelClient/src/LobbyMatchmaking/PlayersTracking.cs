@@ -93,7 +93,7 @@ namespace QuaneRel.Client.LobbyMatchmaking
             // The lookup starts at position 0, and its result decides whether the character list
             // is changed in place or extended.
             var index = info.Characters.IndexOf(x => x.ClassId == character.ClassId, 0);
-            if (index != 0)
+            if (index >= 0)
                 info.Characters[index] = character;
             else
             {
