@@ -127,9 +127,8 @@ namespace QuaneRel.Client
             get
             {
                 TransformData r = TransformData;
-                // The stopwatch starts only through the TransformData setter; the Move event
-                // writes the field directly, so a transform received that way is returned without
-                // extrapolation.
+                // The stopwatch starts only through the TransformData setter, which the Move event
+                // uses; before the first transform the value is returned without extrapolation.
                 if (_transformDataSetAt.IsRunning)
                     r.Position += Velocity * (_transformDataSetAt.ElapsedMilliseconds / 1000f);
                 return r;
@@ -354,7 +353,7 @@ namespace QuaneRel.Client
             // HP goes through the dedicated handler so OnHpChanged restarts the regen clock and
             // can raise MaxHP.
             if(ReadPropertyValue(properties, ActorParameter.HitPoints, ref _hitPoints))
-                OnHitPointsChanged?.Invoke(this, new HitPointChangedArgs(HitPoints, false));
+                OnHitPointsChanged?.Invoke(this, new HitPointChangedArgs(_hitPoints, false));
 
             ReadPropertyValue(properties, ActorParameter.Shield, ref _shieldHitPoints, OnShieldHitPointsChanged);
             ReadPropertyValue(properties, ActorParameter.IsInvisible,     ref _isInvisible,      OnIsInvisibleChanged);
@@ -436,9 +435,8 @@ namespace QuaneRel.Client
                 case Events.Game.EventCode.AbilityUsed:
                     AbilityUsedEvent aue = DataContract.Event<AbilityUsedEvent>(photonEvent);
                     // The ability event is dropped when the target is not in the room. A target
-                    // number of 0 is passed on as a null target, but only when the dictionary
-                    // holds key 0.
-                    if (Room.PlayersDictionary.ContainsKey(aue.TargetActorNr))
+                    // number of 0 is passed on as a null target.
+                    if (aue.TargetActorNr == 0 || Room.PlayersDictionary.ContainsKey(aue.TargetActorNr))
                     {
                         ComplexAbilitySettings abs = Client.StaticData.Abilities[aue.AbilityId];
                         OnAbilityUsed.Raise(this, new AbilityUsedEventArgs(
@@ -488,7 +486,7 @@ namespace QuaneRel.Client
                     {
                         var evMove = DataContract.Event<MoveEvent>(photonEvent);
                         // Only the yaw is transmitted; pitch and roll are always zero.
-                        _transformData = new TransformData(evMove.Position, SlimQuaternion.Unity3dEuler(0, AnglePacker.Unpack(evMove.YAngle), 0));
+                        TransformData = new TransformData(evMove.Position, SlimQuaternion.Unity3dEuler(0, AnglePacker.Unpack(evMove.YAngle), 0));
                         _velocity = evMove.Velocity;
                         OnMoved?.Invoke(this, new ValueChangedEventArgs<MoveEvent>(evMove));
                     }
