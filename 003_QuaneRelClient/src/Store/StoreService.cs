@@ -309,7 +309,11 @@ namespace QuaneRel.Client.Store
                 if (basePakage.IsDynamic)
                 {
                     StorePackageDynamic spd = StorePackagesDynamic.FirstOrDefault(p1 => p1.PackageId == basePakage.Id);
-                    // Throws when a dynamic package has no dynamic entry, because spd is null.
+                    // A dynamic package without a dynamic entry is left out of the list.
+                    if (spd == null)
+                    {
+                        continue;
+                    }
                     // Accounting is matched by the dynamic entry id, not the base package id.
                     StoreUserAccounting sua = StoreUserAccountings.FirstOrDefault(s => s.PackageId == spd.Id);
                     spp = new StorePackageCombined(_client, basePakage, spd, sua);
