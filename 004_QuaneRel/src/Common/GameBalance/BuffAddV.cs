@@ -83,7 +83,8 @@ namespace QuaneRel.Common.GameBalance
         {
             unchecked
             {
-                return (Add.GetHashCode() * 397) ^ AddK.GetHashCode();
+                // Equality uses a tolerance, so only a constant hash keeps equal values together.
+                return 0;
             }
         }
 
