@@ -367,12 +367,12 @@ namespace QuaneRel.Common.GameBalance.Formulas
         }
 
         /// <summary>
-        /// Integer division, so with 5 per level stage 12 maps to 2, not 3. A zero
+        /// Rounds up to the level whose block holds the stage, so with 5 per level stage 12 maps to 3. A zero
         /// ItemUpgradesPerCharacterLevel throws DivideByZeroException.
         /// </summary>
         public int GetItemMinCharacterLevelForUpgradeStage(int upgradeStage)
         {
-            return upgradeStage / ItemUpgradesPerCharacterLevel;
+            return (upgradeStage + ItemUpgradesPerCharacterLevel - 1) / ItemUpgradesPerCharacterLevel;
         }
 
         #endregion
