@@ -60,7 +60,7 @@ namespace QuaneRel.Common.GameBalance.Formulas
             min = GetMinXPForLevel(level);
             // Past the max, the range collapses to a single value instead of reading beyond the
             // table.
-            max = level > _maxLevel ? min : GetMinXPForLevel(level + 1) - 1;
+            max = level > _maxLevel ? min : _levelToXP[level + 1] - 1;
         }
 
         public int GetXPDeltaToNextLevel(int currentLevel)
@@ -180,7 +180,7 @@ namespace QuaneRel.Common.GameBalance.Formulas
         public void GetXPForLevel(int level, out int min, out int max)
         {
             min = GetMinXPForLevel(level);
-            max = GetMinXPForLevel(level+1) - 1;
+            max = level >= _max ? min : GetMinXPForLevel(level+1) - 1;
         }
 
         public int GetCurrentLevelByXP(int xp)
