@@ -143,7 +143,7 @@ namespace QuaneRel.Common.GameBalance {
 		/// Forwards to the StockV-first overload with the same operands.
 		/// </summary>
 		public static StockV operator +(float b, StockV a) { return a + b; }
-		public static StockV operator -(float b, StockV a) { return a - b; }
+		public static StockV operator -(float b, StockV a) { return a * -1 + b; }
 
 		/// <summary>
 		/// Unlike + and -, multiplication keeps the flag if either side has it.
@@ -232,7 +232,24 @@ namespace QuaneRel.Common.GameBalance {
 			};
 		}
 
-		public static StockV operator /(float b, StockV a) { return a / b; }
+		public static StockV operator /(float b, StockV a) {
+			return new StockV {
+				ManaCostReduce = b / a.ManaCostReduce,
+				AttackDistance = b / a.AttackDistance,
+				OutgoingHealingAdd = b / a.OutgoingHealingAdd,
+				Attack = b / a.Attack,
+				HitPoints = b / a.HitPoints,
+				Armor = b / a.Armor,
+				Stamina = b / a.Stamina,
+				Mana = b / a.Mana,
+				ManaRegen = b / a.ManaRegen,
+				Speed = b / a.Speed,
+				CritChance = b / a.CritChance,
+				CritPower = b / a.CritPower,
+				HitPointsRegen = b / a.HitPointsRegen,
+				AbilityInvulnerable = a.AbilityInvulnerable
+			};
+		}
 
 		/// <summary>
 		/// Each float field matches if it differs by less than 0.005, so 10.0 and 10.004 are equal
