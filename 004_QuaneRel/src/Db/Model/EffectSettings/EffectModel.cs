@@ -434,6 +434,12 @@ namespace QuaneRel.Db.Model.EffectSettings
 
         [DefaultValue(false)]
         public bool ReplaceTimersBasedOnCountAndBuffDuration { get; set; }
+
+        public override void TraverseRecursively(IEffectNodeVisitor visitor)
+        {
+            base.TraverseRecursively(visitor);
+            PeriodicInstantEffect?.TraverseRecursively(visitor);
+        }
     }
 
     [Serializable]
