@@ -156,9 +156,8 @@ namespace QuaneRel.Db.Model.Services
 
         public override int GetHashCode()
         {
-            // The hash stays per instance while equality goes by DbEntity, so two equal services
-            // can hash differently in dictionaries and sets.
-            return base.GetHashCode();
+            // The hash follows DbEntity, matching Equals, so equal services hash alike.
+            return _dbEntity != null ? _dbEntity.GetHashCode() : 0;
         }
 
         public static implicit operator User(UserService service)
