@@ -109,9 +109,8 @@ namespace QuaneRel.Common
             return true;
         }
         /// <summary>
-        /// The result depends on the order of enumeration, so two dictionaries that are equal by
-        /// Equals above can still hash differently when their entries were inserted in another
-        /// order.
+        /// Each entry is hashed on its own and the entry hashes are combined with xor, so two
+        /// dictionaries that are equal by Equals above hash the same whatever the insertion order.
         /// </summary>
         public static int GetHashCode(Dictionary<object, object> h)
         {
@@ -123,9 +122,10 @@ namespace QuaneRel.Common
                 int keyHash = pair.Key.GetHashCode();
                 // The shifts and adds can overflow int. In an unchecked context this wraps around
                 // and does not throw.
-                hash ^= (hash << 5) + (hash >> 2) + keyHash;
+                int entryHash = keyHash;
                 int valueHash = pair.Value == null ? 0 : pair.Value.GetHashCode();
-                hash ^= (hash << 5) + (hash >> 2) + valueHash;
+                entryHash ^= (entryHash << 5) + (entryHash >> 2) + valueHash;
+                hash ^= entryHash;
             }
             return hash;
         }
@@ -631,14 +631,9 @@ namespace QuaneRel.Common.GameBalance
         /// </summary>
         public List<int> GetAbilitiesInTier(int tierId, int rarityId)
         {
-            // Unlocked fast path. It reads the cache dictionaries without the lock while another
-            // thread may be adding to them under the lock.
-            if (_tierRarityAbilityCountCache.ContainsKey(tierId) && _tierRarityAbilityCountCache[tierId].ContainsKey(rarityId))
-                return _tierRarityAbilityCountCache[tierId][rarityId].ToList();
             lock (_syncTierRarityAbilityCountCache)
             {
-                // Checked again inside the lock so two threads that both missed the fast path do
-                // not both build and add the same entry.
+                // The cache is read only under the lock that guards adding to it.
                 if (_tierRarityAbilityCountCache.ContainsKey(tierId) && _tierRarityAbilityCountCache[tierId].ContainsKey(rarityId))
                     return _tierRarityAbilityCountCache[tierId][rarityId].ToList();
                 var abilities = new List<int>();
