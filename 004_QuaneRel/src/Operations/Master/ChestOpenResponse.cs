@@ -25,7 +25,7 @@ namespace QuaneRel.Operations.Master
 
         public ChestOpenResponseType Response
         {
-            get { return (ChestOpenResponseType)ResponseCode; }
+            get { return (ChestOpenResponseType)(sbyte)ResponseCode; }
             // Going through short first still truncates to the low byte, so enum values above 255
             // change on the wire.
             set { ResponseCode = (byte)(short)value; }
