@@ -18,7 +18,7 @@ namespace QuaneRel.Operations.Master
 		public int InfoLevel { get; set; }
 
 		/// <summary>
-		/// Token must be non-null; info may be null here, but ToString then throws on Info.Id.
+		/// Token must be non-null.
 		/// </summary>
 		public RestoreAuthKeyResponse(byte[] token, User.PublishedInfo info, int infoLevel) {
 			if (token == null)
