@@ -96,7 +96,7 @@ namespace QuaneRel.Common
 
         public bool Contains(V item)
         {
-            return Enumerable.Contains(this, item);
+            return this.Any(v => EqualityComparer<V>.Default.Equals(v, item));
         }
 
         public void CopyTo(V[] array, int arrayIndex)
@@ -144,7 +144,7 @@ namespace QuaneRel.Common
         {
             if (_dictionary != null)
             {
-                return ((IList<V>)_dictionary.Values).IndexOf(item);
+                return _dictionary.Values.ToList().IndexOf(item);
             }
             if (_list != null)
             {
