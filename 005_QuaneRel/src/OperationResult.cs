@@ -186,7 +186,7 @@ namespace QuaneRel
 
         public override string ToString()
         {
-            return HasResult ? Result.ToString() : base.ToString() + " - no result";
+            return HasResult ? Convert.ToString((object)Result) : base.ToString() + " - no result";
         }
     }
 }
