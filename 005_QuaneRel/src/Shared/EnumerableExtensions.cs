@@ -204,12 +204,8 @@ namespace QuaneRel.Shared
             var valid = false;
             var r = rnd.NextDouble() * total;
             var cs = 0f;
-            var last = default(T);
-            var hasLast = false;
             foreach (var e in arr)
             {
-                last = e;
-                hasLast = true;
                 var chance = chanceGetter(e);
                 // Zero or negative chances can never be picked and add nothing to the running sum.
                 if (chance < float.Epsilon)
@@ -224,13 +220,8 @@ namespace QuaneRel.Shared
                         break;
                 }
             }
-            if (!valid)
-            {
-                if (hasLast)
-                    return last;
-                if (!allowDefault)
-                    throw new InvalidOperationException();
-            }
+            if (!valid && !allowDefault)
+                throw new InvalidOperationException();
             return el;
         }
 
