@@ -20,7 +20,9 @@ namespace QuaneRel.Shared
             // we have to find our type and we know that Assembly-CSharp is the last part
             // so find the last ">" and search for ", " after it
             int searchStartIndex = args.FormattedName.LastIndexOf(">", StringComparison.Ordinal);
-            // With no ">" the search starts at 0; the type name ends at the first ", ", e.g.
+            if (searchStartIndex == -1) searchStartIndex = args.FormattedName.LastIndexOf("]", StringComparison.Ordinal);
+            // With no ">" the search starts after the last "]", or at 0 if there is none; the type
+            // name ends at the first ", " after that, e.g.
             // QuaneRel.Shared.EquipType in example 2.
             var nameEnd = args.FormattedName.IndexOf(", ", searchStartIndex + 1, StringComparison.Ordinal);
             if (nameEnd == -1) return;
