@@ -78,6 +78,8 @@ namespace QuaneRel.Tests.Libraries
             Assert.Equal(10 * 1.1f * 1.5f, stats.Attack, 3);
             Assert.Equal(6f, stats.Speed);
             Assert.Equal(20f, _data.BalanceCalculator.MakeForClass(_data.Classes[1]).GetChargeAttack(20f));
+            // two upgrade stages a level: the third stage waits for level 2
+            Assert.Equal(2, Balance.SharedItem.GetItemMinCharacterLevelForUpgradeStage(3));
         }
 
         [Fact]

@@ -100,6 +100,7 @@ namespace QuaneRel.Tests.Libraries
             Assert.Equal(2, new[] { 1, 2 }.PeekRandom(x => x == 1 ? 0f : 5f));
             Assert.Throws<ArgumentNullException>(() => new[] { 1 }.PeekRandom((Func<int, float>)null));
             Assert.Throws<InvalidOperationException>(() => new int[0].PeekRandom(x => true, false));
+            Assert.Equal(0, new[] { 1, 2 }.PeekRandom(x => 1f, x => x > 5));
         }
 
         private class LoggingState : IState
