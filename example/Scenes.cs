@@ -407,13 +407,13 @@ namespace Example
         {
             for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder != null; folder = folder.Parent)
             {
-                var resources = Path.Combine(folder.FullName, "002_QuaneRel", "Resources");
+                var resources = Path.Combine(folder.FullName, "Assembly-CSharp", "Resources");
                 if (Directory.Exists(resources))
                 {
                     return resources;
                 }
             }
-            throw new DirectoryNotFoundException("002_QuaneRel/Resources");
+            throw new DirectoryNotFoundException("Assembly-CSharp/Resources");
         }
 
         private static GameObject Child(GameObject parent, string name)
