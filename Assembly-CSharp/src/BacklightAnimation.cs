@@ -29,7 +29,7 @@ public class BacklightAnimation : MonoBehaviour
 		
 	private void Awake()
 	{
-		_targetObject = transform as Transform;
+		_targetObject = transform;
 	}
 
 	/// <summary>

@@ -109,14 +109,14 @@ public class FacebookPhotosRepository
 			{
 				if (res_tex != null && res_tex.width > 8 && res_tex.height > 8)
 				{
-					if (!_namePhotos.ContainsKey((int)key))
+					if (!_namePhotos.ContainsKey(key))
 					{
-						_namePhotos.Add((int)key, texture = res_tex);
+						_namePhotos.Add(key, texture = res_tex);
 					}
 				}
 				else
 				{
-					_namePhotos.TryGetValue((int)key, out texture);
+					_namePhotos.TryGetValue(key, out texture);
 				}
 				if (callback != null)
 				{

@@ -128,7 +128,7 @@ public class FuseboxxManager
                 if (config != null)
                 {
                     _defaultConfiguration = new Dictionary<string, string>();
-                    StringReader reader = new StringReader(config.text as string);
+                    StringReader reader = new StringReader(config.text);
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {

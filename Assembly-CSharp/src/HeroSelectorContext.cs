@@ -259,13 +259,13 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
             if (this._selectedHero.Unlocked)
             {
                 this._selectedHero.ReloadCharacter();
-                this._networkManager.Client.MasterService.SelectCharacter(this._selectedHero.Character).OnReceived += (Action<IOperationResult<bool>>) (res =>
+                this._networkManager.Client.MasterService.SelectCharacter(this._selectedHero.Character).OnReceived += res =>
             {
                 if (res.Result)
                     this.NotifyHandler.Notify("ArmorUpgrader");
                 else
                     Logger.Log(SimpleLogger.Logger.Level.Error, "Cannot select " + this._selectedHero.Name + " (E4401)", false);
-            });
+            };
                 // This early return only ends the unlocked branch; the server reply above is
                 // handled later, whenever OnReceived fires.
                 Action<IdleHero> onAnyHeroSelectedEventHandler = this.OnAnyHeroSelected;
@@ -424,7 +424,7 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
             // HERO_WARRIOR_DESCRIPTION from the "localization" table.
             this.Description = Language.Get("HERO_" + hero.Name.ToUpper() + "_DESCRIPTION", "localization");
             this.ReloadSelectedHeroStock(hero);
-            Logger.Log("Current stock = " + (object)hero.CurrentStock, false);
+            Logger.Log("Current stock = " + hero.CurrentStock, false);
             this.SelectedHeroPlayable = hero.IsPlayable;
             if (hero.IsPlayable)
                 this.UpdateHeroInfoWhenSelectedAndPlayable(hero);
@@ -446,7 +446,7 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
             this.Heroes.SelectItem(hero.Index);
             this.Description = Language.Get("HERO_" + hero.Name.ToUpper() + "_DESCRIPTION", "localization");
             this.ReloadSelectedHeroStock(hero);
-            Logger.Log("Current stock = " + (object)hero.CurrentStock, false);
+            Logger.Log("Current stock = " + hero.CurrentStock, false);
             this._selectedHero = hero;
             this.SelectedHeroPlayable = false;
             this.AttackType = !this._selectedHero.Character.PublicInfo.Class.Melee ? "Range" : "Melee";
@@ -470,10 +470,10 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
             heroSelectedEventHandler(hero);
         Logger.Log(string.Concat(new object[4]
     {
-      (object) "Select hero ",
-      (object) hero.Character.PublicInfo.Class.Name,
-      (object) ", id = ",
-      (object) hero.Character.PublicInfo.ClassId
+      "Select hero ",
+      hero.Character.PublicInfo.Class.Name,
+      ", id = ",
+      hero.Character.PublicInfo.ClassId
     }), false);
     }
 
@@ -617,7 +617,7 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
             current.CheckNotification();
             this.Notifications = this.Notifications + (current.Notifications <= 0 ? 0 : 1);
         }
-        Logger.Log("HeroSelector recieved Notify: Notifications = " + (object)this.Notifications, false);
+        Logger.Log("HeroSelector recieved Notify: Notifications = " + this.Notifications, false);
     }
 
     public string Qualifier { get; set; }

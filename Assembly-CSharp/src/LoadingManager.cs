@@ -329,7 +329,7 @@ public class LoadingManager : MonoBehaviour, IDestoyable
 				_currProgress = Mathf.Lerp(_goalProgress, _startProgress, (_progressEndTime - currentTime) / _progressDuration);
 			}
 			
-			_context.LoadingProgress = (int)Mathf.RoundToInt(_currProgress);
+			_context.LoadingProgress = Mathf.RoundToInt(_currProgress);
 		}
 		else
 		{
@@ -338,7 +338,7 @@ public class LoadingManager : MonoBehaviour, IDestoyable
 				// At 20 percent per second, 0.1 s between calls moves the bar 2 points, never past
 				// the goal.
 				_currProgress = Mathf.MoveTowards(_currProgress, _goalProgress, (currentTime - _lastTime)*PROGRESS_SPEED);
-				_context.LoadingProgress = (int)Mathf.RoundToInt(_currProgress);
+				_context.LoadingProgress = Mathf.RoundToInt(_currProgress);
 			}
 		}
 		_lastTime = Time.realtimeSinceStartup;

@@ -85,7 +85,7 @@ public class PlayStylePopup : EZData.Context, IQueablePopup, IDisposable, IVisib
         MostAssists = 0;
         Aggressor = 0;
         BestDefender = 0;
-        HighestBattleDamage = (int)userPublishedInfo.HighestDamageDealt;
+        HighestBattleDamage = userPublishedInfo.HighestDamageDealt;
 
         // Fixed chart values on a 0..1 scale, matching maxValue.
         float[] values =

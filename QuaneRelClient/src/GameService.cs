@@ -282,7 +282,7 @@ namespace QuaneRel.Client
                 case EventCode.Join:
                 {
                     // Find out who the actor is
-                    int actorNumber = (int)photonEvent[(byte)ParameterCode.ActorNr];
+                    int actorNumber = (int)photonEvent[ParameterCode.ActorNr];
 
                     // The local player must already be stored, which HandleEnteringGame does, or
                     // this throws.
@@ -316,7 +316,7 @@ namespace QuaneRel.Client
                 // A player left the current room
                 case EventCode.Leave:
                 {
-                    int actorNumber = (int)photonEvent[(byte)ParameterCode.ActorNr];
+                    int actorNumber = (int)photonEvent[ParameterCode.ActorNr];
                     CurrentGame.RemovePlayer(actorNumber);
                     break;
                 }
@@ -325,9 +325,9 @@ namespace QuaneRel.Client
                 case EventCode.PropertiesChanged:
                 {
                     var targetActorNr = 0;
-                    if (photonEvent.Parameters.ContainsKey((byte)ParameterCode.TargetActorNr))
+                    if (photonEvent.Parameters.ContainsKey(ParameterCode.TargetActorNr))
                     {
-                        targetActorNr = (int)photonEvent[(byte)ParameterCode.TargetActorNr];
+                        targetActorNr = (int)photonEvent[ParameterCode.TargetActorNr];
                     }
                     var properties = (Dictionary<object, object>)photonEvent[ParameterCode.Properties];
 
@@ -347,7 +347,7 @@ namespace QuaneRel.Client
                 {
                     // Unknown events are passed on to the game only when they carry an actor
                     // number; other events return false so other handlers can try them.
-                    if (photonEvent.Parameters.ContainsKey((byte)ParameterCode.ActorNr))
+                    if (photonEvent.Parameters.ContainsKey(ParameterCode.ActorNr))
                     {
                         if (CurrentGame == null)
                         {

@@ -867,7 +867,7 @@ namespace QuaneRel.Client
                         } else
                         {
                             DebugReturn(DebugLevel.ERROR, "Join failed on GameServer. Changing back to MasterServer.");
-                            if (operationResponse.ReturnCode == (short) ErrorCode.GameDoesNotExist)
+                            if (operationResponse.ReturnCode == ErrorCode.GameDoesNotExist)
                                 DebugReturn(DebugLevel.INFO, "Most likely the game became empty during the switch to GameServer.");
                         }
                         break;
@@ -881,15 +881,15 @@ namespace QuaneRel.Client
 
         private bool HandleAuthenticateResponse(OperationResponse operationResponse)
         {
-            if (operationResponse.ReturnCode != (short) ErrorCode.Ok)
+            if (operationResponse.ReturnCode != ErrorCode.Ok)
             {
                 switch (operationResponse.ReturnCode)
                 {
-                    case (short)ErrorCode.InvalidAuthentication:
+                    case ErrorCode.InvalidAuthentication:
                         Console.WriteLine("InvalidAuth, DebugMessage: " + operationResponse.DebugMessage);
                         DisconnectedCause = DisconnectCause.InvalidAuthentication;
                         break;
-                    case (short)ErrorCode.InvalidAuthenticationVersion:
+                    case ErrorCode.InvalidAuthenticationVersion:
                         Console.WriteLine("InvalidAuth, check version, DebugMessage: " + operationResponse.DebugMessage);
                         try
                         {
@@ -903,20 +903,20 @@ namespace QuaneRel.Client
                         }
                         DisconnectedCause = DisconnectCause.InvalidAuthenticationVersion;
                         break;
-                    case (short)ErrorCode.InvalidAuthenticationRegistrationCountry:
+                    case ErrorCode.InvalidAuthenticationRegistrationCountry:
                         Console.WriteLine("InvalidAuth, country not specified or invalid, DebugMessage: " + operationResponse.DebugMessage);
                         DisconnectedCause = DisconnectCause.InvalidAuthenticationRegistrationCountry;
                         break;
-                    case (short)ErrorCode.InvalidAuthenticationBan:
+                    case ErrorCode.InvalidAuthenticationBan:
                         Console.WriteLine("InvalidAuth, ban, DebugMessage: " + operationResponse.DebugMessage);
                         DisconnectedCause = DisconnectCause.Ban;
                         BanExpiration = Response<AuthenticateBanResponse>(operationResponse.Parameters).ExpirationAt;
                         break;
-                    case (short)ErrorCode.InvalidAuthenticationUserTemporarilyUnavailable:
+                    case ErrorCode.InvalidAuthenticationUserTemporarilyUnavailable:
                         Console.WriteLine("UserTemporarilyUnavailable, DebugMessage: " + operationResponse.DebugMessage);
                         DisconnectedCause = DisconnectCause.UserTemporarilyUnavailable;
                         break;
-                    case (short) ErrorCode.ServerCapacityIsFull:
+                    case ErrorCode.ServerCapacityIsFull:
                         Console.WriteLine("ServerCapacityIsFull, DebugMessage: " + operationResponse.DebugMessage);
                         DisconnectedCause = DisconnectCause.ServerCapacityIsFull;
                         break;

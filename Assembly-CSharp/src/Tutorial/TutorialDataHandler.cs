@@ -113,7 +113,7 @@ namespace Tutorial
 
 					if (res.HasResult && res.Result != null && res.Result.ContainsKey ("TutorialData")) {
 
-						var bytes = (byte[])res.Result ["TutorialData"];
+						var bytes = res.Result ["TutorialData"];
 						LoadedBytes = bytes;
 						_data = _serializer.Deserialize (bytes);
 

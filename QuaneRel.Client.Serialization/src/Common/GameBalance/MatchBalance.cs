@@ -183,7 +183,7 @@ namespace QuaneRel.Common.GameBalance
                 int oppositeTeamRating = teamsRating[team == 1 ? 2 : 1];
                 // A zero opposing rating falls back to the player's own team rating.
                 if (oppositeTeamRating == 0)
-                    oppositeTeamRating = teamsRating[(byte)team];
+                    oppositeTeamRating = teamsRating[team];
                 if (oppositeTeamRating > _balanceData.UserRatingMaximum)
                     oppositeTeamRating = _balanceData.UserRatingMaximum;
                 int gainedRating = GetMatchingPlayerRatingDelta(userRating, oppositeTeamRating, winnerTeam == team, ratingSystemCoeffM, ratingSystemCoeffP);

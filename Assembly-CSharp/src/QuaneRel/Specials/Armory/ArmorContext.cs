@@ -223,7 +223,7 @@ namespace QuaneRel.Specials.Armory
         public static int GetDPS(float attack, float stamina)
         {
             var dtime = 3600 / stamina;
-            var dps = (int)Mathf.RoundToInt(attack / dtime);
+            var dps = Mathf.RoundToInt(attack / dtime);
             return dps;
         }
 

@@ -58,12 +58,12 @@ namespace Tutorial.Match.UI
 
             _networkManager = networkManager;
 
-            _nickName = ((Transform)main.FindChild("NickName")).GetComponent<Text>();
-            _hp = ((Transform)main.FindChild("HP")).GetComponent<Slider>();
-            _hpDec = ((Transform)main.FindChild("HPDec")).GetComponent<Slider>();
-            _sight = ((Transform)main.FindChild("Sight")).GetComponent<Image>();
+            _nickName = (main.FindChild("NickName")).GetComponent<Text>();
+            _hp = (main.FindChild("HP")).GetComponent<Slider>();
+            _hpDec = (main.FindChild("HPDec")).GetComponent<Slider>();
+            _sight = (main.FindChild("Sight")).GetComponent<Image>();
             _sightTrans = _sight.transform;
-            _meleeSight = ((Transform)main.FindChild("MeleeSight")).GetComponent<RawImage>();
+            _meleeSight = (main.FindChild("MeleeSight")).GetComponent<RawImage>();
 
             // Both sights start fully transparent and the trailing bar starts empty.
             _sight.color = SetAlpha(_sight.color, 0);

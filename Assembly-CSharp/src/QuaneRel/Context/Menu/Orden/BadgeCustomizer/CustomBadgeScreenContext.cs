@@ -51,7 +51,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.BasesVisibleProperty.SetValue((bool)value, false);
+				this.BasesVisibleProperty.SetValue(value, false);
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.OrnamentsVisibleProperty.SetValue((bool)value, false);
+				this.OrnamentsVisibleProperty.SetValue(value, false);
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.BlazonsVisibleProperty.SetValue((bool)value, false);
+				this.BlazonsVisibleProperty.SetValue(value, false);
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.VisibleProperty.SetValue((bool)value, false);
+				this.VisibleProperty.SetValue(value, false);
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.SwitcherStateProperty.SetValue((string)value, false);
+				this.SwitcherStateProperty.SetValue(value, false);
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.BadgePartProperty.SetValue((BadgePart)value, false);
+				this.BadgePartProperty.SetValue(value, false);
 			}
 		}
 

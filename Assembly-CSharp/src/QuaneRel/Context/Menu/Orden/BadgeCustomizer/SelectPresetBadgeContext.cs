@@ -40,7 +40,7 @@ namespace QuaneRel.Context.Menu.Orden.BadgeCustomizer
 			}
 			set
 			{
-				this.VisibleProperty.SetValue((bool)value, false);
+				this.VisibleProperty.SetValue(value, false);
 			}
 		}
 
