@@ -26,7 +26,7 @@ public class AmuletStoreContext : Context, IUpdatable, IDisposable, IInitializab
 
 	private IdleHero _currentHero;
 
-	bool flag;
+	bool _panelsHidden;
 
 	public AmuletStoreContext(
 		IAmuletStore amuletStore, 
@@ -136,9 +136,9 @@ public class AmuletStoreContext : Context, IUpdatable, IDisposable, IInitializab
 	public void TouchPanel()
 	{
 		// Each touch alternates: odd touches hide both panels, even touches bring them back.
-		flag = !flag;
+		_panelsHidden = !_panelsHidden;
 
-		if (flag)
+		if (_panelsHidden)
 		{
 			_popupJumperLeft.DoHide(true, string.Empty);
 			_popupJumperRight.DoHide(true, string.Empty);

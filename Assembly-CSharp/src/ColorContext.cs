@@ -87,7 +87,7 @@ public class ColorContext : Context
 	/// <summary>
 	/// Starts true, so the first Touch shows the pressed colour.
 	/// </summary>
-	bool flag = true;
+	bool _released = true;
 
     /// <summary>
     /// Touch only changes the label colour and keeps its own toggle, independent of Select and
@@ -95,9 +95,9 @@ public class ColorContext : Context
     /// </summary>
     public void Touch()
     {
-		flag = !flag;
+		_released = !_released;
 
-		if (!flag)
+		if (!_released)
 		{
 			Name = TEXT_COLOR_PRESSED + name;
 		}

@@ -14,21 +14,21 @@ public class CustomGrayscaleByLabelValue : MonoBehaviour
 
     public Shader Grayscale;
     private static Action dos;
-    private Action dor = delegate { };
+    private Action fillSuccess = delegate { };
     protected Dictionary<Image, Text> sprites = new Dictionary<Image, Text>();
     protected readonly List<Material> _materialPool = new List<Material>();
 
     private event Action FillSuccess
     {
-        add { dor += value; }
-        remove { dor -= value; }
+        add { fillSuccess += value; }
+        remove { fillSuccess -= value; }
     }
 
     public void Awake()
     {
         name = gameObject.name;
-        // FillSuccess only wraps dor, so this parameterless Apply runs each time FillTargets finds
-        // at least one target.
+        // FillSuccess only wraps the fillSuccess delegate, so this parameterless Apply runs each time
+        // FillTargets finds at least one target.
         FillSuccess += Apply;
     }
 
@@ -73,7 +73,7 @@ public class CustomGrayscaleByLabelValue : MonoBehaviour
         // reset, so those retries are spent once per component.
         if (sprites.Count > 0)
         {
-            dor();
+            fillSuccess();
         }
         else if (fillingCounter < 5)
         {

@@ -40,7 +40,7 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
     private IdleHero _lastUnlockedHero;
     private bool changeHero;
     private IdleHero selectedHero;
-    private bool flag;
+    private bool _panelsHidden;
 
     public EZData.Property<bool> VisibleProperty
     {
@@ -225,9 +225,9 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
         this._popupJumperLeft = popupJumperLeft;
         this._popupJumperRight = popupJumperRight;
         // Both side panels use the same 500 delay so they move together.
-        float num = 500f;
-        this._popupJumperLeft.Delay = num;
-        this._popupJumperRight.Delay = num;
+        float jumperDelay = 500f;
+        this._popupJumperLeft.Delay = jumperDelay;
+        this._popupJumperRight.Delay = jumperDelay;
         this.ActiveProperty.OnChange += new NotifyPropertyChanged(this.activeProperty_OnChange);
         this.VisibleProperty.OnChange += new NotifyPropertyChanged(this.visibleProperty_OnChange);
     }
@@ -489,15 +489,15 @@ public class HeroSelectorContext : Context, IInitializable, IDisposable, INotifi
 
     /// <summary>
     /// Each touch while visible flips between hiding both side panels together with the header and
-    /// footer, and bringing all of them back. flag keeps its value while the screen is hidden, so
-    /// the next touch continues from the last state.
+    /// footer, and bringing all of them back. _panelsHidden keeps its value while the screen is hidden,
+    /// so the next touch continues from the last state.
     /// </summary>
     public void TouchPanel()
     {
         if (!this.Visible)
             return;
-        this.flag = !this.flag;
-        if (this.flag)
+        this._panelsHidden = !this._panelsHidden;
+        if (this._panelsHidden)
         {
             this.MenuContext.HideFooterAndHeader();
             this._popupJumperLeft.DoHide(true, "menu.lefttable.out");

@@ -226,8 +226,8 @@ public class SelectColorContext : Context, IInitializable, IDisposable, IFlushab
         {
             // Each tap on the visible screen toggles between the full-view preview and the normal
             // layout.
-            flag = !flag;
-            if (flag)
+            _panelsHidden = !_panelsHidden;
+            if (_panelsHidden)
             {
                 //Hide footer and head
                 MenuContext.HideFooterAndHeader();
@@ -537,5 +537,5 @@ public class SelectColorContext : Context, IInitializable, IDisposable, IFlushab
 
     #endregion
 
-    private bool flag = false;
+    private bool _panelsHidden = false;
 }

@@ -94,7 +94,7 @@ public class SmartTipHandler : IDisposable
 		var userItems = activeCharacter.GetItems();
 		var bestUpgradeStage = _networkManager.Client.Balance.SharedItem.GetItemMaxUpgradeStage(activeCharacter.PublicInfo.Level);
 		bool hasBestItem = false;
-		bool hasMaxLevelItems = false;
+		bool hasUpgradeStarted = false;
 
 		// The reminder shows only when no item has an upgrade started and no item is at the max
 		// stage for the hero's level.
@@ -102,7 +102,7 @@ public class SmartTipHandler : IDisposable
 		{
 			if (item.UpgradeStartedAt != null)
 			{
-				hasMaxLevelItems = true;
+				hasUpgradeStarted = true;
 			}
 
 			if (item.UpgradeStage == bestUpgradeStage)
@@ -111,7 +111,7 @@ public class SmartTipHandler : IDisposable
 			}
 		}
 
-		bool showGoToHeroScreenAndUpgradeReminder = !hasBestItem && !hasMaxLevelItems;
+		bool showGoToHeroScreenAndUpgradeReminder = !hasBestItem && !hasUpgradeStarted;
 
 		if (!showGoToHeroScreenAndUpgradeReminder) // Всё проапрованно
 		{
@@ -149,13 +149,13 @@ public class SmartTipHandler : IDisposable
 		var userItems = activeCharacter.GetItems();
 		var bestUpgradeStage = _networkManager.Client.Balance.SharedItem.GetItemMaxUpgradeStage(activeCharacter.PublicInfo.Level);
 		bool hasBestItem = false;
-		bool hasMaxLevelItems = false;
+		bool hasUpgradeStarted = false;
 
 		foreach (UserItem item in userItems)
 		{
 			if (item.UpgradeStartedAt != null)
 			{
-				hasMaxLevelItems = true;
+				hasUpgradeStarted = true;
 			}
 
 			if (item.UpgradeStage == bestUpgradeStage)
@@ -164,7 +164,7 @@ public class SmartTipHandler : IDisposable
 			}
 		}
 
-		bool showGoToHeroScreenAndUpgradeReminder = !hasBestItem && !hasMaxLevelItems;
+		bool showGoToHeroScreenAndUpgradeReminder = !hasBestItem && !hasUpgradeStarted;
 
 		if (!showGoToHeroScreenAndUpgradeReminder) // Всё проапрованно
 		{

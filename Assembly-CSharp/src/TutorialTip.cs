@@ -139,10 +139,10 @@ public class TutorialTip : MonoBehaviour
             return;
         }
 
-        float width2 = widthOriginal / 2;
+        float widthMid = widthOriginal / 2;
         float rectMaxX = elementRect.position.x + elementRect.rect.max.x;
 
-        if (rectMaxX < width2)
+        if (rectMaxX < widthMid)
         {
             Right(elementRect);
             _tip.text = tip;
@@ -153,7 +153,7 @@ public class TutorialTip : MonoBehaviour
 
         float rectMinX = elementRect.position.x + elementRect.rect.min.x;
 
-        if (rectMinX > width2)
+        if (rectMinX > widthMid)
         {
             Left(elementRect);
             _tip.text = tip;
@@ -373,12 +373,12 @@ public class TutorialTip : MonoBehaviour
     {
         var serializer = new ProtobufSerializer<Tutorial.TutorialData>();
 
-        var obj = new Tutorial.TutorialData();
-        obj.IsPhase1Completed = 1;
-        obj.IsPhase2Completed = 1;
-        obj.IsPhase3Completed = 1;
+        var tutorialData = new Tutorial.TutorialData();
+        tutorialData.IsPhase1Completed = 1;
+        tutorialData.IsPhase2Completed = 1;
+        tutorialData.IsPhase3Completed = 1;
 
-        var bytes = serializer.SerializeToBytes(obj);
+        var bytes = serializer.SerializeToBytes(tutorialData);
         Tutorial.TutorialDataHandler.Instance.LoadedBytes = bytes;
 
         var clientResponse = new System.Collections.Generic.Dictionary<string, byte[]>

@@ -65,7 +65,7 @@ namespace QuaneRel.Client
 
 			switch (evCode)
 			{
-				case 101:
+				case (byte)Events.SharedEventCodes.ChatMessage:
 					var ev = photonEvent.Event<ChatMessageEvent>();
 					OnChatMessageReceived?.Invoke(ev);
 					break;

@@ -52,7 +52,7 @@ namespace QuaneRel.Client
 			var evCode = photonEvent.Code;
 			switch (evCode)
 			{
-				case 23:
+				case (byte)Events.Game.EventCode.ControlAreaTeamChanged:
 					var ev = photonEvent.Event<ControlAreaTeamChangedEvent>();
 
 					_secondsForTeam1Stored = ev.SecondsForTeam1;

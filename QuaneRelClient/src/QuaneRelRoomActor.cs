@@ -470,9 +470,9 @@ namespace QuaneRel.Client
                 case Events.Game.EventCode.MaxSpeedChanged:
                     {
                         var evMSC = DataContract.Event<MaxSpeedChangedEvent>(photonEvent);
-                        var payload = MaxSpeed;
+                        var prev = MaxSpeed;
                         MaxSpeed = evMSC.MaxSpeed;
-                        OnMaxSpeedChanged?.Invoke(this, new ValueChangedExEventArgs<float>(payload, MaxSpeed));
+                        OnMaxSpeedChanged?.Invoke(this, new ValueChangedExEventArgs<float>(prev, MaxSpeed));
                     }
                     break;
                 case Events.Game.EventCode.IsUsingBlockChanged:

@@ -11,7 +11,7 @@ using Xunit;
 namespace QuaneRel.Tests.Game
 {
     /// <summary>
-    /// Heroes and talents, from the game's start (G5-G7).
+    /// Heroes and talents, from the game's start.
     /// </summary>
     public class HeroTests : IClassFixture<ServerFixture>
     {

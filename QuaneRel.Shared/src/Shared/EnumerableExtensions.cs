@@ -51,10 +51,10 @@ namespace QuaneRel.Shared
                 return arr;
             // Moves the first a-match from after the first b to just before it: [b,x,a] gives
             // [a,b,x].
-            var l = arr.Take(indexB).ConcatElement(arr[indexA]);
+            var first = arr.Take(indexB).ConcatElement(arr[indexA]);
             var second = arr.Skip(indexB).Take(indexA - indexB);
             var third = arr.Skip(indexA + 1);
-            return l.Concat(second.Concat(third));
+            return first.Concat(second.Concat(third));
         }
 
         public static IEnumerable<T> ConcatElementIfNotDefault<T>(this IEnumerable<T> source, T el)

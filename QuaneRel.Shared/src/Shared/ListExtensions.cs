@@ -20,14 +20,14 @@ namespace QuaneRel.Shared
         {
             if (list == null) return true;
             bool empty = true;
-            foreach (T variable in list)
+            foreach (T item in list)
             {
-                if (variable == null)
+                if (item == null)
                 {
                     if (value == null)
                         return true;
                 }
-                else if (variable.Equals(value)) return true;
+                else if (item.Equals(value)) return true;
                 empty = false;
             }
 
@@ -41,14 +41,14 @@ namespace QuaneRel.Shared
         {
             if (list == null) return false;
             bool empty = true;
-            foreach (T variable in list)
+            foreach (T item in list)
             {
-                if (variable == null)
+                if (item == null)
                 {
                     if (value == null)
                         return false;
                 }
-                else if (variable.Equals(value)) return false;
+                else if (item.Equals(value)) return false;
                 empty = false;
             }
             return !empty;

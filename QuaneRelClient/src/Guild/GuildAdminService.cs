@@ -373,7 +373,7 @@ namespace QuaneRel.Client.Guild
 
         public IOperationResult<GuildSetNameResponse> ChangeGuildName(string gname)
         {
-            // A null or empty name is not sent and is reported as NameAlreadyTaken.
+            // A null or empty name is not sent and is reported as NameAlreadyExists.
             if (string.IsNullOrEmpty(gname)) return new OperationResult<GuildSetNameResponse>(new GuildSetNameResponse(GuildSetNameResponse.ResponseType.NameAlreadyExists)) ;
             return _client.RequestAsync(OpCode.GuildSetName, new GuildSetNameRequest() { Name = gname }, false).Chain(r =>
             {
@@ -479,7 +479,7 @@ namespace QuaneRel.Client.Guild
                     // The server's list fully replaces the badge set. Each Id must exist in the
                     // static badge presets, or the lookup fails.
                     _badges.Clear();
-                    foreach (var v in e7.AvailableBadgePresetIds.Select(gi))
+                    foreach (var v in e7.AvailableBadgePresetIds.Select(GetBadgePreset))
                     {
                         _badges.Add(v);
                     }
@@ -494,9 +494,9 @@ namespace QuaneRel.Client.Guild
         /// <summary>
         /// Looks up a badge preset by Id in the static data.
         /// </summary>
-        private GuildBadgePresetInfo gi(int b)
+        private GuildBadgePresetInfo GetBadgePreset(int presetId)
         {
-            return _client.StaticData.GuildBadgePresets[b];
+            return _client.StaticData.GuildBadgePresets[presetId];
         }
     }
 }

@@ -53,9 +53,9 @@ namespace Analytics.Events
         {
             var message = MessageTemplate(name);
             message.ParamValue = HeroValue;
-            var var = name == MATCHMAKING_COMPLETE;
+            var isMatchmaking = name == MATCHMAKING_COMPLETE;
             // The size goes under totalBots for matchmaking and under teamSize for pressBattle.
-            message.VariableValue = new Hashtable {{PLAYER_TIER, PlayerTier}, {var ? TOTAL_BOTS : TEAMSIZE, size}};
+            message.VariableValue = new Hashtable {{PLAYER_TIER, PlayerTier}, {isMatchmaking ? TOTAL_BOTS : TEAMSIZE, size}};
             return message;
         }
 

@@ -161,7 +161,7 @@ namespace Connection.UI
         /// Only a successful Game Center sign-in takes over. It stops any Facebook prompt still
         /// open, then starts the social login.
         /// </summary>
-        private void OnGCUpdated(bool obj)
+        private void OnGCUpdated(bool succeeded)
         {
             if (_gcManager.Authenticated)
             {

@@ -215,11 +215,11 @@ namespace QuaneRel.Chests
             DeactivateChildrenExceptNamed(chestUIRoot2, name);
         }
 
-        private void DeactivateChildrenExceptNamed(Transform obj, string name)
+        private void DeactivateChildrenExceptNamed(Transform root, string name)
         {
-            for (var i = 0; i < obj.childCount; i++)
+            for (var i = 0; i < root.childCount; i++)
             {
-                var child = obj.GetChild(i);
+                var child = root.GetChild(i);
                 if (!child.name.Contains(name))
                 {
                     child.gameObject.SetActive(false);

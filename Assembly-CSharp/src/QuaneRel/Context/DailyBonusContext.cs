@@ -111,14 +111,14 @@ namespace QuaneRel.Context
 						}
 						else
 						{
-							var go2 = go1.GetComponent<CenterOnClick>();
-							if (go2 == null)
+							var centerOnClick = go1.GetComponent<CenterOnClick>();
+							if (centerOnClick == null)
 							{
 								Debug.LogError("DB: Bonuses.GetItem(currentDay - 1).BindedGameObject.GetComponent<CenterOnClick>() == null");
 							}
 							else
 							{
-								go2.Center();
+								centerOnClick.Center();
 							}
 						}
 					}
@@ -275,16 +275,16 @@ namespace QuaneRel.Context
 							SimpleLogger.Logger.Log("Comeback bonus received");
 							if (_networkManager.Client.User.DbEntity.ComebackBonusCoins > 0)
 							{
-								var c = _networkManager.Client.User.DbEntity.ComebackBonusCoins;
-								CollectedPopup.AddItem(new CollectedItemInfo(CollectedPopup.Item.Gold, RewardParser.GetSpriteBase(CollectedPopup.Item.Gold), "+ " + c));
-								Header.Coins += c;
+								var coinsReward = _networkManager.Client.User.DbEntity.ComebackBonusCoins;
+								CollectedPopup.AddItem(new CollectedItemInfo(CollectedPopup.Item.Gold, RewardParser.GetSpriteBase(CollectedPopup.Item.Gold), "+ " + coinsReward));
+								Header.Coins += coinsReward;
 							}
 
 							if (_networkManager.Client.User.DbEntity.ComebackBonusGold > 0)
 							{
-								var g = _networkManager.Client.User.DbEntity.ComebackBonusGold;
-								CollectedPopup.AddItem(new CollectedItemInfo(CollectedPopup.Item.Crystals, RewardParser.GetSpriteBase(CollectedPopup.Item.Crystals), "+ " + g));
-								Header.Crystals += g;
+								var goldReward = _networkManager.Client.User.DbEntity.ComebackBonusGold;
+								CollectedPopup.AddItem(new CollectedItemInfo(CollectedPopup.Item.Crystals, RewardParser.GetSpriteBase(CollectedPopup.Item.Crystals), "+ " + goldReward));
+								Header.Crystals += goldReward;
 							}
 
 							DialogPopup.ClosePopup();
@@ -480,8 +480,8 @@ namespace QuaneRel.Context
 			// clamp keeps Collected + Left within 30, and Missed is whatever of the list remains.
 			// Example: 30 cells, Collected 6, timeLeft 10, today open: Left = 9 + 1 = 10, Missed =
 			// 30 - 16 = 14.
-			var count1 = ((timeLeft < 1 ? 0 : timeLeft - 1) + (CollectedToday ? 0 : 1));
-			LeftCount = Mathf.Clamp(count1, 0, 30 - CollectedCount);
+			var leftCount = ((timeLeft < 1 ? 0 : timeLeft - 1) + (CollectedToday ? 0 : 1));
+			LeftCount = Mathf.Clamp(leftCount, 0, 30 - CollectedCount);
 			MissedCount = Mathf.Clamp(totalBonuses - (CollectedCount + LeftCount), 0, 30);
 
 			SimpleLogger.Logger.Log("DB: Update db ui with day " + bonusDay + " (finished)");

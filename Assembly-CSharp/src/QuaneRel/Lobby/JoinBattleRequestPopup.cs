@@ -75,15 +75,15 @@ namespace QuaneRel.Lobby
             Logger.Log<JoinBattleRequestPopup>("TryShowInvite, invitesQueue = " + _invitesQueue.Count);
             var firstInvite = _invitesQueue.Peek();
 
-            // c1 is true while the service still lists the invite. c2 is true while the player is
-            // in a lobby.
-            var c1 = _networkManager.Client.MasterService.LobbyService.UserInvitesService.Invites.Contains(firstInvite);
-            var c2 = _networkManager.Client.MasterService.LobbyService.CurrentLobby != null;
+            // inviteListed is true while the service still lists the invite. inLobby is true while the
+            // player is in a lobby.
+            var inviteListed = _networkManager.Client.MasterService.LobbyService.UserInvitesService.Invites.Contains(firstInvite);
+            var inLobby = _networkManager.Client.MasterService.LobbyService.CurrentLobby != null;
             // Short-circuit evaluation means OnlyMeInLobby is only read when a current lobby
             // exists.
-            if (!c1 || (c2 && !OnlyMeInLobby))
+            if (!inviteListed || (inLobby && !OnlyMeInLobby))
             {
-                Logger.Log<JoinBattleRequestPopup>("TryShowInvite, UserInvitesService contains invite  = " + c1 + " with guid " + firstInvite.Guid + ", from user " + firstInvite.CreatedByUserNickname + ", you are in lobby = " + c2);
+                Logger.Log<JoinBattleRequestPopup>("TryShowInvite, UserInvitesService contains invite  = " + inviteListed + " with guid " + firstInvite.Guid + ", from user " + firstInvite.CreatedByUserNickname + ", you are in lobby = " + inLobby);
                 _invitesQueue.Dequeue();
                 TryShowInvite();
             }

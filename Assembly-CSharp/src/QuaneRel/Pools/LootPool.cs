@@ -17,8 +17,7 @@ namespace QuaneRel.Pools
         
         protected override List<Loot> InitAavailableObjects()
         {
-            var aa = GetComponentsInChildren<Loot>();
-            return new List<Loot>(aa);
+            return new List<Loot>(GetComponentsInChildren<Loot>());
         }
 
         public Loot GetByType(LootableObjectType type)

@@ -27,8 +27,7 @@ namespace QuaneRel.Pools
 
         protected override List<ThrowableObject> InitAavailableObjects()
         {
-            var aa = transform.GetComponentsInChildren<ThrowableObject>();
-            return new List<ThrowableObject>(aa);
+            return new List<ThrowableObject>(transform.GetComponentsInChildren<ThrowableObject>());
         }
 
         #endregion

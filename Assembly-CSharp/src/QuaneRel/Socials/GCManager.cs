@@ -185,9 +185,9 @@ namespace QuaneRel.Socials
             {
 
                 float progress = _achievementQueue.Peek().Value;
-                string id2 = _achievementQueue.Peek().Key;
-                SimpleLogger.Logger.Log< GCManager >( "SubmitAchievements, " + id2 + ", progress " + progress );
-                GameCenterManager.SubmitAchievement( progress, id2, true );
+                string achievementID = _achievementQueue.Peek().Key;
+                SimpleLogger.Logger.Log< GCManager >( "SubmitAchievements, " + achievementID + ", progress " + progress );
+                GameCenterManager.SubmitAchievement( progress, achievementID, true );
             }
 
         }

@@ -83,10 +83,10 @@ namespace QuaneRel.Common.GameBalance
 			// gap.
 			for (int tierId = startTier; tierId <= maxTier; tierId++)
 			{
-				var spes = _bConfig.ChestTiers[tierId].TierRarityCardWeights.Where(t => t.RarityId == rarityId).ToArray();
-				if (spes.Length > 0)
+				var abilities = _bConfig.ChestTiers[tierId].TierRarityCardWeights.Where(t => t.RarityId == rarityId).ToArray();
+				if (abilities.Length > 0)
 				{
-					return spes.PeekRandom().AbilityId.Value;
+					return abilities.PeekRandom().AbilityId.Value;
 				}
 			}
 			int minTier = _bConfig.ChestTiers.Keys.Min();

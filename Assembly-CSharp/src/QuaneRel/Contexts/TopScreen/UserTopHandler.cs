@@ -141,7 +141,7 @@ namespace QuaneRel.Contexts.TopScreen {
 					Array.Sort(rawResult, comparer);
 				}
 				_content.Clear ();
-				var b = new List<UI.Menu.Tables.LineListItemContext>();
+				var items = new List<UI.Menu.Tables.LineListItemContext>();
 				for (int i = 0, length = rawResult.Length; i < length; i++) {
                     if (String.IsNullOrEmpty(rawResult[i].Nickname)) {
                         continue;
@@ -149,21 +149,21 @@ namespace QuaneRel.Contexts.TopScreen {
 					// Rank is the position in the sorted array, counting skipped rows. If row 3
 					// has no nickname, the shown ranks are 1, 2, 4.
 					var data = new QuaneRel.UI.Menu.Tables.UserCellData(rawResult[i], QuaneRel.UI.Menu.Tables.UserCellData.MemberStatus.Stranger, i + 1) ;
-					var c = new UI.Menu.Tables.UserCellContext(OnCellPressed);
-					c.SetData(data);
-					b.Add(c);
-					_content.Add(c);
+					var context = new UI.Menu.Tables.UserCellContext(OnCellPressed);
+					context.SetData(data);
+					items.Add(context);
+					_content.Add(context);
 					// maxLines 0 never equals i + 1, which is at least 1, so the list is not
 					// capped. The cap counts skipped rows, so fewer than maxLines rows may show.
 					if (i+1 == maxLines)
 						break;
 				}
 
-				TableContext.FillTable(b.ToArray());
+				TableContext.FillTable(items.ToArray());
 				// An empty message goes out when rows were shown. The no-users text is used when
 				// every row was skipped.
-				string noUserPram = b.Count > 0 ? string.Empty : Language.Get("SEARCH_NO_USERS", "localization");
-				b.Clear ();
+				string noUserPram = items.Count > 0 ? string.Empty : Language.Get("SEARCH_NO_USERS", "localization");
+				items.Clear ();
 				InvokeLoadingOver (noUserPram);
 				RaiseDataRetriveAndFilled (_content);
 			} else {

@@ -111,12 +111,12 @@ namespace QuaneRel.Heroes.Controllers
             Vector3 cross = Vector3.Cross(_heroTr.Rotation*Vector3.forward, _toRotation*Vector3.forward);
             bool turnRight = cross.y > 0;
 
-            float a = Quaternion.Angle(_heroTr.Rotation, _toRotation);
+            float angle = Quaternion.Angle(_heroTr.Rotation, _toRotation);
             // The remaining angle times ten, positive for a right turn, e.g. 3 degrees left gives
             // -30.
-            CurrentRotationAngle = turnRight ? a*10 : -a*10;
+            CurrentRotationAngle = turnRight ? angle*10 : -angle*10;
             
-            Logger.Log<LocalHeroMoveController>($"CurrentRotationAngle = {CurrentRotationAngle}, toRotation = {_toRotation},\n turnRight = {turnRight}, angle = {a}");
+            Logger.Log<LocalHeroMoveController>($"CurrentRotationAngle = {CurrentRotationAngle}, toRotation = {_toRotation},\n turnRight = {turnRight}, angle = {angle}");
         }
 
         private void UpdateMove()

@@ -138,8 +138,7 @@ namespace QuaneRel.Heroes.Shoot
 
         private void UpdateThrowablePosition()
         {
-            Vector3 temp = BuildBezieLine(_startPosition, EndPosition, _height, _bezierDelta);
-            _throwable.Transform.Position = temp;
+            _throwable.Transform.Position = BuildBezieLine(_startPosition, EndPosition, _height, _bezierDelta);
             // Velocity is an interpolation step per frame, not per second, so speed depends on
             // frame rate.
             _bezierDelta += _velocity;

@@ -86,10 +86,10 @@ namespace QuaneRel.Profiles.Orden
 
             // Numbering starts at 1 and follows the sorted order, so the first member gets 1, the
             // next 2, and so on.
-            int num = 1; //Number for indicating members
+            int number = 1; //Number for indicating members
             foreach (var resUser in members)
             {
-                LoadMember(resUser, num++);
+                LoadMember(resUser, number++);
             }
                         
             // A full guild gets no request or invitation rows; for example, with a cap of 30 and
@@ -110,7 +110,7 @@ namespace QuaneRel.Profiles.Orden
             }
         }
 
-        private void LoadMember(PublishedInfo resUser, int num)
+        private void LoadMember(PublishedInfo resUser, int number)
         {
             // The guild admin always shows as Admin, whatever rank the entry carries. Any rank
             // outside the Admin..Newbie range is shown as Newbie.
@@ -121,7 +121,7 @@ namespace QuaneRel.Profiles.Orden
             if (resUser.GuildPromotionLevel < Level.Admin || resUser.GuildPromotionLevel > Level.Lowest)
                 resUser.GuildPromotionLevel = Level.Lowest;
 
-            var userData = new UserCellData(resUser, (UserCellData.MemberStatus)resUser.GuildPromotionLevel, num);
+            var userData = new UserCellData(resUser, (UserCellData.MemberStatus)resUser.GuildPromotionLevel, number);
             userData.HighLighted = Guild.Admin.Id == resUser.Id;
 
             var cell = new UserCellContext(TableCellPopup);

@@ -162,10 +162,10 @@ namespace QuaneRel.Specials.Armory
             
             // The grid centre and half the cell width are only looked up while _init is false.
             if (!_init) {
-                var gg = BindedGameObject.GetComponentInParent<FooterGridLayoutGroup>();
-                if (gg != null) {
-                    gridW = gg.cellSize.x / 2;
-                    gridX = gg.center.position.x;
+                var layoutGroup = BindedGameObject.GetComponentInParent<FooterGridLayoutGroup>();
+                if (layoutGroup != null) {
+                    gridW = layoutGroup.cellSize.x / 2;
+                    gridX = layoutGroup.center.position.x;
                 }
             }
 
@@ -175,11 +175,11 @@ namespace QuaneRel.Specials.Armory
             var dist = Mathf.Abs(Position.x - gridX);
             
 
-            var l = dist < gridW;
+            var active = dist < gridW;
 
             // Selection only follows scrolling while the upgrader is visible. Otherwise the
             // selected button is cleared.
-            if (l && _armorUpgrader.Visible) {
+            if (active && _armorUpgrader.Visible) {
                 _armorUpgrader.Move();
 
                 if (!selected)

@@ -378,7 +378,7 @@ namespace QuaneRel.Specials.Armory
         [Inject]
         public MenuContext MenuContext { get; set; }
 
-        private bool flag;
+        private bool _panelsHidden;
 
         /// <summary>
         /// Each touch toggles between hiding both tables with the header and footer, and restoring
@@ -389,8 +389,8 @@ namespace QuaneRel.Specials.Armory
             if (!Visible)
                 return;
 
-            flag = !flag;
-            if (flag)
+            _panelsHidden = !_panelsHidden;
+            if (_panelsHidden)
             {
                 MenuContext.HideFooterAndHeader();
                 _popupJumperLeft.DoHide(true, "menu.lefttable.out");

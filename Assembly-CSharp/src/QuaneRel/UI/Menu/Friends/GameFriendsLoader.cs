@@ -118,12 +118,12 @@ namespace QuaneRel.UI.Menu.Friends
             // first and only then mapped to users and filtered.
             if (sortType == SortType.ByDate)
             {
-                var arr2 = _networkManager.Client.MasterService.FriendService.Friends.ToArray();
+                var friends = _networkManager.Client.MasterService.FriendService.Friends.ToArray();
 
-                Array.Sort(arr2, new FriendDateComparer());
+                Array.Sort(friends, new FriendDateComparer());
 
                 // Where keeps the input order, so the date order holds after filtering.
-                users = arr2.Select(x => x.User).Where(filterPred).ToArray();
+                users = friends.Select(x => x.User).Where(filterPred).ToArray();
             }
             else
             {

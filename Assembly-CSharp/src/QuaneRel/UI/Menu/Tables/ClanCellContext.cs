@@ -24,7 +24,7 @@ namespace QuaneRel.UI.Menu.Tables
 
         private ClanCellData _data;
         private int _requestIdCached;
-        private Action ccb= null;
+        private Action _onUpdated= null;
         private Guild.JoinStatus _joinCondition;
 
         /// <summary>
@@ -131,8 +131,8 @@ namespace QuaneRel.UI.Menu.Tables
 
         public event Action OnUpdated
         {
-            add { ccb += value; }
-            remove { ccb -= value; }
+            add { _onUpdated += value; }
+            remove { _onUpdated -= value; }
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace QuaneRel.UI.Menu.Tables
                     }
                     else UpdateControlButton();
 
-                    if (ccb != null) ccb();
+                    if (_onUpdated != null) _onUpdated();
                 }; 
         }
 

@@ -14,13 +14,13 @@ namespace UI.Match.Statistics.Builders
 			{
 				return 0;
 			}
-			int num = 0;
+			int deliveredFlags = 0;
 			foreach (StatsEntry item in (team != 1) ? SortedSecondTeam : SortedFirstTeam)
 			{
-				num += item.FlagsDelivered;
+				deliveredFlags += item.FlagsDelivered;
 			}
-			Debug.Log(team + "team have deliveredFlags = " + num);
-			return num;
+			Debug.Log(team + "team have deliveredFlags = " + deliveredFlags);
+			return deliveredFlags;
 		}
 	}
 }
