@@ -106,13 +106,13 @@ namespace UnityClient.AudioSystem
         /// </summary>
         private float GetDot(ITransform attaker)
         {
-            float k = 0;
+            float dot = 0;
             if (_owner == null || _owner.Transform == null || attaker==null)
-                return k;
+                return dot;
             var direction = _owner.Position - attaker.Position;
 
-            k = Vector3.Dot(_owner.ForwardDirection, direction);
-            return k;
+            dot = Vector3.Dot(_owner.ForwardDirection, direction);
+            return dot;
         }
         #endregion
 

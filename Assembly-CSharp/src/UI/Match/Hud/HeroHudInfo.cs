@@ -176,13 +176,13 @@ namespace UI.Match.Hud
         /// </summary>
         private void Hero_OnDied(bool val)
         {
-            int temp;
+            int remainTime;
             int initialTime = Mathf.RoundToInt(ReviveTime*0.001f - 2);
             _reviveTimerDelayDisposable = Observable.Timer(TimeSpan.FromMilliseconds(_timerWaitTimeInMillisec))
                 .Subscribe(_ => {
                     _reviveTimerDisposable = Observable.Interval(TimeSpan.FromMilliseconds(1000)).Subscribe(t => {
-                        temp = initialTime - Mathf.RoundToInt(t) - 1;
-                        RemainReviveTime = temp <= 0 ? -1 : temp;
+                        remainTime = initialTime - Mathf.RoundToInt(t) - 1;
+                        RemainReviveTime = remainTime <= 0 ? -1 : remainTime;
                     });
                     // The one-shot delay disposes itself once it has fired; the interval handle
                     // now carries the countdown.

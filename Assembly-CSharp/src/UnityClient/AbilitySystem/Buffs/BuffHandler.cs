@@ -31,8 +31,8 @@ namespace UnityClient.AbilitySystem.Buffs
         {
             SimpleLogger.Logger.Log(buff.SharedSettings.Name);
             // The factory never returns null, so this check never triggers.
-            var m = _factory.Create(buff, _owner);
-            if (m == null)
+            var basicBuff = _factory.Create(buff, _owner);
+            if (basicBuff == null)
             {
                 return;
             }
@@ -40,13 +40,13 @@ namespace UnityClient.AbilitySystem.Buffs
             {
                 DeactivateBuff(buff);
             }
-            m.Activate();
+            basicBuff.Activate();
             // Activating the same ActorBuff again first deactivates the earlier instance, which
             // the new one then replaces.
-            _activeBuffs.Add(buff, m);
+            _activeBuffs.Add(buff, basicBuff);
             if (OnBuffActivated != null)
             {
-                OnBuffActivated(m);
+                OnBuffActivated(basicBuff);
             }
         }
 
@@ -57,12 +57,12 @@ namespace UnityClient.AbilitySystem.Buffs
             // ignored.
             if (_activeBuffs.ContainsKey(buff))
             {
-                var m = _activeBuffs[buff];
-                m.Deactivate();
+                var basicBuff = _activeBuffs[buff];
+                basicBuff.Deactivate();
                 _activeBuffs.Remove(buff);
                 if (OnBuffDeactivated != null)
                 {
-                    OnBuffDeactivated(m);
+                    OnBuffDeactivated(basicBuff);
                 }
             }
         }

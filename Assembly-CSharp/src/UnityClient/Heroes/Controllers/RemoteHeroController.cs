@@ -104,10 +104,10 @@ namespace UnityClient.Heroes.Controllers
 
         private void actor_OnMoved(QuaneRelRoomActor sender, ValueChangedEventArgs<MoveEvent> e)
         {
-            var d = sender.TransformData;
+            var transformData = sender.TransformData;
 
-            _newPos = d.Position.ToUnityVector3();
-            _newRot = d.Rotation.ToUnityQuaternion();
+            _newPos = transformData.Position.ToUnityVector3();
+            _newRot = transformData.Rotation.ToUnityQuaternion();
 
 
             // Compared against the squared distance, so a gap of about 3.16 units (sqrt 10) or

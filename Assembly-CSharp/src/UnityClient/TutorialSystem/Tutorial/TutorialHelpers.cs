@@ -26,10 +26,8 @@ namespace UnityClient.TutorialSystem.Tutorial
 				tp =rect.TransformPoint(rect.rect.center);
 			}
 
-			Vector3 v = default(Vector3);
-			Vector3 b = camera.WorldToViewportPoint(tp);
-			v = camera.ViewportToScreenPoint(b);
-			return v;
+			Vector3 viewportPoint = camera.WorldToViewportPoint(tp);
+			return camera.ViewportToScreenPoint(viewportPoint);
 		}
 
 		public static Vector3 GetUIPositionOfReal(Transform realWorldTarget, Camera camera)

@@ -148,23 +148,23 @@ namespace UI.Match.Hud.Trackers
 		{
 			// Viewport x and y are 0..1 in front of the camera; z is the depth, negative when the
 			// point is behind it.
-			var ropp = _camera.WorldToViewportPoint(aimPos);
+			var viewportPoint = _camera.WorldToViewportPoint(aimPos);
 			//бывает что из-за Screen.sizes получается близнецевая точка со стороны
-			if (ropp.z < 0)
-				ropp.x = -ropp.x;
+			if (viewportPoint.z < 0)
+				viewportPoint.x = -viewportPoint.x;
 
 			// Converts viewport to canvas units with the same 1334-wide scale as _uiRect, e.g. x
 			// 0.5 becomes 667.
-			Vector2 ripp = new Vector2(ropp.x * 1334, ropp.y * 1334 * Screen.height / Screen.width);
+			Vector2 canvasPoint = new Vector2(viewportPoint.x * 1334, viewportPoint.y * 1334 * Screen.height / Screen.width);
 
 			// The z check keeps a mirrored point behind the camera from being drawn as if it were
 			// in view.
-			if (_uiRect.Contains(ripp) && ropp.z > 0)
+			if (_uiRect.Contains(canvasPoint) && viewportPoint.z > 0)
 			{
 				if (idle)
 				{
 					SetVisible(ref flag, ref pointer, true, false);
-					flag.anchoredPosition = ripp;
+					flag.anchoredPosition = canvasPoint;
 				}
 				else
 				{
@@ -173,7 +173,7 @@ namespace UI.Match.Hud.Trackers
 				}
 			}
 			else
-			if (ripp.x < _uiRect.xMin)
+			if (canvasPoint.x < _uiRect.xMin)
 			{
 				// Off-screen, the pointer shows whether the flag is idle or carried.
 				SetVisible(ref flag, ref pointer, false, true);
@@ -181,38 +181,38 @@ namespace UI.Match.Hud.Trackers
 
 				pointer.anchoredPosition = new Vector2(
 					_uiRect.xMin,
-					Mathf.Clamp(ropp.z > 0 ? ripp.y : 0, _uiRect.yMin, _uiRect.yMax)
+					Mathf.Clamp(viewportPoint.z > 0 ? canvasPoint.y : 0, _uiRect.yMin, _uiRect.yMax)
 				);
 			}
 			else
-			if (ripp.x > _uiRect.xMax)
+			if (canvasPoint.x > _uiRect.xMax)
 			{
 				SetVisible(ref flag, ref pointer, false, true);
 				pointer.localRotation = _lookRightRotation;
 
 				pointer.anchoredPosition = new Vector2(
 					_uiRect.xMax,
-					Mathf.Clamp(ropp.z > 0 ? ripp.y : 0, _uiRect.yMin, _uiRect.yMax)
+					Mathf.Clamp(viewportPoint.z > 0 ? canvasPoint.y : 0, _uiRect.yMin, _uiRect.yMax)
 				);
 			}
 			else
-			if (ripp.y < _uiRect.yMin || ropp.z <= 0)
+			if (canvasPoint.y < _uiRect.yMin || viewportPoint.z <= 0)
 			{
 				SetVisible(ref flag, ref pointer, false, true);
 				pointer.localRotation = _lookBottomRotation;
 
 				pointer.anchoredPosition = new Vector2(
-					Mathf.Clamp(ripp.x, _uiRect.xMin, _uiRect.xMax),
+					Mathf.Clamp(canvasPoint.x, _uiRect.xMin, _uiRect.xMax),
 					_uiRect.yMin
 				);
 			}
-			else if(ripp.y > _uiRect.yMax)
+			else if(canvasPoint.y > _uiRect.yMax)
 			{
 				SetVisible(ref flag, ref pointer, false, true);
 				pointer.localRotation = _lookTopRotation;
 
 				pointer.anchoredPosition = new Vector2(
-					Mathf.Clamp(ripp.x, _uiRect.xMin, _uiRect.xMax),
+					Mathf.Clamp(canvasPoint.x, _uiRect.xMin, _uiRect.xMax),
 					_uiRect.yMax
 				);
 			}

@@ -63,8 +63,7 @@ namespace UI.Match.Statistics.Builders
 		{
 			get
 			{
-				List<StatsEntry> list = MatchResults.Stats.Where((StatsEntry s) => s.Team == 1).ToList();
-				return list;
+				return MatchResults.Stats.Where((StatsEntry s) => s.Team == 1).ToList();
 			}
 		}
 
@@ -88,8 +87,7 @@ namespace UI.Match.Statistics.Builders
 		{
 			get
 			{
-				List<StatsEntry> list = MatchResults.Stats.Where((StatsEntry s) => s.Team == 2).ToList();
-				return list;
+				return MatchResults.Stats.Where((StatsEntry s) => s.Team == 2).ToList();
 			}
 		}
 

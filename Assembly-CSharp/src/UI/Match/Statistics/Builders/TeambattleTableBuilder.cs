@@ -13,8 +13,7 @@ namespace UI.Match.Statistics.Builders
 			{
 				return 0;
 			}
-			var enumerable = (team != 1) ? SortedSecondTeam : SortedFirstTeam;
-			return enumerable.Sum((StatsEntry stats) => stats.Kills + stats.Assists);
+			return ((team != 1) ? SortedSecondTeam : SortedFirstTeam).Sum((StatsEntry stats) => stats.Kills + stats.Assists);
 		}
 	}
 }
