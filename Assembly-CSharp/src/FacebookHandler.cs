@@ -207,7 +207,7 @@ public class FacebookHandler : IDisposable
     {
         // Class id 2 is checked before login because the reward dialog text depends on whether
         // that character already existed.
-        _noArcher = _networkManager.Client.User.DbEntity.Characters.FirstOrDefault(res => res.PublicInfo.ClassId == 2) == null;
+        _noArcher = _networkManager.Client.User.DbEntity.Characters.FirstOrDefault(res => res.PublicInfo.ClassId == (int)CharacterType.Archer) == null;
 
         // Network updates are paused during the plugin login and resumed in OnPluginLogin only if
         // this flag was set here.

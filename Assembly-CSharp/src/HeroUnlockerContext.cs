@@ -113,7 +113,7 @@ public class HeroUnlockerContext : Context, IDisposable, IInitializable
 
         // Class 2 shows the how-to-play popup here only when no Facebook bonus is pending;
         // otherwise OnAfterFBBonus shows it after the bonus arrives, so it is not shown twice.
-        if (hero.Character.PublicInfo.ClassId == 2 && !FacebookHandler.WaitingBonusNow)
+        if (hero.Character.PublicInfo.ClassId == (int)CharacterType.Archer && !FacebookHandler.WaitingBonusNow)
         {
             HowToPlayHeroPopup.Show(hero);
         }
@@ -304,7 +304,7 @@ public class HeroUnlockerContext : Context, IDisposable, IInitializable
         // The bonus can arrive after the heroes screen closed; the popup is then skipped.
         if (!HeroesScreen.Visible) return;
 
-        if (_selectedHero.Character.PublicInfo.ClassId == 2)
+        if (_selectedHero.Character.PublicInfo.ClassId == (int)CharacterType.Archer)
         {
             if (bonus)
                 HowToPlayHeroPopup.Show(_selectedHero);

@@ -374,9 +374,9 @@ public class TutorialTip : MonoBehaviour
         var serializer = new ProtobufSerializer<Tutorial.TutorialData>();
 
         var tutorialData = new Tutorial.TutorialData();
-        tutorialData.IsPhase1Completed = 1;
-        tutorialData.IsPhase2Completed = 1;
-        tutorialData.IsPhase3Completed = 1;
+        tutorialData.IsPhase1Completed = Tutorial.PhaseResult.Completed;
+        tutorialData.IsPhase2Completed = Tutorial.PhaseResult.Completed;
+        tutorialData.IsPhase3Completed = Tutorial.PhaseResult.Completed;
 
         var bytes = serializer.SerializeToBytes(tutorialData);
         Tutorial.TutorialDataHandler.Instance.LoadedBytes = bytes;

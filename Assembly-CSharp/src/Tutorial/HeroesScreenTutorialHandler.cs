@@ -199,7 +199,7 @@ namespace Tutorial
                 {
                     TutorialTip.Instance.Visible = false;
 
-                    TutorialDataHandler.IsPhase3Completed = 1;
+                    TutorialDataHandler.IsPhase3Completed = PhaseResult.Completed;
 
                     HeroesScreen.BattleButtonVisible = true;
                     HeroesScreen.Animator.SetTrigger("battle.in");

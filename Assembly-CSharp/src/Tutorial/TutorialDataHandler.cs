@@ -203,15 +203,15 @@ namespace Tutorial
 		public void CompleteAllTutorial ()
 		{
 			// Already complete: returns without storing again.
-			if (_data.IsPhase1Completed == 1 && _data.IsPhase2Completed == 1 && _data.IsPhase3Completed == 1) {
+			if (_data.IsPhase1Completed == PhaseResult.Completed && _data.IsPhase2Completed == PhaseResult.Completed && _data.IsPhase3Completed == PhaseResult.Completed) {
 
 				return;
 
 			} else {
 
-				_data.IsPhase1Completed = 1;
-				_data.IsPhase2Completed = 1;
-				_data.IsPhase3Completed = 1;
+				_data.IsPhase1Completed = PhaseResult.Completed;
+				_data.IsPhase2Completed = PhaseResult.Completed;
+				_data.IsPhase3Completed = PhaseResult.Completed;
 				Save ();
 			}
 
@@ -219,7 +219,7 @@ namespace Tutorial
 
 		public bool AllTutorialCompleted {
 			// A phase counts as complete only when its flag is exactly 1.
-			get { return _data.IsPhase1Completed == 1 && _data.IsPhase2Completed == 1 && _data.IsPhase3Completed == 1; }
+			get { return _data.IsPhase1Completed == PhaseResult.Completed && _data.IsPhase2Completed == PhaseResult.Completed && _data.IsPhase3Completed == PhaseResult.Completed; }
 		}
 	}
 }

@@ -298,7 +298,7 @@ namespace Abilities.Menu
                 VisibleProperty.SetValue(value);
                 // Any change to visibility also recalculates BoostVisible: the boost shows only
                 // when an ability is loaded and tutorial phase 2 reads 1.
-                BoostVisible = AbilitySettings != null && TutorialDataHandler.IsPhase2Completed == 1;
+                BoostVisible = AbilitySettings != null && TutorialDataHandler.IsPhase2Completed == Tutorial.PhaseResult.Completed;
             }
         }
 

@@ -314,7 +314,7 @@ namespace QuaneRel.Context
 		public void TryAutoShow()
 		{
 			// The auto-show is held back until both tutorial phases report exactly 1.
-			if (TutorialDataHandler.IsPhase2Completed !=1 || TutorialDataHandler.IsPhase3Completed != 1)
+			if (TutorialDataHandler.IsPhase2Completed != PhaseResult.Completed || TutorialDataHandler.IsPhase3Completed != PhaseResult.Completed)
 				return;
 
 			SimpleLogger.Logger.Log("DB: TryAutoShow");

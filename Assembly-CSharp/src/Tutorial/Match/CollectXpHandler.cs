@@ -91,7 +91,7 @@ namespace Tutorial.Match
 
             MatchManager.RemoteMediators.Clear();
 
-            TutorialDataHandler.IsPhase1Completed = 1;
+            TutorialDataHandler.IsPhase1Completed = PhaseResult.Completed;
             TutorialDataHandler.FuseRegisterTutorialStep(1);
 
             MatchFinisher.FinishMatch();

@@ -52,9 +52,9 @@ namespace Tutorial.Match
         {
             // Phase 2 is recorded only once, and only after phase 1 is complete; later results
             // leave both flags untouched.
-            if (TutorialDataHandler.IsPhase1Completed == 1 && TutorialDataHandler.IsPhase2Completed == 0)
+            if (TutorialDataHandler.IsPhase1Completed == PhaseResult.Completed && TutorialDataHandler.IsPhase2Completed == PhaseResult.NotCompleted)
             {
-                TutorialDataHandler.IsPhase2Completed = 1;
+                TutorialDataHandler.IsPhase2Completed = PhaseResult.Completed;
                 TutorialDataHandler.Instance.FuseRegisterTutorialStep(7);
             }
         }

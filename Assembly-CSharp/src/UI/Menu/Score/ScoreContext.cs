@@ -632,11 +632,11 @@ namespace UI.Menu.Score
             // Only one follow-up runs: tutorial phase 2, then phase 3, then the core rate-app
             // prompt. The go-to-heroes reminder appears only when the core prompt is skipped and
             // the update prompt does show.
-            if (MenuTutorialManager.TutorialDataHandler.IsPhase2Completed != 1)
+            if (MenuTutorialManager.TutorialDataHandler.IsPhase2Completed != PhaseResult.Completed)
             {
                 MenuTutorialManager.BeginPhase2();
             }
-            else if (MenuTutorialManager.TutorialDataHandler.IsPhase3Completed != 1)
+            else if (MenuTutorialManager.TutorialDataHandler.IsPhase3Completed != PhaseResult.Completed)
             {
                 MenuTutorialManager.BeginPhase3();
             }

@@ -53,7 +53,7 @@ public class RangeLocalAimManager : AbstractLocalAimManager
 	/// <summary>
 	/// Squared distance 1000 is the starting bound, so targets farther than that are never picked.
 	/// </summary>
-	KeyValuePair<float,float> closestdefault = new KeyValuePair<float, float>(0, 1000);
+	KeyValuePair<float,float> closestdefault = new KeyValuePair<float, float>(0, SqrDefaultDistanceToNearestTarget);
 	
 	#endregion
 	

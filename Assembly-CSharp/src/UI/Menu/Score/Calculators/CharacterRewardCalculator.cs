@@ -48,7 +48,7 @@ namespace UI.Menu.Score.Calculators {
 				// Outside the tutorial window between phase 1 and phase 2, the gain comes from
 				// match stats; inside it, the character's stored total XP is used as the gain.
 				return _gainedCharacterXp == -1 ?
-					_gainedCharacterXp = (_tutorialDataHandler.IsPhase1Completed != 1 || _tutorialDataHandler.IsPhase2Completed == 1 ? _matchResults.MyStats.CharacterXP : _networkManager.Client.User.DbEntity.SelectedCharacter.PublicInfo.XP) :
+					_gainedCharacterXp = (_tutorialDataHandler.IsPhase1Completed != PhaseResult.Completed || _tutorialDataHandler.IsPhase2Completed == PhaseResult.Completed ? _matchResults.MyStats.CharacterXP : _networkManager.Client.User.DbEntity.SelectedCharacter.PublicInfo.XP) :
 					_gainedCharacterXp;
 			}
 		}

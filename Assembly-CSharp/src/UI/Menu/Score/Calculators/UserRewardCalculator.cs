@@ -45,7 +45,7 @@ namespace UI.Menu.Score.Calculators {
 				// In the tutorial window between phase 1 and phase 2 the account's stored XP is
 				// taken as the gain instead of the match stats.
 				return _gainedUserXp == -1 ?
-					_gainedUserXp = (_tutorialDataHandler.IsPhase1Completed != 1 || _tutorialDataHandler.IsPhase2Completed == 1 ? _matchResults.MyStats.UserXP : _networkManager.Client.User.DbEntity.XP) :
+					_gainedUserXp = (_tutorialDataHandler.IsPhase1Completed != PhaseResult.Completed || _tutorialDataHandler.IsPhase2Completed == PhaseResult.Completed ? _matchResults.MyStats.UserXP : _networkManager.Client.User.DbEntity.XP) :
 					_gainedUserXp;
 			}
 		}

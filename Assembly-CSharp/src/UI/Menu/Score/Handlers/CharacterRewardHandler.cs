@@ -141,7 +141,7 @@ namespace UI.Menu.Score.Handlers {
 			int initialXp = ScoreContext.CharacterXpBeforeMatch;
 			// The tutorial rule matches the calculators: in the window between phases, the stored
 			// gain replaces the kill reward.
-			int rewardXp = (TutorialDataHandler.IsPhase1Completed != 1 || TutorialDataHandler.IsPhase2Completed == 1) ? _killsRewardCalculator.GetRewardXP (MatchResults.MyStats.Kills) : GainedCharacterXp;
+			int rewardXp = (TutorialDataHandler.IsPhase1Completed != Tutorial.PhaseResult.Completed || TutorialDataHandler.IsPhase2Completed == Tutorial.PhaseResult.Completed) ? _killsRewardCalculator.GetRewardXP (MatchResults.MyStats.Kills) : GainedCharacterXp;
 			rewardXp = CalcMaxRewardXp (initialXp, rewardXp);
 
 			Logger.Log ("initialXp " + initialXp + ", rewardXp = " + rewardXp);

@@ -197,7 +197,7 @@ namespace UI.Menu.Score.Successors
             _levelContext.Level = newLevel;
             // Progress is the percentage through the current level. For example, 150 XP with a
             // level minimum of 100 and a delta of 200 gives 25.
-            _levelContext.LevelProgress = 100f * (xp - _playerBalance.GetMinXPForLevel(_levelContext.Level)) / _playerBalance.GetXPDeltaToNextLevel(_levelContext.Level);
+            _levelContext.LevelProgress = MAX_SLIDER_VALUE * (xp - _playerBalance.GetMinXPForLevel(_levelContext.Level)) / _playerBalance.GetXPDeltaToNextLevel(_levelContext.Level);
             SimpleLogger.Logger.Log("Xp = " + xp + ", Level = " + _levelContext.Level + ", LevelProgress = " + _levelContext.LevelProgress, false);
         }
     }

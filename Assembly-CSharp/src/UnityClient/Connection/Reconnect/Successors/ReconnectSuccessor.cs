@@ -132,7 +132,7 @@ namespace UnityClient.Connection.Reconnect.Successors
 				}
 				// Clamped to 1..3 so a fourth try shows as 3; the next state change then matches
 				// attempts_max.
-				Attempts.Value = Mathf.Clamp(Attempts.Value,1,3);
+				Attempts.Value = Mathf.Clamp(Attempts.Value,1,attempts_max);
 				if (OnTryReconnect != null)
 					OnTryReconnect(Attempts.Value);
 			}
