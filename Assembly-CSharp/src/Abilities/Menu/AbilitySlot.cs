@@ -51,9 +51,9 @@ namespace Abilities.Menu
             // ability that is in no slot yet, the ability needs no further class level (-1) and
             // this slot is the selected one.
             if (!Unlocked) return;                                                                          
+            if (_library.Cells.SelectedItem == null) return;
             if (_library.Cells.SelectedItem.IsEmpty) return;
             if (_library.AbilityIsInSlot(_library.Cells.SelectedItem.AbilitySettings.DbEntity)) return;
-            if (_library.Cells.SelectedItem == null) return;
             if (_library.Cells.SelectedItem.RequiredClassLevel != -1) return;
             if (_library.Slots.SelectedIndex != Index) return;
 
@@ -66,9 +66,9 @@ namespace Abilities.Menu
                 if (_abilitySettings.DbEntity.Id == _library.Cells.SelectedItem.AbilitySettings.DbEntity.Id) return;
             }
 
-            Logger.Log(_library.GetAbilityById(ua.AbilityId.Value).Name);
             if (_library.Cells.SelectedItem.UserAbility != null)
             {
+                Logger.Log(_library.GetAbilityById(ua.AbilityId.Value).Name);
                 _library.SetAbilityEquippedById(ua.AbilityId.Value, true);
 
                 AudioManager.Instance.PlayUISound(MenuSound.UI.Click, SoundPriority.Low, false, false);
