@@ -75,14 +75,13 @@ public class BuffDescriptionHudContext : Context
                 .Where(_ => IsTransformValid)
                 .Subscribe(_ =>
                 {
-                    // Visible turns false only on a frame that starts exactly at the hidden X, so
-                    // it lags the end of the slide by one frame.
+                    ShiftToXPosition(_initialXPosition + _positionChange);
+
+                    // Visible turns false on the frame the slide lands exactly at the hidden X.
                     if ((_initialXPosition + _positionChange).Equals(_transform.localPosition.x))
                     {
                         Visible = false;
                     }
-
-                    ShiftToXPosition(_initialXPosition + _positionChange);
                 });
     }
 
