@@ -46,7 +46,9 @@ namespace Match.TextCallbacks {
                 _disposable = Observable.EveryUpdate().Subscribe((_) => { UpdateMoveType(); });
             }
 
-            if (_type == CallbackType.Freeze)
+            // A Freeze notice waits while an earlier one is shown; its turn comes when that one's
+            // timer fires.
+            if (_type == CallbackType.Freeze && _callbacks.Count == 1)
             {
                 ShowFreezeType();
             }
@@ -115,9 +117,8 @@ namespace Match.TextCallbacks {
         }
 
         /// <summary>
-        /// The entry is shown at the start point and released 40 frames later. Each call replaces
-        /// the timer, so an earlier timer that has not yet fired is lost and its notice stays in
-        /// the queue.
+        /// The head is shown at the start point and released 40 frames later; the next one waiting is
+        /// then shown in its turn.
         /// </summary>
         private void ShowFreezeType()
         {
@@ -131,6 +132,7 @@ namespace Match.TextCallbacks {
                     _callbacks.Dequeue();
                 }
                 _disposable.Dispose();
+                if (_callbacks.Count > 0) ShowFreezeType();
             });
         }
         
