@@ -45,10 +45,13 @@ public class MatchSelectorContext : Context, IDisposable, IInitializable, IFlush
             ? Language.Get("MAP_ASIA", "localization")
             : Language.Get("MAP_" + MapManager.Instance.Selected.Name.Split('_')[0].ToUpper(), "localization");
         
-        // This overwrites any stored mode, so the read just below always yields Team and the
-        // first tab is "teamdeathmatch".
-        PlayerPrefs.SetInt("MatchGameMode", (int)GameMode.Team);
-        PlayerPrefs.Save();
+        // Only a first start stores Team, so its first tab is "teamdeathmatch"; a stored choice is
+        // kept.
+        if (!PlayerPrefs.HasKey("MatchGameMode"))
+        {
+            PlayerPrefs.SetInt("MatchGameMode", (int)GameMode.Team);
+            PlayerPrefs.Save();
+        }
 
         // The stored int goes through byte before GameMode, so only its low 8 bits count.
         _gameMode = (GameMode) (byte) PlayerPrefs.GetInt("MatchGameMode", (int)GameMode.Team);
