@@ -31,14 +31,12 @@ namespace QuaneRel.Chests
 
         public void Show(UserChest userChest)
         {
-            // Reads userChest.Id before the null check below, so a null chest throws here rather
-            // than returning.
-            SimpleLogger.Logger.Log<CollectChestContentContext>("Show -> , chest id = " + userChest.Id + ", talents count = " + userChest.Abilities.Count + ", coins = " + userChest.Coins);
             Chest = userChest;
             if (userChest == null)
             {
                 return;
             }
+            SimpleLogger.Logger.Log<CollectChestContentContext>("Show -> , chest id = " + userChest.Id + ", talents count = " + userChest.Abilities.Count + ", coins = " + userChest.Coins);
 
             // -1 means nothing revealed yet; the first ShowNext moves to index 0, the first item.
             _curIndex = -1;
