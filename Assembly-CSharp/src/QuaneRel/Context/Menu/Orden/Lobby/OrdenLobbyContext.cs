@@ -55,8 +55,16 @@ namespace QuaneRel.Context.Menu.Orden.Lobby
         {
             UnityEngine.Debug.Log("MasterService.GuildService_OnBattleStateChanged");
 
-            // Can only show the dialog, never hide it, since it ORs with the current value.
-            DialogPopup.Visible |= battleState == GuildBattleDataEvent.BattleState.WaitingReady;
+            // Shown as Initialize shows it when the battle waits for ready, hidden in any other state.
+            if (battleState == GuildBattleDataEvent.BattleState.WaitingReady)
+            {
+                DialogPopup.Init(OnReady, DialogPopup.ButtonColor.BLUE);
+                DialogPopup.Show(Language.Get("ORDEN_LOBBY_ARE_YOU_READY", "localization"), true, Language.Get("ORDEN_LOBBY_LAUNCH", "localization"));
+            }
+            else
+            {
+                DialogPopup.Visible = false;
+            }
         }
 
         #region Visible
