@@ -73,10 +73,10 @@ namespace QuaneRel.Profiles.Orden
                                  _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Legend);
 
             //Show invites if player is in guild and can do invites
-            var showInvited = isPlayerAdmin ||
-                              _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Veteran
+            var showInvited = isPlayerAdmin || isPlayerInFormer &&
+                              (_networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Veteran
                               || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Inviter
-                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Lowest
+                              || _networkManager.Client.User.DbEntity.GuildPromotionLevel == Level.Lowest)
                 ;
 
             // A null Members array gives an empty list, so a guild with no member data still goes
@@ -140,7 +140,7 @@ namespace QuaneRel.Profiles.Orden
                 if (resUser.Id > 0 && resUser.Id != playerId)
                 {
                     //Some precausion, should not also be in members or in other requests
-                    if (!Guild.Members.Any(x => x.Id == resUser.Id) && !reqMembers.Any(y => y.Id == resUser.Id))
+                    if (!(Guild.Members ?? new PublishedInfo[0]).Any(x => x.Id == resUser.Id) && !reqMembers.Any(y => y.Id == resUser.Id))
                     {
                         reqMembers.Add(resUser);
                         continue;
@@ -176,7 +176,7 @@ namespace QuaneRel.Profiles.Orden
                 if (resUser.Id > 0 && resUser.Id != playerId)
                 {
                     //Some precausion, should not also be in members or in other requests
-                    if (!Guild.Members.Any(x => x.Id == resUser.Id) && !inviteMembers.Any(y => y.Id == resUser.Id))
+                    if (!(Guild.Members ?? new PublishedInfo[0]).Any(x => x.Id == resUser.Id) && !inviteMembers.Any(y => y.Id == resUser.Id))
                     {
                         inviteMembers.Add(resUser);
                         continue;
