@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class TestPlayerInfo : MonoBehaviour
 {
-    private Hero _hero;
+    private Hero _hero = new Hero(2, 2);
     private float t;
 
     void Update()
