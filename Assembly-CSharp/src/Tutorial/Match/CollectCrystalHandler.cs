@@ -16,9 +16,10 @@ namespace Tutorial.Match
         private Loot _crystal;
         private readonly LootManager _lootManager;
 
-        public CollectCrystalHandler(INetworkManager networkManager)
+        public CollectCrystalHandler(INetworkManager networkManager, LootManager lootManager)
         {
             _networkManager = networkManager;
+            _lootManager = lootManager;
         }
 
         public void Init()
