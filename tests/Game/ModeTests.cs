@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using Ninject;
@@ -84,6 +85,8 @@ namespace QuaneRel.Tests.Game
             var hud = Battle(master, dataPath, GameMode.TeamFlag);
             var hero = MenuViewModel.Instance.Kernel.Get<MatchManager>().LocalMediator.Hero;
             var flag = Object.FindObjectsOfType<Flag>().Single(f => f.Team != hero.TeamId);
+            var shownAt = new List<int>();
+            hud.CTFPopup.CaptionProperty.OnChange += () => shownAt.Add(Time.frameCount);
             // stopped at the flag, as the server only sees where the hero is reported
             Stick(1f);
             Assert.True(EngineHost.RunUntil(() => hero.Position.z >= 9f, 10));
@@ -96,7 +99,9 @@ namespace QuaneRel.Tests.Game
             Stick(0f);
             Assert.True(EngineHost.RunUntil(() => hud.FriendlyTeamScore == 1, 10));
             Assert.Equal(0, hud.OpponentTeamScore);
-            Assert.Equal("ENEMY FLAG HAS BEEN CAPTURED!", hud.CTFPopup.Caption);
+            // the capture's popup waits until the flag taken's has had its 60 frames, the one it came in counted
+            Assert.True(EngineHost.RunUntil(() => hud.CTFPopup.Caption == "ENEMY FLAG HAS BEEN CAPTURED!", 5));
+            Assert.True(shownAt[shownAt.Count - 1] - shownAt[shownAt.Count - 2] >= 59);
             Assert.False(hero.FlagHandler.HeroCarryFlag);
             Assert.Equal(10f, flag.Position.z);
             EngineHost.Quit();

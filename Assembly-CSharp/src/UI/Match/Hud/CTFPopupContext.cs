@@ -88,13 +88,12 @@ namespace UI.Match.Hud
 			BackColor = (_localTeamId != 1 ? RedBackColor : BlueBackColor);
 			
 			Visible = true;
-			// Dequeued only after the caption is set, so Enqueue sees a non-empty queue during
-			// display.
-			_eventQueue.Dequeue();
 			_timerDisposable.Dispose();
-			// Each popup stays for 60 frames, then the next one is shown or the popup is hidden.
+			// Each popup stays for 60 frames, then the next one is shown or the popup is hidden. It is
+			// dequeued only then, so Enqueue sees a non-empty queue during display.
 			_timerDisposable = Observable.TimerFrame(APPEAR_TIME_FRAME).Subscribe(_=> 
 			{
+				_eventQueue.Dequeue();
 				TryShowNext();
 			});
 		}
