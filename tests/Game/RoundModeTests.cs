@@ -85,7 +85,7 @@ namespace QuaneRel.Tests.Game
             Strike(game.Players.OfType<QuaneRelRoomActor>().Single(a => a.TeamId != ((QuaneRelRoomActor)game.LocalPlayer).TeamId &&
                 client.StaticData.Classes[a.Info.Character.ClassId].Name == "NexusStructure"));
             Assert.True(EngineHost.RunUntil(() => !nexuses.TimerVisible, 5));
-            Assert.True(nexuses.YouWin);
+            Assert.True(nexuses.YouWin && nexuses.WinnerTeamVisible);
             Assert.Equal(new[] { 0, 1 }, new[] { nexuses.FirstTeamScore, nexuses.SecondTeamScore });
             Assert.True(EngineHost.RunUntil(() => nexuses.TimerVisible, 10));
             timeUp();

@@ -181,6 +181,7 @@ namespace UI.Match.Hud.Handlers
             // Set before TimerVisible goes false so the win state is already in place when the
             // round view is hidden.
             YouWin = args.WinnerTeam == _localHero.TeamId;
+            WinnerTeamVisible = true;
             TimerVisible = false;
             SimpleLogger.Logger.Log("WinnerTeam = " + args.WinnerTeam);
         }
