@@ -1,6 +1,7 @@
 using Ninject;
 using SimpleLogger;
 using UI.Menu.Score.Successors;
+using UniRx;
 using UnityClient;
 using UnityClient.Common;
 
@@ -93,6 +94,7 @@ namespace UI.Menu.Score.Handlers {
 			Assists.Visible = false;
 			OneShotKills.Visible = false;
 			Deaths.Visible = false;
+			CharacterXpProgressMover.MoveFinished.Subscribe (CharacterXpFinished);
 
 			Logger.Log ("CharacterXP = " + GainedCharacterXp);
 
@@ -147,6 +149,7 @@ namespace UI.Menu.Score.Handlers {
 			Logger.Log ("initialXp " + initialXp + ", rewardXp = " + rewardXp);
 			Logger.Log ("inititalCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp) + ", afterRewardCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp + rewardXp));
 
+			CharacterXpProgressMover.SetData (Score.CharacterClassLevel, initialXp, rewardXp, 1f);
 			CharacterXpProgressMover.Successor = Assists.Counter;
 		}
 
@@ -168,6 +171,7 @@ namespace UI.Menu.Score.Handlers {
 			Logger.Log ("initialXp " + initialXp + ", rewardXp = " + rewardXp);
 			Logger.Log ("inititalCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp) + ", afterRewardCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp + rewardXp));
 
+			CharacterXpProgressMover.SetData (Score.CharacterClassLevel, initialXp, rewardXp, 1f);
 			CharacterXpProgressMover.Successor = OneShotKills.Counter;
 		}
 
@@ -184,6 +188,7 @@ namespace UI.Menu.Score.Handlers {
 			Logger.Log ("initialXp " + initialXp + ", rewardXp = " + rewardXp);
 			Logger.Log ("inititalCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp) + ", afterRewardCharacterLevel = " + _characterClassBalance.GetCurrentLevelByXP (initialXp + rewardXp));
 
+			CharacterXpProgressMover.SetData (Score.CharacterClassLevel, initialXp, rewardXp, 1f);
 			CharacterXpProgressMover.Successor = Deaths.Counter;
 		}
 
