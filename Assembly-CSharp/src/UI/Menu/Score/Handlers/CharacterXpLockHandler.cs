@@ -44,7 +44,7 @@ namespace UI.Menu.Score.Handlers
 
         public void Configure(int characterLevel)
         {
-            int newTierNr = _networkManager.Client.Balance.SharedCharacter.GetClassNewTierNr(characterLevel);
+            int newTierNr = _networkManager.Client.User.DbEntity.SelectedCharacter.PublicInfo.NewTierMaxNr;
             NewTierInfo info = _networkManager.Client.Balance.SharedCharacter.GetNewTierInfo(newTierNr);
 
             // Locked when the level is above the tier's MaxLevel.
