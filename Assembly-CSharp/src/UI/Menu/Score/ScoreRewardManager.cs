@@ -60,6 +60,7 @@ namespace UI.Menu.Score
 
         public void Configure(HeaderContext header, ScoreContext score)
         {
+            _results = score.MatchResults;
         }
         
         public void Start()
