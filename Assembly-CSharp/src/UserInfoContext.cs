@@ -35,9 +35,8 @@ public class UserInfoContext : Context
         (float)_networkManager.Client.Balance.Player.GetXPDeltaToNextLevel(userInfo.Level)
         );
         Rating = userInfo.Rating;
-        // Tier comes from the tier manager's current player, not from userInfo, so it can differ
-        // from the user being shown.
-        Tier = _tierManager.GetPlayerCurrentTier();
+        // The shown user's own tier, found by rating as the tier manager finds the player's.
+        Tier = _networkManager.Client.Balance.Tier.GetTierIdByRating(userInfo.Rating);
         // Sprite name built from the tier number, e.g. tier 3 gives "tier_flag_3".
         TierFlag = "tier_flag_" + Tier;
         Flag = userInfo.Country.ToLower();
