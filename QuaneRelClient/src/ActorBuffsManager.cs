@@ -68,9 +68,9 @@ namespace QuaneRel.Client
                     _list.Remove(buff);
                     // Removed from the list before deactivation, so OnDeactivated handlers already
                     // see it gone from ActiveList.
-                    buff.Deactivate();
                     buff.DeactivatorEffectAbilityId = ev.DeactivatorEffectAbilityId;
                     buff.DeactivatorEffectActorNr = ev.DeactivatorEffectActorNr;
+                    buff.Deactivate();
                     OnBuffDeactivated.Raise(this, buff);
                     break;
                 }
