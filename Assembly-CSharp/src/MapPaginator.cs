@@ -26,6 +26,7 @@ public class MapPaginator : Context
 		_context = context;
 		IconName = NORMAL_SPRITE_TYPE;
 		Value = value;
+		map = _context.Maps.GetItem(Value);
 	}
 	
 	public int Value { get; private set; }
