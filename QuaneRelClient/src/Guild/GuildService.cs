@@ -563,6 +563,8 @@ namespace QuaneRel.Client.Guild
 						if (evt.Members != null)
 							for (int i = 0; i < evt.Members.Length; i++)
 								evt.Members[i] = _client.ConfigureUserInfo(evt.Members[i]);
+						// An event without a member list counts as an empty one.
+						evt.Members ??= new DbEntity.User.PublishedInfo[0];
 						var info = evt.Info;
 						info.Configure(_client.StaticData);
 						evt.Info = info;
