@@ -288,7 +288,7 @@ namespace GameServer
                 guild.UserJoinCounter++;
             user.GuildId = guild.Id;
             user.GuildIdRequested = null;
-            user.GuildPromotionLevel = level;
+            Promote(user, level);
             user.GuildFirstJoinRewarded |= level != GuildPromotion.Level.Admin;
             foreach (var invite in user.GuildInvites.ToArray())
                 FindGuild(invite.GuildId ?? 0)?.UserInvites.Remove(invite);

@@ -48,9 +48,14 @@ namespace QuaneRel.Tests.Game
             var other = _f.Registered();
             var clan = "Open" + other.User.Id;
             Assert.True(ServerFixture.Await(other, other.MasterService.GuildService.Admin.CreateOrAlter("flag", "DE", "image", Guild.JoinStatus.Anyone, clan)).Success);
+            // an invitation of the clan's, and a rival clan
+            Assert.True(ServerFixture.Await(other, other.MasterService.GuildService.Admin.InviteOrAcceptJoin(_f.Registered().User.Id)).Success);
+            var rival = _f.Registered();
+            Assert.True(ServerFixture.Await(rival, rival.MasterService.GuildService.Admin.CreateOrAlter("flag", "DE", "image", Guild.JoinStatus.Anyone, "Rival" + rival.User.Id)).Success);
             using (var device = new Device())
             {
-                var id = (int)device.Start(typeof(SocialStarts), nameof(SocialStarts.SearchJoinAndLeave), _f.Server.MasterAddress, device.DataPath, clan);
+                var id = (int)device.Start(typeof(SocialStarts), nameof(SocialStarts.SearchJoinAndLeave), _f.Server.MasterAddress, device.DataPath, clan,
+                    rival.User.DbEntity.Nickname, "Rival" + rival.User.Id);
                 Assert.Null(_f.Server.GetUser(id).GuildId);
                 var info = ServerFixture.Await(other, other.MasterService.GuildService.RetrieveGuildInfo(other.User.DbEntity.GuildId.Value));
                 Assert.Equal(new[] { 1, 1 }, new[] { info.UserJoinCounter - info.UserLeaveCounter, info.UserLeaveCounter });
@@ -157,8 +162,9 @@ namespace QuaneRel.Tests.Game
         }
 
         // the menu's search window on its clan tab: the clan found, its row's button joins it, and once it is the player's own
-        // clan the same button leaves it after the confirmation
-        public static int SearchJoinAndLeave(string master, string dataPath, string clan)
+        // clan the same button leaves it after the confirmation; meanwhile a rival's profile shows the rival's clan, without
+        // the invitations of the player's
+        public static int SearchJoinAndLeave(string master, string dataPath, string clan, string rival, string rivalClan)
         {
             Starts.InMenu(master, dataPath);
             var kernel = MenuViewModel.Instance.Kernel;
@@ -185,6 +191,14 @@ namespace QuaneRel.Tests.Game
             Assert.Equal(clan, guilds.Guild.Name);
             Assert.StartsWith("2/", row.MembersCount);
             dialog.FirstOptionClick();
+            Assert.True(EngineHost.RunUntil(() => guilds.Admin.Invites.Any(), 5));
+            search.SwitchUser();
+            var stat = Starts.Menu().MenuContext.StatPanel;
+            Tap(search.TableContext, rival, () => { search.SearchPattern = rival; search.Search(); });
+            Assert.True(EngineHost.RunUntil(() => stat.UserProfileContext.Visible && stat.UserProfileContext.Name == rival, 5));
+            stat.UserProfileContext.ShowUserClan();
+            Assert.True(EngineHost.RunUntil(() => stat.OrdenLeaderboards.Title == rivalClan && stat.OrdenLeaderboards.Items.Count > 0, 5));
+            Assert.Equal(1, stat.OrdenLeaderboards.Items.Count);
             row.ControlButton();
             Assert.True(EngineHost.RunUntil(() => dialog.Visible, 5));
             dialog.FirstOptionClick();
